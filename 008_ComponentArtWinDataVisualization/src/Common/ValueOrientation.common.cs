@@ -1,0 +1,14 @@
+/*
+ * Whether higher or lower values count as better, with explicit values 0 and 1.
+ */
+namespace ComponentArt.Win.DataVisualization.Common
+{
+    public enum ValueOrientation
+    {
+        HigherValuesAreBetter=0,
+        /// <summary>
+        /// It is better when the values are lower, for example sales cost
+        /// </summary>
+        LowerValuesAreBetter=1
+    }
+}

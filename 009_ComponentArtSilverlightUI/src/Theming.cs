@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.IO;
+using System.Windows.Controls;
+using System.Windows.Resources;
+using System.Text.RegularExpressions;
+using System.Windows.Markup;
+
+namespace ComponentArt.Silverlight.UI
+{
+    public class ThemeResource
+    {
+        public System.Uri Uri { get; set; }
+    }
+
+    public class Theming
+    {
+        /// <summary>
+        /// Keyed by theme hash and filled lazily with no locking, so access must stay on one
+        /// thread.
+        /// </summary>
+        private static Dictionary<int, ResourceDictionary> _mergedDictionaries;
+        private static Dictionary<int, ResourceDictionary> MergedDictionaries
+        {
+            get
+            {
+                if (_mergedDictionaries == null)
+                {
+                    _mergedDictionaries = new Dictionary<int, ResourceDictionary>();
+                }
+
+                return _mergedDictionaries;
+            }
+        }
+
+        private static Dictionary<string, ResourceDictionary> _loadedDictionaries;
+        private static Dictionary<string, ResourceDictionary> LoadedDictionaries
+        {
+            get
+            {
+                if (_loadedDictionaries == null)
+                {
+                    _loadedDictionaries = new Dictionary<string, ResourceDictionary>();
+                }
+
+                return _loadedDictionaries;
+            }
+        }
+
+        public static object GetResource(Theme oTheme, object sResourceKey)
+        {           
+            // The cache key is the string hash of BaseSource plus Source, so two themes whose
+            // combined strings hash alike share one cached dictionary.
+            int iResourceHash = (oTheme.BaseSource.ToString() + oTheme.Source.ToString()).GetHashCode();
+
+            if (MergedDictionaries.ContainsKey(iResourceHash))
+            {
+                // The indexer returns null for a key that is not in the dictionary.
+                object o = MergedDictionaries[iResourceHash][sResourceKey];
+                return o;
+            }
+            else
+            {
+                ResourceDictionary mergedrd = LoadResourceDictionary(oTheme.BaseSource, oTheme);
+                // A failed load is not cached, so the next call tries to load again.
+                if (mergedrd == null)
+                {
+                    return null;
+                }
+                MergedDictionaries.Add(iResourceHash, mergedrd);
+                return MergedDictionaries[iResourceHash][sResourceKey];
+            }
+        }
+
+        private static Regex emptyRD = new Regex("<ResourceDictionary Source=\"/ComponentArt\\.Silverlight\\.UI\\.Common;component/Themes/ThemeHolder\\.xaml\"\\s/>", RegexOptions.Singleline);
+        
+        private static ResourceDictionary LoadResourceDictionary(Uri oSource, Theme oTheme)
+        {
+            // Returns null when no packaged resource matches oSource.
+            StreamResourceInfo info = Application.GetResourceStream(oSource);
+
+            if (info == null)
+            {
+                return null;
+            }
+
+            if (info.Stream == null)
+            {
+                return null;
+            }
+
+            StreamReader reader = new StreamReader(info.Stream);
+            string sourceXamlString = reader.ReadToEnd();
+                
+            string extraRDs = "";
+            // Starts at 1, so the first entry of oTheme.Resources is never added; only the later
+            // ones are merged.
+            for (int i = 1; i < oTheme.Resources.Count; i++)
+            {
+                extraRDs += "<ResourceDictionary Source=\"" + oTheme.Resources[i].Uri.ToString() + "\"/>\n";
+            }
+
+            // Each placeholder reference to ThemeHolder.xaml in the base file is swapped for the
+            // theme's extra dictionaries. If the base file has no placeholder, nothing is merged;
+            // if the theme has one or no resources, the placeholder is removed and nothing takes
+            // its place.
+            sourceXamlString = emptyRD.Replace(sourceXamlString, extraRDs);
+
+            object firstXaml = System.Windows.Markup.XamlReader.Load(sourceXamlString);
+            ResourceDictionary firstRS = firstXaml as ResourceDictionary;
+
+            return firstRS;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace ComponentArt.Silverlight.UI.Utils
+{
+    /// <summary>
+    /// A TypeConverter that converts a comma separated list of double to a collection of doubles.
+    /// </summary>
+    public class DoubleCollectionTypeConverter : BaseCollectionTypeConverter<double>
+    {
+        /// <summary>
+        /// Parses each comma-separated item using the current culture's number format. Invalid text
+        /// throws.
+        /// </summary>
+        protected override double StringToValueConvertor(string s)
+        {
+            return double.Parse(s);
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace ComponentArt.Win.DataVisualization.Charting
+{
+}

@@ -1,0 +1,167 @@
+/*
+ * Gradient overlays stack one rectangle per brush over the target, optionally scaled to fill it. A
+ * type converter turns a string or a TextureKind into one of the predefined overlays. The
+ * converter searches Overlay.PredefinedOverlays, so names in markup resolve to the shared
+ * instances loaded from resources.
+ */
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Effects;
+using System.Windows.Shapes;
+using System.Windows;
+using System.Windows.Markup;
+using System.Windows.Resources;
+using System.Globalization;
+
+namespace ComponentArt.Win.DataVisualization.Charting
+{
+    public class BrushCollection : System.Collections.ObjectModel.Collection<Brush> {
+        public BrushCollection() { }
+
+    }
+
+    [ContentProperty("Gradients")]
+    public class GradientOverlay : Overlay
+    {
+        public BrushCollection Gradients { get; set; }
+        Geometry _clip;
+        public Geometry Clip
+        {
+            get
+            {
+                // Reads pass through Utils.Clone; Render uses its own clip parameter, not this
+                // property.
+                return (Geometry)Utils.Clone(_clip);
+            }
+            set
+            {
+                _clip = value;
+            }
+        }
+        public Point Center { get; set; }
+        public double Width { get; set; }
+        public double Height { get; set; }
+
+        public bool Stretch
+        {
+            get;
+            set;
+        }
+
+        public GradientOverlay()
+        {
+            this.Stretch = true;
+            this.Clip = null;
+            this.Width = 0;
+            this.Height = 0;
+            this.Center = new Point(0, 0);
+        }
+
+        internal override Canvas Render(Size targetSize, Geometry clip)
+        {
+            // No brushes means no canvas, so callers must handle a null result.
+            if (this.Gradients == null || this.Gradients.Count == 0)
+            {
+                return null;
+            }
+
+            Canvas c = new Canvas();
+            c.Clip = clip;
+            
+            for (int i = 0; i < this.Gradients.Count; i++)
+            {
+                Rectangle r = new Rectangle();
+
+                // A non-positive size takes the target size and is written back to the property,
+                // so later renders keep the first target's size. For example, Width 0 on a 400x300
+                // target becomes 400, and a later 800-wide render then scales by 2.
+                if (this.Width <= 0)
+                {
+                    this.Width = targetSize.Width;
+                }
+                if (this.Height <= 0)
+                {
+                    this.Height = targetSize.Height;
+                }
+
+                r.Width = this.Width;
+                r.Height = this.Height;
+
+                // Stretch scales the rectangle from its own size to the target's, so Width 200 on
+                // a 400-wide target gives ScaleX 2. Center is a relative origin for the transform:
+                // (0,0) is the top-left corner and (0.5,0.5) the middle.
+                if (this.Stretch)
+                {
+                    ScaleTransform t = new ScaleTransform();
+                    t.ScaleX = targetSize.Width / this.Width;
+                    t.ScaleY = targetSize.Height / this.Height;
+                    r.RenderTransform = t;
+                    r.RenderTransformOrigin = this.Center;
+                }
+
+                // All rectangles sit at the canvas origin, so later brushes paint over earlier
+                // ones.
+                r.Fill = this.Gradients[i];
+                c.Children.Add(r);
+            }
+
+            return c;
+        }
+    }
+
+    public class OverlayTypeConverter : TypeConverter
+    {
+        public OverlayTypeConverter()
+        {
+        }
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+
+            // TextureKind is accepted alongside string, so enum values can be given where an
+            // Overlay is expected.
+            return sourceType == typeof(string) || sourceType == typeof(TextureKind) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            // TextureKind.None maps to no overlay; any other kind is looked up by its enum name,
+            // the same key PredefinedTexture uses.
+            if (value.GetType() == typeof(TextureKind) && ((TextureKind)value) == TextureKind.None)
+            {
+                return null;
+            }
+            if (value.GetType() == typeof(TextureKind))
+            {
+                value = value.ToString();
+            }
+
+            if (value.GetType() == typeof(string))
+            {
+
+                Overlays overlays = Overlay.PredefinedOverlays;
+
+                // Exact, case-sensitive match against Id; the first overlay with that Id wins.
+                for (int i = 0; i < overlays.Count; i++)
+                {
+                    var o = overlays[i];
+                    if (o.Id == (string)value)
+                    {
+                        return o;
+                    }
+                }
+
+                // Unknown names and unsupported source types are reported through
+                // Utils.ExceptionHandler, and null is returned if that call returns.
+                Utils.ExceptionHandler(this, new ArgumentException("Overlay '" + (string)value + "' doesn't exist."));
+            }
+            else
+            {
+                Utils.ExceptionHandler(this, new ArgumentException("Cannot convert to type 'Overlay' from type '" + value.GetType().Name + "'."));
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using System.ComponentModel;
+using System.Windows;
+
+
+namespace ComponentArt.Win.DataVisualization.Charting
+{
+	public class PieSeriesAnimatorTypeConverter : TypeConverter
+	{
+		public PieSeriesAnimatorTypeConverter()
+		{
+		}
+
+		public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+		{
+			return (sourceType == typeof(string)) || base.CanConvertFrom(context, sourceType);
+		}
+
+		/// <summary>
+		/// Strings go through PieSeriesAnimator.Create, which trims and lower-cases them. A null
+		/// value throws here.
+		/// </summary>
+		public override Object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, Object value)
+		{
+			if (value.GetType() == typeof(String))
+				return PieSeriesAnimator.Create((String)value);
+			else
+				return base.ConvertFrom(context, culture, value);
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace ComponentArt.SOA.UI
+{
+    /// <summary>
+    /// Setting Cancel lets the service reject the add.
+    /// </summary>
+    [DataContractAttribute]
+    public class SoaTreeViewAddResponse : SoaTreeViewCancelResponse
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace ComponentArt.SOA.UI
+{
+    [DataContractAttribute]
+    public class SoaTreeViewDeleteResponse : SoaTreeViewCancelResponse
+    {
+    }
+}
