@@ -112,6 +112,7 @@ namespace ComponentArt.SOA.UI
     }
 
     [KnownType(typeof(Object[]))]
+    [KnownType(typeof(SoaDataGridCompoundDataCondition))]
     [DataContract]
     public class SoaDataGridDataCondition
     {
@@ -210,6 +211,11 @@ namespace ComponentArt.SOA.UI
                     break;
                 default:
                     throw new NotImplementedException("Filtering with operand " + Operand + " is not yet supported.");
+            }
+            SoaDataGridCompoundDataCondition compound = this as SoaDataGridCompoundDataCondition;
+            if (compound != null && compound.CompoundCondition != null)
+            {
+                result += (compound.CompoundOperator == SoaDataGridDataConditionLogicalOperator.And ? " AND " : " OR ") + compound.CompoundCondition.ToSqlString();
             }
             return result;
         }
@@ -394,7 +400,7 @@ namespace ComponentArt.SOA.UI
     }
 
     [DataContract]
-    public class SoaDataGridSelectResponse
+    public class SoaDataGridSelectResponse : SoaDataGridResponse
     {
         [DataMember]
         public int ItemCount;
