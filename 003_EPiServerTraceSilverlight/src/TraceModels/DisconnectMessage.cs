@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace EPiServer.Trace.Models
+{
+    [DataContract]
+    public class DisconnectMessage : DuplexMessage
+    {
+    }
+}
