@@ -10,6 +10,8 @@ using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
 
 using ComponentArt.Silverlight.UI.Utils;
+using Mouse = ComponentArt.Silverlight.UI.Utils.Mouse;
+using Visual = ComponentArt.Silverlight.UI.Utils.Visual;
 
 namespace ComponentArt.Silverlight.UI.Layout
 {

@@ -45,8 +45,8 @@ namespace ComponentArt.Silverlight.UI.Utils
             if (value is string)
             {
                 ObservableCollection<T> collection = new ObservableCollection<T>();
-                // Any run of non-word characters separates members. For example, "1 2,3" gives
-                // "1", "2", "3", and "1.5" gives "1" and "5".
+                // Any run of spaces or commas separates members. For example, "1 2,3" gives
+                // "1", "2", "3", and "1.5" stays one member.
                 MatchCollection collectionMembers = memberRegex.Matches(value as string);
 
                 foreach (Match collectionMemberMatch in collectionMembers)
@@ -108,12 +108,12 @@ namespace ComponentArt.Silverlight.UI.Utils
 
         protected virtual string ValueToStringConvertor(T value)
         {
-            // Override this when ToString output contains non-word characters, because ConvertFrom
+            // Override this when ToString output contains spaces or commas, because ConvertFrom
             // would split on them.
             return value.ToString();
         }
 
-        protected readonly static Regex memberRegex = new Regex(@"\w+", RegexOptions.Singleline);
+        protected readonly static Regex memberRegex = new Regex(@"[^\s,]+", RegexOptions.Singleline);
         protected readonly static string defaultSeparator = " ";
     }
 }

@@ -42,7 +42,7 @@ namespace ComponentArt.Silverlight.UI.Utils
             if (fe == null) return;
             
 
-            if (status == AnimationStatus.Started)
+            if (status == AnimationStatus.Begin)
             {
 
                 if(StartPoint != null) 
@@ -74,7 +74,7 @@ namespace ComponentArt.Silverlight.UI.Utils
             }
             else
             {
-                // Any status other than Started snaps the element to the end point.
+                // Any status other than Begin snaps the element to the end point.
                 fe.SetValue(Canvas.LeftProperty, P2.X);
                 fe.SetValue(Canvas.TopProperty, P2.Y);  
             }

@@ -35,7 +35,7 @@ namespace ComponentArt.Silverlight.UI.Utils
 
             if (fe == null) return;
 
-            if (status == AnimationStatus.Started)
+            if (status == AnimationStatus.Begin)
             {
 
                 if (StartPoint != null)

@@ -20,7 +20,7 @@ namespace ComponentArt.Silverlight.UI.Utils
 
             if (fe == null) return;
 
-            if (status == Animator.AnimationStatus.Started)
+            if (status == Animator.AnimationStatus.Begin)
             {
                 // Any later status restores this value. During the fade, opacity follows p up to
                 // 1, whatever it was before.

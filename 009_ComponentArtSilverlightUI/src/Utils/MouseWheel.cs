@@ -63,11 +63,11 @@ namespace ComponentArt.Silverlight.UI.Utils
 
                 // The root visual may not exist yet, so it is checked before unhooking the
                 // position tracking.
-                if(Application.Current != null && ComponentArt.Silverlight.UI.Tools.GetRootVisual() != null)
+                if(Application.Current != null && Tools.GetRootVisual() != null)
                 {
                 // Position tracking only serves HTML events, which carry no Silverlight
                 // coordinates.
-                ComponentArt.Silverlight.UI.Tools.GetRootVisual().MouseMove -=TrackMousePosition;
+                Tools.GetRootVisual().MouseMove -=TrackMousePosition;
                 }
 
                 isHtmlMouseWheelEnabled = false;
@@ -83,7 +83,7 @@ namespace ComponentArt.Silverlight.UI.Utils
             IsNativeMouseWheelEnabled = true;
 
             double delta = e.Delta / 120;
-            mousePosition = e.GetPosition(ComponentArt.Silverlight.UI.Tools.GetRootVisual());
+            mousePosition = e.GetPosition(Tools.GetRootVisual());
 
             if (delta != 0)
             {
@@ -266,7 +266,7 @@ namespace ComponentArt.Silverlight.UI.Utils
 
         private static void TrackMousePosition(object sender, MouseEventArgs e)
         {
-            mousePosition = e.GetPosition(ComponentArt.Silverlight.UI.Tools.GetRootVisual());
+            mousePosition = e.GetPosition(Tools.GetRootVisual());
         }
         
         public static bool IsNativeMouseWheelEnabled { get; private set; }
@@ -285,7 +285,7 @@ namespace ComponentArt.Silverlight.UI.Utils
         {
             if (rootControl == null)
             {
-                rootControl = ComponentArt.Silverlight.UI.Tools.GetRootVisual();
+                rootControl = Tools.GetRootVisual();
             }
             if (rootControl == null)
             {

@@ -71,9 +71,9 @@ namespace ComponentArt.Silverlight.Data
 
             try
             {
-                if (this.objectSource == ObjectSourceOption.AppStatic)
+                if (this.objectSource == ObjectSource.Unset)
                 {
-                    // AppStatic sources are rejected. The exception goes to OnQueryFinished rather
+                    // A provider with no object set is rejected. The exception goes to OnQueryFinished rather
                     // than to the caller.
                     throw new Exception(ErrorMessageObjectNotSet);
                 }
