@@ -52,7 +52,7 @@ namespace ComponentArt.Silverlight.Visualization.Gauges
 
             // Gradient mode uses one rectangle with a gradient brush; any other transition draws
             // one solid rectangle per colour stop.
-            if (rangeContext.Range.StripTransition == StripTransition.Gradient)
+            if (rangeContext.Range.StripTransition == ColorStopTransition.Gradient)
                 DrawGradientStrip();
             else
                 DrawSolidStrip();
@@ -365,7 +365,7 @@ namespace ComponentArt.Silverlight.Visualization.Gauges
             //If we should show it, we know how many shapes to add to the layout.
             if (range.StripVisibility == Visibility.Visible)
             {
-                if (range.StripTransition == StripTransition.Gradient)
+                if (range.StripTransition == ColorStopTransition.Gradient)
                     count = 1;
                 else
                     count = range.StripColors.Count;

@@ -180,7 +180,8 @@ namespace ComponentArt.Silverlight.Visualization.Gauges {
 
             ScaleTransform scaleTransform = new ScaleTransform();
             RotateTransform rotateTransform = new RotateTransform();
-            bool isHorizontalScale = (scale.Orientation == Orientation.Horizontal);
+            // As in LinearScale.CalculatePoint and LinearStrip, a Vertical scale runs along X.
+            bool isHorizontalScale = (scale.Orientation == Orientation.Vertical);
 
             if (position == (isHorizontalScale ? RangePosition.Inside : RangePosition.Outside)) {
                 // shift by the full size

@@ -3,6 +3,7 @@ using System.Windows.Media.Imaging;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using WriteableBitmap = Silverlight.WriteableBitmap;
 namespace ComponentArt.Silverlight.Visualization.Gauges {
     /// <summary>
     /// Draws the coloured band of a radial range, either as one Path per colour stop or as one
