@@ -361,7 +361,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
         protected virtual void OnItemClick(BreadCrumbItem mi)
         {
             if (ItemClick != null)
-                ItemClick(this, new SelectionChangedEventArgs(null, null));
+                ItemClick(this, new SelectionChangedEventArgs(System.Windows.Controls.Primitives.Selector.SelectionChangedEvent, new object[0], new object[0]));
         }
 
         protected virtual void OnClick()

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using ComponentArt.Silverlight.UI.Utils;
 using System.Collections.Generic;
-using ComponentArt.Silverlight.UI.Control;
 using System.Windows.Media;
 
 namespace ComponentArt.Silverlight.UI.Navigation

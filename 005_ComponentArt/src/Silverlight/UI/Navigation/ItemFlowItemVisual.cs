@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using WriteableBitmap = global::Silverlight.WriteableBitmap;
 using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media.Animation;

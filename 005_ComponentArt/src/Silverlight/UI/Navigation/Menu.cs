@@ -18,7 +18,7 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 
 using ComponentArt.Silverlight.UI.Utils;
-using ComponentArt.Silverlight.UI.Graphics;
+using Visual = ComponentArt.Silverlight.UI.Utils.Visual;
 
 using MouseWheelEventArgs = ComponentArt.Silverlight.UI.Utils.MouseWheelEventArgs;
 

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using ComponentArt.Silverlight.UI.Utils;
-using ComponentArt.Silverlight.UI.Common;
+using Visual = ComponentArt.Silverlight.UI.Utils.Visual;
 
 namespace ComponentArt.Silverlight.UI.Navigation
 {

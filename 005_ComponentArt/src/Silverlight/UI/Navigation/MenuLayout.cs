@@ -6,7 +6,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using ComponentArt.Silverlight.UI.Utils;
-using ComponentArt.Silverlight.UI.Common;
 namespace ComponentArt.Silverlight.UI.Navigation
 {
     /// <summary>

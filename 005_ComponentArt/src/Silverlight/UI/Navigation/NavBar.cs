@@ -1926,7 +1926,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
 
             if (Application.Current != null)
             {
-                MouseWheel.EnableIScrollableOnly(Application.Current.RootVisual);
+                Utils.MouseWheel.EnableIScrollableOnly(Application.Current.RootVisual);
             }
             _layoutRoot = (Panel)GetTemplateChild("LayoutRoot");
             if (_layoutRoot == null)

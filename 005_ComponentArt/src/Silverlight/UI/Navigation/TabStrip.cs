@@ -13,6 +13,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using ComponentArt.Silverlight.UI.Utils;
+using WrapPanel = ComponentArt.Silverlight.UI.Utils.WrapPanel;
 using ComponentArt.SOA.UI;
 using System.ServiceModel;
 using System.Collections.ObjectModel;

@@ -352,7 +352,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 this.rightTextBlock = (TextBlock)this.GetTemplateChild("RightText");
                 this.icon = (Image)this.GetTemplateChild("Icon");
                 ToolTipService.SetPlacement(this.icon, ToolTipService.GetPlacement(this));
-                if (this.ItemTextImageRelation == ToolBar.ToolBarTextImageRelation.Default)
+                if (this.ItemTextImageRelation == ToolBar.ToolBarTextImageRelation.Inherit)
                 {
                     this.UpdateTextImageRelation(((ToolBar)Parent).ItemTextImageRelation);
                 }

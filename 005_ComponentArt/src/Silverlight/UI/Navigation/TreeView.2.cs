@@ -8,6 +8,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using WriteableBitmap = global::Silverlight.WriteableBitmap;
 using System.Windows.Shapes;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -1860,9 +1861,9 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 {
                     ((parent as TreeViewNode).IsExpanded) = true;
                 }
-                if (this.NodeDrop != null)
+                if (this.NodeDropReal != null)
                 {
-                    NodeDrop(this, droppedEventArgs);
+                    NodeDropReal(this, droppedEventArgs);
                 }
             }
 
