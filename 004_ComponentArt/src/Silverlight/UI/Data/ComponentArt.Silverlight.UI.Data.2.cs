@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 
-using System.Net.Browser;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Text;

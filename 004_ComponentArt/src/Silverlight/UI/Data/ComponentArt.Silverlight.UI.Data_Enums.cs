@@ -63,7 +63,8 @@ namespace ComponentArt.Silverlight.UI.Data
         Soa = 2,
         WebService = 3,
         MultiPart = 4,
-        WebClient = 5
+        WebClient = 5,
+        Self = 6
     }
 
     public enum SortDirection

@@ -10,6 +10,7 @@ using System.Windows.Browser;
 using System.IO;
 using System.Windows.Threading;
 using ComponentArt.Silverlight.UI.Utils;
+using WrapPanel = ComponentArt.Silverlight.UI.Utils.WrapPanel;
 
 namespace ComponentArt.Silverlight.UI.Data {
     /// <summary>

@@ -61,7 +61,7 @@ namespace ComponentArt.Silverlight.UI.Data
             index = _displayRows.IndexOf(_loadedRows[SelectedIndices[0]]);
           }
         }
-        else if (RunningMode == DataGridRunningMode.Server)
+        else if (RunningMode == DataGridRunningMode.Callback)
         {
           index = SelectedIndices[0];
         }
@@ -126,10 +126,10 @@ namespace ComponentArt.Silverlight.UI.Data
         // Only SoaDataGridResponse instances get here; any other object, or null, is ignored
         // without raising the cancel event. A handler can set Cancel to drop the response before
         // any grid state changes, including SoaResponseTag.
-        if (s != null)
+        if (BeforeSoaResponseProcessed != null)
         {
           var args = new DataGridSoaResponseCancelEventArgs(response as SoaDataGridResponse);
-          s(this, args);
+          BeforeSoaResponseProcessed(this, args);
           if (args.Cancel)
           {
             return; // They don't want us to process this response, so exit gracefully
@@ -215,9 +215,9 @@ namespace ComponentArt.Silverlight.UI.Data
               _loadedGroups[i] = newGroup;
               i++;
             }
-            // In Uneven mode each group counts as one record for paging. In ConstantRows mode
+            // In ConstantGroups mode each group counts as one record for paging. In ConstantRows mode
             // paging is by rows, so group boundaries must be reindexed instead.
-            if (GroupingMode == DataGridGroupingMode.Uneven)
+            if (GroupingMode == DataGridGroupingMode.ConstantGroups)
             {
               RecordCount = gres.GroupCount;
             }
@@ -343,7 +343,7 @@ namespace ComponentArt.Silverlight.UI.Data
     {
       // Reloading only makes sense with a data source to fetch from. In client mode without a
       // service URL this does nothing.
-      if (SoaServiceUrl != null || RunningMode == DataGridRunningMode.Server)
+      if (SoaServiceUrl != null || RunningMode == DataGridRunningMode.Callback)
       {
         RequestData();
       }
@@ -538,10 +538,10 @@ namespace ComponentArt.Silverlight.UI.Data
     public void SendSoaRequest(SoaDataGridRequest request)
     {
       // Handlers can cancel the request before it is sent, so nothing goes to the service.
-      if (r != null)
+      if (BeforeSoaRequestSent != null)
       {
         DataGridSoaRequestCancelEventArgs args = new DataGridSoaRequestCancelEventArgs(request);
-        r(this, args);
+        BeforeSoaRequestSent(this, args);
         if (args.Cancel)
         {
           return; // They don't want us to send this request, so exit gracefully
@@ -640,9 +640,9 @@ namespace ComponentArt.Silverlight.UI.Data
           ((DataGridGroup)dgr).SetColumnWidth(oColumn, width, unitType);
         }
       }
-      if (z != null)
+      if (ColumnResized != null)
       {
-        z(this, new DataGridColumnEventArgs(oColumn));
+        ColumnResized(this, new DataGridColumnEventArgs(oColumn));
       }
 
       // Update the scroll bars if they exist

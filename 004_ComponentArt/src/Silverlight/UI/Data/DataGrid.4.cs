@@ -69,10 +69,10 @@ namespace ComponentArt.Silverlight.UI.Data
 
             DataGridRow oRow = new DataGridRow(this);
             oRow.DataContext = dataItem;
-            if (q != null)
+            if (BeforeRowLoaded != null)
             {
                 DataGridRowCancelEventArgs rowloadingargs = new DataGridRowCancelEventArgs(oRow);
-                q(this, rowloadingargs);
+                BeforeRowLoaded(this, rowloadingargs);
                 // A cancelled row is never added to the loaded or display lists, and no group
                 // index is recorded for it.
                 if (rowloadingargs.Cancel) return;
@@ -98,9 +98,9 @@ namespace ComponentArt.Silverlight.UI.Data
             this.SetColumnDisplayIndex(oMovingColumn, iDestinationDisplayIndex);
             Render();
 
-            if (aa != null)
+            if (ColumnReordered != null)
             {
-                aa(this, new DataGridColumnEventArgs(oMovingColumn));
+                ColumnReordered(this, new DataGridColumnEventArgs(oMovingColumn));
             }
         }
 
@@ -122,17 +122,17 @@ namespace ComponentArt.Silverlight.UI.Data
 
         internal void RaiseCellEditBegin(DataGridCell oCell)
         {
-            if (v != null)
+            if (CellEditBegin != null)
             {
-                v(this, new DataGridCellEventArgs(oCell));
+                CellEditBegin(this, new DataGridCellEventArgs(oCell));
             }
         }
 
         internal void RaiseCellEditEnd(DataGridCell oCell)
         {
-            if (w != null)
+            if (CellEditEnd != null)
             {
-                w(this, new DataGridCellEventArgs(oCell));
+                CellEditEnd(this, new DataGridCellEventArgs(oCell));
             }
         }
 
@@ -251,10 +251,10 @@ namespace ComponentArt.Silverlight.UI.Data
 
         internal void RaiseDragStarted(DragDrop oDragDrop)
         {
-            if (ab != null)
+            if (DragStarted != null)
             {
                 DragEventArgs eventArgs = oDragDrop.EventArgsFactory(null);
-                ab(this, eventArgs);
+                DragStarted(this, eventArgs);
             }
         }
 
@@ -391,18 +391,18 @@ namespace ComponentArt.Silverlight.UI.Data
                 }
             }
 
-            if (ac != null)
+            if (FilterChanged != null)
             {
-                ac(this, new DataGridFilterChangedEventArgs(this.Filters));
+                FilterChanged(this, new DataGridFilterChangedEventArgs(this.Filters));
             }
         }
 
         internal void ReactToGroupingChange()
         {
-            if (p != null)
+            if (BeforeGroupingChanged != null)
             {
                 DataGridGroupingChangedCancelEventArgs cgargs = new DataGridGroupingChangedCancelEventArgs(this.Groupings);
-                p(this, cgargs);
+                BeforeGroupingChanged(this, cgargs);
                 if (cgargs.Cancel) return;
             }
             // Sortings are replaced by the groupings in the same order and direction, so grouped
@@ -565,12 +565,12 @@ namespace ComponentArt.Silverlight.UI.Data
 
         internal void ReactToSortCommand(bool bSuppressRender)
         {
-            if (t != null)
+            if (BeforeSortingChanged != null)
             {
                 // A cancelled sort change leaves the collection, the column sort states and the
                 // footer untouched.
                 DataGridSortingChangedCancelEventArgs args= new DataGridSortingChangedCancelEventArgs(this.Sortings);
-                t(this, args);
+                BeforeSortingChanged(this, args);
                 if (args.Cancel) return;
             }
 

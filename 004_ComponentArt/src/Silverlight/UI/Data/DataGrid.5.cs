@@ -1,15 +1,12 @@
 using System;
 using System.IO.IsolatedStorage;
-using System.Json;
 using System.Linq;
-using System.Net.Browser;
 using System.Runtime.Serialization.Json;
 using System.Threading;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using System.Windows.Interactivity;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -53,7 +50,7 @@ namespace ComponentArt.Silverlight.UI.Data
 			if (!EnableVirtualization)
 				rows.Children.Clear();
 
-			if (RunningMode == DataModuleRunningMode.Local)
+			if (RunningMode == DataGridRunningMode.Client)
 			{
 				if (_loadedGroups != null && _loadedGroups.Count > 0)
 				{
@@ -220,7 +217,7 @@ namespace ComponentArt.Silverlight.UI.Data
 							skip = 0;
 						}
 					}
-					else if (GroupingMode == DataGridGroupingMode.Notation)
+					else if (GroupingMode == DataGridGroupingMode.ConstantGroups)
 					{
 						for (int i = start; i < end && i < _loadedGroups.Count; i++)
 						{

@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using ComponentArt.Silverlight.UI.Internal;
-using ComponentArt.Silverlight.UI.Specialized;
 
 namespace ComponentArt.Silverlight.UI.Data
 {
@@ -175,12 +173,12 @@ namespace ComponentArt.Silverlight.UI.Data
                 {
                     oGroup.Render();
                 }
-                else if (GroupingMode == DataGridGroupingMode.Unbounded)
+                else if (GroupingMode == DataGridGroupingMode.ConstantGroups)
                 {
                     oGroup.Render();
                 }
             }
-            else if (RunningMode == DataGridRunningMode.Server)
+            else if (RunningMode == DataGridRunningMode.Callback)
             {
                 if (oGroup.IsExpanded)
                 {

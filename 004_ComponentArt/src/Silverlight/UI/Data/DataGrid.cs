@@ -11,6 +11,7 @@ using System.Xml.Linq;
 using ComponentArt.SOA.UI;
 using ComponentArt.SOA.Client;
 using ComponentArt.Silverlight.UI.Utils;
+using MouseWheelEventArgs = System.Windows.Input.MouseWheelEventArgs;
 
 namespace ComponentArt.Silverlight.UI.Data
 {
@@ -141,7 +142,7 @@ namespace ComponentArt.Silverlight.UI.Data
             // In server mode callers pass an absolute record index, and the loaded lists hold only
             // the current page. The page's offset is subtracted first. For example, with
             // RecordOffset 40, index 45 becomes local position 5.
-            if (this.RunningMode == DataGridRunningMode.Server)
+            if (this.RunningMode == DataGridRunningMode.Callback)
                 iIndex -= this.RecordOffset;
 
             if (this.EnableVirtualization)
@@ -307,8 +308,8 @@ namespace ComponentArt.Silverlight.UI.Data
             // response.
             RecordCount -= 1;
 
-            if (this.RowDeleted != null)
-                this.RowDeleted(this, oArgs);
+            if (this.an != null)
+                this.an(this, oArgs);
 
             // Selection is kept in step with the removal. The deleted index is dropped and later
             // indices move down by one. For example, deleting index 3 with selection {1, 3, 5}
@@ -488,7 +489,7 @@ namespace ComponentArt.Silverlight.UI.Data
                 // First and Last appear only in Default and ButtonsOnly modes. Previous and Next
                 // are hidden only in SliderOnly and None, and the slider shows in SliderOnly and
                 // Default.
-                oButton.Visibility = (this.PagerMode == DataGridPagerMode.Default || this.PagerMode == DataGridPagerMode.ButtonsOnly ? Visibility.Visible : Visibility.Collapsed);
+                oButton.Visibility = (this.PagerMode == DataGridPagerMode.ButtonsAndSlider || this.PagerMode == DataGridPagerMode.ButtonsOnly ? Visibility.Visible : Visibility.Collapsed);
             }
             oButton = (Button)GetTemplateChild("PreviousButton");
             if (oButton != null)
@@ -512,7 +513,7 @@ namespace ComponentArt.Silverlight.UI.Data
                 oButton.Click += new RoutedEventHandler(PagerButton_Click);
                 oButton.MouseEnter += new MouseEventHandler(PagerButton_MouseEnter);
                 oButton.MouseLeave += new MouseEventHandler(PagerButton_MouseLeave);
-                oButton.Visibility = (this.PagerMode == DataGridPagerMode.Default || this.PagerMode == DataGridPagerMode.ButtonsOnly ? Visibility.Visible : Visibility.Collapsed);
+                oButton.Visibility = (this.PagerMode == DataGridPagerMode.ButtonsAndSlider || this.PagerMode == DataGridPagerMode.ButtonsOnly ? Visibility.Visible : Visibility.Collapsed);
             }
 
             this._slider = (DataGridSlider)GetTemplateChild("PageSlider");
@@ -521,7 +522,7 @@ namespace ComponentArt.Silverlight.UI.Data
                 _slider.ThumbDragStarted += PageSlider_ThumbDragStarted;
                 _slider.ThumbDragCompleted += PageSlider_ThumbDragCompleted;
                 _slider.ValueChanged += PageSlider_ValueChanged;
-                _slider.Visibility = (this.PagerMode == DataGridPagerMode.SliderOnly || this.PagerMode == DataGridPagerMode.Default ? Visibility.Visible : Visibility.Collapsed);
+                _slider.Visibility = (this.PagerMode == DataGridPagerMode.SliderOnly || this.PagerMode == DataGridPagerMode.ButtonsAndSlider ? Visibility.Visible : Visibility.Collapsed);
             }
 
             this._searchBox = (TextBox)GetTemplateChild("DataGridSearchBox");
@@ -695,10 +696,10 @@ namespace ComponentArt.Silverlight.UI.Data
                         this._verticalScrollBar.SmallChange = (this._rowHeight > 0 ? this._rowHeight : 23);
                         this._verticalScrollBar.Visibility = (this._scrollViewer.ScrollableHeight > 0 ? Visibility.Visible : Visibility.Collapsed);
                     }
-                    else if (VerticalScrollMode == DataGridVerticalScrollMode.Pager)
+                    else if (VerticalScrollMode == DataGridVerticalScrollMode.OnDemand)
                     {
                         this._verticalScrollBar.Minimum = 0;
-                        // In pager mode the bar works in records rather than pixels. With row
+                        // In OnDemand mode the bar works in records rather than pixels. With row
                         // details off, the maximum is RecordCount minus PageSize, so the thumb at
                         // its end shows the last full page. For example, 100 records and a
                         // PageSize of 20 give a maximum of 80 and a viewport of 20. With details
@@ -757,7 +758,7 @@ namespace ComponentArt.Silverlight.UI.Data
         private void RowsScrollViewer_LayoutUpdated(object sender, EventArgs e)
         {
             // In Live mode the vertical bar follows the scroller's pixel extents, so it is
-            // re-synced after every layout pass. Pager mode is updated from record counts
+            // re-synced after every layout pass. OnDemand mode is updated from record counts
             // elsewhere.
             if (this.VerticalScrollMode == DataGridVerticalScrollMode.Live && this.VerticalScrollBarVisibility != ScrollBarVisibility.Hidden)
                 this.UpdateVerticalScrollbar();
@@ -769,9 +770,9 @@ namespace ComponentArt.Silverlight.UI.Data
         {
             if (e.NewSize.Width != e.PreviousSize.Width)
             {
-                if (this.ColumnResizingMode == DataGridColumnResizingMode.ServerSide)
+                if (this.ColumnResizingMode == DataGridColumnResizingMode.Distribute)
                 {
-                    // In ServerSide resizing mode the data width follows the scroller's width, so
+                    // In Distribute resizing mode the data width follows the scroller's width, so
                     // rows and groups are resized on every width change.
                     _totalDataWidth = e.NewSize.Width;
                     if (this._rows != null)

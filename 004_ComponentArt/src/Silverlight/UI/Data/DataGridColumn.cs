@@ -53,7 +53,7 @@ namespace ComponentArt.Silverlight.UI.Data
         private bool? _canUserGroupColumn;
         private bool? _canUserResizeColumn;
         private bool? _canUserSortColumn;
-        private SortDirection _defaultSortDirection = SortDirection.None;
+        private SortDirection _defaultSortDirection = SortDirection.Ascending;
         private object _headerContent;
 
         public static readonly DependencyProperty HeaderHorizontalAlignmentProperty;

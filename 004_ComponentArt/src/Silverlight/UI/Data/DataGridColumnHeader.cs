@@ -175,7 +175,7 @@ namespace ComponentArt.Silverlight.UI.Data
 
                     // In proportional mode the drag resizes a separate outline popup, and column
                     // widths change only on release.
-                    if ((header.OwningColumn.OwningGrid.ColumnResizingMode == TableResizingMode.Proportional) &&
+                    if ((header.OwningColumn.OwningGrid.ColumnResizingMode == DataGridColumnResizingMode.Distribute) &&
                         (header._resizingObject == null))
                     {
                         header._resizingObject = CreateResizePopup(header.OwningColumn, header._headerLocation, header.ActualWidth);
@@ -210,7 +210,7 @@ namespace ComponentArt.Silverlight.UI.Data
                     header._resizing = false;
                     header.ReleaseMouseCapture();
 
-                    if (header.OwningColumn.OwningGrid.ColumnResizingMode == TableResizingMode.Proportional)
+                    if (header.OwningColumn.OwningGrid.ColumnResizingMode == DataGridColumnResizingMode.Distribute)
                     {
                         CommonPopup popup = header._resizingObject;
 
@@ -335,7 +335,7 @@ namespace ComponentArt.Silverlight.UI.Data
                     // the last positive width.
                     if (newWidth > 0)
                     {
-                        if (header.OwningColumn.OwningGrid.ColumnResizingMode == TableResizingMode.Proportional)
+                        if (header.OwningColumn.OwningGrid.ColumnResizingMode == DataGridColumnResizingMode.Distribute)
                         {
                             ((DataGridColumnResizeElement)header._resizingObject.Child).Width = newWidth;
                         }

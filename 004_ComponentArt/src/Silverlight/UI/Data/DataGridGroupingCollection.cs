@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using ComponentArt.Silverlight.UI.Common;
 
 namespace ComponentArt.Silverlight.UI.Data
 {

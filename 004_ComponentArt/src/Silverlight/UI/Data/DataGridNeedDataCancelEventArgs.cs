@@ -37,9 +37,9 @@ namespace ComponentArt.Silverlight.UI.Data
 		public DataGridNeedDataCancelEventArgs(DataGrid oDataGrid)
 		{
 			_dataGrid = oDataGrid;
-			// Only client paging asks for one page; every other mode asks for all rows from offset
+			// Only callback mode asks for one page; every other mode asks for all rows from offset
 			// 0. For example, RecordOffset 40 and PageSize 20 give Offset 40, Count 20.
-			if (oDataGrid.RunningMode == DataGridRunningMode.ClientPaging)
+			if (oDataGrid.RunningMode == DataGridRunningMode.Callback)
 			{
 				Offset = _dataGrid.RecordOffset;
 				Count = _dataGrid.PageSize;

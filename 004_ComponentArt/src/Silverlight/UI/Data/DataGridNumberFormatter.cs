@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Data;
 using System.Xml.Serialization;
-using ComponentArt.Silverlight.UI.Common;
 using System.Globalization;
 
 namespace ComponentArt.Silverlight.UI.Data

@@ -1,4 +1,3 @@
-using ComponentArt.Silverlight.UI.Common;
 using System.Collections.Generic;
 using System.Reflection;
 using System;

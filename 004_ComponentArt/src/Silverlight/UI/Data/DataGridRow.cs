@@ -9,6 +9,7 @@ namespace ComponentArt.Silverlight.UI.Data
     using System.Windows.Input;
     using ComponentArt.Silverlight.UI;
     using ComponentArt.Silverlight.UI.Utils;
+    using DragDrop = ComponentArt.Silverlight.UI.DragDrop;
 
     public class DataGridRow : Control, IDisposable
     {
@@ -57,14 +58,14 @@ namespace ComponentArt.Silverlight.UI.Data
                         int i = this.OwningGrid._itemsList.IndexOf(DataContext);
                         // In server mode the position in the loaded page is shifted by the record
                         // offset. For example, position 3 with offset 40 gives 43.
-                        return this.OwningGrid.RunningMode == DataGridRunningMode.Server ? i + this.OwningGrid.RecordOffset : i;
+                        return this.OwningGrid.RunningMode == DataGridRunningMode.Callback ? i + this.OwningGrid.RecordOffset : i;
                     }
                     else
                     {
                         if (this.OwningGrid._loadedRows != null)
                         {
                             int i = this.OwningGrid._loadedRows.IndexOf(this);
-                            return this.OwningGrid.RunningMode == DataGridRunningMode.Server ? i + this.OwningGrid.RecordOffset : i;
+                            return this.OwningGrid.RunningMode == DataGridRunningMode.Callback ? i + this.OwningGrid.RecordOffset : i;
                         }
                     }
                 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Xml.Serialization;
-using ComponentArt.Silverlight.UI.Common;
 using System.Collections.Specialized;
 
 namespace ComponentArt.Silverlight.UI.Data
