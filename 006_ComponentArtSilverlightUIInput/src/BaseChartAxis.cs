@@ -203,7 +203,7 @@ namespace ComponentArt.Silverlight.UI.Input {
                     myIsValidChart = false;
                 }
                 else {
-                    Double myPositionForMinAxisValue = Chart.GetPositionForAxisValue(myAxisMin, SliderAxisValueRangeEdges.CenterOfRange);
+                    Double myPositionForMinAxisValue = Chart.GetPositionForAxisValue(myAxisMin, SliderAxisValueRangeEdges.Center);
 
                     if (!RangeSlider.isValidPosition(myPositionForMinAxisValue)) {
                         myIsValidChart = false;

@@ -28,7 +28,7 @@ namespace ComponentArt.Silverlight.UI.Input
         public virtual Object GetNearestMasterDataPoint(Object o) {
             double myPosition = 0;
             try {
-                myPosition = Math.Round(base.GetPositionForAxisValue(o, SliderAxisValueRangeEdges.CenterOfRange));
+                myPosition = Math.Round(base.GetPositionForAxisValue(o, SliderAxisValueRangeEdges.Center));
             }
             catch { return null; }
 
@@ -91,13 +91,13 @@ namespace ComponentArt.Silverlight.UI.Input
                 Double myPos;
 
                 Object myAxisMin = GetAxisMinimum();
-                myPos = Math.Round(base.GetPositionForAxisValue(myAxisMin, SliderAxisValueRangeEdges.CenterOfRange));
-                Double myMaxRangeMax = Math.Round(base.GetPositionForAxisValue(GetAxisMaximum(), SliderAxisValueRangeEdges.CenterOfRange));
+                myPos = Math.Round(base.GetPositionForAxisValue(myAxisMin, SliderAxisValueRangeEdges.Center));
+                Double myMaxRangeMax = Math.Round(base.GetPositionForAxisValue(GetAxisMaximum(), SliderAxisValueRangeEdges.Center));
 
                 this.masterDataPointPositions.Clear();
 
                 Object valueIterator = myAxisMin;
-                myPos = base.GetPositionForAxisValue(myAxisMin, SliderAxisValueRangeEdges.CenterOfRange);
+                myPos = base.GetPositionForAxisValue(myAxisMin, SliderAxisValueRangeEdges.Center);
                 while (Math.Round(myPos) <= myMaxRangeMax) {
                     this.masterDataPointPositions.Add(myPos);
                     // Example: with SingleValueRange 3, masters are min, min + 3 majors, min + 6
@@ -105,13 +105,13 @@ namespace ComponentArt.Silverlight.UI.Input
                     // returns null.
                     for (int i = 0; i < SingleValueRange; i++) {
                         valueIterator = base.GetAxisValue(valueIterator, 
-                            SliderTickMarkTraversalDirection.Increasing, 
-                            SliderTickMarkKind.SingleMajorTickMark);
+                            SliderTickMarkTraversalDirection.Next, 
+                            SliderTickMarkKind.Major);
                         if (valueIterator == null) break;
                     }
                     if (valueIterator == null) break;
                     myPos = base.GetPositionForAxisValue(valueIterator, 
-                        SliderAxisValueRangeEdges.CenterOfRange);
+                        SliderAxisValueRangeEdges.Center);
                 }
                 // The maximum is added as a master unless the last stepped master is within 4
                 // pixels of it, which avoids two near-identical snap points. This reads the last
@@ -180,7 +180,7 @@ namespace ComponentArt.Silverlight.UI.Input
             // Compares rounded, snapped pixel positions rather than the values themselves. Before
             // the chart is ready, every pair compares equal.
             if (isChartReady == false) return 0;
-            return Math.Round(GetPositionForAxisValue(x, SliderAxisValueRangeEdges.CenterOfRange)).CompareTo(Math.Round(GetPositionForAxisValue(y, SliderAxisValueRangeEdges.CenterOfRange)));
+            return Math.Round(GetPositionForAxisValue(x, SliderAxisValueRangeEdges.Center)).CompareTo(Math.Round(GetPositionForAxisValue(y, SliderAxisValueRangeEdges.Center)));
         }
 
         #endregion

@@ -280,9 +280,9 @@ namespace ComponentArt.Silverlight.UI.Input
         {
             switch (itboea.Operation)
             {
-                case BufferChangeType.InsertedText:
+                case InputTextBoxOperation.Paste:
                     break;
-                case BufferChangeType.ReplacedText:
+                case InputTextBoxOperation.Cut:
                     break;
             }
         }

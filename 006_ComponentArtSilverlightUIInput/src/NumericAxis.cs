@@ -161,10 +161,10 @@ namespace ComponentArt.Silverlight.UI.Input
 
             double delta = SmallChange;
 
-            if (step == SliderTickMarkKind.Large)
+            if (step == SliderTickMarkKind.Major)
                 delta = LargeChange;
 
-            if (direction == SliderTickMarkTraversalDirection.Backward)
+            if (direction == SliderTickMarkTraversalDirection.Previous)
                 delta = -delta;
 
             // The step is not snapped to SmallChange, only rounded to DecimalRounding, so 10.3

@@ -138,10 +138,10 @@ namespace ComponentArt.Silverlight.UI.Input
 
             int delta = 1;
 
-            if (step == SliderTickMarkKind.Large)
+            if (step == SliderTickMarkKind.Major)
                 delta = this.LargeChange;
 
-            if (direction == SliderTickMarkTraversalDirection.Backward)
+            if (direction == SliderTickMarkTraversalDirection.Previous)
                 delta = -delta;
 
             // With duplicate items IndexOf finds the first occurrence, so stepping always starts

@@ -132,10 +132,10 @@ namespace ComponentArt.Silverlight.UI.Input
             // and LargeChange 5 moves five ticks.
             int delta = this.SmallChange;
 
-            if (step == SliderTickMarkKind.Large)
+            if (step == SliderTickMarkKind.Major)
                 delta = this.LargeChange;
 
-            if (direction == SliderTickMarkTraversalDirection.Backward)
+            if (direction == SliderTickMarkTraversalDirection.Previous)
                 delta = -delta;
 
 

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using ComponentArt.Silverlight.UI.Utils;
+using Visual = ComponentArt.Silverlight.UI.Utils.Visual;
 
 namespace ComponentArt.Silverlight.UI.Input
 {
@@ -277,7 +278,7 @@ namespace ComponentArt.Silverlight.UI.Input
     {
       if (!this._axisInitialized || o == null)
         return null;
-      object next = this.Axis.GetAxisValue(o, SliderTickMarkTraversalDirection.Forward, SliderTickMarkKind.Major);
+      object next = this.Axis.GetAxisValue(o, SliderTickMarkTraversalDirection.Next, SliderTickMarkKind.Major);
       // A step that lands on the same rounded pixel returns null.
       if (this.compareAxisValues(o, next) != 0)
         return next;
@@ -291,7 +292,7 @@ namespace ComponentArt.Silverlight.UI.Input
     {
       if (!this._axisInitialized || o == null)
         return null;
-      object previous = this.Axis.GetAxisValue(o, SliderTickMarkTraversalDirection.Backward, SliderTickMarkKind.Major);
+      object previous = this.Axis.GetAxisValue(o, SliderTickMarkTraversalDirection.Previous, SliderTickMarkKind.Major);
       if (this.compareAxisValues(o, previous) != 0)
         return previous;
       return null;
@@ -304,7 +305,7 @@ namespace ComponentArt.Silverlight.UI.Input
     {
       // Both ends are inclusive and compared by rounded pixel. A value the axis places off-axis is
       // never selected.
-      if (value == null || !this._axisInitialized || !RangeSlider.isValidPosition(this.Axis.GetPositionForAxisValue(value, SliderAxisValueRangeEdges.Middle)))
+      if (value == null || !this._axisInitialized || !RangeSlider.isValidPosition(this.Axis.GetPositionForAxisValue(value, SliderAxisValueRangeEdges.Center)))
         return false;
       int startComparison = this.compareAxisValues(value, this.SelectionStart);
       // compareAxisValues returns -1 for a null SelectionStart, so nothing counts as selected
@@ -545,7 +546,7 @@ namespace ComponentArt.Silverlight.UI.Input
         {
           if (Axis != null)
           {
-            __priv_cached_minimum = Axis.GetPositionForAxisValue(this.Minimum, SliderAxisValueRangeEdges.Middle);
+            __priv_cached_minimum = Axis.GetPositionForAxisValue(this.Minimum, SliderAxisValueRangeEdges.Center);
             return __priv_cached_minimum;
           }
           else
@@ -563,7 +564,7 @@ namespace ComponentArt.Silverlight.UI.Input
         {
           if (Axis != null)
           {
-            __priv_cached_maximum = Axis.GetPositionForAxisValue(this.Maximum, SliderAxisValueRangeEdges.Middle);
+            __priv_cached_maximum = Axis.GetPositionForAxisValue(this.Maximum, SliderAxisValueRangeEdges.Center);
             return __priv_cached_maximum;
           }
           else
@@ -766,7 +767,7 @@ namespace ComponentArt.Silverlight.UI.Input
     {
       if (this._loadingComplete && this._axisInitialized)
       {
-        this._selectionStart = this.Axis.GetPositionForAxisValue(this.SelectionStart, SliderAxisValueRangeEdges.Middle);
+        this._selectionStart = this.Axis.GetPositionForAxisValue(this.SelectionStart, SliderAxisValueRangeEdges.Center);
         // A value off the axis resets to Minimum, and that assignment re-enters this method.
         if (!RangeSlider.isValidPosition(_selectionStart))
         {
@@ -800,7 +801,7 @@ namespace ComponentArt.Silverlight.UI.Input
         return -1;
       if (x == null || y == null)
         return -1;
-      return Math.Round(this.Axis.GetPositionForAxisValue(x, SliderAxisValueRangeEdges.Middle)).CompareTo(Math.Round(this.Axis.GetPositionForAxisValue(y, SliderAxisValueRangeEdges.Middle)));
+      return Math.Round(this.Axis.GetPositionForAxisValue(x, SliderAxisValueRangeEdges.Center)).CompareTo(Math.Round(this.Axis.GetPositionForAxisValue(y, SliderAxisValueRangeEdges.Center)));
     }
     #region SelectionEnd
     internal double _selectionEnd
@@ -861,7 +862,7 @@ namespace ComponentArt.Silverlight.UI.Input
     {
       if (this._loadingComplete && this._axisInitialized)
       {
-        this._selectionEnd = this.Axis.GetPositionForAxisValue(this.SelectionEnd, SliderAxisValueRangeEdges.Middle);
+        this._selectionEnd = this.Axis.GetPositionForAxisValue(this.SelectionEnd, SliderAxisValueRangeEdges.Center);
 
         if (!RangeSlider.isValidPosition(_selectionEnd))
         {
@@ -1213,7 +1214,7 @@ namespace ComponentArt.Silverlight.UI.Input
       object l = this.Axis.GetAxisValue(leftValue);
       object r = this.Axis.GetAxisValue(rightValue);
       int i = 0;
-      for (object cur = l; cur != null && this.compareAxisValues(cur, r) == -1; cur = this.Axis.GetAxisValue(cur, SliderTickMarkTraversalDirection.Forward, SliderTickMarkKind.Major))
+      for (object cur = l; cur != null && this.compareAxisValues(cur, r) == -1; cur = this.Axis.GetAxisValue(cur, SliderTickMarkTraversalDirection.Next, SliderTickMarkKind.Major))
         i++;
       return i;
     }
@@ -1237,12 +1238,12 @@ namespace ComponentArt.Silverlight.UI.Input
           return Double.NaN;
 
       }
-      return this.Axis.GetPositionForAxisValue(value, SliderAxisValueRangeEdges.Middle);
+      return this.Axis.GetPositionForAxisValue(value, SliderAxisValueRangeEdges.Center);
     }
 
     internal double NextTickMark(double point)
     {
-      return this.GetNextTickMarkFrom(point, SliderTickMarkTraversalDirection.Forward, 1);
+      return this.GetNextTickMarkFrom(point, SliderTickMarkTraversalDirection.Next, 1);
     }
 
     /// <summary>
@@ -1257,7 +1258,7 @@ namespace ComponentArt.Silverlight.UI.Input
         if (axisx == null)
           return Double.NaN;
 
-        double pos = this.Axis.GetPositionForAxisValue(axisx, SliderAxisValueRangeEdges.Middle);
+        double pos = this.Axis.GetPositionForAxisValue(axisx, SliderAxisValueRangeEdges.Center);
         if (pos < 0 || double.IsNegativeInfinity(pos) || Double.IsNaN(pos))
           return this._minimumPosition;
         if (pos > this._maximumPosition || double.IsPositiveInfinity(pos) || double.IsInfinity(pos))
@@ -1501,7 +1502,7 @@ namespace ComponentArt.Silverlight.UI.Input
       if (!needForSpeed)
       {
         leftValue = this.GetNearestTickMark(leftValue);
-        return GetNextTickMarkFrom(leftValue, SliderTickMarkTraversalDirection.Forward, 1) - leftValue;
+        return GetNextTickMarkFrom(leftValue, SliderTickMarkTraversalDirection.Next, 1) - leftValue;
       }
       else
       {
@@ -1547,19 +1548,19 @@ namespace ComponentArt.Silverlight.UI.Input
       if (!this.MouseWheelEnabled || !this._axisInitialized)
         return;
       e.Handled = true;
-      object newLeft = (e.Delta > 0 ? this.Axis.GetAxisValue(this.SelectionStart, SliderTickMarkTraversalDirection.Backward, SliderTickMarkKind.Major) : this.Axis.GetAxisValue(this.SelectionStart, SliderTickMarkTraversalDirection.Forward, SliderTickMarkKind.Major));
+      object newLeft = (e.Delta > 0 ? this.Axis.GetAxisValue(this.SelectionStart, SliderTickMarkTraversalDirection.Previous, SliderTickMarkKind.Major) : this.Axis.GetAxisValue(this.SelectionStart, SliderTickMarkTraversalDirection.Next, SliderTickMarkKind.Major));
       if (newLeft == null)
       {
         return;
       }
-      object newRight = (e.Delta > 0 ? this.Axis.GetAxisValue(this.SelectionEnd, SliderTickMarkTraversalDirection.Backward, SliderTickMarkKind.Major) : this.Axis.GetAxisValue(this.SelectionEnd, SliderTickMarkTraversalDirection.Forward, SliderTickMarkKind.Major));
+      object newRight = (e.Delta > 0 ? this.Axis.GetAxisValue(this.SelectionEnd, SliderTickMarkTraversalDirection.Previous, SliderTickMarkKind.Major) : this.Axis.GetAxisValue(this.SelectionEnd, SliderTickMarkTraversalDirection.Next, SliderTickMarkKind.Major));
       if (newRight == null)
       {
         return;
       }
       object oldStart = this.SelectionStart;
       object oldEnd = this.SelectionEnd;
-      moveThumb(this.Axis.GetPositionForAxisValue(newLeft, SliderAxisValueRangeEdges.Middle), this.Axis.GetPositionForAxisValue(newRight, SliderAxisValueRangeEdges.Middle));
+      moveThumb(this.Axis.GetPositionForAxisValue(newLeft, SliderAxisValueRangeEdges.Center), this.Axis.GetPositionForAxisValue(newRight, SliderAxisValueRangeEdges.Center));
 
       if (this.needForSpeed) // if drag events are not being handled, we need to update these value changes
       {
@@ -1598,7 +1599,7 @@ namespace ComponentArt.Silverlight.UI.Input
           else
             p.Y += this.Thumb.ActualSize / 2;
 
-          displayTooltip(String.Format("{0} – {1}", newLeft, newRight), p, e.GetPosition(ComponentArt.Silverlight.UI.Utils.Tools.GetRootVisual()), RangeSliderDragPoint.WholeSlider);
+          displayTooltip(String.Format("{0} – {1}", newLeft, newRight), p, e.Position, RangeSliderDragPoint.WholeSlider);
           TooltipFadeOutAnimation.SpeedRatio = .35;
           hideTooltip();
         }
@@ -1685,7 +1686,7 @@ namespace ComponentArt.Silverlight.UI.Input
         }
         else
         {
-          double minPixel = Axis.GetPositionForAxisValue(min, SliderAxisValueRangeEdges.Middle);
+          double minPixel = Axis.GetPositionForAxisValue(min, SliderAxisValueRangeEdges.Center);
           if (!RangeSlider.isValidPosition(minPixel))
           {
             axisInitialized = false;
@@ -1716,12 +1717,12 @@ namespace ComponentArt.Silverlight.UI.Input
         oldSelectionEnd = this.SelectionEnd;
         // A missing or off-axis end falls back to the matching extreme, and each assignment reruns
         // the property callback.
-        if (this.SelectionEnd == null || !RangeSlider.isValidPosition(this.Axis.GetPositionForAxisValue(this.SelectionEnd, SliderAxisValueRangeEdges.Middle)))
+        if (this.SelectionEnd == null || !RangeSlider.isValidPosition(this.Axis.GetPositionForAxisValue(this.SelectionEnd, SliderAxisValueRangeEdges.Center)))
         {
           this.SelectionEnd = this.Maximum;
           requiresChange = true;
         }
-        if (this.SelectionStart == null || !RangeSlider.isValidPosition(this.Axis.GetPositionForAxisValue(this.SelectionStart, SliderAxisValueRangeEdges.Middle)))
+        if (this.SelectionStart == null || !RangeSlider.isValidPosition(this.Axis.GetPositionForAxisValue(this.SelectionStart, SliderAxisValueRangeEdges.Center)))
         {
           this.SelectionStart = this.Minimum;
           requiresChange = true;
@@ -1737,20 +1738,20 @@ namespace ComponentArt.Silverlight.UI.Input
           object newEnd = null;
           double endPos=-1;
           double startPos=-1;
-          endPos = Axis.GetPositionForAxisValue(this.SelectionEnd, SliderAxisValueRangeEdges.Middle);
-          startPos = Axis.GetPositionForAxisValue(this.SelectionStart, SliderAxisValueRangeEdges.Middle);
+          endPos = Axis.GetPositionForAxisValue(this.SelectionEnd, SliderAxisValueRangeEdges.Center);
+          startPos = Axis.GetPositionForAxisValue(this.SelectionStart, SliderAxisValueRangeEdges.Center);
           newEnd = Axis.GetAxisValue(endPos);
           newStart = Axis.GetAxisValue(startPos);
           if (this.compareAxisValues(newStart, newEnd) == 0)
           {
-            double middle = Axis.GetPositionForAxisValue(newStart, SliderAxisValueRangeEdges.Middle);
+            double middle = Axis.GetPositionForAxisValue(newStart, SliderAxisValueRangeEdges.Center);
             if (Math.Abs(middle - startPos) > Math.Abs(middle - endPos))
             {
-              newStart = Axis.GetAxisValue(newStart, SliderTickMarkTraversalDirection.Backward, SliderTickMarkKind.Major);
+              newStart = Axis.GetAxisValue(newStart, SliderTickMarkTraversalDirection.Previous, SliderTickMarkKind.Major);
               if (newStart == null)
               {
                 newStart = newEnd;
-                newEnd = Axis.GetAxisValue(newStart, SliderTickMarkTraversalDirection.Forward, SliderTickMarkKind.Major);
+                newEnd = Axis.GetAxisValue(newStart, SliderTickMarkTraversalDirection.Next, SliderTickMarkKind.Major);
                 if (newEnd == null)
                 {
                   newEnd = this.Axis.GetAxisMaximum();
@@ -1759,11 +1760,11 @@ namespace ComponentArt.Silverlight.UI.Input
             }
             else
             {
-              newEnd = Axis.GetAxisValue(newStart, SliderTickMarkTraversalDirection.Forward, SliderTickMarkKind.Major);
+              newEnd = Axis.GetAxisValue(newStart, SliderTickMarkTraversalDirection.Next, SliderTickMarkKind.Major);
               if (newEnd == null)
               {
                 newEnd = newStart;
-                newStart = Axis.GetAxisValue(newStart, SliderTickMarkTraversalDirection.Backward, SliderTickMarkKind.Major);
+                newStart = Axis.GetAxisValue(newStart, SliderTickMarkTraversalDirection.Previous, SliderTickMarkKind.Major);
                 if (newStart == null)
                 {
                   newStart = this.Axis.GetAxisMinimum();
@@ -1881,7 +1882,7 @@ namespace ComponentArt.Silverlight.UI.Input
       prevMouseDragPosition = orientationPoint(Visual.PointRelativeTo(mousePosition, AxisControl.HostControl));
       // The left end may come no closer than one tick to the selection end. A NaN here, when there
       // is no tick before the end, lifts the limit in LeftDragging.
-      minPositionForSingleSliderMove = this.GetNextTickMarkFrom(_selectionEnd, SliderTickMarkTraversalDirection.Backward, 1);
+      minPositionForSingleSliderMove = this.GetNextTickMarkFrom(_selectionEnd, SliderTickMarkTraversalDirection.Previous, 1);
       thumbMousePos = orientationPoint(Visual.PointRelativeTo(mousePosition, LeftSelectionPoint.HostControl));
       if (ShowTooltip)
       {
@@ -1966,7 +1967,7 @@ namespace ComponentArt.Silverlight.UI.Input
       prevMouseDragPosition = orientationPoint(Visual.PointRelativeTo(mousePosition, AxisControl.HostControl));
       // Mirror of the left drag: the right end may come no closer than one tick after the
       // selection start.
-      minPositionForSingleSliderMove = this.GetNextTickMarkFrom(_selectionStart, SliderTickMarkTraversalDirection.Forward, 1);
+      minPositionForSingleSliderMove = this.GetNextTickMarkFrom(_selectionStart, SliderTickMarkTraversalDirection.Next, 1);
       thumbMousePos = orientationPoint(Visual.PointRelativeTo(mousePosition, RightSelectionPoint.HostControl));
       if (ShowTooltip)
       {
@@ -2093,11 +2094,11 @@ namespace ComponentArt.Silverlight.UI.Input
         // Near a tick, the left end snaps to it and the right end is placed the starting tick
         // count further on. If that runs off the axis, the right end is pinned at the maximum and
         // the left end is stepped back by the same count.
-        rightOffset = GetNextTickMarkFrom(snapPoint, SliderTickMarkTraversalDirection.Forward, startingSelectedTickMarkCount);
+        rightOffset = GetNextTickMarkFrom(snapPoint, SliderTickMarkTraversalDirection.Next, startingSelectedTickMarkCount);
         if (!isValidPosition(rightOffset))
         {
           rightOffset = this._maximumPosition;
-          snapPoint = GetNextTickMarkFrom(rightOffset, SliderTickMarkTraversalDirection.Backward, startingSelectedTickMarkCount);
+          snapPoint = GetNextTickMarkFrom(rightOffset, SliderTickMarkTraversalDirection.Previous, startingSelectedTickMarkCount);
         }
         if (this.SelectedTickMarksCount(snapPoint, rightOffset) != startingSelectedTickMarkCount)
         {
@@ -2115,7 +2116,7 @@ namespace ComponentArt.Silverlight.UI.Input
         // such that, order a1, a1+n, a2, a2+n is preserved and thumb follows ^
         // tick placement goes more or less like so: a1, a2, a2+n, a1+n at the same time
 
-        double leftTick = GetNextTickMarkFrom(snapPoint, SliderTickMarkTraversalDirection.Backward, 1);
+        double leftTick = GetNextTickMarkFrom(snapPoint, SliderTickMarkTraversalDirection.Previous, 1);
         // Between ticks the right end is interpolated. leftTick is one step back from the nearest
         // tick and rightTick is the starting count beyond it, and the tick after each one closes
         // its bracket.
@@ -2126,12 +2127,12 @@ namespace ComponentArt.Silverlight.UI.Input
           if (comparePixels(snapPoint, this._minimumPosition) == 0)
           {
             leftTick = _minimumPosition;
-            snapPoint = GetNextTickMarkFrom(leftTick, SliderTickMarkTraversalDirection.Forward, startingSelectedTickMarkCount);
+            snapPoint = GetNextTickMarkFrom(leftTick, SliderTickMarkTraversalDirection.Next, startingSelectedTickMarkCount);
           }
           else
             return; // no valid position backward - can't do anything until then
         }
-        double rightTick = GetNextTickMarkFrom(leftTick, SliderTickMarkTraversalDirection.Forward, startingSelectedTickMarkCount);
+        double rightTick = GetNextTickMarkFrom(leftTick, SliderTickMarkTraversalDirection.Next, startingSelectedTickMarkCount);
         if (!isValidPosition(rightTick))
         {
           return; // we are trying to skip ahead by x ticks, there are not x ticks past this left tick, so we can't respond to the drag
@@ -2211,11 +2212,11 @@ namespace ComponentArt.Silverlight.UI.Input
         // 210.
         if (pixelValue < _leftValue && endPixelValue > _rightValue)
         {
-          endPixelValue = GetNextTickMarkFrom(endPixelValue, SliderTickMarkTraversalDirection.Backward, 1);
+          endPixelValue = GetNextTickMarkFrom(endPixelValue, SliderTickMarkTraversalDirection.Previous, 1);
         }
         else if (pixelValue > _leftValue && endPixelValue < _rightValue)
         {
-          endPixelValue = GetNextTickMarkFrom(endPixelValue, SliderTickMarkTraversalDirection.Forward, 1);
+          endPixelValue = GetNextTickMarkFrom(endPixelValue, SliderTickMarkTraversalDirection.Next, 1);
         }
         moveThumb(pixelValue, endPixelValue);
       }
