@@ -142,11 +142,11 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object ChartingDataPoints1
+        public ColorTable ChartingDataPoints1
         {
-            // Every slot property below follows this pattern. The setter takes object so XAML can
-            // pass a string, and the getter returns the stored ColorTable, or null when the slot
-            // is unset or holds another type.
+            // Every slot property below follows this pattern. XAML text reaches the setter as a
+            // ColorTable through ColorTableConverter, and the getter returns the stored ColorTable,
+            // or null when the slot is unset.
             get { return GetDictionaryValue("ChartingDataPoints1") as ColorTable; }
             set { SetDictionaryValue("ChartingDataPoints1", value); }
         }
@@ -154,7 +154,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object ChartingDataPoints2
+        public ColorTable ChartingDataPoints2
         {
             get { return GetDictionaryValue("ChartingDataPoints2") as ColorTable; }
             set { SetDictionaryValue("ChartingDataPoints2", value); }
@@ -163,7 +163,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object ChartingDataPoints3
+        public ColorTable ChartingDataPoints3
         {
             get { return GetDictionaryValue("ChartingDataPoints3") as ColorTable; }
             set { SetDictionaryValue("ChartingDataPoints3", value); }
@@ -172,7 +172,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object ChartingDataPoints4
+        public ColorTable ChartingDataPoints4
         {
             get { return GetDictionaryValue("ChartingDataPoints4") as ColorTable; }
             set { SetDictionaryValue("ChartingDataPoints4", value); }
@@ -181,7 +181,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object ChartingDataPoints5
+        public ColorTable ChartingDataPoints5
         {
             get { return GetDictionaryValue("ChartingDataPoints5") as ColorTable; }
             set { SetDictionaryValue("ChartingDataPoints5", value); }
@@ -190,7 +190,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object ChartingDataPoints6
+        public ColorTable ChartingDataPoints6
         {
             get { return GetDictionaryValue("ChartingDataPoints6") as ColorTable; }
             set { SetDictionaryValue("ChartingDataPoints6", value); }
@@ -199,7 +199,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object ChartingDataPoints7
+        public ColorTable ChartingDataPoints7
         {
             get { return GetDictionaryValue("ChartingDataPoints7") as ColorTable; }
             set { SetDictionaryValue("ChartingDataPoints7", value); }
@@ -208,7 +208,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object ChartingDataPoints8
+        public ColorTable ChartingDataPoints8
         {
             get { return GetDictionaryValue("ChartingDataPoints8") as ColorTable; }
             set { SetDictionaryValue("ChartingDataPoints8", value); }
@@ -217,7 +217,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object ChartingDataPoints9
+        public ColorTable ChartingDataPoints9
         {
             get { return GetDictionaryValue("ChartingDataPoints9") as ColorTable; }
             set { SetDictionaryValue("ChartingDataPoints9", value); }
@@ -226,7 +226,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object ChartingDataPoints10
+        public ColorTable ChartingDataPoints10
         {
             get { return GetDictionaryValue("ChartingDataPoints10") as ColorTable; }
             set { SetDictionaryValue("ChartingDataPoints10", value); }
@@ -235,7 +235,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object ChartingDataPoints11
+        public ColorTable ChartingDataPoints11
         {
             get { return GetDictionaryValue("ChartingDataPoints11") as ColorTable; }
             set { SetDictionaryValue("ChartingDataPoints11", value); }
@@ -244,7 +244,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object ChartingDataPoints12
+        public ColorTable ChartingDataPoints12
         {
             get { return GetDictionaryValue("ChartingDataPoints12") as ColorTable; }
             set { SetDictionaryValue("ChartingDataPoints12", value); }
@@ -253,7 +253,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object GaugesStops
+        public ColorTable GaugesStops
         {
             get { return GetDictionaryValue("GaugesStops") as ColorTable; }
             set { SetDictionaryValue("GaugesStops", value); }
@@ -262,7 +262,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object MappingStops
+        public ColorTable MappingStops
         {
             get { return GetDictionaryValue("MappingStops") as ColorTable; }
             set { SetDictionaryValue("MappingStops", value); }
@@ -271,7 +271,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Internal storage for the outputs for data points.
         /// </summary>
-        public object GridViewAccent //data grid
+        public ColorTable GridViewAccent //data grid
         {
             get { return GetDictionaryValue("GridViewAccent") as ColorTable; }
             set { SetDictionaryValue("GridViewAccent", value); }
@@ -280,7 +280,7 @@ namespace ComponentArt.Win.DataVisualization
         /// <summary>
         /// Read by GetColors when the control category is "Chrome".
         /// </summary>
-        public object ChromeAccent
+        public ColorTable ChromeAccent
         {
             get { return GetDictionaryValue("ChromeAccent") as ColorTable; }
             set { SetDictionaryValue("ChromeAccent", value); }

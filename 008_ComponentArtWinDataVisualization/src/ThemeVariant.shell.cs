@@ -1,5 +1,6 @@
 /*
- * Theme variants; Inherit is value 0 and so the default.
+ * Theme variants; Inherit is value 0 and so the default. Auto is Inherit's other name (the
+ * theming code reads it); Light and Dark are the variants the chart and grid parts name.
  */
 namespace ComponentArt.Win.DataVisualization
 {
@@ -7,6 +8,9 @@ namespace ComponentArt.Win.DataVisualization
     {
         Inherit,
         Standard,
-        Accent
+        Accent,
+        Light,
+        Dark,
+        Auto = Inherit
     }
 }

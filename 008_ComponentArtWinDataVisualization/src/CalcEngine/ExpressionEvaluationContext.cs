@@ -41,8 +41,9 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 			RegisterVisibleType(Type.GetType("System.String"));
 			RegisterVisibleType(typeof(DateTimeExtensions));
 			RegisterVisibleType(typeof(TimeUnit));
-			RegisterVisibleType(typeof(System.Windows.Media.Colors));			// make media colors open for global use, like "White"
-			RegisterVisibleType(typeof(System.Windows.Media.Color));
+			// By name, so the context also works where the WPF media assembly is absent (Mono).
+			RegisterVisibleType(Type.GetType("System.Windows.Media.Colors, " + MediaAssembly));			// make media colors open for global use, like "White"
+			RegisterVisibleType(Type.GetType("System.Windows.Media.Color, " + MediaAssembly));
 			RegisterVisibleType(typeof(ExpressionEvaluationContext));			// so far only Date and DateTime, but those are used relatively often
 		}
 
@@ -51,9 +52,11 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 			get { return this.functions; }
 		}
 
+		const string MediaAssembly = "PresentationCore, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35";
+
 		public void RegisterVisibleType(Type type)
 		{
-			if (!visibleTypes.Contains(type))
+			if (type != null && !visibleTypes.Contains(type))
 				visibleTypes.Add(type);
 		}
 
@@ -155,7 +158,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 			// Then try all the visible types.
 			foreach (Type type in this.visibleTypes)
 			{
-				PropertyInfo prop = type.GetProperty(name);
+				PropertyInfo prop = type.GetProperty(name, BindingFlags.Static | BindingFlags.Public);
 				// Returned as a deferred property on the type rather than its current value, so it
 				// is read when used.
 				if (prop != null)

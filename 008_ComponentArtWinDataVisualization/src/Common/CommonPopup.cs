@@ -15,10 +15,6 @@ using ComponentArt.Win.DataVisualization.Utils;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
-using System.Windows.Controls.Internals;
-using ComponentArt.Win.DataVisualization.Internals;
-using ComponentArt.Win.DataVisualization.Core.DataLayout;
-using ComponentArt.Win.DataVisualization.Bridge;
 using System.Windows.Documents;
 
 namespace ComponentArt.Win.DataVisualization.Common

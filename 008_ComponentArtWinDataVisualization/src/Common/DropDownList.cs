@@ -657,7 +657,7 @@ namespace ComponentArt.Win.DataVisualization.Common
             // Example: Width 200 and toggle borders of 1 on each side give 198; with
             // DropDownMinWidth 300 the list is 300 wide. If Width was never set it is NaN, and
             // Math.Max returns NaN.
-            if (DropDownHorizontalAlignment == DropDownHorizontalAlignment.DropDownWidth)
+            if (DropDownHorizontalAlignment == DropDownHorizontalAlignment.Stretch)
                 itemsControl.Width = Math.Max(Width - dropDownToggle.BorderThickness.Left - dropDownToggle.BorderThickness.Right, DropDownMinWidth);
 
             if (contentPresenter != null)

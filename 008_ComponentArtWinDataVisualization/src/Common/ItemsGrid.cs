@@ -294,5 +294,13 @@ namespace ComponentArt.Win.DataVisualization.Common
         {
 
         }
+
+        public void AddRange(IEnumerable<object> items)
+        {
+            foreach (object item in items)
+            {
+                this.Add(item);
+            }
+        }
     }
 }

@@ -12,5 +12,6 @@ namespace ComponentArt.Win.DataVisualization.Common
         FullSemiTransparent,
         Half,
         CenterLine,
+        Shape,
     }
 }

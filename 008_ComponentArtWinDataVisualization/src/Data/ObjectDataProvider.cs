@@ -311,6 +311,7 @@ namespace ComponentArt.Win.DataVisualization.Data
             Unset,
             Type,
             Instance,
+            StaticProperty,
         }
     }
 }

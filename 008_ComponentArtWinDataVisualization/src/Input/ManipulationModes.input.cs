@@ -1,6 +1,7 @@
 /*
  * Flags enum selecting which manipulation components are handled; each mode is one bit, so modes
- * combine with OR and are tested with a mask or HasFlag.
+ * combine with OR and are tested with a mask or HasFlag. Pan is both translations; Select is a bit
+ * of its own.
  */
 using System;
 
@@ -39,6 +40,8 @@ namespace ComponentArt.Win.DataVisualization.Input
         /// continue on the object’s parent when no further scale is possible.
         /// </summary>
         ScaleInertia = 0x0100,
+        Pan = TranslateX | TranslateY,
+        Select = 0x0200,
         /// <summary>
         /// All sets the sixteen low bits, covering every mode from 0x0001 to 0x0100. Example:
         /// TranslateX | Scale is 0x0021, and All &amp; 0x0021 equals 0x0021.

@@ -61,7 +61,7 @@ namespace ComponentArt.Win.DataVisualization.Parts {
     public object DefaultValue { get {return defaultValue; } private set {
       // A failed conversion throws during declaration, before registration, so a bad default is
       // never added to Declarations.
-      if (!PartImplementation.ConvertValue(value, ValueType, out defaultValue)) {
+      if (!PartImplementation.ConvertValue(value, ValueType, ref defaultValue)) {
         throw new Exception("'" + (value == null ? "null": value.ToString()) +"' is not valid default value for property '"+PropertyName +"' of type '" + TargetType.Name+"'.");
       }
     } }

@@ -72,7 +72,7 @@ namespace ComponentArt.Win.DataVisualization.Utils
         /// Returns the application's main window, so the result is null while no main window has
         /// been set.
         /// </summary>
-        public static UIElement GetRootVisual()
+        public static FrameworkElement GetRootVisual()
         {
             return Application.Current.MainWindow;
         }

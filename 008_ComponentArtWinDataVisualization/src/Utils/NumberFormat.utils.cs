@@ -1,6 +1,6 @@
 /*
- * Named number display formats; General is 0 and the default, and None comes last at value 11, so
- * it is not the default.
+ * Named number display formats; General is 0 and the default, and None is value 11, so it is not
+ * the default. Decimal (12) has no case of its own and prints the number's own text.
  */
 namespace ComponentArt.Win.DataVisualization.Utils
 {
@@ -17,6 +17,7 @@ namespace ComponentArt.Win.DataVisualization.Utils
         TimeSpanGeneral,
         TimeSpanHoursAndMinutes,
         TimeSpanMinutesAndSeconds,
-        None
+        None,
+        Decimal
     }
 }

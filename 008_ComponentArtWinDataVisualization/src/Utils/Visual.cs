@@ -144,7 +144,7 @@ namespace ComponentArt.Win.DataVisualization.Utils
         /// Border, ContentPresenter or ContentControl are left untouched, as is an element with no
         /// FrameworkElement parent.
         /// </summary>
-        public static void DetachFromVisualTree(FrameworkElement element)
+        public static void DetachFromVisualTree(this FrameworkElement element)
         {
             if (element == null)
             {

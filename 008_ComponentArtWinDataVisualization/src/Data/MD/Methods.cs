@@ -1,8 +1,8 @@
 /*
  * Event-argument types that deliver the results of asynchronous catalog, cube, dimension,
- * measure-group and measure-group-dimension queries. Each one keeps the result sequence it
- * receives at construction, next to the error, cancellation flag and user state that
- * AsyncCompletedEventArgs stores. Reading the result goes through RaiseExceptionIfNecessary first.
+ * measure-group, measure-group-dimension, measure, hierarchy, level and member queries. Each one
+ * keeps the result sequence it receives at construction, next to the error, cancellation flag and
+ * user state that AsyncCompletedEventArgs stores. Reading the result goes through RaiseExceptionIfNecessary first.
  * So a handler that reads the result of a failed or cancelled operation gets an exception instead
  * of a partial or null sequence.
  */
@@ -121,6 +121,106 @@ namespace ComponentArt.Win.DataVisualization.Data.MD
                 // be checked first.
                 this.RaiseExceptionIfNecessary();
                 return this.dimensions;
+            }
+        }
+    }
+
+    public class GetMeasuresCompletedEventArgs : AsyncCompletedEventArgs
+    {
+        private IEnumerable<Measure> measures;
+
+        public GetMeasuresCompletedEventArgs(Exception error, bool cancelled, object userState, IEnumerable<Measure> measures)
+            : base(error, cancelled, userState)
+        {
+            this.measures = measures;
+        }
+
+        public IEnumerable<Measure> Measures
+        {
+            get
+            {
+                this.RaiseExceptionIfNecessary();
+                return this.measures;
+            }
+        }
+    }
+
+    public class GetHierarchiesCompletedEventArgs : AsyncCompletedEventArgs
+    {
+        private IEnumerable<Hierarchy> hierarchies;
+
+        public GetHierarchiesCompletedEventArgs(Exception error, bool cancelled, object userState, IEnumerable<Hierarchy> hierarchies)
+            : base(error, cancelled, userState)
+        {
+            this.hierarchies = hierarchies;
+        }
+
+        public IEnumerable<Hierarchy> Hierarchies
+        {
+            get
+            {
+                this.RaiseExceptionIfNecessary();
+                return this.hierarchies;
+            }
+        }
+    }
+
+    public class GetLevelsCompletedEventArgs : AsyncCompletedEventArgs
+    {
+        private IEnumerable<Level> levels;
+
+        public GetLevelsCompletedEventArgs(Exception error, bool cancelled, object userState, IEnumerable<Level> levels)
+            : base(error, cancelled, userState)
+        {
+            this.levels = levels;
+        }
+
+        public IEnumerable<Level> Levels
+        {
+            get
+            {
+                this.RaiseExceptionIfNecessary();
+                return this.levels;
+            }
+        }
+    }
+
+    public class GetMembersCompletedEventArgs : AsyncCompletedEventArgs
+    {
+        private IEnumerable<Member> members;
+
+        public GetMembersCompletedEventArgs(Exception error, bool cancelled, object userState, IEnumerable<Member> members)
+            : base(error, cancelled, userState)
+        {
+            this.members = members;
+        }
+
+        public IEnumerable<Member> Members
+        {
+            get
+            {
+                this.RaiseExceptionIfNecessary();
+                return this.members;
+            }
+        }
+    }
+
+    public class GetChildMembersCompletedEventArgs : AsyncCompletedEventArgs
+    {
+        private IEnumerable<Member> members;
+
+        public GetChildMembersCompletedEventArgs(Exception error, bool cancelled, object userState, IEnumerable<Member> members)
+            : base(error, cancelled, userState)
+        {
+            this.members = members;
+        }
+
+        public IEnumerable<Member> Members
+        {
+            get
+            {
+                this.RaiseExceptionIfNecessary();
+                return this.members;
             }
         }
     }

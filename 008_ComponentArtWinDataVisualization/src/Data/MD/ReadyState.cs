@@ -1,5 +1,6 @@
 /*
- * State values Ready 0, Changing 1 and Error 2.
+ * State values Ready 0, Changing 1 and Error 2. Loading and Complete, the names the grid and tree
+ * controls test for, are the same values as Changing and Ready.
  */
 namespace ComponentArt.Win.DataVisualization.Data.MD
 {
@@ -7,6 +8,8 @@ namespace ComponentArt.Win.DataVisualization.Data.MD
     {
         Ready = 0,
         Changing = 1,
-        Error = 2
+        Error = 2,
+        Loading = Changing,
+        Complete = Ready
     }
 }

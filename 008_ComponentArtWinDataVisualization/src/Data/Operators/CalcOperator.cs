@@ -169,7 +169,7 @@ namespace ComponentArt.Win.DataVisualization.Data.Operators
                     // A context variable with the point's Id wins. For example, with Outputs
                     // "Total, Value", Total gets the variable Total. Value gets the variable Value
                     // if one is found, otherwise the evaluation result.
-                    if (this.evaluationContext.TryGetVariableValue(connPoint.Id, out val2))
+                    if (this.evaluationContext.TryGetVariableValue(connPoint.Id, ref val2))
                     {
                         connPoint.SetValue(val2);
                     }
