@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using ComponentArt.Win.DataVisualization.Utils;
 using ComponentArt.Win.DataVisualization.Input;
 using ComponentArt.Win.DataVisualization.Data;
-using ComponentArt.Win.DataVisualization.Controls;
 using ComponentArt.Win.DataVisualization.DataGrids.Properties;
 
 

@@ -187,7 +187,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids {
 
         }
 
-        private void ManipulationManager_ManipulationCompleted(object sender, ManipulationCompletedEventArgs e) {
+        private void ManipulationManager_ManipulationCompleted(object sender, ComponentArt.Win.DataVisualization.Input.ManipulationCompletedEventArgs e) {
             (sender as ManipulationManager).ReleasePointer();
 
             // Only a drag that produced a drag visual leads to grouping, reordering or drop
@@ -234,7 +234,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids {
             
         }
 
-        private void ManipulationManager_ManipulationDelta(object sender, ManipulationDeltaEventArgs e) {
+        private void ManipulationManager_ManipulationDelta(object sender, ComponentArt.Win.DataVisualization.Input.ManipulationDeltaEventArgs e) {
             if (_resizing) {
                 // During a resize, the width becomes the pointer's X offset from the header's left
                 // edge in pixels; for example, a pointer 150 pixels right of that edge gives a
@@ -301,7 +301,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids {
 
         }
 
-        private void ManipulationManager_ManipulationStarted(object sender, ManipulationStartedEventArgs e) {
+        private void ManipulationManager_ManipulationStarted(object sender, ComponentArt.Win.DataVisualization.Input.ManipulationStartedEventArgs e) {
             // Take over pointer capture
             (sender as ManipulationManager).CapturePointer();
 

@@ -190,7 +190,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
             // renders as OR.
             if (this is GridViewCompoundDataCondition && (this as GridViewCompoundDataCondition).CompoundCondition!=null)
             {
-                str += (this as GridViewCompoundDataCondition).CompoundOperator==GridViewDataConditionLogicalOperator.AND?" AND ":" OR ";
+                str += (this as GridViewCompoundDataCondition).CompoundOperator==GridViewDataConditionLogicalOperator.And?" AND ":" OR ";
                 str += (this as GridViewCompoundDataCondition).CompoundCondition.ToSqlString();
             }
             return str;

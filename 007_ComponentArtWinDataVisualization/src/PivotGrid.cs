@@ -873,6 +873,19 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 			}
 		}
 
+		/// <summary>
+		/// Takes the accent brush from the first ChromeAccent colour of the new effective palette;
+		/// a null palette or one without chrome accents leaves AccentBrush as it is.
+		/// </summary>
+		private static void OnEffectivePalettePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+		{
+			PivotGrid sender = d as PivotGrid;
+			if (sender != null && sender.EffectivePalette != null && sender.EffectivePalette.ChromeAccent.Count > 0)
+			{
+				sender.AccentBrush = new SolidColorBrush(sender.EffectivePalette.ChromeAccent[0]);
+			}
+		}
+
 		#endregion
 
 		#region Theme Property and events

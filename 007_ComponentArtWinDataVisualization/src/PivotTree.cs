@@ -272,6 +272,15 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
             if (control != null) Palette.UpdateEffectivePalette(control);
         }
 
+        // The first ChromeAccent colour of the effective palette becomes the accent brush; a null
+        // palette or one without chrome accents leaves AccentBrush as it is.
+        static void OnEffectivePalettePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var control = d as PivotTree;
+            if (control != null && control.EffectivePalette != null && control.EffectivePalette.ChromeAccent.Count > 0)
+                control.AccentBrush = new SolidColorBrush(control.EffectivePalette.ChromeAccent[0]);
+        }
+
 
         public string Theme
         {

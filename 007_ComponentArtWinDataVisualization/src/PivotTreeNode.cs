@@ -281,7 +281,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
             {
                 // The pack URI uses this type's namespace as its assembly name, so the icons
                 // resolve only from an assembly with that name.
-                string packItemSource = "pack://application:,,/" + GetType().Namespace + ";component/Assets/";
+                string packItemSource = "pack://application:,,,/" + GetType().Namespace + ";component/Assets/";
 
                 // Set the icon based on the object type
                 if (DataContext as Dimension != null || DataContext as Hierarchy != null || DataContext as Level != null)
@@ -295,12 +295,12 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
                     bool isNormalMeasure = DataContext as Measure != null && String.IsNullOrEmpty((DataContext as Measure).Expression);
                     if (isNormalMeasure)
                     {
-                        _iconElement.Source = new ImageSourceConverter().ConvertFrom(packItemSource + "measure_calculated.png")
+                        _iconElement.Source = new ImageSourceConverter().ConvertFrom(packItemSource + "measure.png")
                             as ImageSource;
                     }
                     else
                     {
-                        _iconElement.Source = new ImageSourceConverter().ConvertFrom(packItemSource + "measure.png")
+                        _iconElement.Source = new ImageSourceConverter().ConvertFrom(packItemSource + "measure_calculated.png")
                             as ImageSource;
 
                     }

@@ -560,10 +560,9 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         /// </summary>        
         void mm_PointerPressed(object sender, PointerEventArgs e)
         {
-            // The local named control tests the Alt key. A press whose original source is the
-            // sender itself, made without Alt, clears every layer's selection before a possible
-            // drag begins.
-            bool control = (e.KeyModifiers & System.Windows.Input.ModifierKeys.Alt) > 0;
+            // A press whose original source is the sender itself, made without Control, clears
+            // every layer's selection before a possible drag begins.
+            bool control = (e.KeyModifiers & VirtualKeyModifiers.Control) > 0;
             if (!control && e.OriginalSource == sender)
             {
                 foreach (MapLayer i in Layers)
@@ -586,11 +585,11 @@ namespace ComponentArt.Win.DataVisualization.Mapping
             if (_selectRectangle != null)
             {
                 // A click without a drag leaves a zero-size rectangle, which selects nothing. With
-                // Alt held, new hits are added to the existing selections instead of replacing
+                // Control held, new hits are added to the existing selections instead of replacing
                 // them.
                 if (_selectRectangle.ActualHeight > 0 && _selectRectangle.ActualWidth > 0)
                 {
-                    bool control = (e.KeyModifiers & System.Windows.Input.ModifierKeys.Alt) > 0;
+                    bool control = (e.KeyModifiers & VirtualKeyModifiers.Control) > 0;
                     SelectRectangle(ElementToRect(_selectRectangle), !control);
                 }
                 
@@ -1509,7 +1508,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                         // labels a range up to the next mapping, and the last mapping as "value
                         // +". Example: mappings at 0, 10 and 50 give "0 - 10", "10 - 50" and "50
                         // +".
-                        if (Layers[0].FillRule.Colors.InterpolationMode == ColorInterpolationMode.Discrete)
+                        if (Layers[0].FillRule.Colors.InterpolationMode == ValueColorInterpolationMode.None)
                         {
                             item.Data = NumberFormatting.FormatNumber(mapping.Value, numberFormat);
                         }

@@ -1088,7 +1088,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
             if (IsSelected == false)
             {
-                if (OwningLayer.AllowSelection || OwningLayer.PopupVisibility != Visibility.Visible)
+                if (OwningLayer.AllowSelection || OwningLayer.PopupVisibility != MapPopupVisibility.On)
                 {
                     if (sender is Ellipse)
                     {
@@ -1125,7 +1125,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
             if (IsSelected == false)
             {
-                if (OwningLayer.AllowSelection || OwningLayer.PopupVisibility != Visibility.Visible)
+                if (OwningLayer.AllowSelection || OwningLayer.PopupVisibility != MapPopupVisibility.On)
                 {
                     if (sender is Ellipse)
                     {

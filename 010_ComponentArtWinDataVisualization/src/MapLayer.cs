@@ -361,7 +361,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         public Point GetCenter(MapItem item, Boolean convertForScreen)
         {
             Point p = new Point();
-            if (ItemCenterPosition == MapItemCenterPosition.CenterOfMass)
+            if (ItemCenterPosition == MapItemCenterPosition.CentroidOfLargestPolygon)
             {
                 if (item.Points != null && item.Points.Count > 0)
                 {
@@ -1532,7 +1532,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
             FrameworkElement loadedTemplate = t.LoadContent() as FrameworkElement;
 
-            loadedTemplate.Tag = new MapItemElementInfo() { Location = p, Type = t == ItemSelectedTemplate ? MapItemElementType.ItemSelectedTemplate : MapItemElementType.ItemTemplate };
+            loadedTemplate.Tag = new MapItemElementInfo() { Location = p, Type = t == ItemSelectedTemplate ? MapItemElementType.SelectedTemplate : MapItemElementType.Template };
 
             if (!OwningMap.ScaleTemplates)
             {

@@ -1,6 +1,6 @@
 /*
- * Keeps longitude and maps latitude to 1.2·ln(tan(45° + 0.4·lat)) in degrees. Latitude 45 gives
- * 1.2·ln(tan 63°) ≈ 0.809 rad ≈ 46.4.
+ * Keeps longitude and maps latitude to 1.25·ln(tan(45° + 0.4·lat)) in degrees. Latitude 45 gives
+ * 1.25·ln(tan 63°) ≈ 0.843 rad ≈ 48.3.
  */
 using System;
 using System.Windows;
@@ -14,7 +14,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
     {
         public override Point Convert(Point p)
         {
-            return new Point(p.X, 1.2 * 
+            return new Point(p.X, 1.25 * 
                 Math.Log(Math.Tan(Math.PI / 4 + 0.4 * p.Y * Math.PI / 180)) * 180 / Math.PI );
         }
     }

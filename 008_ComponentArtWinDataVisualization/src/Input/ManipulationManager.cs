@@ -382,6 +382,15 @@ namespace ComponentArt.Win.DataVisualization.Input
         /// Raises PointerPressed, then decides whether the press is a double tap or the start of a
         /// new gesture.
         /// </summary>
+        // ModifierKeys numbers Alt 1 and Control 2, VirtualKeyModifiers Control 1 and Menu (Alt) 2; Shift and Windows agree.
+        private static VirtualKeyModifiers CurrentKeyModifiers()
+        {
+            ModifierKeys keys = Keyboard.Modifiers;
+            return (VirtualKeyModifiers)((int)keys & ~3)
+                | ((keys & ModifierKeys.Control) != 0 ? VirtualKeyModifiers.Control : VirtualKeyModifiers.None)
+                | ((keys & ModifierKeys.Alt) != 0 ? VirtualKeyModifiers.Menu : VirtualKeyModifiers.None);
+        }
+
         private void Container_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             PointerPoint pp = GetPointerPoint(e);
@@ -390,7 +399,7 @@ namespace ComponentArt.Win.DataVisualization.Input
             // The routed event's Handled flag goes into the args and comes back after the handlers
             // run, so a PointerPressed handler can mark the WPF event handled.
             args.Handled = e.Handled;
-            args.KeyModifiers = (VirtualKeyModifiers)Keyboard.Modifiers;
+            args.KeyModifiers = CurrentKeyModifiers();
             OnPointerPressed(args);
             e.Handled = args.Handled;
 
@@ -443,7 +452,7 @@ namespace ComponentArt.Win.DataVisualization.Input
             PointerPoint pp = GetPointerPoint(e);
             PointerEventArgs args = new PointerEventArgs(e.OriginalSource, pp);
             args.Handled = e.Handled;
-            args.KeyModifiers = (VirtualKeyModifiers)Keyboard.Modifiers;
+            args.KeyModifiers = CurrentKeyModifiers();
             OnPointerReleased(args);
             e.Handled = args.Handled;
             // Cleared first so a later move no longer drives the gesture, whatever the branches
@@ -480,7 +489,7 @@ namespace ComponentArt.Win.DataVisualization.Input
             PointerPoint pp = GetPointerPoint(e);
             pp.Properties.IsRightButtonPressed = true;
             PointerEventArgs args = new PointerEventArgs(e.OriginalSource, pp);
-            args.KeyModifiers = (VirtualKeyModifiers)Keyboard.Modifiers;
+            args.KeyModifiers = CurrentKeyModifiers();
             args.Handled = e.Handled;
             OnPointerPressed(args);
             e.Handled = args.Handled;
@@ -556,7 +565,7 @@ namespace ComponentArt.Win.DataVisualization.Input
             // passed through unchanged.
             pp.Properties.MouseWheelDelta = e.Delta;
             PointerEventArgs args = new PointerEventArgs(e.OriginalSource, pp);
-            args.KeyModifiers = (VirtualKeyModifiers)Keyboard.Modifiers;
+            args.KeyModifiers = CurrentKeyModifiers();
             args.Handled = e.Handled;
             OnPointerWheelChanged(args);
             e.Handled = args.Handled;
@@ -654,7 +663,7 @@ namespace ComponentArt.Win.DataVisualization.Input
                 PointerPoint pp = GetPointerPoint(point, isPrimary);
                 pp.Properties.IsLeftButtonPressed = isPrimary;
                 PointerEventArgs args = new PointerEventArgs(point.TouchDevice.DirectlyOver, pp);
-                args.KeyModifiers = (VirtualKeyModifiers)Keyboard.Modifiers;
+                args.KeyModifiers = CurrentKeyModifiers();
                 OnPointerPressed(args);
             }
 
