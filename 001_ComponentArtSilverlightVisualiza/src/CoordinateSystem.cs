@@ -5,77 +5,17 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 
-namespace ComponentArt.Silverlight.Visualization.Charting
+namespace ComponentArt.Win.DataVisualization.Charting
 {
-  [System.ComponentModel.TypeConverter(typeof(CoordinateGridLineDescriptorTypeConverter))]
-  public class CoordinateGridLineDescriptor : Control, INamedObject
-  {
-    public CoordinateGridLineDescriptor()
-    {
-    }
-
-    public string Id { get; set; }
-
-    public GridLineKind GridLineKind { get; set; }
-
-    public double InsideLength { get; set; }
-
-    public double OutsideLength { get; set; }
-
-    public Brush Stroke { get; set; }
-
-    public DoubleCollection StrokeDashArray { get; set; }
-
-    public double StrokeThickness { get; set; }
-  }
-
-  public class CoordinateGridLineDescriptorCollection : NamedObjectList<CoordinateGridLineDescriptor>
-  {
-    public CoordinateGridLineDescriptorCollection() { }
-
-  }
-
-  public class CoordinateGridLineDescriptorTypeConverter :  System.ComponentModel.TypeConverter
-  {
-    public CoordinateGridLineDescriptorTypeConverter()
-      :base()
-    { }
-
-    public override bool CanConvertFrom(System.ComponentModel.ITypeDescriptorContext context, Type sourceType)
-    {
-      if (sourceType == typeof(string))
-        return true;
-
-      return base.CanConvertFrom(context, sourceType);
-    }
-
-    public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
-    {
-      if (value.GetType() == typeof(string))
-      {
-        // String values are resolved by Id against the chart-wide grid style list. An unknown name
-        // throws instead of returning null.
-        CoordinateGridLineDescriptorCollection gridLines = Chart.GetCoordinateGridStyles();
-        CoordinateGridLineDescriptor gridLine = gridLines[(string)value];
-        if (gridLine == null)
-          throw new ArgumentException("CoordinateGridLineStyle '" + (string)value + "' doesn't exist.");
-
-        return gridLine;
-      }
-
-      // Any non-string value throws here. A null value throws NullReferenceException earlier, at
-      // GetType.
-      throw new ArgumentException("Cannot convert to type 'CoordinateGridLineStyle' from type '" + value.GetType().Name + "'.");
-    }
-  }
-
   public class CustomDrawingCanvas : Canvas
   {
-    CoordinateSystem coordinateSystem;
+    ChartCoordinatesMapping coordinateSystem;
+    CompositeSeries owningSeries;
 
-    internal CustomDrawingCanvas(CoordinateSystem coordinateSystem)
+    internal CustomDrawingCanvas(ChartCoordinatesMapping coordinateSystem, CompositeSeries owningSeries)
     {
       this.coordinateSystem = coordinateSystem;
+      this.owningSeries = owningSeries;
     }
     /// <summary>
     /// For bar charts, returns the spanning rectangle of the current (centered) bar.
@@ -97,7 +37,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
     public Point Data2Canvas(object xCoordinate, object yCoordinate, SeriesBase series)
     {
       if (series != null)
-        coordinateSystem.UseYAxis(series.YAxis);
+        coordinateSystem.YAxisMapping = series.YAxisMapping;
 
       return coordinateSystem.Data2Device(xCoordinate, yCoordinate, series.Z0);
     }
@@ -110,7 +50,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
     public Point Data2Logical(object xCoordinate, object yCoordinate, SeriesBase series)
     {
       if (series != null)
-        coordinateSystem.UseYAxis(series.YAxis);
+        coordinateSystem.YAxisMapping = series.YAxisMapping;
 
       return coordinateSystem.Data2Logical(xCoordinate, yCoordinate);
     }
@@ -128,17 +68,21 @@ namespace ComponentArt.Silverlight.Visualization.Charting
     Series refSeries = null;
 
     /// <summary>
-    /// Resolved once and cached, as the first leaf Series found depth-first from the root. It is
-    /// not refreshed if the series tree later changes.
+    /// The first leaf Series found depth-first from the series that holds this canvas; that
+    /// series sets it again after each build, so it follows changes of the series tree.
     /// </summary>
-    Series ReferentSeries
+    internal Series ReferentSeries
     {
       get
       {
         if (refSeries == null)
-          refSeries = GetFirstSeries(this.coordinateSystem.OwningChart.RootSeries);
+          refSeries = GetFirstSeries(this.owningSeries);
 
         return refSeries;
+      }
+      set
+      {
+        refSeries = value;
       }
     }
 

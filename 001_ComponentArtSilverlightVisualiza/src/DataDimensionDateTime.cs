@@ -1,13 +1,15 @@
-using System;
+﻿using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Windows.Data;
 using System.Collections.ObjectModel;
 
-namespace ComponentArt.Silverlight.Visualization.Charting
+namespace ComponentArt.Win.DataVisualization.Charting
 {
     /// <summary>
-    /// Date axis dimension. Values are grouped into a DateTimeTree, and logical coordinates are
-    /// counted in days from MinValue.
+    /// Date axis dimension. The registered dates fix the data level, the coarsest calendar level
+    /// at which every two of them fall in different periods, and logical coordinates are counted
+    /// in days from MinValue.
     /// </summary>
     internal class DataDimensionDateTime : DataDimension
     {
@@ -16,51 +18,78 @@ namespace ComponentArt.Silverlight.Visualization.Charting
         /// Second to Year.
         /// </summary>
         private string[] levelStrings = new string[] {"ss", "mm", "HH", "dd", "MMM", "yyyy", "G" };
-        private DateTimeTree tree;
-        private DateTimeLevel level;
-        private DateTimeLevel upperLevel;
+        private List<DateTime> dates = new List<DateTime>();
+        private DateTimeLevel level = DateTimeLevel.None;
+        private DateTimeLevel upperLevel = DateTimeLevel.None;
 
-        internal override void RegisterValue(object value, DataPoint dataPoint)
+        /// <summary>
+        /// The data level: the period at this level that holds a date is the span of its point.
+        /// </summary>
+        internal DateTimeLevel Level
+        {
+            get { return level; }
+        }
+
+        internal override void InitializeValuesRegistration()
+        {
+            dates.Clear();
+            level = DateTimeLevel.None;
+            upperLevel = DateTimeLevel.None;
+            MinValue = null;
+            MaxValue = null;
+        }
+
+        internal override void InitializeComputedMinMaxValues()
         {
         }
 
-        internal override object PreprocessDataSource(Binding xValueBinding, object dataSource)
+        /// <summary>
+        /// Keeps the distinct dates in order. The data level is the finest level that separates
+        /// two neighbouring dates, e.g. 1 Jan, 2 Jan and 1 Feb give Day; the upper level is the
+        /// one above the level that separates the first date from the last, so one year of dates
+        /// gives Year. MinValue and MaxValue are the first and last dates truncated to the data
+        /// level.
+        /// </summary>
+        internal override void RegisterValue(object value)
         {
-            tree = new DateTimeTree(dataSource as IEnumerable, xValueBinding);
-            // Gets one node per data item, all at the finest level any item needs. This is the
-            // level at which points are told apart.
-            Collection<DateTimeTree> frontier = tree.FrontierWithSingleDataAtUnifiedLevel();
-            level = frontier[0].Level;
-            upperLevel = tree.GetUpperLevel();
-            Collection<object> items = new Collection<object>();
-            for (int i = 0; i < frontier.Count; i++)
+            DateTime dt = Convert.ToDateTime(value);
+            int ix = dates.BinarySearch(dt);
+            if (ix >= 0)
             {
-                Collection<object> singleSubtree = frontier[i].GetDataCollection();
-                // Each frontier node should hold exactly one item. Any other count means the tree
-                // was built wrongly.
-                if (singleSubtree.Count != 1)
-                {
-                    throw new Exception("Implementation: items collection count cannot be = " + singleSubtree.Count);
-                }
-                items.Add(singleSubtree[0]);
+                return;
             }
-            // The frontier is ordered by date, so its first and last items give the axis minimum
-            // and maximum, truncated to the data level.
-            BoundProperty itemValueBinding = new BoundProperty(xValueBinding, items[0]);
-            MinValue = LevelDateTime((DateTime)itemValueBinding.Value);
-            itemValueBinding = new BoundProperty(xValueBinding, items[items.Count - 1]);
-            MaxValue = LevelDateTime((DateTime)itemValueBinding.Value);
-            return items;
+            ix = ~ix;
+            dates.Insert(ix, dt);
+            if (ix > 0)
+            {
+                level = (DateTimeLevel)Math.Min((int)level, (int)SeparatingLevel(dates[ix - 1], dt));
+            }
+            if (ix < dates.Count - 1)
+            {
+                level = (DateTimeLevel)Math.Min((int)level, (int)SeparatingLevel(dt, dates[ix + 1]));
+            }
+            // A single date has no split: the whole chain down to its second is one path.
+            upperLevel = dates.Count == 1 ? DateTimeLevel.Second : SeparatingLevel(dates[0], dates[dates.Count - 1]) + 1;
+            MinValue = LevelDateTime(dates[0]);
+            MaxValue = LevelDateTime(dates[dates.Count - 1]);
         }
 
-        internal override AxisAnnotationContext CreateAnnotationContext(Coordinate annotationValue)
+        /// <summary>
+        /// The coarsest level at which two dates lie in different periods.
+        /// </summary>
+        private static DateTimeLevel SeparatingLevel(DateTime a, DateTime b)
         {
-            AxisAnnotationContext context = new DateTimeAxisAnnotationContext();
-            context.Axis = Axis;
-            context.Annotation = annotationValue;
-            context.StartValue = annotationValue.Value;
-            context.EndValue = annotationValue.Value;
-            return context;
+            if (a.Year != b.Year) return DateTimeLevel.Year;
+            if (a.Month != b.Month) return DateTimeLevel.Month;
+            if (a.Day != b.Day) return DateTimeLevel.Day;
+            if (a.Hour != b.Hour) return DateTimeLevel.Hour;
+            if (a.Minute != b.Minute) return DateTimeLevel.Minute;
+            return DateTimeLevel.Second;
+        }
+
+        internal override object ConvertValue(object source)
+        {
+            return Convert.ToDateTime(source, CultureInfo);
         }
 
         internal override DataDimensionKind Kind
@@ -121,138 +150,12 @@ namespace ComponentArt.Silverlight.Visualization.Charting
             return ((DateTime)MinValue).AddDays(logicalCoordinate);
         }
 
-        internal override double LogicalMin(object coordinate, AxisAnnotationLevel aaLevel)
-        {
-            // Labels with their own date level are bounded at that level rather than at the data
-            // level.
-            DateTimeCoordinates customCoordinates = aaLevel.AxisAnnotation.LabelCoordinates as DateTimeCoordinates;
-            if (customCoordinates != null)
-            {
-                return Logical(LevelDateTime((DateTime)coordinate, customCoordinates.DateLevel));
-            }
-            return Logical(LevelDateTime((DateTime)coordinate, level));
-        }
-
-        internal override double LogicalMax(object coordinate, AxisAnnotationLevel aaLevel)
-        {
-            DateTimeCoordinates customCoordinates = aaLevel.AxisAnnotation.LabelCoordinates as DateTimeCoordinates;
-            if (customCoordinates != null)
-            {
-                return Logical(NextDate((DateTime)coordinate, customCoordinates.DateLevel));
-            }
-            return Logical(NextDate((DateTime)coordinate, level));
-        }
-
-        internal override Collection<AxisAnnotation> GetAnnotationList()
-        {
-            Collection<AxisAnnotation> list = base.GetAnnotationList();
-            if (list == null)
-            {
-                return null;
-            }
-            int i;
-            
-            // Filter out the labels that have no level 'defined' greater or at the same level as the variable axis data
-            Collection<AxisAnnotation> col = new Collection<AxisAnnotation>();
-            foreach (AxisAnnotation aa in list)
-            {
-                if (aa is AxisAnnotationScheme)
-                {
-                    AxisAnnotationScheme modifiedAA = ModifyToFitLevel(aa as AxisAnnotationScheme);
-                    if (modifiedAA != null)
-                    {
-                        col.Add(modifiedAA);
-                    }
-                }
-                else
-                {
-                    col.Add(aa);
-                }
-            }
-            list = col;
-
-            // Used to estimate how many labels each scheme would produce over the visible range.
-            TimeSpan dif = (DateTime)Axis.ActualMaxValue - (DateTime)Axis.ActualMinValue;
-            double totalDifferenceInDays = dif.TotalDays;
-
-            for (i = 0; i < list.Count; i++)
-            {
-
-                DateTimeCoordinates c = list[i].LabelCoordinates as DateTimeCoordinates;
-                int[] dispValues = c.IntDisplayValues();
-
-                // A fixed reference date used only to measure the length of one unit of the level.
-                // Month and year lengths therefore come from this date, not from the data.
-                DateTime dt = new DateTime(2009, 11, 6, 12, 0, 0);
-                int step = c.Step == 0 ? 1 : c.Step;
-                double diffInDays = (NextDate(dt, c.DateLevel) - dt).TotalDays;
-                double totalStepInDays = diffInDays * step;
-                int numSteps = (int)(totalDifferenceInDays / totalStepInDays);
-
-                // Schemes are assumed to be ordered fine to coarse. Skip a scheme that would give
-                // more than 50 steps, or more than 150 steps when it lists explicit display
-                // values.
-                if (dispValues == null && numSteps > 50)
-                {
-                    continue;
-                }
-                if (dispValues != null && numSteps > 150)
-                {
-                    continue;
-                }
-                break;
-            }
-            // remove the overlapping labels
-            while (i > 0 && i < list.Count)
-            {
-                if (HasOvelappingLabels(list[i]))
-                {
-                    i++;
-                    break;
-                }
-                i--;
-            }
-            int firstIndex = Math.Min(i, list.Count - 1); // if all items are removed, then at least one should remain
-            Collection<AxisAnnotation> shorterList = new Collection<AxisAnnotation>();
-            for (i = firstIndex; i < list.Count; i++)
-            {
-                shorterList.Add(list[i]);
-            }
-            return shorterList;
-        }
-
-        private AxisAnnotationScheme ModifyToFitLevel(AxisAnnotationScheme scheme)
-        {
-            DateTimeCoordinates custom = scheme.LabelCoordinates as DateTimeCoordinates;
-            // A scheme finer than the data level would place labels between data points, so it is
-            // dropped.
-            if (custom == null || custom.DateLevel < level)
-            {
-                return null;
-            }
-            return scheme;
-        }
-
-        internal override Coordinates GetAnnotationValues(Coordinates vd)
-        {
-            DateTime min = (DateTime)Axis.ActualMinValue;
-            DateTime max = (DateTime)Axis.ActualMaxValue;
-            if (vd == null)
-            {
-                return GetDefaultAnnotationValues(min, max);
-            }
-            vd.MinValue = min;
-            vd.MaxValue = max;
-            vd.ComputeListItems(Axis.AnnotationFormattingString, this);
-            return vd;
-        }
-
         /// <summary>
         /// Tries each level from the data level upward and keeps the first one at which the range
         /// from minValue to maxValue needs no more than 10 labels. Year is used even if it needs
         /// more.
         /// </summary>
-        internal Coordinates GetDefaultAnnotationValues(DateTime minValue, DateTime maxValue)
+        internal DateTimeLevel GetDefaultAnnotationLevel(DateTime minValue, DateTime maxValue)
         {
             DateTimeLevel currentLevel = level;
             const int MinLabels = 10;
@@ -283,13 +186,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
                 }
                 currentLevel++;
             }
-            DateTimeCoordinates ret = new DateTimeCoordinates();
-            ret.DateLevel = currentLevel;
-            for (int i = 0; i < dates.Count; i++)
-            {
-                ret.Add(new Coordinate(dates[i], this, Axis.AnnotationFormattingString));
-            }
-            return ret;
+            return currentLevel;
         }
 
         /// <summary>
@@ -383,14 +280,6 @@ namespace ComponentArt.Silverlight.Visualization.Charting
             return CultureInfo.DateTimeFormat.DayNames[day];
         }
 
-        private System.Globalization.CultureInfo CultureInfo
-        {
-            get
-            {
-                return System.Globalization.CultureInfo.CurrentCulture;
-            }
-        }
-
         internal override string Format(object val, string formatString)
         {
             // An empty format string means use the format chosen for the axis level range.
@@ -459,38 +348,6 @@ namespace ComponentArt.Silverlight.Visualization.Charting
             return val.ToString(FormatString(level, upperLevel));
         }
 
-        internal override void SetLevelsFormattingStrings(AxisAnnotation annotation)
-        {
-            DateTimeCoordinates c = annotation.LabelCoordinates as DateTimeCoordinates;
-            // date axis should always have date coordinates - however remainder used if crashes
-            if (c == null)
-            {
-                c = new DateTimeCoordinates();
-                c.DateLevel = level;
-            }
-            DateTimeLevel currentLevel = c.DateLevel;
-            DateTimeLevel nextLevel;
-            int count = annotation.Levels.Count;
-            // Only levels without a format string get one. Inner levels show only their own unit,
-            // and the outermost level shows everything up to Year.
-            for (int i = 0; i < count; i++)
-            {
-                AxisAnnotationLevel aal = annotation.Levels[i];
-                if (String.IsNullOrEmpty(aal.FormattingString))
-                {
-                    if (i < count - 1)
-                    {
-                        nextLevel = currentLevel;
-                    }
-                    else
-                    {
-                        nextLevel = DateTimeLevel.Year;
-                    }
-                    string format = FormatString(currentLevel, nextLevel);
-                    aal.FormattingString = format;
-                }
-            }
-        }
     }
 
 }

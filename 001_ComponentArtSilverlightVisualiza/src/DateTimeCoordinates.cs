@@ -1,6 +1,6 @@
-using System;
+﻿using System;
 
-namespace ComponentArt.Silverlight.Visualization.Charting
+namespace ComponentArt.Win.DataVisualization.Charting
 {
     /// <summary>
     /// A collection of coordinate manufactured from an algorithm for date time values with a step.
@@ -9,12 +9,47 @@ namespace ComponentArt.Silverlight.Visualization.Charting
     {
         public DateTimeCoordinates()
         {
+            this.DateLevel = DateTimeLevel.None;
         }
         
         /// <summary>
         /// Gets or sets the date-time unit level for which DateTimeLevel coordinates are induced.
+        /// None, the default, picks the level from the data and the axis range.
         /// </summary>
         public DateTimeLevel DateLevel { get; set; }
+
+        /// <summary>
+        /// DateLevel when set; otherwise the first level from the data level upward that labels
+        /// the axis range with no more than 10 coordinates.
+        /// </summary>
+        internal DateTimeLevel ActualDateLevel
+        {
+            get
+            {
+                if (this.DateLevel != DateTimeLevel.None)
+                {
+                    return this.DateLevel;
+                }
+                DataDimensionDateTime d = this.Dimension as DataDimensionDateTime;
+                if (d == null || this.ActualMinValue == null || this.ActualMaxValue == null)
+                {
+                    return DateTimeLevel.None;
+                }
+                return d.GetDefaultAnnotationLevel(Convert.ToDateTime(this.ActualMinValue), Convert.ToDateTime(this.ActualMaxValue));
+            }
+        }
+
+        /// <summary>
+        /// Labels below day level sit at the date itself, others in the middle of the date's span.
+        /// </summary>
+        internal override double LogicalLabelReferenceValue(Coordinate coordinate)
+        {
+            if (this.ActualDateLevel < DateTimeLevel.Day)
+            {
+                return this.Dimension.Logical(coordinate.Value);
+            }
+            return 0.5 * (this.Dimension.LogicalMin(coordinate.Value) + this.Dimension.LogicalMax(coordinate.Value));
+        }
 
         /// <summary>
         /// Gets or sets the list of date time unit values, comma separated, that determine the coordinate step.
@@ -27,27 +62,37 @@ namespace ComponentArt.Silverlight.Visualization.Charting
         public int Step { get; set; }
 
         /// <summary>
-        /// DisplayValues take precedence, then Step, then one tick per unit. MinValue and MaxValue,
-        /// or the dimension's bounds, must be DateTime values.
+        /// DisplayValues take precedence, then Step, then one tick per unit. The actual minimum
+        /// and maximum must be DateTime values.
         /// </summary>
-        internal override void ComputeListItems(string formattingString, DataDimension dimension)
+        internal override void PopulateCoordinates(System.Collections.IList collection, double minLogicalDistance)
         {
-            this.dim = dimension as DataDimensionDateTime;
+            this.dim = this.Dimension as DataDimensionDateTime;
 
-            this.minDate = (DateTime)(this.MinValue != null ? this.MinValue : dimension.MinValue);
-            this.maxDate = (DateTime)(this.MaxValue != null ? this.MaxValue : dimension.MaxValue);
+            this.minDate = Convert.ToDateTime(this.ActualMinValue);
+            this.maxDate = Convert.ToDateTime(this.ActualMaxValue);
+            this.level = this.ActualDateLevel;
+            string formattingString = this.FormattingString;
+
+            // A single date gives no level to step by, so it is the only label.
+            if (this.level == DateTimeLevel.None)
+            {
+                collection.Clear();
+                collection.Add(new Coordinate(this.minDate, this.dim, formattingString));
+                return;
+            }
 
             if (this.DisplayValues != null)
             {
-                this.ComputeUsingDisplayValues(formattingString);
+                this.ComputeUsingDisplayValues(collection, formattingString);
             }
             else if (this.Step != 0)
             {
-                this.ComputeUsingStepValues(formattingString);
+                this.ComputeUsingStepValues(collection, formattingString);
             }
             else
             {
-                this.ComputeUsingAllPoints(formattingString);
+                this.ComputeUsingAllPoints(collection, formattingString);
             }
         }
 
@@ -56,30 +101,30 @@ namespace ComponentArt.Silverlight.Visualization.Charting
         /// boundary at or after max. For example, at Day level, min 3 Jan 10:00 and max 5 Jan 12:00
         /// give 3, 4, 5 and 6 Jan.
         /// </summary>
-        private void ComputeUsingAllPoints(string formattingString)
+        private void ComputeUsingAllPoints(System.Collections.IList collection, string formattingString)
         {
-            this.Clear();
-            DateTime date = LevelDateTime(this.minDate, this.DateLevel);
-            for (; date < this.maxDate; date = NextDate(date, this.DateLevel))
+            collection.Clear();
+            DateTime date = LevelDateTime(this.minDate, this.level);
+            for (; date < this.maxDate; date = NextDate(date, this.level))
             {
-                this.Add(new Coordinate(date, this.dim, formattingString));
+                collection.Add(new Coordinate(date, this.dim, formattingString));
             }
-            this.Add(new Coordinate(date, this.dim, formattingString));
+            collection.Add(new Coordinate(date, this.dim, formattingString));
         }
 
-        private void ComputeUsingStepValues(string formattingString)
+        private void ComputeUsingStepValues(System.Collections.IList collection, string formattingString)
         {
-            this.Clear();
+            collection.Clear();
             // The sign of Step is ignored. Ticks go only where the unit's value divides evenly by
             // the step, such as hours 0, 6, 12 and 18 for step 6. Dates at or after max get no
             // tick here.
             int step = Math.Abs(this.Step);
-            for (DateTime date = LevelDateTime(this.minDate, this.DateLevel); date < this.maxDate; date = NextDate(date, this.DateLevel))
+            for (DateTime date = LevelDateTime(this.minDate, this.level); date < this.maxDate; date = NextDate(date, this.level))
             {
-                int v = LevelValue(date, this.DateLevel);
+                int v = LevelValue(date, this.level);
                 if (v % step == 0)
                 {
-                    this.Add(new Coordinate(date, this.dim, formattingString));
+                    collection.Add(new Coordinate(date, this.dim, formattingString));
                 }
             }
         }
@@ -89,25 +134,25 @@ namespace ComponentArt.Silverlight.Visualization.Charting
         /// January and July. The walk starts at the latest matching unit at or before min, so the
         /// first tick may come before min. A boundary equal to max is included.
         /// </summary>
-        private void ComputeUsingDisplayValues(string formattingString)
+        private void ComputeUsingDisplayValues(System.Collections.IList collection, string formattingString)
         {
-            this.Clear();
+            collection.Clear();
 
             int[] vals = this.GetIntList(this.DisplayValues);
             DateTime date = GetInitialFromList(this.minDate, vals);
 
             do
             {
-                int v = LevelValue(date, this.DateLevel);
+                int v = LevelValue(date, this.level);
                 for (int i = 0; i < vals.Length; i++)
                 {
                     if (v == vals[i])
                     {
-                        this.Add(new Coordinate(date, this.dim, formattingString));
+                        collection.Add(new Coordinate(date, this.dim, formattingString));
                         break;
                     }
                 }
-                date = NextDate(date, this.DateLevel);
+                date = NextDate(date, this.level);
             } while (date <= this.maxDate);
         }
 
@@ -119,7 +164,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
             // reached is used.
             while (c++ < 1000) // prevents an infinite loop.
             {
-                int a = LevelValue(dt, this.DateLevel);
+                int a = LevelValue(dt, this.level);
                 for (int i = 0; i < values.Length; i++)
                 {
                     if (a == values[i])
@@ -132,7 +177,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
                 {
                     break;
                 }
-                dt = ShiftDateForMultipleOfStep(dt, -1, this.DateLevel);
+                dt = ShiftDateForMultipleOfStep(dt, -1, this.level);
             }
             return dt;
         }
@@ -140,6 +185,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
         DataDimensionDateTime dim;
         DateTime minDate;
         DateTime maxDate;
+        DateTimeLevel level;
 
         internal int[] IntDisplayValues()
         {

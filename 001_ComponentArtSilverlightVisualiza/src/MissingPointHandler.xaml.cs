@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 
-namespace ComponentArt.Silverlight.Visualization.Charting
+namespace ComponentArt.Win.DataVisualization.Charting
 {
     /// <summary>
     /// Fills each missing point from the two available points around it by straight-line

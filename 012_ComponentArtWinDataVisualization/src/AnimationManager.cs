@@ -43,10 +43,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 {
                     // Blocks queued animations until the load animation completes.
                     CanAnimate = false;
-                    chartAnimator.SetStatus(AnimationStatus.From);
+                    chartAnimator.SetStatus(Animator.AnimationStatus.Begin);
                     onLoadAnimationStatus = OnLoadAnimationStatus.Scheduled;
                     chartAnimator.Completed += ChartAnimatorCompleted;
-                    // Animate is deferred through the dispatcher so the From state is applied
+                    // Animate is deferred through the dispatcher so the Begin state is applied
                     // first.
                     Dispatcher.BeginInvoke(new Action(
                         () =>
@@ -190,7 +190,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         internal void SetInitialAnimationState()
         {
-            // Puts every queued animator in its From state so elements start hidden before they
+            // Puts every queued animator in its Begin state so elements start hidden before they
             // play.
             foreach (AnimationItem item in animationItems)
             {
@@ -198,7 +198,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     item.animator = item.target.ActualAnimator;
 
                 if (item.animator != null)
-                    item.animator.SetStatus(AnimationStatus.From);
+                    item.animator.SetStatus(Animator.AnimationStatus.Begin);
             }
         }
     }

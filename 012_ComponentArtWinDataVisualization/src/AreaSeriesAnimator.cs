@@ -187,7 +187,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         {
             // Targets are bound before the base call, so the base status change already sees them.
             // Binding happens only when starting forward with a series attached.
-            if (status == Animator.AnimationStatus.Forward && Series != null)
+            if (status == Animator.AnimationStatus.Begin && Series != null)
             {
                 PolygonAnimator.TargetObject = PolygonCanvas;
                 MarkersAnimator.TargetObject = MarkerCanvas;

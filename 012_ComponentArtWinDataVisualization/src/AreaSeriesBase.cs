@@ -496,21 +496,21 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// <returns>LinearGradientBrush</returns>
         internal LinearGradientBrush SeriesBrushHandlingColorShiftGradient(ColorShift topShift, ColorShift bottomShift)
         {
-            double yDim = this.YAxisMapping.Dimension;
+            DataDimension yDim = this.YAxisMapping.Dimension;
 
             double yFullMinVisible, yFullMaxVisible;
             // The gradient spans from the smallest Y0Logical to the largest Y1Logical over all
             // data points, not the full axis range.
             this.GetVisibleYRange(out yFullMinVisible, out yFullMaxVisible);
 
-            Point fullTop = CoordinateSystem.Logical2Device(0, this.YAxisMapping.ActualLogicalMinValue, Series.Z0);
-            Point fullBottom = CoordinateSystem.Logical2Device(0, this.YAxisMapping.ActualLogicalMaxValue, Series.Z0);
+            Point fullTop = CoordinateSystem.Logical2Device(0, this.YAxisMapping.ActualLogicalMinValue, Z0);
+            Point fullBottom = CoordinateSystem.Logical2Device(0, this.YAxisMapping.ActualLogicalMaxValue, Z0);
 
             // Both ends are mapped to device space at logical X 0 and depth Z0, and only their Y
             // coordinates are used below. fullTop comes from the minimum and fullBottom from the
             // maximum.
-            fullTop = CoordinateSystem.Logical2Device(0, yFullMinVisible, Series.Z0);
-            fullBottom = CoordinateSystem.Logical2Device(0, yFullMaxVisible, Series.Z0);
+            fullTop = CoordinateSystem.Logical2Device(0, yFullMinVisible, Z0);
+            fullBottom = CoordinateSystem.Logical2Device(0, yFullMaxVisible, Z0);
 
             // Offset 0 carries the top shift and offset 1 the bottom shift; each stop copies the
             // alpha, brightness, hue and saturation shifts.

@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
-using ComponentArt.Win.DataVisualization.Charting.Primitives;
 using System.Collections.ObjectModel;
-using ComponentArt.Win.DataVisualization.Charting.Operators;
 
 namespace ComponentArt.Win.DataVisualization.Charting
 {

@@ -198,7 +198,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private double LogicalLabelReferenceValue(Coordinates coordinates, Coordinate coord)
         {
             DateTimeCoordinates dt = coordinates as DateTimeCoordinates;
-            if (dt != null && dt.ActualDateLevel < DateTimeKind.Day)
+            if (dt != null && dt.ActualDateLevel < DateTimeLevel.Day)
             {
                 return coordinates.Axis.AxisMapping.Data2Logical(coord.Value);
             }

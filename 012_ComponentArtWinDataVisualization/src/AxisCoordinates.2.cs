@@ -760,13 +760,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
       // The candidates are tried in list order, and the first one whose levels all fit is adopted.
       // If none fits, ActualAxisAnnotation stays null.
-      AxisAnnotationSchemeCollection list = this.Axis.Chart.GetAxisAnnotationList().GetAnnotationList(this.Axis, maxLevel);
+      AxisAnnotationSchemeCollection list = this.Axis.AxisMapping.Dimension.GetAnnotationList(this.Axis.Chart.GetAxisAnnotationList(), this.Axis, maxLevel);
       for (int i = 0; i < list.Count; i++)
       {
         // remove any existing children
         this.localStackPanel.Children.Clear();
 
-        int createLevelsCount = (list[i].Levels == null || list[i].Levels.Count == 0) ? 1 : list[i].Levels.Count;
+        int createLevelsCount = (list.Element(i).Levels == null || list.Element(i).Levels.Count == 0) ? 1 : list.Element(i).Levels.Count;
         bool success = true;
         AxisAnnotationScheme scheme = null;
 
@@ -777,7 +777,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
           // Each level works on a fresh clone, so setting Axis and the level's formatting leaves
           // the shared list entry unchanged. The clone made for the last level is the one adopted
           // below.
-          scheme = list[i].Clone();
+          scheme = list.Element(i).Clone();
           scheme.Axis = this.Axis;
           if (!this.BuildVisualLevelFromAxisAnnotationScheme(scheme, j, true))
           {

@@ -8,10 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using System.Windows.Controls.Primitives;
 
-using ComponentArt.Win.DataVisualization.Charting.Primitives;
-using ComponentArt.Win.DataVisualization.Charting.Primitives3D;
-using ComponentArt.Win.DataVisualization.Charting.Common;
-using ComponentArt.Win.DataVisualization.Charting.Utilities;
 using ComponentArt.Win.DataVisualization.Data;
 using ComponentArt.Win.DataVisualization.Common;
 

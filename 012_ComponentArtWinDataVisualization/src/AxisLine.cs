@@ -117,7 +117,7 @@ DependencyProperty.Register("Margin", typeof(Thickness), typeof(AxisLine), new P
 
             this.Canvas.Children.Clear();
 
-            if (this.AxisStackPanel.Orientation == PanelOrientation.Vertical)
+            if (this.AxisStackPanel.Orientation == System.Windows.Controls.Orientation.Vertical)
             {
                 this.Canvas.Margin = new Thickness(this.Margin.Left, 0, this.Margin.Right, 0);
             }

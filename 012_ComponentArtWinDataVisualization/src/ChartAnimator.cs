@@ -33,7 +33,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             if (Chart == null)
                 return;
 
-            if (status == Animator.AnimationStatus.Started)
+            if (status == Animator.AnimationStatus.Begin)
             {
                 Chart.Trace("ChartAnimator Begin");
                 // Clearing first keeps a repeated start from adding the same animators twice.
@@ -64,7 +64,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
             catch
             {
-                this.SetStatus(Animator.AnimationStatus.Ended);
+                this.SetStatus(Animator.AnimationStatus.End);
             }
         }
    }

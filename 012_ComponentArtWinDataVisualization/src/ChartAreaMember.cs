@@ -22,8 +22,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         internal ChartAreaMember()
         {
-            // Visual is assigned only here, so the same panel lives for the member's whole life
-            // and detaching clears its children instead of replacing it.
+            // A coordinate axis stack panel replaces the panel when it takes the member's built
+            // visual as its own child; otherwise this panel lives for the member's whole life.
             Visual = new Grid(); // default panel
 
             // Records the visibility at construction; a new FrameworkElement starts out Visible,
@@ -48,7 +48,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// <summary>
         /// The visual of this chart area member
         /// </summary>
-        public Panel Visual { get; private set; }
+        public Panel Visual { get; internal set; }
 
         #endregion
 

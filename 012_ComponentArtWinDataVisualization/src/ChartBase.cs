@@ -1807,7 +1807,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         this.MouseEnterDataPoint((object) this, new SelectedDataPointEventArgs(this.activeDataPoint, position));
       if (this.EnableDataPointPopup && this.activeDataPoint != null)
       {
-        Point point = this.CenterCanvas.TransformToVisual((Visual) this.PopupParent).Transform(position);
+        Point point = this.CenterCanvas.TransformToVisual((System.Windows.Media.Visual) this.PopupParent).Transform(position);
         this.RenderDataPointPopup(this.activeDataPoint, point);
       }
       else
@@ -2489,7 +2489,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
           if (!this.layoutRootSized)
             return;
           if (this.Legend.Parent != null)
-            Utils.Detach((UIElement) this.Legend);
+            Utils.Detach((FrameworkElement) this.Legend);
           this.PopulateLegend();
           if (this.Legend.LegendItems.Count > 0)
           {
@@ -2506,7 +2506,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
           }
         }
         else if (flag2)
-          Utils.Detach((UIElement) this.Legend);
+          Utils.Detach((FrameworkElement) this.Legend);
       }
       this.legendMargins = new Thickness(width1, height1, width2, height2);
     }
@@ -2550,7 +2550,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         case Dock.Top:
           this.Legend.HorizontalAlignment = HorizontalAlignment.Center;
           this.Legend.NumberOfRows = 1;
-          this.Legend.Orientation = LegendItemOrientation.Horizontal;
+          this.Legend.Orientation = Common.LegendItemOrientation.Horizontal;
           if (this.TopLegendsPanel == null)
             break;
           this.TopLegendsPanel.Children.Add((UIElement) this.Legend);
@@ -2558,7 +2558,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         case Dock.Bottom:
           this.Legend.HorizontalAlignment = HorizontalAlignment.Center;
           this.Legend.NumberOfRows = 1;
-          this.Legend.Orientation = LegendItemOrientation.Horizontal;
+          this.Legend.Orientation = Common.LegendItemOrientation.Horizontal;
           if (this.BottomLegendsPanel == null)
             break;
           this.BottomLegendsPanel.Children.Add((UIElement) this.Legend);

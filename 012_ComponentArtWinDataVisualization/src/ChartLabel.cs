@@ -42,7 +42,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 vertical.Upwards = Orientation == ChartLabelOrientation.Vertical;
                 // The child is detached first because an element can have only one parent and it
                 // may still sit in an earlier container.
-                Child.Detach();
+                Utils.Detach(Child);
                 vertical.Child = Child;
                 Visual.Children.Add(EmbedAndAdjustSize(vertical));
             }
@@ -89,12 +89,12 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 }
                 if (!stackPanel.Children.Contains(rectangle))
                 {
-                    rectangle.Detach();
+                    Utils.Detach(rectangle);
                     stackPanel.Children.Add(rectangle);
                 }
                 if (!stackPanel.Children.Contains(fe))
                 {
-                    fe.Detach();
+                    Utils.Detach(fe);
                     stackPanel.Children.Add(fe);
                 }
                 return stackPanel;

@@ -201,7 +201,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
     {
       foreach (Series s in seriesList)
       {
-        if (s.ActualSelectionVisualHint == SelectionVisualHint.PerDataPoint)
+        if (s.ActualSelectionVisualHint == SelectionVisualHint.DashedLine)
         {
           foreach (DataPoint p in s.DataPoints)
           {

@@ -44,9 +44,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// <inheritdoc/>
         public override void SetStatus(Animator.AnimationStatus status)
         {
-            // Members are rebuilt before the base handles Entering, so the composite starts with
+            // Members are rebuilt before the base handles Begin, so the composite starts with
             // the current sub-series and their visibility.
-            if (status == Animator.AnimationStatus.Entering)
+            if (status == Animator.AnimationStatus.Begin)
             {
                 PopulateCompositeAnimator();
             }
@@ -69,7 +69,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             new PropertyMetadata(0.35, OnSubSeriesAnimationOverlapChanged));
         /// <summary>
         /// The new value is read the next time PopulateCompositeAnimator runs, at the next
-        /// Entering.
+        /// Begin.
         /// </summary>
         private static void OnSubSeriesAnimationOverlapChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
@@ -80,7 +80,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         internal void PopulateCompositeAnimator()
         {
-            // Clear runs first so that each Entering rebuilds the member list from the start.
+            // Clear runs first so that each Begin rebuilds the member list from the start.
             Clear();
             if (this.Series == null)
             {

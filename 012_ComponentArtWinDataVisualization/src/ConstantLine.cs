@@ -192,7 +192,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 // Any AxisId other than the X axis name, including a secondary Y axis, spans the
                 // main X axis; an X axis line spans the main Y axis.
-                if (this.AxisId != Orderings.XAxisOrYAxis.XAxis.ToString())
+                if (this.AxisId != "XAxis")
                 {
                     return this.CoordinatesMapping.XAxisMapping;
                 }

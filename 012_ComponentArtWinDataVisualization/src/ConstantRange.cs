@@ -146,7 +146,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         {
             get
             {
-                if (this.AxisId == Orderings.XAxisOrYAxis.XAxis.ToString())
+                if (this.AxisId == "XAxis")
                 {
                     return this.CoordinatesMapping.XAxisMapping;
                 }
@@ -160,7 +160,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         {
             get
             {
-                if (this.AxisId != Orderings.XAxisOrYAxis.XAxis.ToString())
+                if (this.AxisId != "XAxis")
                 {
                     return this.CoordinatesMapping.XAxisMapping;
                 }
@@ -192,7 +192,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 return;
             }
             ChartCoordinatesMapping mapping = this.CoordinatesMapping;
-            if (this.AxisId != Orderings.XAxisOrYAxis.XAxis.ToString())
+            if (this.AxisId != "XAxis")
             {
                 // Sets the named axis's mapping as the Y axis mapping of the shared
                 // ChartCoordinatesMapping, which also changes what other members reading

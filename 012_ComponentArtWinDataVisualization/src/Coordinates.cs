@@ -117,6 +117,23 @@ namespace ComponentArt.Win.DataVisualization.Charting
             return result;
         }
         /// <summary>
+        /// The coordinates for a minimum logical distance between neighbours, thinned so that a
+        /// coordinate closer than that to the last one kept is left out; e.g. distance 2 keeps 0,
+        /// 2 and 4 of 0, 1, 2, 3, 4. coordinatesId names the coordinate set of the scheme; the
+        /// values do not depend on it.
+        /// </summary>
+        internal Collection<Coordinate> GetCoordinateValuesWithDistanceControl(double minLogicalDistance, int coordinatesId)
+        {
+            Collection<Coordinate> result = new Collection<Coordinate>();
+            foreach (Coordinate c in GetCoordinateValues(minLogicalDistance))
+            {
+                if (result.Count == 0 || c.LogicalValue - result[result.Count - 1].LogicalValue >= minLogicalDistance)
+                    result.Add(c);
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Recomputes the coordinates on every call. With 20 of them it lists the first five, notes
         /// 14 skipped, then lists the last one; six or fewer remaining after the fifth are all
         /// listed.

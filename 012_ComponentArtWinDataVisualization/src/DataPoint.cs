@@ -91,7 +91,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // The chart is told about the selection before the point redraws, so the redraw sees
             // the chart's updated selection state.
             if (dp.Chart != null)
-                dp.Chart.HandleDataPointSelectionChanged(dp, null);
+                dp.Chart.HandleDataPointSelectionChanged(dp);
             dp.UpdateAfterPropertyChanged();
         }
 
@@ -526,9 +526,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
         
         private void UpdateAfterPropertyChanged ()
         {
-            // Changes are ignored until the chart has gone past the SeriesAdded state. Pie charts
+            // Changes are ignored until the chart has gone past the DataTreeCreated state. Pie charts
             // skip the per-point rebuild but still have the series notified.
-            if ( this.Series != null && this.Chart != null && this.Chart.ChartState > ChartState.SeriesAdded)
+            if ( this.Series != null && this.Chart != null && this.Chart.ChartState > BuildState.DataTreeCreated)
             {
 				if (!(this.Chart is PieChart))
 				{
@@ -1588,7 +1588,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 // Only linear charts are filtered by X range. Every point of any other category
                 // counts as in range.
-                if( this.ChartCategory != ChartCategory.Linear)
+                if( this.ChartCategory != ChartCategory.XYChart)
                 {
                     return true;
                 }

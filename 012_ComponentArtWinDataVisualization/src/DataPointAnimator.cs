@@ -7,7 +7,6 @@
  */
 using System;
 using ComponentArt.Win.DataVisualization.Utils;
-using ComponentArt.Win.DataVisualization.Utils.Diagnostics;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media.Animation;

@@ -8,10 +8,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 
-using ComponentArt.Win.DataVisualization.Palette;
 using ComponentArt.Win.DataVisualization.Utils;
 using System.Windows.Resources;
-using ComponentArt.Win.DataVisualization.Graphics;
 
 namespace ComponentArt.Win.DataVisualization.Charting
 {
@@ -37,7 +35,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         public override void SetStatus(Animator.AnimationStatus status)
         {
 
-            if (status == AnimationStatus.Entering)
+            if (status == AnimationStatus.Begin)
             {
                 // If the bar's main visual is not a framework element, the method returns early
                 // and the base never receives the status change.
@@ -49,7 +47,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
                 this.TargetObject = bar;
 
-                // The conversion runs only on the first Entering; running it again would subtract
+                // The conversion runs only on the first Begin; running it again would subtract
                 // the bar's canvas offset a second time.
                 if (!this.rectsTransformed)
                 {

@@ -7,7 +7,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using C = ComponentArt.Win.DataVisualization.Controls;
 using CA = ComponentArt.Win.DataVisualization.Common;
 
 namespace ComponentArt.Win.DataVisualization.Charting

@@ -47,23 +47,23 @@ namespace ComponentArt.Win.DataVisualization.Charting {
         public Brush PopupValueBrush {
             // A new brush is built on every read, so a changed appearance colour shows the next
             // time a template reads it.
-            get { return new SolidColorBrush(Appearance.DataPointPopupValueColor); }
+            get { return new SolidColorBrush((Color)Appearance.DataPointPopupValueColor); }
         }
 
         public Brush PopupIndexBrush {
-            get { return new SolidColorBrush(Appearance.DataPointPopupIndexColor); }
+            get { return new SolidColorBrush((Color)Appearance.DataPointPopupIndexColor); }
         }
 
         public Brush ValueBrush {
-            get { return new SolidColorBrush(Appearance.DataPointAnnotationValueColor); }
+            get { return new SolidColorBrush((Color)Appearance.DataPointAnnotationValueColor); }
         }
 
         public Brush IndexBrush {
-            get { return new SolidColorBrush(Appearance.DataPointAnnotationIndexColor); }
+            get { return new SolidColorBrush((Color)Appearance.DataPointAnnotationIndexColor); }
         }
 
         public Brush Background {
-            get { return new SolidColorBrush(Appearance.DataPointAnnotationBackground); }
+            get { return new SolidColorBrush((Color)Appearance.DataPointAnnotationBackground); }
         }
 
 
@@ -78,7 +78,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
 
         public Point Position(double relativeX, double relativeY) {
             // XY charts map at depth 0; every other chart category uses depth 1.
-            double relativeZ = DataPoint.ChartCategory == ChartCategory.XY ? 0.0 : 1.0;
+            double relativeZ = DataPoint.ChartCategory == ChartCategory.XYChart ? 0.0 : 1.0;
             return DataPoint.Relative2Device(relativeX, relativeY, relativeZ);
         }
 

@@ -323,7 +323,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         #region shapes definitions
         PathGeometry ComputeSliceGeometry()
         {
-            return this.BorderPolygon(
+            return (PathGeometry)this.BorderPolygon(
                 DataPoint.ActualAngle0, DataPoint.ActualAngle1).GetGeometry();
         }
 

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using ComponentArt.Win.DataVisualization.Common;
-using C = ComponentArt.Win.DataVisualization.Controls;
 
 namespace ComponentArt.Win.DataVisualization.Charting
 {

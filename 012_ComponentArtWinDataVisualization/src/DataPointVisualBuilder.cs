@@ -137,7 +137,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
     internal virtual void BuildSelectionIndicator()
     {
-      if (this.DataPoint.ActualSelected && this.DataPoint.Series.ActualSelectionVisualHint == SelectionVisualHint.PerDataPoint)
+      if (this.DataPoint.ActualSelected && this.DataPoint.Series.ActualSelectionVisualHint == SelectionVisualHint.DashedLine)
       {
         Shape b = SelectedBoundaryShape();
         if (b != null)

@@ -50,6 +50,10 @@ namespace ComponentArt.Win.DataVisualization.Charting {
         internal DataDimension XDimension { get; private set; }
         internal string XPath { get; set; }
         internal bool SubsamplingEnabled { get; private set; }
+        /// <summary>
+        /// Culture of the X values, for the dimension made from the first item.
+        /// </summary>
+        internal System.Globalization.CultureInfo CultureInfo { get; set; }
 
         public IList Items { get { return this.items; } }
 
@@ -331,7 +335,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
             if (XDimension == null) {
                 if (BP == null) { BP = new PropertyBinding(xPath, item); }
                 else { BP.DataContext = item; }
-                XDimension = DataDimension.CreateDimension(BP.Value, true);
+                XDimension = DataDimension.CreateDimension(BP.Value, true, CultureInfo);
             }
         }
 

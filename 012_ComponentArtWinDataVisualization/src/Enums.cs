@@ -88,14 +88,16 @@ namespace ComponentArt.Win.DataVisualization.Charting
     {
         SideBySide,
         Stacked,
-        Stacked100
+        Stacked100,
+        Merged
     }
 
     public enum DataDimensionKind
     {
         DateTime,
         String,
-        Numeric
+        Numeric,
+        HierarchyNode
     }
 
     public enum DataPointAnimationKind
@@ -274,5 +276,36 @@ namespace ComponentArt.Win.DataVisualization.Charting
         Candlestick,
         OpenHighLowClose,
         None
+    }
+
+    /// <summary>
+    /// What a values strip shows for each cell: the value, its change from the previous one, or
+    /// that change as a percent.
+    /// </summary>
+    public enum StripValueKind
+    {
+        Value,
+        Delta,
+        DeltaPercent
+    }
+
+    /// <summary>
+    /// Markers of a micro line series: Auto shows them when the points are far enough apart.
+    /// </summary>
+    public enum MarkerVisibility
+    {
+        Auto,
+        Visible,
+        NotVisible
+    }
+
+    /// <summary>
+    /// How a value between two mapped values gets its colour: Step takes the colour of the
+    /// mapped value at or below it, Linear blends the two colours.
+    /// </summary>
+    public enum ValueToColorInterpolationMode
+    {
+        Step,
+        Linear
     }
 }

@@ -240,17 +240,18 @@ namespace ComponentArt.Win.DataVisualization.Charting
       double alfa = (this.FunnelHNeck - this.FunnelH0) / (this.FunnelH1 - this.FunnelH0);
 
       // Area1 - the area of the conical part.
-      double A = (-0.5) * (this.FunnelR0 - this.FunnelR1);
+      double A = (-0.5) * (this.FunnelR0 - this.FunnelR1) / alfa;
       double B = this.FunnelR0;
-      // A and B are the coefficients of the cumulative area A·t² + B·t over relative height t, and
-      // Area1 is its value at t = alfa, where the cone meets the neck.
+      // A and B are the coefficients of the cumulative area A·t² + B·t over relative height t (the
+      // radius falls from R0 to R1 over the cone's share alfa), and Area1 is its value at t = alfa,
+      // where the cone meets the neck.
       double Area1 = A * alfa * alfa + B * alfa;
 
       // Normalize by the whole area:
       double square = Area1 + (1 - alfa) * this.FunnelR1;
       // Dividing by the whole area makes the total 1, so valueRelative can be compared directly.
-      // With R0 = 100, R1 = 25 and alfa = 0.75, Area1 = 53.906 and square = 60.156, so the cone's
-      // share is about 0.896.
+      // With R0 = 100, R1 = 25 and alfa = 0.75, Area1 = 46.875 and square = 53.125, so the cone's
+      // share is about 0.882.
       A = A / square;
       B = B / square;
       Area1 = Area1 / square;

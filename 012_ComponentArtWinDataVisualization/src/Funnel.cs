@@ -983,7 +983,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     BorderThickness = new Thickness(0),
                     ItemSymbolColor = s.ActualSideColor,
                     Data = s.Label,
-                    ItemSymbolFillType = LegendItemFillType.Solid
+                    ItemSymbolFillType = LegendItemFillType.Full
                 };
                 c.Add(i);
             }

@@ -49,4 +49,42 @@ namespace ComponentArt.Win.DataVisualization.Charting
     {
         string Id { get; set; }
     }
+
+    /// <summary>
+    /// Marks what an XYChart accepts as a member of its main chart area: series and the
+    /// coordinate-system members (constant lines and ranges, coordinate lines, stripes...).
+    /// </summary>
+    public interface IXYMainChartAreaMember
+    {
+    }
+
+    /// <summary>
+    /// Marks what a RadarChart accepts as a member of its main chart area.
+    /// </summary>
+    public interface IRadarMainChartAreaMember
+    {
+    }
+
+    /// <summary>
+    /// Marks what a PieChart accepts as a member of its main chart area.
+    /// </summary>
+    public interface IPieMainChartAreaMember
+    {
+    }
+
+    /// <summary>
+    /// Told by the X axis mapping when the data range of the X axis changes.
+    /// </summary>
+    public interface IHandlesXRangeChange
+    {
+        void HandleXRangeChange(object xDataMinimum, object xDataMaximum, double xLogMinimum, double xLogMaximum);
+    }
+
+    /// <summary>
+    /// Told by the Y axis mapping when the logical range of the Y axis changes.
+    /// </summary>
+    public interface IHandlesYRangeChange
+    {
+        void HandleYRangeChange(double yLogMinimum, double yLogMaximum);
+    }
 }

@@ -321,7 +321,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 				// not used for the fill.
 				if (Utils.IsSet(MarkerSeriesBase.MarkerFillProperty, this))
 					return MarkerFill;
-				return new System.Windows.Media.SolidColorBrush(Chart.Appearance.DefaultMarkerFillColor);
+				return new System.Windows.Media.SolidColorBrush((System.Windows.Media.Color)Chart.Appearance.DefaultMarkerFillColor);
 			}
 		}
 

@@ -15,18 +15,18 @@ using System.Windows.Resources;
 namespace ComponentArt.Win.DataVisualization.Charting
 {
     [TypeConverter(typeof(OverlayTypeConverter))]
-    public class Overlay : DependencyObject
+    public class Overlay : DependencyObject, INamedObject
     {
         internal static Overlays PredefinedOverlays = (Utils.LoadFromEmbededResources(typeof(Overlay), "Overlays.xaml") as ResourceDictionary)["Values"] as Overlays;
 
         public static Overlay PredefinedTexture(TextureKind textureKind)
         {
-            return Overlay.PredefinedOverlays.GetByName(textureKind.ToString());
+            return Overlay.PredefinedOverlays[textureKind.ToString()];
         }
 
         public static Overlay Predefined(string overlayName)
         {
-            return PredefinedOverlays.GetByName(overlayName);
+            return PredefinedOverlays[overlayName];
         }
 
         public Overlay()

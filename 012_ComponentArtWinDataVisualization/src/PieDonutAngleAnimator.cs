@@ -32,7 +32,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         public override void SetStatus(AnimationStatus status)
         {
-			if (status == AnimationStatus.Started)
+			if (status == AnimationStatus.Begin)
             {
                 // Defaults are stored back into the properties, so a later start on the same
                 // instance reuses them instead of reading the series again.

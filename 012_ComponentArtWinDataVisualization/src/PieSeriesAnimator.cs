@@ -24,8 +24,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 		{
 			// The slice animator lives in the slot appended here. Later type changes replace that
 			// slot in place.
-			slicesSlot = subAnimators.Count;
-			subAnimators.Add(new ComponentArt.Win.DataVisualization.Utils.EmptyAnimator());
+			slicesSlot = SubAnimators.Count;
+			SubAnimators.Add(new ComponentArt.Win.DataVisualization.Utils.EmptyAnimator());
 		}
 
 		public static PieSeriesAnimator Create(String animatorType)
@@ -42,8 +42,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			animatorType = animatorType.Trim().ToLower();
 			if (animatorType == "none")
 			{
-				subAnimators[0] = new ComponentArt.Win.DataVisualization.Utils.EmptyAnimator();
-				subAnimators[1] = new ComponentArt.Win.DataVisualization.Utils.EmptyAnimator();
+				SubAnimators[0] = new ComponentArt.Win.DataVisualization.Utils.EmptyAnimator();
+				SubAnimators[1] = new ComponentArt.Win.DataVisualization.Utils.EmptyAnimator();
 			}
 			else if (animatorType == "default")
 			{
@@ -65,20 +65,20 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
 		public override void SetStatus(ComponentArt.Win.DataVisualization.Utils.Animator.AnimationStatus status)
 		{
-			if (status == Utils.Animator.AnimationStatus.UpToDate && Series != null)
+			if (status == AnimationStatus.Begin && Series != null)
 			{
 				bool isActualDonut = (Series.Chart as PieChart).ChartKind == PieChartKind.Donut || (Series.Chart as PieChart).ChartKind == PieChartKind.Pie;
-				// The deferred default resolves once the status is UpToDate: Pie and Donut sweep
+				// The deferred default resolves once the status is Begin: Pie and Donut sweep
 				// by angle, other kinds fade in.
 				if (isDefault)
 					SetType(isActualDonut ? "angle" : "fadein");
-				if (subAnimators[1] is PieDonutAngleAnimator)
+				if (SubAnimators[1] is PieDonutAngleAnimator)
 				{
-					(subAnimators[1] as PieDonutAngleAnimator).Series = Series;
+					(SubAnimators[1] as PieDonutAngleAnimator).Series = Series;
 				}
 				else
 				{
-					// Fade-in members are rebuilt on each UpToDate, so they always match the
+					// Fade-in members are rebuilt on each Begin, so they always match the
 					// current data points.
 					PopulateFadeInAnimator();
 				}
@@ -111,13 +111,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
 		private void CreateAngleAnimator()
 		{
-			subAnimators[slicesSlot] = new PieDonutAngleAnimator() { Series = Series };
+			SubAnimators[slicesSlot] = new PieDonutAngleAnimator() { Series = Series };
 		}
 
 		private void CreateFadeInAnimator()
 		{
-			CA = new Utils.CompositeAnimator { Duration = 1000 }; 
-			subAnimators[slicesSlot] = CA;
+			CA = new ComponentArt.Win.DataVisualization.Utils.CompositeAnimator { Duration = 1000 }; 
+			SubAnimators[slicesSlot] = CA;
 		}
 
 		private void PopulateFadeInAnimator()
@@ -131,7 +131,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 				CA.Clear();
 				for (int i = 0; i < DataPoints.Count; i++)
 				{
-					Utils.FadeInAnimator c = new Utils.FadeInAnimator { TargetObject = DataPoints[i].MainVisual };
+					ComponentArt.Win.DataVisualization.Utils.FadeInAnimator c = new ComponentArt.Win.DataVisualization.Utils.FadeInAnimator { TargetObject = DataPoints[i].MainVisual };
 					CA.Add(c);
 				}
 				CA.SetMembersOverlap(DataPointAnimationOverlap);

@@ -27,7 +27,7 @@ using ComponentArt.Win.DataVisualization.Utils;
         public override void SetStatus(AnimationStatus status) {
             // Setup runs only on the first start of this instance; later starts reuse the lines
             // found earlier.
-            if (status == AnimationStatus.Started && nLines == 0) {
+            if (status == AnimationStatus.Begin && nLines == 0) {
             	Panel polylinesPanel = TargetObject as Panel;
                 if (polylinesPanel != null) {
                     if (polylinesPanel.Children.Count > 0) {
@@ -80,7 +80,7 @@ using ComponentArt.Win.DataVisualization.Utils;
                 }
                 // Clamped to [0,1]; the phase divisions in HandleProgress break at exactly 0 or 1.
                 stretchRelativeDuration = Math.Max(0.0, Math.Min(1.0, stretchRelativeDuration));
-                // Only Started is forwarded to the base.
+                // Only Begin is forwarded to the base.
                 base.SetStatus(status);
             }
         }

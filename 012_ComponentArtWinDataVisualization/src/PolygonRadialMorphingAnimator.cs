@@ -20,7 +20,7 @@ using ComponentArt.Win.DataVisualization.Utils;
         private LineWorkingData[] lineData;
         
         public override void SetStatus(AnimationStatus status) {
-            if (status == AnimationStatus.Started) {
+            if (status == AnimationStatus.Begin) {
             	Panel polylinesPanel = TargetObject as Panel;
                 if (polylinesPanel != null) {
                     if (polylinesPanel.Children.Count > 0) {
@@ -72,7 +72,7 @@ using ComponentArt.Win.DataVisualization.Utils;
                 	    }
                     }
                 }
-                // Base status is forwarded only on Started; other statuses are dropped.
+                // Base status is forwarded only on Begin; other statuses are dropped.
                 base.SetStatus(status);
             }
         }

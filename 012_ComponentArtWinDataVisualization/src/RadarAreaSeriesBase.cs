@@ -10,7 +10,6 @@
 using System.Windows;
 using System.Windows.Media;
 using ComponentArt.Win.DataVisualization.Common;
-using ComponentArt.Win.DataVisualization.HighLevelLayout;
 using ComponentArt.Win.DataVisualization.Utils;
 
 namespace ComponentArt.Win.DataVisualization.Charting

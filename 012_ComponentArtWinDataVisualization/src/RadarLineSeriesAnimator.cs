@@ -15,7 +15,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
     public class RadarLineSeriesAnimator : SeriesAnimator
     {
         /// <summary>
-        /// These are indices into subAnimators, fixed by the order the constructor adds the
+        /// These are indices into SubAnimators, fixed by the order the constructor adds the
         /// placeholders.
         /// </summary>
         private int polygonSlot;
@@ -26,10 +26,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// </summary>
         public RadarLineSeriesAnimator()
         {
-            this.polygonSlot = this.subAnimators.Count;
-            this.subAnimators.Add(new EmptyAnimator());
-            this.markersSlot = this.subAnimators.Count;
-            this.subAnimators.Add(new EmptyAnimator());
+            this.polygonSlot = this.SubAnimators.Count;
+            this.SubAnimators.Add(new EmptyAnimator());
+            this.markersSlot = this.SubAnimators.Count;
+            this.SubAnimators.Add(new EmptyAnimator());
 
             // A new animator starts with the swipe setup. Create then applies the requested type
             // over it.
@@ -55,13 +55,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
         {
             get
             {
-                return this[this.polygonSlot];
+                return this.SubAnimators[this.polygonSlot];
             }
             set
             {
                 // Null is replaced by an EmptyAnimator, so the slot always holds an animator for
                 // SetStatus.
-                this.subAnimators[this.polygonSlot] = value == null ? new EmptyAnimator() : value;
+                this.SubAnimators[this.polygonSlot] = value == null ? new EmptyAnimator() : value;
             }
         }
 
@@ -72,21 +72,21 @@ namespace ComponentArt.Win.DataVisualization.Charting
         {
             get
             {
-                return this[this.markersSlot];
+                return this.SubAnimators[this.markersSlot];
             }
             set
             {
-                this.subAnimators[this.markersSlot] = value == null ? new EmptyAnimator() : value;
+                this.SubAnimators[this.markersSlot] = value == null ? new EmptyAnimator() : value;
             }
         }
 
         /// <summary>
-        /// On Initial, the polygon and marker animators are pointed at their canvases, and a radial
+        /// On Begin, the polygon and marker animators are pointed at their canvases, and a radial
         /// swipe is centred on the radar with half the larger side as its radius.
         /// </summary>
         public override void SetStatus(AnimationStatus status)
         {
-            if (status == AnimationStatus.Initial && this.Series != null)
+            if (status == AnimationStatus.Begin && this.Series != null)
             {
                 this.PolygonAnimator.TargetObject = this.PolygonCanvas;
                 this.MarkersAnimator.TargetObject = this.MarkerCanvas;

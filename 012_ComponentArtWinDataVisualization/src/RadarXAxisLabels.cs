@@ -112,7 +112,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 FrameworkElement labelVisual = labelTemplate.LoadContent() as FrameworkElement;
 
-                AxisAnnotationContext annotationContext = AxisAnnotationContext.CreateContext(labelCoordinates[i], this, this.LabelValueConverter);
+                AxisAnnotationContext annotationContext = AxisAnnotationContext.CreateContext(labelCoordinates[i], this, this.LabelValueConverter, Utils.GetCulture(this.Axis.Chart.Language));
                 if (!Utils.IsSet(FontBrushProperty, this))
                 {
                     annotationContext.FontBrush = this.Axis.Chart.Appearance.AxisAnnotationFontBrush;
@@ -256,7 +256,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 FrameworkElement labelVisual = labelTemplate.LoadContent() as FrameworkElement;
 
-                AxisAnnotationContext annotationContext = AxisAnnotationContext.CreateContext(labelCoordinates[i], this, this.LabelValueConverter);
+                AxisAnnotationContext annotationContext = AxisAnnotationContext.CreateContext(labelCoordinates[i], this, this.LabelValueConverter, Utils.GetCulture(this.Axis.Chart.Language));
                 if (!Utils.IsSet(FontBrushProperty, this))
                 {
                     annotationContext.FontBrush = this.Axis.Chart.Appearance.AxisAnnotationFontBrush;

@@ -37,7 +37,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         public RootSeries(ChartCoordinatesMapping coordinatesMapping, Axis xAxis, Axis yAxis)
         {
-			this.customDrawingCanvas = new CustomDrawingCanvas(coordinatesMapping);
+			this.customDrawingCanvas = new CustomDrawingCanvas(coordinatesMapping, this);
 			this.XAxis = xAxis;
 			this.YAxis = yAxis;
             visualRoot = new Grid();

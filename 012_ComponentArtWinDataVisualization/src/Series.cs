@@ -11,7 +11,6 @@
 using System;using System.Collections;using System.Collections.Generic;using System.Collections.ObjectModel;using System.Collections.Specialized;using System.Reflection;
 using System.Windows;using System.Windows.Controls;using System.Windows.Shapes;using System.Windows.Media;using System.Windows.Input;using System.Windows.Markup;
 using Util=ComponentArt.Win.DataVisualization.Charting;using DVU=ComponentArt.Win.DataVisualization;using ComponentArt.Win.DataVisualization;using ComponentArt.Win.DataVisualization.Common;using ComponentArt.Win.DataVisualization.Charting;
-using ComponentArt.Win.DataVisualization.Transitions;
 using ComponentArt.Win.DataVisualization.Utils;
 
 namespace ComponentArt.Win.DataVisualization.Charting
@@ -1260,7 +1259,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 					DataPoint prev = null;
 					try {
 						foreach (DataPoint dp in DataPoints) {
-							if (dp.State == DataPointState.Normal) { 
+							if (dp.State == DataPointState.Regular) { 
 								Sum += Convert.ToDouble (dp.Y);
 								dp.AccumulatedY = Sum;
 								dp.PreviousDataPoint = prev;
@@ -2101,14 +2100,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
 					case ChartKind.Cylinder:
 					case ChartKind.RoundedBlock:
 					case ChartKind.Rectangle:
-						li.ItemSymbolFillType = LegendItemFillType.Coye;
+						li.ItemSymbolFillType = LegendItemFillType.Full;
 						break;
 					case ChartKind.Area:
 					case ChartKind.Area2D:
-						li.ItemSymbolFillType = LegendItemFillType.BottomRightSolid;
+						li.ItemSymbolFillType = LegendItemFillType.Half;
 						break;
 					case ChartKind.Line:
-						li.ItemSymbolFillType = LegendItemFillType.Separator;
+						li.ItemSymbolFillType = LegendItemFillType.CenterLine;
 						break;
 					case ChartKind.Marker:
 						li.ItemSymbolFillType = LegendItemFillType.None;
@@ -2161,14 +2160,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
 				case ChartKind.Cylinder:
 				case ChartKind.RoundedBlock:
 				case ChartKind.Rectangle:
-					li.ItemSymbolFillType = LegendItemFillType.Coye;
+					li.ItemSymbolFillType = LegendItemFillType.Full;
 					break;
 				case ChartKind.Area:
 				case ChartKind.Area2D:
-					li.ItemSymbolFillType = LegendItemFillType.BottomRightSolid;
+					li.ItemSymbolFillType = LegendItemFillType.Half;
 					break;
 				case ChartKind.Line:
-					li.ItemSymbolFillType = LegendItemFillType.Separator;
+					li.ItemSymbolFillType = LegendItemFillType.CenterLine;
 					break;
 				case ChartKind.Marker:
 					li.ItemSymbolFillType = LegendItemFillType.None;
@@ -2223,7 +2222,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 					LegendItem li = new LegendItem();
 					li.Data = new DefaultLegendItemDataContext{DataPoint = dataPoints[i], Series = this};
 					li.ItemSymbolColor = dataPoints[i].ActualColor;
-					li.ItemSymbolFillType = LegendItemFillType.Coye;
+					li.ItemSymbolFillType = LegendItemFillType.Full;
 					li.InternalTag = dataPoints[i].X;
 					itemCollection.Add(li);
 				}

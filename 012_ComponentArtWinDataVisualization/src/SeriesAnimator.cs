@@ -11,7 +11,7 @@ using ComponentArt.Win.DataVisualization.Utils;
         public SeriesAnimator() : base() {
             // Slot 0 always holds the annotation animator, which runs from 850 to 1000 ms; the
             // AnnotationAnimator property depends on that index.
-            subAnimators.Add(new SeriesAnnotationAnimator() { BeginTime = 850, Duration = 150 });
+            SubAnimators.Add(new SeriesAnnotationAnimator() { BeginTime = 850, Duration = 150 });
         }
         
         internal Series Series { 
@@ -24,7 +24,7 @@ using ComponentArt.Win.DataVisualization.Utils;
         }		
 
         public override void SetStatus(AnimationStatus status) {
-            if (status == AnimationStatus.Started) {				
+            if (status == AnimationStatus.Begin) {				
                 if (Series != null && AnnotationAnimator != null) {
                     AnnotationAnimator.Series = Series;
                 }
@@ -35,16 +35,16 @@ using ComponentArt.Win.DataVisualization.Utils;
         public SeriesAnnotationAnimator AnnotationAnimator {
             get {
                 // Returns null when slot 0 holds the empty animator.
-                return subAnimators[0] as SeriesAnnotationAnimator;
+                return SubAnimators[0] as SeriesAnnotationAnimator;
             }
             set {
                 SeriesAnnotationAnimator animator = value;
                 if (animator == null) {
                     // Null is replaced by an empty animator so slot 0 stays filled and later
                     // sub-animators keep their positions.
-                    subAnimators[0] = new EmptyAnimator();
+                    SubAnimators[0] = new EmptyAnimator();
                 } else {
-                    subAnimators[0] = animator;
+                    SubAnimators[0] = animator;
                 }
             }
         }

@@ -58,9 +58,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
         [SecurityCritical, SecuritySafeCritical]
         public override void SetStatus(AnimationStatus status)
         {
-            if (status == AnimationStatus.From && Series != null)
+            if (status == AnimationStatus.Begin && Series != null)
             {
-                // Animators left from an earlier From are discarded so points are not queued
+                // Animators left from an earlier Begin are discarded so points are not queued
                 // twice.
                 Clear();
                 double pao = Math.Min(1, Math.Max(0, PointsAnimationOverlap));

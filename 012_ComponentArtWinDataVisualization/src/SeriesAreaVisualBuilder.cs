@@ -146,7 +146,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// </summary>
         internal virtual void BuildSelectionIndicator()
         {
-            if (Series.Selected && Series.ActualSelectionVisualHint == SelectionVisualHint.SelectionIndicator)
+            if (Series.Selected && Series.ActualSelectionVisualHint == SelectionVisualHint.DashedLine)
             {
                 Shape selectionShape = SelectedBoundaryShape();
                 if (selectionShape != null)

@@ -26,7 +26,6 @@ using ComponentArt.Win.DataVisualization.Common;
 using System.Windows.Markup;
 using System.Windows.Input;
 using System.Collections.Generic;
-using ComponentArt.Win.DataVisualization.Drawing;
 using System.Collections.Specialized;
 using System.Linq;
 
@@ -1977,7 +1976,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
           // Not inherited. Without a fill on this series, a new brush of the chart appearance's
           // default marker fill colour is returned.
           if (MarkerFillInternal != null) return MarkerFillInternal;
-          return new SolidColorBrush(OwningChart.Appearance.DefaultMarkerFillColor);
+          return new SolidColorBrush((Color)OwningChart.Appearance.DefaultMarkerFillColor);
         }
     }
     #endregion
@@ -2057,7 +2056,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
     }
 
     public static readonly DependencyProperty PopupValueFormatProperty =
-        DependencyProperty.Register("PopupValueFormat", typeof (NumberFormat), typeof (SeriesBase), new PropertyMetadata(NumberFormat.ValuesPanearbased, OnPopupValueFormatChanged));
+        DependencyProperty.Register("PopupValueFormat", typeof (NumberFormat), typeof (SeriesBase), new PropertyMetadata(NumberFormat.General, OnPopupValueFormatChanged));
 
 
     private static void OnPopupValueFormatChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
@@ -2073,7 +2072,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
       get { return (NumberFormat)GetValue(NumberFormatProperty); }
     }
     public static readonly DependencyProperty NumberFormatProperty =
-        DependencyProperty.Register("NumberFormat", typeof (NumberFormat), typeof (SeriesBase), new PropertyMetadata(NumberFormat.Auto, OnNumberFormatChanged));
+        DependencyProperty.Register("NumberFormat", typeof (NumberFormat), typeof (SeriesBase), new PropertyMetadata(NumberFormat.General, OnNumberFormatChanged));
 
     private static void OnNumberFormatChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
     {

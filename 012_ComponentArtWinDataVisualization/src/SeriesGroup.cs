@@ -37,7 +37,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         {
             // The custom drawing canvas keeps its own coordinate mapping, taken once at
             // construction.
-            customDrawingCanvas = new CustomDrawingCanvas(coordinatesMapping);
+            customDrawingCanvas = new CustomDrawingCanvas(coordinatesMapping, this);
             XAxis               = xAxis;
             YAxis               = yAxis;
 

@@ -185,7 +185,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 for (int i = 0; i < dataPoints.Count; ++i)
                 {
-                    if (dataPoints[i].State != DataPointState.Normal)
+                    if (dataPoints[i].State != DataPointState.Regular)
                     {
                         dataPoints[i].Marker = new Marker(Series.MissingDataPointMarker);
                         dataPoints[i].MarkerVisibilityEnforced = true;

@@ -22,7 +22,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         public override void SetStatus(AnimationStatus status)
         {
-            if (status == AnimationStatus.Started)
+            if (status == AnimationStatus.Begin)
             {
                 double w = series.CoordinateSystem.Width;
                 double h = series.CoordinateSystem.Height;

@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using ComponentArt.Win.DataVisualization.Layout;
 using ComponentArt.Win.DataVisualization.Utils;
 
 namespace ComponentArt.Win.DataVisualization.Charting
@@ -73,7 +72,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 return;
             }
 
-            if (status == AnimationStatus.Started)
+            if (status == AnimationStatus.Begin)
             {
                 // k is the width of the soft edge as a fraction of the visual, clamped to 0..1.
                 double k = Math.Min(1, Math.Max(0, Smoothness));
@@ -170,7 +169,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // Both inner stops move linearly and stay k apart. With k = 0.5 forward and p = 0.5,
             // GSA is 0.25 and GSB 0.75, so the visual is opaque up to a quarter and faded out by
             // three quarters. The stops belong to the brush already on OpacityMask, so moving them
-            // updates the mask without a new brush. This relies on a Started call having created
+            // updates the mask without a new brush. This relies on a Begin call having created
             // them.
             GSA.Offset = p * Ap1 + (1 - p) * Ap0;
             GSB.Offset = p * Bp1 + (1 - p) * Bp0;

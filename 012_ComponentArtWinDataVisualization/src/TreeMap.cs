@@ -108,8 +108,15 @@ using ComponentArt.Win.DataVisualization.Utils;
         /// Identifies the <see cref="TreeMap.ThemeVariant"/> dependency property.
         /// </summary>
         public static readonly DependencyProperty ThemeVariantProperty =
-            DependencyProperty.Register("ThemeVariant", typeof(ThemeVariant?), typeof(TreeMap),
-            new PropertyMetadata(OnThemeVariantChanged));
+            DependencyProperty.Register("ThemeVariant", typeof(ThemeVariant), typeof(TreeMap),
+            new PropertyMetadata(default(ThemeVariant), OnThemeVariantChanged));
+
+        public static readonly DependencyProperty EffectiveThemeProperty =
+            DependencyProperty.Register("EffectiveTheme", typeof(string), typeof(TreeMap), null);
+
+        public static readonly DependencyProperty EffectiveThemeVariantProperty =
+            DependencyProperty.Register("EffectiveThemeVariant", typeof(ThemeVariant), typeof(TreeMap),
+            new PropertyMetadata(default(ThemeVariant)));
 
         /// <summary>
         /// Identifies the <see cref="TreeMap.Palette"/> dependency property.
@@ -263,10 +270,22 @@ using ComponentArt.Win.DataVisualization.Utils;
             Theming.UpdateTheme(treeMap);
         }
 
-        public ThemeVariant? ThemeVariant
+        public string EffectiveTheme
         {
-            get { return (ThemeVariant?)GetValue(ThemeVariantProperty); }
+            get { return (string)GetValue(EffectiveThemeProperty); }
+            set { SetValue(EffectiveThemeProperty, value); }
+        }
+
+        public ThemeVariant ThemeVariant
+        {
+            get { return (ThemeVariant)GetValue(ThemeVariantProperty); }
             set { SetValue(ThemeVariantProperty, value); }
+        }
+
+        public ThemeVariant EffectiveThemeVariant
+        {
+            get { return (ThemeVariant)GetValue(EffectiveThemeVariantProperty); }
+            set { SetValue(EffectiveThemeVariantProperty, value); }
         }
         private static void OnThemeVariantChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {

@@ -196,6 +196,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
         }
 
+        internal static object LoadFromEmbededResources(String resourceName)
+        {
+            return LoadFromEmbededResources(typeof(ChartBase), resourceName);
+        }
+
         internal static object LoadFromEmbededResources(Type assemblySelectionType, string resourceName)
         {
             // The ".xaml" extension is added unless the name already ends in "xaml", compared

@@ -562,13 +562,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     di.Value = Convert.ToDouble(GetValuePI().GetValue(item));
                     di.Target = Convert.ToDouble(GetTargetPI().GetValue(item));
 
-                    di.Type = DeltaIndicatorType.Cell;
+                    di.Type = DeltaIndicatorType.Numeric;
                     di.IndicatorVisibility = System.Windows.Visibility.Collapsed;
                     di.PercentVisibility = System.Windows.Visibility.Collapsed;
                     di.ValueVisibility = System.Windows.Visibility.Visible;
                     di.Background = this.Background;
                     di.FontFamily = new FontFamily("Segoe UI");
-                    di.FormatType = Common.FormatType.Custom;
+                    di.FormatType = Common.FormatType.Short;
                     // The custom format rounds to a whole number and always shows a sign. For
                     // example, 3.6 shows "+4", -2.2 shows "-2", and zero uses the first section
                     // and shows "+0".

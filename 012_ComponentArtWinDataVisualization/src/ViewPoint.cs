@@ -7,8 +7,6 @@ using System.Windows.Diagnostics;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Media3D;
 using System.Windows.Markup;
-using ComponentArt.Win.DataVisualization.Charting.MathExtension;
-using ComponentArt.Win.DataVisualization.Charting.Primitives;
 using ComponentArt.Win.DataVisualization.Common;
 
 namespace ComponentArt.Win.DataVisualization.Charting

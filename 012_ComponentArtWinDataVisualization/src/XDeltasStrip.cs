@@ -9,10 +9,7 @@
  */
 using System.Windows.Media;
 using System.Windows;
-using ComponentArt.Win.DataVisualization.Charting.Data;
 using ComponentArt.Win.DataVisualization.Common;
-using ComponentArt.Win.DataVisualization.Charting.Extensions;
-using ComponentArt.Win.DataVisualization.Charting.UI;
 
 namespace ComponentArt.Win.DataVisualization.Charting
 {
@@ -113,11 +110,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
         #region ValueOrientation
 
         /// <summary>
-        /// Defaults to Horizontal and is passed to the inner DeltasStrip on every build.
+        /// Defaults to HigherValuesAreBetter and is passed to the inner DeltasStrip on every build.
         /// </summary>
         public static readonly DependencyProperty ValueOrientationProperty =
           DependencyProperty.Register("ValueOrientation", typeof(ValueOrientation), typeof(XDeltasStrip),
-          new PropertyMetadata(ValueOrientation.Horizontal, OnValueOrientationChanged));
+          new PropertyMetadata(ValueOrientation.HigherValuesAreBetter, OnValueOrientationChanged));
 
         public ValueOrientation ValueOrientation
         {

@@ -72,7 +72,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // not forwarded to the base.
             if (Chart == null || ((X0Coordinate == null) && X1Coordinate == null)) return;
 
-            if (status == AnimationStatus.Started)
+            if (status == AnimationStatus.Begin)
             {
                 // A single given coordinate is used for both ends, so the range covers just that
                 // one value.

@@ -14,10 +14,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
-using ComponentArt.Win.DataVisualization.Charting.Effects;
 using ComponentArt.Win.DataVisualization.Common;
-using ComponentArt.Win.DataVisualization.Charting.Extensions;
-using ComponentArt.Win.DataVisualization.Charting.UI;
 
 namespace ComponentArt.Win.DataVisualization.Charting
 {
