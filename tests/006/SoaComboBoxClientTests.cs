@@ -70,11 +70,11 @@ namespace Tests.P006
         [Fact]
         public void ComboBoxRequestGetsAPageOfMatchingRows()
         {
-            ServiceHost host = new ServiceHost(typeof(CityService), new Uri("http://127.0.0.1:8761/Cities"));
+            ServiceHost host = new ServiceHost(typeof(CityService), new Uri("http://127.0.0.1:8766/Cities"));
             host.AddServiceEndpoint(typeof(ISoaComboBoxService), new BasicHttpBinding(), "");
             host.Open();
             ChannelFactory<C.ISoaComboBoxService> factory = new ChannelFactory<C.ISoaComboBoxService>(
-                new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue }, new EndpointAddress("http://127.0.0.1:8761/Cities"));
+                new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue }, new EndpointAddress("http://127.0.0.1:8766/Cities"));
             try
             {
                 C.ISoaComboBoxService channel = factory.CreateChannel();
