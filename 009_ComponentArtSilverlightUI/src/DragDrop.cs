@@ -555,7 +555,7 @@ namespace ComponentArt.Silverlight.UI
     public static void UnregisterDragSource(FrameworkElement e)
     {
       if (e != null)
-        foreach (var l in _listeners.Where(n => n.Element == e))
+        foreach (var l in _listeners.Where(n => n.Element == e).ToList())
         {
           e.RemoveHandler(FrameworkElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler(l.OnMouseDown));
           _listeners.Remove(l);
@@ -1068,7 +1068,6 @@ namespace ComponentArt.Silverlight.UI
         (Target as IDropTarget).OnDragHover(this, _lastDragEventArgs);
         Utils.Tools.DebugPrint("DragHover over {0}", Target);
       }
-      _hoverTimer.Tick -= new EventHandler(hoverTimerOnTick);
       _hoverTimer.Stop();
     }
     // ##(#CATEGORY Operations)

@@ -209,12 +209,6 @@ namespace ComponentArt.Silverlight.UI
 		public override void OnApplyTemplate()
 		{
 			base.OnApplyTemplate();
-			// Without a style, no template parts or storyboards are looked up, so completions come
-			// only through the no-storyboard path in doGotoState.
-			if (Style == null)
-			{
-				return;
-			}
 
 			_contentPresenter = (ContentPresenter)GetTemplateChild("DragDropContentPresenter");
 			if (_contentPresenter == null)

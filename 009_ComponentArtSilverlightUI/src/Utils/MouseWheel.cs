@@ -40,12 +40,12 @@ namespace ComponentArt.Silverlight.UI.Utils
                 HtmlPage.Window.AttachEvent("DOMMouseScroll", HandleMouseWheel);
                 HtmlPage.Window.AttachEvent("onmousewheel", HandleMouseWheel);
                 HtmlPage.Document.AttachEvent("onmousewheel", HandleMouseWheel);
-
-                // MouseWheel_Moved does the hit testing and scrolling for both the HTML and the
-                // native event paths.
-                MouseWheel.Moved += new EventHandler<MouseWheelEventArgs>
-                                        (MouseWheel_Moved);
             }
+
+            // MouseWheel_Moved does the hit testing and scrolling for both the HTML and the
+            // native event paths.
+            MouseWheel.Moved += new EventHandler<MouseWheelEventArgs>
+                                    (MouseWheel_Moved);
 
             mousePosition = new Point(0, 0);
         }
@@ -293,8 +293,8 @@ namespace ComponentArt.Silverlight.UI.Utils
 
             }
 
-            // MouseMove is attached only once, to the first root found. Later calls with another
-            // root attach nothing.
+            // MouseMove and MouseWheel are attached only once, to the first root found. Later calls
+            // with another root attach nothing.
             if (!_eventsAttached)
             {
                 _eventsAttached = true;
@@ -302,6 +302,7 @@ namespace ComponentArt.Silverlight.UI.Utils
                 if (rootControl != null)
                 {
                     rootControl.MouseMove += new MouseEventHandler(TrackMousePosition);
+                    rootControl.MouseWheel += new MouseWheelEventHandler(OnMouseWheelEvent);
 
                 }
             }

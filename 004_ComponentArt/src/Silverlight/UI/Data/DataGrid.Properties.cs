@@ -113,6 +113,7 @@ namespace ComponentArt.Silverlight.UI.Data
             Groupings = new DataGridGroupingCollection();
             Sortings = new DataGridSortingCollection();
             SelectedIndices = new List<int>();
+            Loaded += DataGrid_Loaded;
         }
 
         #region Dependency properties
