@@ -75,12 +75,8 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
                     Binding binding = (boundColumn.SortBinding == null) ? boundColumn.Binding : boundColumn.SortBinding;
                     if (binding != null && binding.Path != null)
                     {
-                        a = x; b = y;
-                        foreach (string segment in binding.Path.Path.Split('.'))
-                        {
-                            a = GridView.GetBindingResult(a, binding);
-                            b = GridView.GetBindingResult(b, binding);
-                        }
+                        a = GridView.GetBindingResult(x, binding);
+                        b = GridView.GetBindingResult(y, binding);
                     }
                 }
                 // Because the values are swapped rather than the result negated, the null handling

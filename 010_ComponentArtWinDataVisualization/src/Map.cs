@@ -1490,7 +1490,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 {
                     // The colour-list legend applies only when MaxColor is transparent and the
                     // rule has no target binding.
-                    bool smallValueRange = false;
+                    bool smallValueRange = true;
                     foreach (var mapping in Layers[0].FillRule.Colors)
                     {
                         if (mapping.Value < 0.0 || mapping.Value > 1.0)
@@ -1567,7 +1567,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
                 if (valueSizeMappings != null)
                 {
-                    bool smallValueRange = false;
+                    bool smallValueRange = true;
                     foreach (var mapping in valueSizeMappings)
                     {
                         if (mapping.Value < 0.0 || mapping.Value > 1.0)
@@ -2372,7 +2372,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 bool redraw = false;
                 foreach (MapLayer z in map.Layers)
                 {
-                    redraw = redraw || z.ApplyPalette(palette);
+                    redraw = z.ApplyPalette(palette) || redraw;
                 }
                 if (redraw)
                     map.Redraw();

@@ -64,5 +64,14 @@ namespace Tests.P008
             Assert.Equal(new DateTime(2020, 3, 1), range.Start);
             Assert.Equal(new DateTime(2020, 3, 4), range.End);
         }
+
+        [Fact]
+        public void EmptyCellInANumberColumnHoldsADouble()
+        {
+            var table = new GenericTableFromCSV();
+            table.Read("A,B\n1,x\n,y\n3,z\n");
+
+            Assert.Equal(0.0, Value(table, table.Rows.Cast<object>().ElementAt(1), "A"));
+        }
     }
 }

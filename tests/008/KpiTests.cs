@@ -59,5 +59,15 @@ namespace Tests.P008
             Assert.Equal(5, perMonth.GetValueForRange(new DateTime(2020, 4, 1), new DateTime(2020, 4, 16)), 6);
             Assert.Equal(0, disabled.GetValueForRange(new DateTime(2020, 1, 1), new DateTime(2020, 4, 1)));
         }
+
+        [Fact]
+        public void ConstantPerMonthGivesEveryMonthOfASeries()
+        {
+            var perMonth = new KPIVariableConstantPerTimeUnit() { Value = 10, TimeUnit = TimeUnit.Month };
+
+            var items = perMonth.GetValuesInRange(new DateTime(2020, 1, 1), new DateTime(2020, 4, 1), TimeUnit.Month).ToList();
+
+            Assert.Equal(new double[] { 10, 10, 10 }, items.Select(i => Math.Round(i.Value, 6)).ToArray());
+        }
     }
 }

@@ -141,5 +141,13 @@ namespace Tests.P008
             Assert.Equal(new[] { "Q3 2020", "Q3" }, lastLevel.Select(s => s.Format(quarter)).ToArray());
             Assert.Equal(new[] { "August 2020" }, innerLevel.Select(s => s.Format(month)).ToArray());
         }
+
+        [Fact]
+        public void RangeAsComparerHashesTheRangeItIsGiven()
+        {
+            var range = new TimeRange(new DateTime(2020, 1, 1), new DateTime(2020, 2, 1));
+
+            Assert.Equal(range.GetHashCode(), new TimeRange().GetHashCode(range));
+        }
     }
 }

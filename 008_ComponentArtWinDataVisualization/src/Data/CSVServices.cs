@@ -161,7 +161,7 @@ namespace ComponentArt.Win.DataVisualization.Data
                     // These defaults fill empty cells and cells that fail to parse; for DateTime
                     // the default is DateTime.MinValue.
                     if (types[i] == typeof(double))
-                        defaultValues[i] = 0;
+                        defaultValues[i] = 0.0;
                     else if (types[i] == typeof(DateTime))
                         defaultValues[i] = (DateTime)default(DateTime);
                     else if (types[i] == typeof(bool))

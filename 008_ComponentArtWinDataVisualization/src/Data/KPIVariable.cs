@@ -640,7 +640,7 @@ namespace ComponentArt.Win.DataVisualization.Data
             // Guesses an index from date's position in the span and then steps back or forward
             // until dates[ret] and dates[ret + 1] surround date.
             double p = (date - dates[0]).TotalDays / (dates[lastElemI - 1] - dates[0]).TotalDays;
-            int ret = (int)(p * lastElemI);
+            int ret = Math.Min(lastElemI - 2, (int)(p * lastElemI));
             while ((dates[ret] > date))
             {
                 if(ret  > 0)

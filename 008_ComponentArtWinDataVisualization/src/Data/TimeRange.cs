@@ -141,7 +141,7 @@ namespace ComponentArt.Win.DataVisualization.Data
                 return 0;
             }
 
-            return this.Start.GetHashCode() ^ this.End.GetHashCode();
+            return obj.Start.GetHashCode() ^ obj.End.GetHashCode();
         }
 
         /// <summary>
