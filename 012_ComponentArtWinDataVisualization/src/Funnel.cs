@@ -468,14 +468,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
             f.QueueUpdateVisual();
         }
 
-        /// <summary>
-        /// The CLR property ShowRightLabels is backed by a dependency property registered under the
-        /// name ShowRightLebels. Bindings and styles that reach the dependency property by its
-        /// registered name must use that spelling.
-        /// </summary>
         public bool ShowRightLabels { get { return (bool)GetValue(ShowRightLebelsProperty); } set { SetValue(ShowRightLebelsProperty, value); } }
         public static readonly DependencyProperty ShowRightLebelsProperty =
-            DependencyProperty.Register("ShowRightLebels", typeof(bool), typeof(Funnel),
+            DependencyProperty.Register("ShowRightLabels", typeof(bool), typeof(Funnel),
             new PropertyMetadata(false, OnShowRightLebelsChanged));
         private static void OnShowRightLebelsChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
