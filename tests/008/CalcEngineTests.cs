@@ -131,6 +131,20 @@ namespace Tests.P008
         }
 
         [Fact]
+        public void FinancialRelativeStrengthIndexAveragesTheGainsAndLosses()
+        {
+            var context = new ExpressionEvaluationContext(null);
+            context.RegisterCustomOperator(typeof(ComponentArt.Win.DataVisualization.CalcExtensions.Financial.CustomOperators));
+            var day = new DateTime(2012, 3, 1);
+            context["prices"] = new[] { 10.0, 12.0, 11.0, 11.0 }
+                .Select((close, i) => new StockPrice(day.AddDays(i), close, close, close, close, 100)).ToList();
+
+            // Gains 0, 2, 0 and losses 0, 0, 1 over the first three records: 100 - 100 / (1 + 2/1).
+            var rsi = (Dictionary<DateTime, double>)Run("prices.RelativeStrengthIndex(Period = 3)", context);
+            Assert.Equal(100.0 - 100.0 / 3.0, rsi[day.AddDays(2)], 9);
+        }
+
+        [Fact]
         public void DateLeavesAndDateFunctions()
         {
             Assert.Equal(new DateTime(2012, 2, 29, 23, 59, 59).AddTicks(9999999), Run("EndOfMonth(#2012-02-10#)"));

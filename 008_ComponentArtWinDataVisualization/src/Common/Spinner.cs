@@ -90,6 +90,7 @@ namespace ComponentArt.Win.DataVisualization.Common
             }
 
             _image = (Image)GetTemplateChild("SpinnerImage");
+            _image.SizeChanged += image_SizeChanged;
         }
 
         private void image_SizeChanged(object sender, SizeChangedEventArgs e)

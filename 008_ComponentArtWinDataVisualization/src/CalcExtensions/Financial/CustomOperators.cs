@@ -838,12 +838,12 @@ namespace ComponentArt.Win.DataVisualization.CalcExtensions.Financial
             {
                 if (prices[i].Close > prices[i - 1].Close)
                 {
-                    increments.Add(prices[i].Close);
+                    increments.Add(prices[i].Close - prices[i - 1].Close);
                     decrements.Add(0);
                 }
                 else if (prices[i].Close < prices[i - 1].Close)
                 {
-                    decrements.Add(prices[i].Close);
+                    decrements.Add(prices[i - 1].Close - prices[i].Close);
                     increments.Add(0);
                 }
                 else

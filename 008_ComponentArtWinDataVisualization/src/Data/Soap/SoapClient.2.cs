@@ -45,12 +45,12 @@ namespace ComponentArt.Win.DataVisualization.Data.Soap
 			foreach (XElement element in xmlElement.Elements())
 			{
 				object parameterValue;
-				// An element with no child elements counts as a simple value and is stored as the
-				// text of its first node. An element with children is kept whole as an XElement
+				// An element with no child elements counts as a simple value and is stored as its
+				// unescaped text. An element with children is kept whole as an XElement
 				// for the caller to read.
 				if (!element.HasElements) // means that is simple type
 				{
-					parameterValue = element.FirstNode.ToString();
+					parameterValue = element.Value;
 				}
 				else
 				{
