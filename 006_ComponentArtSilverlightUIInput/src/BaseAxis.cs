@@ -148,10 +148,7 @@ namespace ComponentArt.Silverlight.UI.Input {
         private static void OnShowEndTickMarksPropertyChanged(DependencyObject d,
             DependencyPropertyChangedEventArgs e)
         {
-            // This cast targets PixelMapAxis rather than BaseAxis, so the redraw only happens when
-            // the instance is a PixelMapAxis or derives from it; other subclasses keep the stale
-            // tick marks until another redraw is triggered.
-            PixelMapAxis target = d as PixelMapAxis;
+            BaseAxis target = d as BaseAxis;
             if (target != null)
             {
                 target.OnShowEndTickMarksChanged();
@@ -172,9 +169,7 @@ namespace ComponentArt.Silverlight.UI.Input {
         private static void OnTopLeftTickMarkTemplatePropertyChanged(DependencyObject d,
             DependencyPropertyChangedEventArgs e)
         {
-            // Same PixelMapAxis cast as above: the template change only triggers a redraw on
-            // PixelMapAxis instances.
-            PixelMapAxis target = d as PixelMapAxis;
+            BaseAxis target = d as BaseAxis;
             if (target != null)
             {
                 target.OnTopLeftTickMarkTemplateChanged();
@@ -217,9 +212,7 @@ namespace ComponentArt.Silverlight.UI.Input {
         private static void OnIsDirectionReversedPropertyChanged(DependencyObject d,
             DependencyPropertyChangedEventArgs e)
         {
-            // Same PixelMapAxis cast: on other subclasses a change of direction neither redraws
-            // nor raises AxisChanged.
-            PixelMapAxis target = d as PixelMapAxis;
+            BaseAxis target = d as BaseAxis;
             if (target != null)
             {
                 target.OnIsDirectionReversedChanged();
@@ -243,8 +236,7 @@ namespace ComponentArt.Silverlight.UI.Input {
         private static void OnTickMarkPositionPropertyChanged(DependencyObject d,
             DependencyPropertyChangedEventArgs e)
         {
-            // Same PixelMapAxis cast as the other handlers.
-            PixelMapAxis target = d as PixelMapAxis;
+            BaseAxis target = d as BaseAxis;
             if (target != null)
             {
                 target.OnTickMarkPositionChanged();

@@ -286,9 +286,9 @@ namespace ComponentArt.Silverlight.UI.Input
               break;
 
             case InputTextBoxRestrictions.Alpha:
-              // Only key values 30 to 55 are reported. Space and everything else are marked
+              // Only the letter keys A to Z are reported. Space and everything else are marked
               // handled and not reported.
-              if ((int)key < 30 || (int)key > 55 || key == Key.Space)
+              if (key < Key.A || key > Key.Z || key == Key.Space)
               {
                 handled = true;
               }
@@ -298,20 +298,20 @@ namespace ComponentArt.Silverlight.UI.Input
               }
               break;
 
-            // Reported here are values 30 to 55, Space, 20 to 29 (0x14 to 0x1D), 68 to 77 (0x44 to
-            // 0x4D), plus Decimal and Subtract when their flags allow. Everything else is marked
+            // Reported here are the letters A to Z, Space, the digits D0 to D9 and NumPad0 to
+            // NumPad9, plus Decimal and Subtract when their flags allow. Everything else is marked
             // handled.
             case InputTextBoxRestrictions.AlphaNumeric:
               // Filter out everything but keys that are alphabet, numeric, decimal, subtraction, spacebar.
-              if ((int)key < 30 || (int)key > 55)
+              if (key < Key.A || key > Key.Z)
               {
                 if (key != Key.Space)
                 {
                   // 0 through 9
-                  if ((int)key < 0x00000014 || (int)key > 0x0000001D)
+                  if (key < Key.D0 || key > Key.D9)
                   {
                     // Allow decimals if flag is set...
-                    if ((int)key < 0x00000044 || (int)key > 0x0000004D)
+                    if (key < Key.NumPad0 || key > Key.NumPad9)
                     {
                       // Both flags default to true, so Decimal and Subtract pass unless a flag is
                       // turned off.
@@ -344,15 +344,15 @@ namespace ComponentArt.Silverlight.UI.Input
               handled = true;
               break;
 
-            // Accepts values 20 to 29 and 68 to 77, for example a key value of 25 is reported.
-            // Decimal and Subtract are accepted only when their flags are set.
+            // Accepts the digits D0 to D9 and NumPad0 to NumPad9. Decimal and Subtract are
+            // accepted only when their flags are set.
             case InputTextBoxRestrictions.Numeric:
               // Filter out everything but keys that are numeric.
               // 0 through 9
-              if ((int)key < 0x00000014 || (int)key > 0x0000001D)
+              if (key < Key.D0 || key > Key.D9)
               {
                 // Allow decimal if flag is set
-                if ((int)key < 0x00000044 || (int)key > 0x0000004D)
+                if (key < Key.NumPad0 || key > Key.NumPad9)
                 {
                   if (AllowDecimal && (key == Key.Decimal))
                     OnInputTextBoxKeyPress(key);

@@ -86,7 +86,7 @@ namespace ComponentArt.Silverlight.UI.Input
             set
             {
                 _userSetIsValid = true;
-                _isValid = true;
+                _isValid = value;
             }
         }
 

@@ -232,6 +232,7 @@ namespace ComponentArt.Silverlight.UI.Input
                 foreach (Object o  in Items)
                     items.Add(o);
             drawAxis();
+            fireAxisChangedEvent();
            
         }
 
