@@ -523,17 +523,20 @@ namespace ComponentArt.Silverlight.UI.Navigation
         {
             TreeViewNode node = (TreeViewNode)d;
             node.UpdateCheckBox();
-            if (node.CheckBoxMode == TreeViewNodeCheckBoxModes.AutoThreeState && !node._settingCheckState)
+            if (node.CheckBoxMode == TreeViewNodeCheckBoxModes.AutoThreeState)
             {
-                node._settingCheckState = true;
-                if (node.IsChecked.HasValue)
+                if (!node._settingCheckState)
                 {
-                    foreach (TreeViewNode child in node.Items)
+                    node._settingCheckState = true;
+                    if (node.IsChecked.HasValue)
                     {
-                        child.IsChecked = node.IsChecked;
+                        foreach (TreeViewNode child in node.Items)
+                        {
+                            child.IsChecked = node.IsChecked;
+                        }
                     }
+                    node._settingCheckState = false;
                 }
-                node._settingCheckState = false;
                 TreeViewNode parent = node.ParentNode;
                 if (parent != null && parent.CheckBoxMode == TreeViewNodeCheckBoxModes.AutoThreeState && !parent._settingCheckState)
                 {
