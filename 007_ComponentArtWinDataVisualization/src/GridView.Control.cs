@@ -161,7 +161,17 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 		/// Comma-separated names of elements on which a dragged item raises ItemDroppedOnTarget.
 		/// </summary>
 		public string ItemDropTargets { get; set; }
-		public DataTemplate ColumnDragTemplate { get; set; }
+		/// <summary>
+		/// Template of the visual that follows a dragged column header; the default style sets one.
+		/// </summary>
+		public DataTemplate ColumnDragTemplate
+		{
+			get { return (DataTemplate)GetValue(ColumnDragTemplateProperty); }
+			set { SetValue(ColumnDragTemplateProperty, value); }
+		}
+
+		public static readonly DependencyProperty ColumnDragTemplateProperty = DependencyProperty.Register("ColumnDragTemplate", typeof(DataTemplate), typeof(GridView), new PropertyMetadata(null));
+
 		public Style ColumnHeaderStyle { get; set; }
 		public Style GroupBoxStyle { get; set; }
 		/// <summary>
@@ -794,6 +804,8 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 			List<GridViewColumn> scrolling = _displayColumns.Where(c => !FrozenColumns.Contains(c)).ToList();
 			_firstScrollColumn = Math.Max(0, Math.Min(_firstScrollColumn, scrolling.Count - 1));
 			List<GridViewColumn> shown = _displayColumns.Where(c => FrozenColumns.Contains(c)).Concat(scrolling.Skip(_firstScrollColumn)).ToList();
+			// A column's _header is the header now showing it: columns scrolled out or collapsed drop it.
+			foreach (GridViewColumn column in Columns) if (!shown.Contains(column)) column._header = null;
 
 			_cells.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
 			for (int c = 0; c < shown.Count; c++)
@@ -935,7 +947,14 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 		/// </summary>
 		internal static object GetCellValue(object item, GridViewColumn column)
 		{
-			if (item is IList) return ((IList)item)[column.Index];
+			if (item is IList)
+			{
+				// A bracketed binding path ("[2]") picks the list index, as in the comparer.
+				GridViewBoundColumn listColumn = column as GridViewBoundColumn;
+				if (listColumn != null && listColumn.Binding != null && listColumn.Binding.Path != null && listColumn.Binding.Path.Path.StartsWith("["))
+					return ((IList)item)[int.Parse(listColumn.Binding.Path.Path.Trim(new char[] { '[', ']' }))];
+				return ((IList)item)[column.Index];
+			}
 			if (column.CalcExpression != null) return EvaluateCalcExpression(column.CalcExpression, item);
 			GridViewBoundColumn bound = column as GridViewBoundColumn;
 			if (bound != null && bound.Binding != null && bound.Binding.Path != null) return GetBindingResult(item, bound.Binding);

@@ -220,7 +220,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids {
                     var ss = OwningGrid.ColumnDropTargets.Split(new char[] { ',' });
                     List<string> sss = new List<string>(ss);
 
-                    foreach (var elem in Utils.Visual.FindElementsInHostCoordinates<FrameworkElement>(e.Position, Utils.Visual.RootVisual(OwningGrid))) {
+                    foreach (var elem in Utils.Visual.FindElementsInHostCoordinates<FrameworkElement>(TranslatePoint(e.Position, Utils.Visual.RootVisual(OwningGrid)), Utils.Visual.RootVisual(OwningGrid))) {
                         if (elem != null && !string.IsNullOrEmpty(elem.Name)
                             && sss.Contains(elem.Name)) {
 
@@ -306,7 +306,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids {
             (sender as ManipulationManager).CapturePointer();
 
             // Determine if the manipulation is a resize and record it
-            _resizing = e.Position.X > Math.Min(ActualWidth * (1 - resizingThresholdRelative), ActualWidth - resizingThresholdAbsolute);
+            _resizing = OwningColumn.AllowResizing && e.Position.X > Math.Min(ActualWidth * (1 - resizingThresholdRelative), ActualWidth - resizingThresholdAbsolute);
         }
 
         private void ManipulationManager_PointerExited(object sender, PointerEventArgs e) {
