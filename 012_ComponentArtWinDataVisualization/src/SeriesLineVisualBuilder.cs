@@ -324,7 +324,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 bool specialValue = mainValue == series.YAxisMapping.ActualReferenceValue;
                 if (specialValue)
                 {
-                    mainValue = mainValue + 0.0001 * Math.Abs(series.YAxisMapping.ActualLogicalMaxValue - series.YAxisMapping.ActualLogicalMaxValue);
+                    mainValue = mainValue + 0.0001 * Math.Abs(series.YAxisMapping.ActualLogicalMaxValue - series.YAxisMapping.ActualLogicalMinValue);
                 }
                 if (lineKind != LineKind.Step)
                 {
