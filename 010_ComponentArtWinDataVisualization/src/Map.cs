@@ -560,10 +560,10 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         /// </summary>        
         void mm_PointerPressed(object sender, PointerEventArgs e)
         {
-            // A press whose original source is the sender itself, made without Control, clears
-            // every layer's selection before a possible drag begins.
+            // A press on the canvas container itself (empty map space), made without Control,
+            // clears every layer's selection before a possible drag begins.
             bool control = (e.KeyModifiers & VirtualKeyModifiers.Control) > 0;
-            if (!control && e.OriginalSource == sender)
+            if (!control && e.OriginalSource == _canvasContainer)
             {
                 foreach (MapLayer i in Layers)
                 {

@@ -75,12 +75,12 @@ namespace ComponentArt.Win.DataVisualization.Data
             if (time >= EndTime) 
                 i = 30;
 
-            while ((days[i] == null) && (i < 30)) ++i;
             while ((days[i] == null) && (i > 0)) --i;
+            while ((days[i] == null) && (i < 30)) ++i;
 
-            // The forward scan finds the next populated day at or after the requested one, and the
-            // backward scan moves only if none was found. The chosen day then returns its latest
-            // item not later than time, or null.
+            // The backward scan finds the nearest populated day at or before the requested one,
+            // and the forward scan moves only if none was found. The chosen day then returns its
+            // latest item not later than time, or null.
             return days[i].GetClosestLeftItem(time);
         }
 

@@ -918,7 +918,8 @@ namespace ComponentArt.Silverlight.UI.Data
         {
           groupValue = cellValue;
           rowCount++;
-          // GroupLoaded is raised for each group when the next one starts.
+          // GroupLoaded is raised for each group when the next one starts, and for the last one
+          // after the loop.
           if (lastGroup != null && ag != null)
           {
             ag(this, new DataGridGroupEventArgs(lastGroup));
@@ -937,6 +938,10 @@ namespace ComponentArt.Silverlight.UI.Data
           // here.
           lastGroup.RowIndices.Add((_itemsSourceEnumerable as IList).IndexOf(oItem));
         }
+      }
+      if (lastGroup != null && ag != null)
+      {
+        ag(this, new DataGridGroupEventArgs(lastGroup));
       }
       // work recursively to further load subgroups
       if (Groupings.Count > iCurrentDepth + 1)

@@ -1174,6 +1174,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 return;
             }
 
+            this.SoaResponseTag = e.Result.Tag;
             this._deserializeNewSoaTabs(e.Result.Tabs);
 
         }

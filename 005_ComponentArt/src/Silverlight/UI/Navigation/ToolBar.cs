@@ -757,6 +757,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
         return;
       }
 
+      SoaResponseTag = e.Result.Tag;
       _deserializeNewSoaItems(e.Result.Items);
     }
 
