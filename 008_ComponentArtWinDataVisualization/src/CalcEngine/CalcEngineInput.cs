@@ -283,9 +283,9 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 #pragma warning disable
                 if (collectionListener.Input.ValueChanged != null)
                 {
-                    // Collection changes arrive with empty event args and the input's logical
-                    // Parent as sender, not ParentCalcEngine.
-                    collectionListener.Input.ValueChanged(collectionListener.Input.Parent, new DependencyPropertyChangedEventArgs());
+                    // Collection changes arrive with empty event args and ParentCalcEngine as
+                    // sender, like value changes.
+                    collectionListener.Input.ValueChanged(collectionListener.Input.ParentCalcEngine, new DependencyPropertyChangedEventArgs());
                 }
             }
         }

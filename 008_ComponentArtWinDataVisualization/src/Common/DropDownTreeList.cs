@@ -2,9 +2,9 @@
  * A drop-down control whose popup hosts a TreeList found in the template under the name
  * PART_TreeList, and which mostly forwards its own settings to that inner list. The icon
  * templates, the parent key path and the checked-items source are copied across once, in
- * OnApplyTemplate. Indent and ItemSelectedBackgroundIncludesIndentation are pushed through
- * UpdateInnerProperties each time their setters see a new value. Checked items are not stored
- * here: CheckedItems reads them straight from the inner list. Until the template has been applied
+ * OnApplyTemplate. Indent, ShowCheckBoxes and ItemSelectedBackgroundIncludesIndentation are pushed
+ * through UpdateInnerProperties there and each time the Indent or flag setters see a new value.
+ * Checked items are not stored here: CheckedItems reads them straight from the inner list. Until the template has been applied
  * and the part found, the inner list reference is null and every forwarding step does nothing.
  */
 using System;
@@ -248,13 +248,14 @@ namespace ComponentArt.Win.DataVisualization.Common
             itemsControl = GetTemplateChild("PART_TreeList") as TreeList;
             if (itemsControl != null)
             {
-                // These four values are copied once. Indent, ShowCheckBoxes and
-                // ItemSelectedBackgroundIncludesIndentation are sent only by
-                // UpdateInnerProperties, which runs from the Indent and indentation-flag setters.
+                // These four values are copied once; UpdateInnerProperties sends Indent,
+                // ShowCheckBoxes and ItemSelectedBackgroundIncludesIndentation, here and from the
+                // Indent and indentation-flag setters.
                 itemsControl.LeafIconTemplate = LeafIconTemplate;
                 itemsControl.NonLeafIconTemplate = NonLeafIconTemplate;                
                 itemsControl.ParentItemKeyPath = ParentItemKeyPath;
                 itemsControl.CheckedItemsSource = CheckedItemsSource;
+                UpdateInnerProperties();
             }
         }
 
@@ -263,8 +264,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         /// </summary>
         private void UpdateInnerProperties()
         {
-            // Does nothing before the template part exists, and a change made earlier is not
-            // replayed by this method.
+            // Does nothing before the template part exists; OnApplyTemplate sends the values then.
             if (itemsControl != null)
             {
                 // Sends all three values together, so changing either Indent or the indentation
