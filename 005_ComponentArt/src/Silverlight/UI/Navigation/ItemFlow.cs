@@ -266,7 +266,8 @@ namespace ComponentArt.Silverlight.UI.Navigation
             set { this.SetValue(ThemeProperty, value); }
         }
 
-        public static readonly System.Windows.DependencyProperty ThemeProperty;
+        public static readonly System.Windows.DependencyProperty ThemeProperty =
+            System.Windows.DependencyProperty.Register("Theme", typeof(Theme), typeof(ItemFlow), new System.Windows.PropertyMetadata(OnThemePropertyChanged));
 
         // Using a DependencyProperty as the backing store for SelectedItemTemplate.  This enables animation, styling, binding, etc...
         public static readonly System.Windows.DependencyProperty SelectedItemTemplateProperty =
@@ -1186,7 +1187,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 {// selected item
                     // The centre slot uses the unscaled item size and scale 1, so the selected
                     // item is drawn at full size while the others use Zoom.
-                    left = base.Width / 2 - this.ItemWidth / 2;
+                    left = base.ActualWidth / 2 - this.ItemWidth / 2;
                     positions[i].PositionPolygon.Points.Add(new Point(left, startHeight + SelectedOffsetY));
                     positions[i].PositionPolygon.Points.Add(new Point(left + this.ItemWidth, startHeight + SelectedOffsetY));
                     positions[i].PositionPolygon.Points.Add(new Point(left, this.ItemHeight + startHeight + SelectedOffsetY));

@@ -856,7 +856,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 (sender as SoaNavBarServiceClient).GetItemsCompleted -= new EventHandler<GetItemsCompletedEventArgs>(soaClient_GetItemsCompleted);
             }
             // All three conditions are needed, because reading Result on a failed call can throw.
-            if (e.Result != null && !e.Cancelled && e.Error == null)
+            if (!e.Cancelled && e.Error == null && e.Result != null)
             {
                 ProcessSoaResponse(e.Result, e.UserState as SoaNavBarRequest);
                 return;
@@ -1794,6 +1794,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             NavBar navBar = d as NavBar;
             if (navBar != null)
             {
+                navBar.OnItemHeaderHorizontalAlignmentChanged();
                 navBar.OnPropertyChanged("GroupItemHeaderHorizontalAlignment");
             }
         }
@@ -1823,6 +1824,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             NavBar navBar = d as NavBar;
             if (navBar != null)
             {
+                navBar.OnItemHeaderHorizontalAlignmentChanged();
                 navBar.OnPropertyChanged("ItemHeaderHorizontalAlignment");
             }
         }
