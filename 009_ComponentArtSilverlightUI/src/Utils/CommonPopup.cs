@@ -369,7 +369,7 @@ namespace ComponentArt.Silverlight.UI.Utils
 
             if (c.mode == PopupType.Popup)
             {
-                if (c.innerPopup != null);
+                if (c.innerPopup != null) c.innerPopup.Width = c.Width;
             }
                
 
