@@ -1402,8 +1402,9 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 }
             }
 
-            // A non-positive interval or a missing bounding box means no grid is drawn.
-            if (CoordinateGridInterval <= 0 || CoordinateBoundingBox == new Rect())
+            // Without the template there is no canvas yet; a non-positive interval or a missing
+            // bounding box means no grid is drawn.
+            if (ShapeCanvas == null || CoordinateGridInterval <= 0 || CoordinateBoundingBox == new Rect())
                 return;
 
             // render lines that run from top to bottom

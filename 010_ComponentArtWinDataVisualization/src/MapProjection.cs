@@ -1,8 +1,8 @@
 /*
  * Turns points whose X is longitude and Y is latitude into projected plane coordinates. Subclasses
  * override Convert(Point); the base returns points unchanged. Convert(Rect) builds projected
- * bounds by sampling a grid of points through Convert(Point), and caches the result keyed only on
- * the input rectangle.
+ * bounds by sampling a grid of points through Convert(Point), and caches the result keyed on the
+ * input rectangle; a property change clears the cache.
  */
 using System;
 using System.ComponentModel;
@@ -114,6 +114,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
         {
+            _originalBox = Rect.Empty;
             if (PropertyChanged != null)
                 PropertyChanged(this, e);
         }

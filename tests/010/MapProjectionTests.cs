@@ -57,5 +57,15 @@ namespace Tests.P010
             Assert.Equal(-75.456, mercator.Y, 3);
             Assert.Equal(231.941, mercator.Bottom, 3);
         }
+
+        [Fact]
+        public void ConvertRectFollowsAChangedParameter()
+        {
+            Rect box = new Rect(-120, 20, 60, 30);
+            AlbersMapProjection albers = new AlbersMapProjection();
+            albers.Convert(box);
+            albers.Origin = new Point(-96, 23);
+            Assert.Equal(new AlbersMapProjection() { Origin = new Point(-96, 23) }.Convert(box), albers.Convert(box));
+        }
     }
 }
