@@ -331,12 +331,12 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
             // A zero-width range lying on the reference value, such as an all-zero series, is
             // widened so a step can be computed. It widens toward MaxValueForAllZeroSeries when
-            // that lies outside the stored min..max, otherwise by one unit upward.
+            // that lies below or above the value, otherwise by one unit upward.
             if (this.Axis != null && axisMin == axisMax && axisMin == this.Axis.ReferenceValue)
             {
-                if (this.Axis.MaxValueForAllZeroSeries < min)
+                if (this.Axis.MaxValueForAllZeroSeries < axisMin)
                     axisMin = this.Axis.MaxValueForAllZeroSeries;
-                else if (this.Axis.MaxValueForAllZeroSeries > max)
+                else if (this.Axis.MaxValueForAllZeroSeries > axisMax)
                     axisMax = this.Axis.MaxValueForAllZeroSeries;
                 else
                     axisMax = axisMax+1;
