@@ -459,8 +459,7 @@ namespace ComponentArt.Win.DataVisualization.Input
             // below do.
             isLeftMouseButtonDown = false;
 
-            // After a double-tap press nothing else happens here; note that a gesture begun
-            // earlier is then left open until a later release.
+            // After a double-tap press nothing else happens here.
             if (!leftMouseButtonDownWasDoubleTap)
             {
                 if (isManipulationStarted)
@@ -473,9 +472,11 @@ namespace ComponentArt.Win.DataVisualization.Input
                 else if (!ManipulationThresholdExceeded(pp.Position, leftMouseButtonDownPosition))
                 {
                     // Raises Tapped only when the release is within the threshold of the press and
-                    // no mouse drag started; if a gesture was begun but never passed the
-                    // threshold, it stays open and is not ended here.
+                    // no mouse drag started; a gesture begun but never passed the threshold ends
+                    // here, so the next press begins from its own point.
                     OnTapped(new TappedEventArgs(e.OriginalSource, pp.Position, manipulationDeviceType ?? PointerDeviceType.Mouse));
+                    if (isManipulationStarting)
+                        EndManipulation();
                 }
             }
         }
@@ -744,9 +745,10 @@ namespace ComponentArt.Win.DataVisualization.Input
                     OnPointerPressed(args);
                     lastTouchPoints.Add(pointerId, point);
                 }
-                else if (!lastTouchPoints[pointerId].Equals(point.Position))
+                else if (!lastTouchPoints[pointerId].Position.Equals(point.Position))
                 {
                     OnPointerMoved(args);
+                    lastTouchPoints[pointerId] = point;
                 }
 
                 ids.Remove(pointerId);
@@ -905,13 +907,16 @@ namespace ComponentArt.Win.DataVisualization.Input
             // The centroid is the average of the points, mapped from root-visual space into the
             // container's space. Example: points (0,0) and (10,20) average to (5,10) before the
             // transform.
-            Point currentPosition = ComponentArt.Win.DataVisualization.Utils.Visual.RootVisual(container).TransformToVisual(container).Transform(new Point((double)sumX / count, (double)sumY / count));
+            GeneralTransform toContainer = ComponentArt.Win.DataVisualization.Utils.Visual.RootVisual(container).TransformToVisual(container);
+            Point currentPosition = toContainer.Transform(new Point((double)sumX / count, (double)sumY / count));
+            // The start point was taken in root-visual space too.
+            Point start = toContainer.Transform(initialPoint.Position);
 
             // Translation is cumulative, from the start point to the current centroid.
             Point translation = new Point
             {
-                X = currentPosition.X - initialPoint.Position.X,
-                Y = currentPosition.Y - initialPoint.Position.Y
+                X = currentPosition.X - start.X,
+                Y = currentPosition.Y - start.Y
             };
 
             // The per-call delta is the difference between this cumulative translation and the
