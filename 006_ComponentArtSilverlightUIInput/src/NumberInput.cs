@@ -270,9 +270,12 @@ namespace ComponentArt.Silverlight.UI.Input
 
 		private void FilterTextBox_InputTextBoxKeyOperation(object sender, InputTextBoxOperationEventArgs itboea)
 		{
-			// A paste goes through the same commit path as Enter.
+			// A paste goes through the same commit path as Enter; the pasted text counts as edited.
 			if(itboea.Operation == InputTextBoxOperation.Paste)
+			{
+				this._valueHasChanged = true;
 				TransformForText(this._filterTextBox.Text);
+			}
 		}
 
 		private void _repeatDown_Click(object sender, RoutedEventArgs e)
@@ -408,9 +411,9 @@ namespace ComponentArt.Silverlight.UI.Input
 
 		private void FormatString()
 		{
-			// The culture's NumberFormatInfo may be read-only, and setting NumberDecimalDigits on
-			// it would throw. The clone is writable and leaves the culture unchanged.
-			var format = (NumberFormatInfo)Culture.NumberFormat.Clone();
+			// NumberFormat may be read-only, and setting NumberDecimalDigits on it would throw.
+			// The clone is writable and leaves NumberFormat unchanged.
+			var format = (NumberFormatInfo)NumberFormat.Clone();
 
 
 			if (DecimalDigits != format.NumberDecimalDigits)
@@ -469,9 +472,9 @@ namespace ComponentArt.Silverlight.UI.Input
 			this._filterTextBox.LostFocus -= FilterTextBox_LostFocus;
 			this._filterTextBox.LostFocus += FilterTextBox_LostFocus;
 
-			// The key handler is attached only if the control is read-only when the template is
-			// applied. Arrow, page and Enter keys then do nothing. Changing IsReadOnly later does
-			// not attach or detach it.
+			// The key handler is attached only if the control is not read-only when the template is
+			// applied; on a read-only control arrow, page and Enter keys do nothing. Changing
+			// IsReadOnly later does not attach or detach it.
 			if (!this.IsReadOnly)
 			{
 				this._filterTextBox.InputTextBoxKeyPress -= FilterTextBox_InputTextBoxKeyPress;

@@ -191,10 +191,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
 		void LabelCoordinates_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
-			// BeginInvoke defers the rebuild until the property change notification has returned.
+			// BeginInvoke defers the rebuild until the property change notification has returned;
+			// CreateVisual puts the rebuilt canvas into Visual.
 			Dispatcher.BeginInvoke(new Action(() =>
 				{
-					BuildVisual();
+					CreateVisual(Context);
 				}));
 		}
 

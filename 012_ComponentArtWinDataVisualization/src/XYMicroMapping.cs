@@ -90,11 +90,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         void SetupCoordinateMappings()
         {
-            // In vertical orientation the data X axis runs along the height and Y along the width.
-            // Example: Size 100×20 in vertical mode gives the X axis length 20 with Top/Bottom
-            // padding and the Y axis length 100 with Left/Right padding. The horizontal branch
-            // swaps these.
-            if (Orientation == Orientation.Vertical)
+            // When the orientation is not Vertical, the data X axis runs along the height and Y
+            // along the width, as ChartCanvas.XAxisLength reads them. Example: Size 100×20 in
+            // horizontal mode gives the X axis length 20 with Top/Bottom padding and the Y axis
+            // length 100 with Left/Right padding. The Vertical branch swaps these.
+            if (Orientation != Orientation.Vertical)
             {
                 xAxisMapping.AxisLength = size.Height;
                 xAxisMapping.IsAxisHorizontal = false;

@@ -19,7 +19,7 @@ namespace ComponentArt.Win.DataVisualization.Common
     ///Represents an individual tile in the Dashboard control.
     ///</summary>
     [ContentProperty("Content")]
-    public partial class DashboardTile : RadioButton, IControl, IDisposable, IThemable
+    public partial class DashboardTile : RadioButton, IControl, IDisposable, IThemable, IPalettizable
     {
         /// <summary>
         /// Stays false until the first Loaded event. While false, Theme and ThemeVariant changes do

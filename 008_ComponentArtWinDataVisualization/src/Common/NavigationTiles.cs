@@ -74,7 +74,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         /// </summary>
         protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
         {
-            KeyValuePair<object, object> kvp = (KeyValuePair<object, object>)item;
+            System.Collections.DictionaryEntry kvp = (System.Collections.DictionaryEntry)item;
             DashboardTile dt = (DashboardTile)element;
             dt.Tag = kvp.Key as string;
 

@@ -74,6 +74,12 @@ namespace ComponentArt.Win.DataVisualization.Common
 			DefaultStyleKeyProperty.OverrideMetadata(typeof(ResizableScrollBar), new FrameworkPropertyMetadata(typeof(ResizableScrollBar)));
 		}
 
+        public ResizableScrollBar()
+        {
+            this.MouseEnter += ResizableScrollBar_PointerEntered;
+            this.MouseLeave += ResizableScrollBar_PointerExited;
+        }
+
         private void ResizableScrollBar_PointerExited(object sender, object e)
         {
             VisualStateManager.GoToState(this, "RS_Normal", true);

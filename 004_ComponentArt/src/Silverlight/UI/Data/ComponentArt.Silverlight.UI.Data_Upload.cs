@@ -636,7 +636,7 @@ namespace ComponentArt.Silverlight.UI.Data {
             // Refreshes the button because the failed item is no longer in the queue.
             UpdateUploadButtonStatus();
 
-            if (MaximumRetriesPerItem > ++_numberOfFailures) {
+            if (++_numberOfFailures > MaximumFailuresForGroup) {
                 OnUploadGroupFailed();
             }
         }

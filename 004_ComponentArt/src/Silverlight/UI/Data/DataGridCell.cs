@@ -315,7 +315,7 @@ namespace ComponentArt.Silverlight.UI.Data
                 if (oEditor != null && oEditor.Text != this.Text) Text = oEditor.Text;
             }
             // Puts back the template swapped out by EditBegin.
-            if (_originalTemplate != this.ContentTemplate)
+            if (OwningColumn.CellEditTemplate != null && _originalTemplate != this.ContentTemplate)
             {
                 this.ContentTemplate = _originalTemplate;
             }
@@ -370,7 +370,8 @@ namespace ComponentArt.Silverlight.UI.Data
                 FontSize = fontSize,
                 Text = text
             };
-            return oTextBlock.ActualWidth;
+            oTextBlock.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            return oTextBlock.DesiredSize.Width;
 
         }
     }
