@@ -108,7 +108,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             {
                 // Only the last recorded point is used, so the collapse ends on the same bounds
                 // the expand started from.
-                if (orientation == Orientation.Vertical)
+                if (orientation == Orientation.Horizontal)
                     ((SplineDoubleKeyFrame)daukf.KeyFrames[0]).Value = collapseRect[collapseRect.Count - 1].Y;
                 else
                     ((SplineDoubleKeyFrame)daukf.KeyFrames[0]).Value = collapseRect[collapseRect.Count - 1].X;

@@ -2952,6 +2952,8 @@ namespace ComponentArt.Silverlight.UI.Navigation
             _contentPresenter.SizeChanged += new SizeChangedEventHandler(_contentPresenter_SizeChanged);
 
             _header = GetTemplateChild("TreeViewHeader") as ContentControl;
+            if (_header != null)
+                _header.Content = Header;
 
             _scrollViewer = this.GetTemplateChild("ViewPort") as ScrollViewer;
 

@@ -536,9 +536,8 @@ namespace ComponentArt.Silverlight.UI.Navigation
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(TreeView), new PropertyMetadata(OnHeaderChangedPropertyCallback));
 
         /// <summary>
-        /// The header content is pushed only once the template part exists. A Header set before
-        /// OnApplyTemplate is stored, but it does not reach _header and raises no property change
-        /// here.
+        /// The header content is pushed only once the template part exists; OnApplyTemplate
+        /// passes on a Header set before then.
         /// </summary>
         private static void OnHeaderChangedPropertyCallback(DependencyObject d, DependencyPropertyChangedEventArgs changeArgs)
         {
