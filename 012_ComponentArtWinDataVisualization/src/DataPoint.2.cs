@@ -280,9 +280,8 @@ namespace ComponentArt.Win.DataVisualization.Charting {
             // Remove the popup if the data point contains no popup
             if (!dataPoint.Series.ActualEnableDataPointPopup) {
                 dataPointPopup.Tag = null;
-                // Execution continues after hiding, so a later Show call in this method can bring
-                // the popup back.
                 dataPointPopup.Hide();
+                return;
             }
 
             // We cannot use the 'dataPoint.Position' directly here because things (like positioning) are not initialized in dynamic charts
