@@ -355,9 +355,9 @@ namespace ComponentArt.Win.DataVisualization.DataGrids {
         #region Property Change handling
         /// <summary>
         /// Keeps the grid's _displayColumns list in step with visibility. Collapsing removes the
-        /// column; any other value reinserts it at its Columns index, or appends it when that index
-        /// is past the end. Example: columns A, B, C with B collapsed give A, C; making B visible
-        /// inserts it at index 1, giving A, B, C.
+        /// column; any other value reinserts a column not yet listed at its Columns index, or
+        /// appends it when that index is past the end. Example: columns A, B, C with B collapsed
+        /// give A, C; making B visible inserts it at index 1, giving A, B, C.
         /// </summary>
         private static void OnVisibilityPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
             GridViewColumn col = (GridViewColumn)d;
@@ -365,7 +365,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids {
                 if ((Visibility)e.NewValue == Visibility.Collapsed) {
                     col.OwningGrid._displayColumns.Remove(col);
                 }
-                else {
+                else if (!col.OwningGrid._displayColumns.Contains(col)) {
                     if (col.Index < col.OwningGrid._displayColumns.Count) {
                         col.OwningGrid._displayColumns.Insert(col.Index, col);
                     }
@@ -384,7 +384,10 @@ namespace ComponentArt.Win.DataVisualization.DataGrids {
         private static void OnWidthPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
             GridViewColumn col = (GridViewColumn)d;
             GridLength glNewWidth = (GridLength)e.NewValue;
-            if (col.OwningGrid != null && col.Width != glNewWidth) {
+            // Width already holds the new value here, so the grid column showing this column is
+            // compared instead; SetColumnWidth sizes that grid column before it stores Width.
+            Grid cells = col._header == null ? null : col._header.Parent as Grid;
+            if (col.OwningGrid != null && cells != null && cells.ColumnDefinitions[Grid.GetColumn(col._header)].Width != glNewWidth) {
                 col.OwningGrid.SetColumnWidth(col, glNewWidth.Value, glNewWidth.GridUnitType);
             }
         }
