@@ -170,7 +170,7 @@ namespace ComponentArt.Win.DataVisualization
                 try
                 {
                     if (objType == typeof(String) || objType == typeof(string)) properties[j].SetValue(obj, "Sample_" + adjustedcount.ToString("00.00"), null);
-                    else if (objType == typeof(int) || objType == typeof(short) || objType == typeof(long) || objType == typeof(double) || objType == typeof(float) || objType == typeof(uint)) properties[j].SetValue(obj, Math.Ceiling(adjustedcount), null);
+                    else if (objType == typeof(int) || objType == typeof(short) || objType == typeof(long) || objType == typeof(double) || objType == typeof(float) || objType == typeof(uint)) properties[j].SetValue(obj, Convert.ChangeType(Math.Ceiling(adjustedcount), objType), null);
                     else if (objType == typeof(short)) properties[j].SetValue(obj, Convert.ToInt16(Math.Ceiling(adjustedcount).ToString()), null);
                     else if (objType == typeof(int)) properties[j].SetValue(obj, Convert.ToInt32(Math.Ceiling(adjustedcount).ToString()), null);
                     else if (objType == typeof(long)) properties[j].SetValue(obj, Convert.ToInt64(Math.Ceiling(adjustedcount).ToString()), null);

@@ -236,7 +236,7 @@ namespace ComponentArt.Win.DataVisualization.Common
 
         double ToNorm(byte b)
         {
-            return b / 256.0;
+            return b / 255.0;
         }
 
         double Round(double x)

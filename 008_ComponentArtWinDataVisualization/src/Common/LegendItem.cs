@@ -221,9 +221,6 @@ namespace ComponentArt.Win.DataVisualization.Common
 
       root.Child = canvas;
 
-      root.Width = 10;
-      root.Height = 10;
-
       return root;
     }
 
