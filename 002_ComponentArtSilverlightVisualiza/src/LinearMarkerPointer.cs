@@ -65,8 +65,7 @@ namespace ComponentArt.Silverlight.Visualization.Gauges
             }
 
 
-            // No transform is set at zero degrees, so a RenderTransform set by an earlier draw
-            // stays in place.
+            // At zero degrees the turn of an earlier draw is cleared.
             if (angle != 0)
             {
                 RotateTransform rotation = new RotateTransform
@@ -76,6 +75,10 @@ namespace ComponentArt.Silverlight.Visualization.Gauges
                     CenterY = canvasPointer.Height / 2
                 };
                 RenderTransform = rotation;
+            }
+            else
+            {
+                RenderTransform = null;
             }
         }
 

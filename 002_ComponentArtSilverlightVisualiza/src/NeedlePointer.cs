@@ -38,9 +38,6 @@ namespace ComponentArt.Silverlight.Visualization.Gauges
             canvasHub = GetTemplateChild("Hub") as Canvas;
 
             templateApplied = true;
-
-            MouseEnter += new System.Windows.Input.MouseEventHandler(Pointer_MouseEnter);
-            MouseLeave += new System.Windows.Input.MouseEventHandler(Pointer_MouseLeave);
         }
 
         protected override void Draw()

@@ -260,14 +260,12 @@ namespace ComponentArt.Silverlight.Visualization.Gauges {
             if (scale.CalculatedRotationAngle == 0) {
                 return null;
             }
-            int width = (int)System.Math.Round(gauge.GaugeWidth), height = (int)System.Math.Round(gauge.GaugeHeight);
+            int width = (int)System.Math.Round(gauge.ControlWidth), height = (int)System.Math.Round(gauge.ControlHeight);
             Point center = scale.CalculatedCenterPoint;
             // Pixel coordinates are moved so the scale centre is the origin and Y points up.
             double ox = (-1 * center.X), oy = center.Y;
-            double ratioStart = (range.MinValue - scale.MinValue) / (scale.MaxValue - scale.MinValue);
-            double ratioEnd = (range.MaxValue - scale.MinValue) / (scale.MaxValue - scale.MinValue);
-            double angleStart = scale.NormalizeAngle(scale.CalculatedStartAngle + (ratioStart * scale.CalculatedRotationAngle));
-            double angleRange = scale.CalculatedRotationAngle * (ratioEnd - ratioStart);
+            double angleStart = scale.NormalizeAngle(scale.CalculateAngle(range.MinValue));
+            double angleRange = scale.CalculateAngle(range.MaxValue) - scale.CalculateAngle(range.MinValue);
             // One colour is generated per pixel of the bitmap, so the colour lookup has as many
             // entries as there are pixels.
             Color[] colorRange = stripColors.GetColorRange(width * height, ColorStopTransition.Gradient);
@@ -300,13 +298,14 @@ namespace ComponentArt.Silverlight.Visualization.Gauges {
                         pointAngle += pi2;
                     }
                     double alpha;
-                    // Above the start angle, the point is measured a full turn back from the start
-                    // so the sign suits negative (clockwise) sweeps.
+                    // A point is measured from the start in the sweep's own direction: on a
+                    // negative (clockwise) sweep a point above the start lies a full turn back, on
+                    // a positive one a point below it lies a full turn on.
                     if (pointAngle > angleStart) {
-                        alpha = -1 * (fullAngle - pointAngle) / angleRange;
+                        alpha = (angleRange < 0 ? -1 * (fullAngle - pointAngle) : pointAngle - angleStart) / angleRange;
                     }
                     else {
-                        alpha = (pointAngle - angleStart) / angleRange;
+                        alpha = (angleRange < 0 ? pointAngle - angleStart : pointAngle + pi2 - angleStart) / angleRange;
                     }
                     // Pixels outside the angular span of the range keep the zero value of a new
                     // WriteableBitmap.
