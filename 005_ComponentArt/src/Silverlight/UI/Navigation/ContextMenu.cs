@@ -913,6 +913,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 ShowType = ContextMenuShowTypeMode.None;
             }
             // close it when we click root.
+            MouseRootClick.Instance.RootClick -= new MouseRootClick.RootClickEventHandler(Root_LeftButtonDown);
             MouseRootClick.Instance.RootClick += new MouseRootClick.RootClickEventHandler(Root_LeftButtonDown);
             // A click at the root closes the menu, unless a child item has the mouse or a reopen
             // is pending.
