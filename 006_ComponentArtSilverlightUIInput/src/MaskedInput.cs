@@ -210,10 +210,10 @@ namespace ComponentArt.Silverlight.UI.Input
             _isFocused = true;
             MaskedInputTransform transform = GetTransform();
 
-            // Validity is read from the masked text before it is unmasked for editing, so the
-            // state shown on entry matches what was displayed while unfocused.
-            _isValid = transform.Validate(_filterTextBox.Text);
+            // The patterns match unmasked text, so validity is read after unmasking for editing;
+            // the state shown on entry then matches what was displayed while unfocused.
             _filterTextBox.Text = transform.Unmask(_filterTextBox.Text);
+            _isValid = transform.Validate(_filterTextBox.Text);
             
             // With _isFocused now true, this clears the placeholder so the user edits the raw
             // text.
@@ -377,8 +377,15 @@ namespace ComponentArt.Silverlight.UI.Input
             _filterTextBox.Restrict = transform.Restrict;
             _filterTextBox.MaxLength = transform.maxLength;
 
-            // Validity is checked on the box text as it stands before reformatting.
-            // ValidityChanged fires only on a real flip, not on every keystroke.
+            transform.Mask(inputText);
+
+            // This overwrites the inner box with the formatted input. Callers pass either the
+            // box's own text or a new Text value, so both paths end with the box holding the
+            // formatted form.
+            _filterTextBox.Text = string.Format(string.Format(new MaskedInputFormat(), "{0:}", inputText));
+
+            // Validity is checked on the box text as it now stands, so a new Text value is judged
+            // by itself. ValidityChanged fires only on a real flip, not on every keystroke.
             bool validity = transform.Validate(_filterTextBox.Text);
             if (validity != _isValid)
             {
@@ -393,13 +400,6 @@ namespace ComponentArt.Silverlight.UI.Input
                 _isComplete = false;
             else
                 _isComplete = true;
-
-            transform.Mask(inputText);
-
-            // This overwrites the inner box with the formatted input. Callers pass either the
-            // box's own text or a new Text value, so both paths end with the box holding the
-            // formatted form.
-            _filterTextBox.Text = string.Format(string.Format(new MaskedInputFormat(), "{0:}", inputText));
 
             // Setting Text re-enters through OnTextPropertyChanged and runs this method again. The
             // property system calls back only when the value differs, so the nesting stops once
