@@ -548,10 +548,12 @@ namespace ComponentArt.Silverlight.UI.Data
             }
             else if (RunningMode == DataGridRunningMode.Callback)
             {
+                _recordOffset = _currentPageIndex * PageSize;
                 RequestData();
             }
             else if (RunningMode == DataGridRunningMode.Client)
             {
+                _recordOffset = _currentPageIndex * PageSize;
                 Render();
                 // In client mode the scroll bar is reset only in live scroll mode.
                 if (_verticalScrollBar != null && _verticalScrollBar.Visibility == Visibility.Visible && VerticalScrollMode==DataGridVerticalScrollMode.Live)

@@ -50,7 +50,9 @@ namespace ComponentArt.Silverlight.UI.Data
 			if (!EnableVirtualization)
 				rows.Children.Clear();
 
-			if (RunningMode == DataGridRunningMode.Client)
+			// Callback mode holds only the requested page; client mode holds every record and
+			// pages through them by RecordOffset below.
+			if (RunningMode == DataGridRunningMode.Callback)
 			{
 				if (_loadedGroups != null && _loadedGroups.Count > 0)
 				{
@@ -217,7 +219,7 @@ namespace ComponentArt.Silverlight.UI.Data
 							skip = 0;
 						}
 					}
-					else if (GroupingMode == DataGridGroupingMode.ConstantGroups)
+					else if (GroupingMode != DataGridGroupingMode.ConstantRows)
 					{
 						for (int i = start; i < end && i < _loadedGroups.Count; i++)
 						{

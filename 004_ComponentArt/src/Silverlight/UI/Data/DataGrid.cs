@@ -57,6 +57,7 @@ namespace ComponentArt.Silverlight.UI.Data
                 // to the last page to keep it in view. This must come after RecordCount is raised
                 // so that PageCount already includes the new row.
                 _currentPageIndex = PageCount - 1;
+                _recordOffset = _currentPageIndex * PageSize;
             }
             else
             {
