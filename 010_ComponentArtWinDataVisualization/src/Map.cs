@@ -124,6 +124,11 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         /// TemplateContentShow instead place each element at its zoomed location.
         /// </summary>
         private bool _scaleTemplates = true;
+        /// <summary>
+        /// The template content that TemplateContentHide collapsed; TemplateContentShow makes only
+        /// these visible again, so collapsed templates, bubbles and hidden items stay collapsed.
+        /// </summary>
+        private HashSet<FrameworkElement> _hiddenTemplateContent = new HashSet<FrameworkElement>();
         internal static Random RandomGenerator = new Random();
         private Effect _canvasEffect;               
 
@@ -1685,14 +1690,16 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
                     element.SetValue(Canvas.LeftProperty, location.X);
                     element.SetValue(Canvas.TopProperty, location.Y);
+                    if (element.Visibility == Visibility.Visible)
+                        _hiddenTemplateContent.Add(element);
                     element.Visibility = Visibility.Collapsed;
                 }
             }
         }
 
         /// <summary>
-        /// Shows the elements again at their zoomed locations, rounded to whole pixels, so they
-        /// draw crisply at their native size.
+        /// Moves the elements to their zoomed locations, rounded to whole pixels, so they draw
+        /// crisply at their native size, and shows again those that TemplateContentHide collapsed.
         /// </summary>
         internal void TemplateContentShow()
         {
@@ -1703,9 +1710,11 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                     Point location = ZoomTransform.Transform((element.Tag as MapItemElementInfo).Location);
                     element.SetValue(Canvas.LeftProperty, Math.Round(location.X));
                     element.SetValue(Canvas.TopProperty, Math.Round(location.Y));
-                    element.Visibility = Visibility.Visible;
+                    if (_hiddenTemplateContent.Contains(element))
+                        element.Visibility = Visibility.Visible;
                 }
             }
+            _hiddenTemplateContent.Clear();
         }
 
         #endregion

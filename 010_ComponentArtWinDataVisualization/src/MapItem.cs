@@ -862,7 +862,8 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                         bubble.Width = bubble.Height;
                         bubble.Margin = new Thickness(-dimension, -dimension, 0, 0);
 
-                        bubble.Visibility = Visibility.Visible;
+                        // A hidden item's bubble stays collapsed.
+                        bubble.Visibility = this.Visibility;
 
                         // When a duration is set, the bubble is scaled from zero about its centre
                         // to full size with an ease-out, starting after the rule's staggered

@@ -1391,7 +1391,9 @@ namespace ComponentArt.Win.DataVisualization.Mapping
             PathFigureCollection polyFigures = new PathFigureCollection();
             polyFigures.Add(pathFigure);
 
-            EllipseGeometry ellipse = new EllipseGeometry() { Center = (Point)point, RadiusX = 3, RadiusY = 3 };
+            // When templates do not scale, the template canvas has no zoom transform, so the
+            // marker's geometry takes it to follow the map.
+            EllipseGeometry ellipse = new EllipseGeometry() { Center = (Point)point, RadiusX = 3, RadiusY = 3, Transform = OwningMap.ScaleTemplates ? null : OwningMap.ZoomTransform };
             Path path = new Path() { Data = ellipse, Stroke = new SolidColorBrush(Colors.Black), Fill = new SolidColorBrush(Colors.White) };
             path.Visibility = this.Visibility;
             OwningMap.TemplateCanvas.Children.Add(path);
