@@ -651,11 +651,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 }
 
                 // The scrollbar is built at most once, and only when HorizontalScrollBarVisibility
-                // is Visible.
+                // is Visible; on later passes the one the Clear above took out goes back in.
                 if (this.xAxisScrollBarImpl == null && IsHorizontalScrollBarVisible)
                 {
                     CreateHorizontalScrollBar();
                 }
+                else if (this.xAxisScrollBarImpl != null && IsHorizontalScrollBarVisible)
+                    BottomStack.Children.Add(this.xAxisScrollBarImpl);
 
                 TopStack.Children.Add(TopLegendsPanel);
                 BottomStack.Children.Add(BottomLegendsPanel);
