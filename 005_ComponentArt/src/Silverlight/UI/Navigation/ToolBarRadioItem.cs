@@ -117,10 +117,9 @@ namespace ComponentArt.Silverlight.UI.Navigation
 			base.OnApplyTemplate();
 
 			itemRadioButton = (RadioButton)GetTemplateChild("ItemRadioButton");
-			if (this.GroupName != null)
-			{
-				itemRadioButton.GroupName = this.GroupName;
-			}
+			// Copied even when null: the button's own default is an empty string, and
+			// ToolBar.itemRadioButton_Click compares the two.
+			itemRadioButton.GroupName = this.GroupName;
 			itemRadioButton.IsChecked = this.IsChecked;
 
 			itemRadioButton.Click += new RoutedEventHandler(itemRadioButton_Click);

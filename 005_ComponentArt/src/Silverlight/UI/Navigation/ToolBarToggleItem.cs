@@ -163,6 +163,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
 				// GroupName that was set when the template was applied.
 				itemToggleButton.Tag = this.GroupName;
 			}
+			itemToggleButton.IsChecked = this.IsChecked;
 
 			itemToggleButton.Click += new RoutedEventHandler(itemToggleButton_Click);
 			itemToggleButton.MouseEnter += new MouseEventHandler(itemToggleButton_MouseEnter);
