@@ -66,6 +66,16 @@ namespace Tests.P008
         }
 
         [Fact]
+        public void FirstDateCountsTowardTheTimeUnit()
+        {
+            var table = new GenericTableFromCSV();
+            table.Read("Date,Sales\n2020-03-01,1\n2020-03-02,2\n");
+
+            // Two dates a day apart: dropping the first would leave one date and give Year.
+            Assert.Equal(TimeUnit.Day, table.TryToGetInputDataTimeUnit());
+        }
+
+        [Fact]
         public void EmptyCellInANumberColumnHoldsADouble()
         {
             var table = new GenericTableFromCSV();

@@ -385,8 +385,9 @@ namespace ComponentArt.Win.DataVisualization.Data
             {
                 return TimeUnit.Year;
             }
+            // The enumerator still stands on that first date, so it is collected with the rest.
             List<DateTime> dlist = new List<DateTime>();
-            while (enum2.MoveNext())
+            do
             {
                 value = dateTimePropertyInfo.GetValue(enum2.Current);
                 if (value != null)
@@ -395,7 +396,7 @@ namespace ComponentArt.Win.DataVisualization.Data
                     DateTime.TryParse(value.ToString(), out dtime);
                     dlist.Add(dtime);
                 }
-            }
+            } while (enum2.MoveNext());
             // With fewer than two collected dates there is no spacing to measure, so Year is used.
             // This writes the field directly and does not set inputDataTimeUnitKnown.
             if (dlist.Count <= 1)

@@ -311,7 +311,6 @@ namespace ComponentArt.Win.DataVisualization.Data
             Unset,
             Type,
             Instance,
-            StaticProperty,
         }
     }
 }

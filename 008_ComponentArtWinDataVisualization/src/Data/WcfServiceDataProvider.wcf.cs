@@ -1,8 +1,8 @@
 /*
  * Calls a web-service client object by reflection and hands the result to data binding through
  * OnQueryFinished. CreateObjectInstance builds the client from the endpoint name and address.
- * BeginQuery appends an incrementing request id to the method arguments. It then either calls
- * MethodName plus "Async" and listens on the matching Completed event, or runs MethodName on a
+ * BeginQuery numbers each request. It then either calls MethodName plus "Async" with the request
+ * id appended as user state and listens on the matching Completed event, or runs MethodName on a
  * thread-pool thread. Replies from the Async path reach AsyncMethodCompleted through an emitted
  * bridge method, which drops cancelled and, optionally, outdated replies.
  */
@@ -88,9 +88,9 @@ namespace ComponentArt.Win.DataVisualization.Data
 
             try
             {
-                // A static-property source is rejected; the throw lands in the catch below and is
-                // reported as a failed query.
-                if (this.objectSource == ObjectSource.StaticProperty)
+                // A provider with no object set is rejected; the throw lands in the catch below and
+                // is reported as a failed query.
+                if (this.objectSource == ObjectSource.Unset)
                 {
                     throw new Exception(ErrorMessageObjectNotSet);
                 }
@@ -137,8 +137,8 @@ namespace ComponentArt.Win.DataVisualization.Data
                 else
                 {
                     // This path still runs off the caller's thread: AsyncQuery calls MethodName
-                    // with the same array, request id included.
-                    ThreadPool.QueueUserWorkItem(AsyncQuery, parameters);
+                    // with the method parameters alone, as the request id is only a user state.
+                    ThreadPool.QueueUserWorkItem(AsyncQuery, methodParameters);
                 }
             }
             catch (Exception ex)
