@@ -45,7 +45,8 @@ namespace ComponentArt.Silverlight.UI.Data
 
       if (_focusedCell != null)
       {
-        index = _focusedCell.OwningRow.DisplayIndex;
+        // The row's place in the panel counts from the first record shown.
+        index = _focusedCell.OwningRow.DisplayIndex + RecordOffset;
       }
       else if (SelectedIndices.Count > 0)
       {

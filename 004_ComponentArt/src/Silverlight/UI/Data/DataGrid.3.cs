@@ -849,6 +849,8 @@ namespace ComponentArt.Silverlight.UI.Data
         // Client mode selects by the row's own index, since filtering and sorting make the display
         // position differ from it.
         SelectRow(RunningMode != DataGridRunningMode.Client ? displayIndex : _displayRows[displayIndex].Index);
+        // The next key moves on from the selected row, not from the cell clicked before.
+        SetCurrentCell(null);
         if (_verticalScrollBar != null && _verticalScrollBar.Visibility == Visibility.Visible)
         {
           if (VerticalScrollMode == DataGridVerticalScrollMode.Live)

@@ -66,6 +66,9 @@ namespace ComponentArt.Silverlight.UI.Data
 						// number of rows to skip inside it.
 						DataGridGroup group = _groupAccessIndex[RecordOffset].StartGroup;
 						int skip = _groupAccessIndex[RecordOffset].Skip;
+						// Each group rendered counts its header line, so a page starting inside a
+						// group also has room for the headers repeated above it.
+						i += group.Depth + (_groupAccessIndex[RecordOffset].IsHeader ? 0 : 1);
 						DataGridGroup parent = group;
 						// Climbs to the top-level group, since only top-level groups are added to
 						// the panel.
@@ -205,6 +208,9 @@ namespace ComponentArt.Silverlight.UI.Data
 						int i = PageSize;			// value counter
 						DataGridGroup group = _groupAccessIndex[start].StartGroup;
 						int skip = _groupAccessIndex[start].Skip;
+						// Each group rendered counts its header line, so a page starting inside a
+						// group also has room for the headers repeated above it.
+						i += group.Depth + (_groupAccessIndex[start].IsHeader ? 0 : 1);
 						DataGridGroup parent = group;
 						while (parent.ParentGroup != null)
 							parent = parent.ParentGroup;

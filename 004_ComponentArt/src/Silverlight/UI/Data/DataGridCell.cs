@@ -284,9 +284,9 @@ namespace ComponentArt.Silverlight.UI.Data
                     // Cells are indexed by position in Columns, not by display position.
                     OwningRow.Cells[nextColumn.Index].Focus();
                 }
-                else if (OwningRow.DisplayIndex < oGrid._displayRows.Count - 1)
+                else if (oGrid._displayRows.IndexOf(OwningRow) < oGrid._displayRows.Count - 1)
                 {
-                    oGrid._displayRows[OwningRow.DisplayIndex + 1].Edit();
+                    oGrid._displayRows[oGrid._displayRows.IndexOf(OwningRow) + 1].Edit();
                 }
                 e.Handled = true;
             }

@@ -523,8 +523,9 @@ namespace ComponentArt.Silverlight.UI.Data
 				{
 					iUnskippedCount += RowIndices.Count;
 				}
-				// The result can go negative when iSkip is larger than the estimated count.
-				iReturn += Math.Min(iUnskippedCount, iMax) - iSkip;
+				// As in the branch above: the header and the lines after the skipped ones, at most
+				// iMax in all.
+				iReturn += Math.Min(iUnskippedCount - iSkip, iMax - 1);
 			}
 			return iReturn;
 		}

@@ -444,6 +444,9 @@ namespace ComponentArt.Silverlight.UI.Data
                         // The range runs over display positions, both ends included, from the last
                         // selected row to this one. For example, last at 7 and this at 3 selects
                         // positions 3 to 7.
+                        // In client mode the display rows hold every page, and the panel shows
+                        // them from RecordOffset on.
+                        int iOffset = this.OwningGrid.RunningMode == DataGridRunningMode.Client ? this.OwningGrid.RecordOffset : 0;
                         for (int i = Math.Min(oLastSelectedRow.DisplayIndex, this.DisplayIndex); i <= Math.Max(oLastSelectedRow.DisplayIndex, this.DisplayIndex); i++)
                         {
                             if (this.OwningGrid.EnableVirtualization)
@@ -452,10 +455,10 @@ namespace ComponentArt.Silverlight.UI.Data
                                 // row panel directly.
                                 this.OwningGrid.SelectRow(this.OwningGrid._rows.Children[i] as DataGridRow, true);
                             }
-                            else if (OwningGrid._displayRows.Count > i)
+                            else if (OwningGrid._displayRows.Count > i + iOffset)
                             {
-                                if(!OwningGrid._displayRows[i].IsSelected)
-                                    OwningGrid.SelectRow(OwningGrid._displayRows[i], true);
+                                if(!OwningGrid._displayRows[i + iOffset].IsSelected)
+                                    OwningGrid.SelectRow(OwningGrid._displayRows[i + iOffset], true);
                             }
                         }
                     }
