@@ -367,7 +367,9 @@ namespace ComponentArt.Silverlight.UI.Data
     /// <param name="sText">The string to search for</param>
     public void Search(string sText)
     {
-      // Remove any existing search filters
+      // Remove any existing search filters; the rows are then filtered again from the full set,
+      // since the old search may have hidden rows the new one keeps
+      bool bProgressive = _searchFilter == null;
       if(_searchFilter != null)
       {
         Filters.Remove(_searchFilter);
@@ -423,7 +425,7 @@ namespace ComponentArt.Silverlight.UI.Data
       }
 
       // Re-calculate any filters and display the first page
-      ReactToFilterChange(true);
+      ReactToFilterChange(bProgressive);
     }
 
     /// <summary>
