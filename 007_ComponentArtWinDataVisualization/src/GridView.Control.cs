@@ -1004,6 +1004,9 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 			if (_verticalScrollBar != null)
 			{
 				_verticalScrollBar.Minimum = 0;
+				// The bar takes a reset offset before its range shrinks; otherwise clamping the old
+				// position would raise ValueChanged and set RecordOffset to the last item.
+				if (_recordOffset <= _verticalScrollBar.Maximum) _verticalScrollBar.Value = _recordOffset;
 				_verticalScrollBar.Maximum = Math.Max(0, count - 1);
 				_verticalScrollBar.ViewportSize = Math.Max(1, renderedRows);
 				_verticalScrollBar.LargeChange = Math.Max(1, renderedRows - 1);
