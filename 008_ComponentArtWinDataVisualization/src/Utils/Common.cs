@@ -492,9 +492,9 @@ namespace ComponentArt.Win.DataVisualization.Utils
 
     public class ConvertToThickness : IValueConverter
     {
-        private static readonly Regex quadValueRegex = new Regex(@"^(-?\d?\.?\d?),(-?\d?\.?\d?),(-?\d?\.*\d*),(-?\d?\.*\d*)$", RegexOptions.Singleline);
-        private static readonly Regex doubleValueRegex = new Regex(@"^(-?\d?\.*\d*),(-?\d?\.*\d*)$", RegexOptions.Singleline);
-        private static readonly Regex singleValueRegex = new Regex(@"^(-?\d?\.*\d*)$", RegexOptions.Singleline);
+        private static readonly Regex quadValueRegex = new Regex(@"^(-?\d*\.?\d*),(-?\d*\.?\d*),(-?\d*\.?\d*),(-?\d*\.?\d*)$", RegexOptions.Singleline);
+        private static readonly Regex doubleValueRegex = new Regex(@"^(-?\d*\.?\d*),(-?\d*\.?\d*)$", RegexOptions.Singleline);
+        private static readonly Regex singleValueRegex = new Regex(@"^(-?\d*\.?\d*)$", RegexOptions.Singleline);
         private static readonly Regex whitespaceRegex = new Regex(@"\s*", RegexOptions.Singleline);
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -545,9 +545,9 @@ namespace ComponentArt.Win.DataVisualization.Utils
 
     public class ConvertToCornerRadius : IValueConverter
     {
-        private static readonly Regex quadValueRegex = new Regex(@"^(-?\d?\.?\d?),(-?\d?\.?\d?),(-?\d?\.*\d*),(-?\d?\.*\d*)$", RegexOptions.Singleline);
-        private static readonly Regex doubleValueRegex = new Regex(@"^(-?\d?\.*\d*),(-?\d?\.*\d*)$", RegexOptions.Singleline);
-        private static readonly Regex singleValueRegex = new Regex(@"^(-?\d?\.*\d*)$", RegexOptions.Singleline);
+        private static readonly Regex quadValueRegex = new Regex(@"^(-?\d*\.?\d*),(-?\d*\.?\d*),(-?\d*\.?\d*),(-?\d*\.?\d*)$", RegexOptions.Singleline);
+        private static readonly Regex doubleValueRegex = new Regex(@"^(-?\d*\.?\d*),(-?\d*\.?\d*)$", RegexOptions.Singleline);
+        private static readonly Regex singleValueRegex = new Regex(@"^(-?\d*\.?\d*)$", RegexOptions.Singleline);
         private static readonly Regex whitespaceRegex = new Regex(@"\s*", RegexOptions.Singleline);
 
         /// <summary>

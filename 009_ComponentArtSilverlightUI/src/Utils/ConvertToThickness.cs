@@ -13,9 +13,9 @@ namespace ComponentArt.Silverlight.UI.Utils
     /// </summary>
     public class ConvertToThickness : IValueConverter
     {
-        private static readonly Regex quadValueRegex = new Regex(@"^(-?\d?\.?\d?),(-?\d?\.?\d?),(-?\d?\.*\d*),(-?\d?\.*\d*)$", RegexOptions.IgnoreCase);
-        private static readonly Regex doubleValueRegex = new Regex(@"^(-?\d?\.*\d*),(-?\d?\.*\d*)$", RegexOptions.IgnoreCase);
-        private static readonly Regex singleValueRegex = new Regex(@"^(-?\d?\.*\d*)$", RegexOptions.IgnoreCase);
+        private static readonly Regex quadValueRegex = new Regex(@"^(-?\d*\.?\d*),(-?\d*\.?\d*),(-?\d*\.?\d*),(-?\d*\.?\d*)$", RegexOptions.IgnoreCase);
+        private static readonly Regex doubleValueRegex = new Regex(@"^(-?\d*\.?\d*),(-?\d*\.?\d*)$", RegexOptions.IgnoreCase);
+        private static readonly Regex singleValueRegex = new Regex(@"^(-?\d*\.?\d*)$", RegexOptions.IgnoreCase);
         private static readonly Regex whitespaceRegex = new Regex(@"\s*", RegexOptions.IgnoreCase);
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
