@@ -767,13 +767,14 @@ namespace ComponentArt.Silverlight.UI.Input
     {
       if (this._loadingComplete && this._axisInitialized)
       {
-        this._selectionStart = this.Axis.GetPositionForAxisValue(this.SelectionStart, SliderAxisValueRangeEdges.Center);
+        double position = this.Axis.GetPositionForAxisValue(this.SelectionStart, SliderAxisValueRangeEdges.Center);
         // A value off the axis resets to Minimum, and that assignment re-enters this method.
-        if (!RangeSlider.isValidPosition(_selectionStart))
+        if (!RangeSlider.isValidPosition(position))
         {
           this.SelectionStart = this.Minimum;
           return;
         }
+        this._selectionStart = position;
         // Moves only when the thumb is not already at that pixel after rounding.
         if (Math.Round(this._selectionStart) != Math.Round(this._leftValue))
         {
@@ -862,13 +863,14 @@ namespace ComponentArt.Silverlight.UI.Input
     {
       if (this._loadingComplete && this._axisInitialized)
       {
-        this._selectionEnd = this.Axis.GetPositionForAxisValue(this.SelectionEnd, SliderAxisValueRangeEdges.Center);
+        double position = this.Axis.GetPositionForAxisValue(this.SelectionEnd, SliderAxisValueRangeEdges.Center);
 
-        if (!RangeSlider.isValidPosition(_selectionEnd))
+        if (!RangeSlider.isValidPosition(position))
         {
           this.SelectionEnd = this.Maximum;
           return;
         }
+        this._selectionEnd = position;
         if (Math.Round(this._selectionEnd) != Math.Round(this._rightValue))
         {
           this.moveThumb(this._selectionStart, this._selectionEnd);
@@ -1562,7 +1564,7 @@ namespace ComponentArt.Silverlight.UI.Input
       object oldEnd = this.SelectionEnd;
       moveThumb(this.Axis.GetPositionForAxisValue(newLeft, SliderAxisValueRangeEdges.Center), this.Axis.GetPositionForAxisValue(newRight, SliderAxisValueRangeEdges.Center));
 
-      if (this.needForSpeed) // if drag events are not being handled, we need to update these value changes
+      if (!this.IsSelectionChangedWhileDragging) // if drag events are not being handled, we need to update these value changes
       {
         // With live updates off, moveThumb leaves the values alone, so they are set here. Moving
         // back sets the start first and moving forward sets the end first, which keeps the start
