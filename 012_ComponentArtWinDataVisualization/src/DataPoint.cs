@@ -1223,7 +1223,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 this.Y0Target = t0.Y;
                 this.Y1Target = t3.Y;
 
-                if (this.Series is BarSeries)
+                if (this.Series is BarSeriesBase)
                 {
                     BarSeriesBase bs = this.Series as BarSeriesBase;
 
@@ -1235,37 +1235,17 @@ namespace ComponentArt.Win.DataVisualization.Charting
                         double mbw = bs.MaximumBarWidth;
 
 
-                        if (coordinateSystem.IsHorizontal)
+                        // Bars wider than MaximumBarWidth are narrowed equally on both sides and
+                        // stay centred. A width of 40 with a maximum of 30 moves each edge in by 5.
+                        // The bar's width runs along the X target in either orientation.
+                        double w = this.X1Target - this.X0Target;
+                        if (w > mbw)
                         {
-                            // Bars wider than MaximumBarWidth are narrowed equally on both sides
-                            // and stay centred. A width of 40 with a maximum of 30 moves each edge
-                            // in by 5. On a horizontal chart the bar's width runs along the Y
-                            // target.
-                            double w = this.Y1Target - this.Y0Target;
-
-                            if (w > mbw)
+                            double dnw = w - mbw;
+                            if (dnw > 0)
                             {
-                                double dnw = w - mbw;
-
-                                if (dnw > 0)
-                                {
-                                    this.Y0Target += dnw / 2;
-                                    this.Y1Target -= dnw / 2;
-                                    
-                                }
-                            }
-                        }
-                        else
-                        {
-                            double w = this.X1Target - this.X0Target;
-                            if (w > mbw)
-                            {
-                                double dnw = w - mbw;
-                                if (dnw > 0)
-                                {
-                                    this.X0Target += dnw / 2;
-                                    this.X1Target -= dnw / 2;
-                                }
+                                this.X0Target += dnw / 2;
+                                this.X1Target -= dnw / 2;
                             }
                         }
                     }
@@ -1340,9 +1320,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // high value 
             if (this.High == null)
             {
-                // A missing High falls back to the larger of the open and close device
-                // coordinates, so the wick does not extend past the body.
-                this.YHighDevice = Math.Max(this.YOpenDevice, this.YCloseDevice);
+                // A missing High falls back to the upper body edge (the smaller device Y), so
+                // no wick is drawn above the body.
+                this.YHighDevice = Math.Min(this.YOpenDevice, this.YCloseDevice);
             }
             else
             {
@@ -1354,9 +1334,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // low value
             if (this.Low == null)
             {
-                // A missing Low falls back to the smaller of the open and close device
-                // coordinates.
-                this.YLowDevice = Math.Min(this.YOpenDevice, this.YCloseDevice);
+                // A missing Low falls back to the lower body edge (the larger device Y).
+                this.YLowDevice = Math.Max(this.YOpenDevice, this.YCloseDevice);
             }
             else
             {

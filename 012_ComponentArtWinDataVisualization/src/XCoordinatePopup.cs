@@ -204,8 +204,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// </summary>
         DashboardPopup popup;
         /// <summary>
-        /// The chart's InnerGrid, captured once when the popup is created and used for every later
-        /// Show.
+        /// The chart's PopupParent, the element PopupPosition's point is relative to, captured once
+        /// when the popup is created and used for every later Show.
         /// </summary>
         Grid popupContainer;
         /// <summary>
@@ -223,7 +223,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 popup.PointerVisibility = Visibility.Visible;
                 popup.AlignmentX = System.Windows.Media.AlignmentX.Center;
                 popup.AlignmentY = System.Windows.Media.AlignmentY.Top;
-                popupContainer = chart.InnerGrid;
+                popupContainer = chart.PopupParent;
                 popup.IsHitTestVisible = false;
                 popup.PointerVisibility = PointerVisibility;
             }
