@@ -371,12 +371,13 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
                 bool isUnchecked = true;
                 foreach (PivotTreeNode node in Nodes)
                 {
-                    // Any child that is not exactly true counts toward unchecked. Example:
-                    // children true and false give neither all-checked nor all-unchecked, so this
-                    // node becomes null; two true children make it true.
-                    if (node.IsChecked == true)
+                    // A child that is not exactly true rules out checked, and one that is not
+                    // exactly false rules out unchecked, so a mixed child makes this node mixed.
+                    // Example: children true and false, or false and null, make this node null;
+                    // two true children make it true.
+                    if (node.IsChecked != false)
                         isUnchecked = false;
-                    else
+                    if (node.IsChecked != true)
                         isChecked = false;
                 }
 
