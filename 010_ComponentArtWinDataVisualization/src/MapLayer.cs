@@ -478,16 +478,16 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
         /// <summary>
         /// Appends .shp unless the string already contains it in any case, then picks the URI kind.
-        /// Strings with :// become absolute URIs, which are skipped in the designer; strings
-        /// containing ;component/ or starting with / or . become relative URIs. Any other string
-        /// loads nothing. For example, /Maps;component/world becomes the relative URI
+        /// Strings with :// become absolute URIs, which are skipped in the designer unless they
+        /// are pack:// URIs; strings containing ;component/ or starting with / or . become
+        /// relative URIs. Any other string loads nothing. For example, /Maps;component/world becomes the relative URI
         /// /Maps;component/world.shp.
         /// </summary>
         public void Load(string shpUrl)
         {
             string shpFilePath = shpUrl.ToLower().Contains(".shp") ? shpUrl : shpUrl + ".shp";
             Uri shpFileUri = null;
-            if (shpFilePath.Contains("://"))
+            if (shpFilePath.Contains("://") && !shpFilePath.StartsWith("pack://"))
             {
                 if (!DesignerProperties.GetIsInDesignMode(this))
                 {
@@ -514,14 +514,14 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         }
 
         /// <summary>
-        /// Derives the .dbf URI by replacing .shp with .dbf in the text, keeping the absolute or
-        /// relative kind. Resource URIs containing ;component/ are read synchronously; all others
+        /// Derives the .dbf URI by replacing .shp, in any case, with .dbf in the text, keeping the
+        /// absolute or relative kind. Resource URIs containing ;component/ are read synchronously; all others
         /// take the web path.
         /// </summary>
         public void Load(Uri shpUri)
         {
             string s = shpUri.ToString();
-            Uri dbfUri = new Uri(s.Replace(".shp", ".dbf"), shpUri.IsAbsoluteUri == true ? UriKind.Absolute : UriKind.Relative);
+            Uri dbfUri = new Uri(System.Text.RegularExpressions.Regex.Replace(s, @"\.shp", ".dbf", System.Text.RegularExpressions.RegexOptions.IgnoreCase), shpUri.IsAbsoluteUri == true ? UriKind.Absolute : UriKind.Relative);
 
             if (s.Contains(";component/"))
             {
