@@ -329,8 +329,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         /// <summary>
         /// Decides whether markers are drawn. Explicit Visible or NotVisible wins. Otherwise, with
-        /// zero or one data point, markers show. With more points, they hide as soon as a pixel
-        /// distance measured from the first point is below twice the marker size; with size 6 that
+        /// zero or one data point, markers show. With more points, they hide as soon as the pixel
+        /// distance between neighbouring points is below twice the marker size; with size 6 that
         /// threshold is 12 px.
         /// </summary>
         bool ActualAreMarkersVisible
@@ -355,20 +355,22 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     return true;
                 }
 
-                // Marker positions use the midpoint of X0 and X1 and the Y1 value, the same
+                // Marker positions use the midpoint of X0 and X1 and the Y value, the same
                 // position RenderPointMarkers uses.
                 double x0 = XPixel((DataPoints[0].X0 + DataPoints[0].X1) * 0.5);
-                double y0 = YPixel(DataPoints[0].Y1);
+                double y0 = YPixel(DataPoints[0].Y);
 
                 for (int i = 1; i < DataPoints.Count; i++)
                 {
                     double x1 = XPixel((DataPoints[i].X0 + DataPoints[i].X1) * 0.5);
-                    double y1 = YPixel(DataPoints[i].Y1);
+                    double y1 = YPixel(DataPoints[i].Y);
 
                     if (Math.Sqrt((x1 - x0) * (x1 - x0) + (y1 - y0) * (y1 - y0)) < size2)
                     {
                         return false;
                     }
+                    x0 = x1;
+                    y0 = y1;
                 }
                 return true;
             }
@@ -475,7 +477,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 p = dataPoints[i];
                 currentX = XPixel((p.X0 + p.X1) * 0.5);
-                currentY = YPixel(p.Y1);
+                currentY = YPixel(p.Y);
                 Ellipse marker = new Ellipse()
                 {
                     Width = ActualMarkerSize,

@@ -222,6 +222,17 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 }
             }
 
+            /// <summary>
+            /// Every registered interval with its totals, keyed by the interval, for the percent pass.
+            /// </summary>
+            internal Dictionary<XLogRange, StackValues> GetTotalsByRange()
+            {
+                Dictionary<XLogRange, StackValues> totals = new Dictionary<XLogRange, StackValues>();
+                foreach (StackValues first in values)
+                    for (StackValues v = first; v != null; v = v.Next)
+                        totals[new XLogRange { XMin = v.XMin, XMax = v.XMax }] = v;
+                return totals;
+            }
         }
 
         /// <summary>
@@ -779,7 +790,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         }
 
         /// <summary>
-        /// The root resets the Y range first so every child's ReportRange adds to a clean range. A
+        /// The root resets the X and Y ranges first so every child's ReportRange adds to a clean range. A
         /// composite series attaches each child to the visual tree, passes down XPath, mapping and
         /// data source, and refreshes it in the same pass. A leaf needs both X and Y paths,
         /// rebuilds its points and reports its X and Y ranges.
@@ -788,9 +799,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
         {
 		    Trace( "[" + (Name==null?"":Name+"." ) + (YPath==null?"":YPath) + "]Refresh Data - Start" );
             if (ParentSeries == null)
+            {
                 YAxisMapping.InitializeYRange();
+                XAxisMapping.InitializeDataXCoordinateRange();
+            }
             PopulateSubSeries();
-            XAxisMapping.InitializeDataXCoordinateRange();
 
             if (SubSeries.Count > 0)
             {
@@ -1451,7 +1464,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     count++;
             }
 
-            if (count > 0 && CompositionKind == CompositionKind.Stacked || CompositionKind == CompositionKind.Stacked100)
+            if (count > 0 && (CompositionKind == CompositionKind.Stacked || CompositionKind == CompositionKind.Stacked100))
                 return 1;
             return count;
         }
@@ -1516,13 +1529,21 @@ namespace ComponentArt.Win.DataVisualization.Charting
         }
 
         /// <summary>
-        /// Sizes the buckets by this series' own point count and runs the same absolute stacking
-        /// pass.
+        /// Runs the absolute stacking pass without reporting its extents, sizing the buckets like
+        /// ComputeStackedCoordinates, then scales the bars to percents of the interval totals.
         /// </summary>
         private void ComputeStacked100Coordinates()
         {
-            StackState = new StackedValuesCashed(XLogMinimum, XLogMaximum, DataPoints.Count);
-            ComputeStackedCoordinates(StackState, false);
+            MicroSeries s = this;
+            while (s.SubSeries != null && s.SubSeries.Count > 0)
+                s = s.SubSeries[0];
+
+            if (s.DataPoints.Count == 0)
+                return;
+
+            StackState = new StackedValuesCashed(XLogMinimum, XLogMaximum, s.DataPoints.Count);
+            ComputeStackedCoordinates(StackState, true);
+            ComputeStacked100Coordinates(StackState.GetTotalsByRange());
         }
 
         /// <summary>

@@ -382,7 +382,7 @@ using ComponentArt.Win.DataVisualization.Utils;
 
         void TreeMap_MouseEnterTreeMapNode(object sender, TreeMapNodeEventArgs e)
         {
-            if (e.TreeMapNode != null)
+            if (e.TreeMapNode != null && HighlightTreeNodeOnHover)
             {
                 e.TreeMapNode.Highlighted = true;
             }
