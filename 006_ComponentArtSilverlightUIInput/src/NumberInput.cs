@@ -917,7 +917,7 @@ namespace ComponentArt.Silverlight.UI.Input
 				"MaximumValue",
 				typeof(double),
 				typeof(NumberInput),
-				new PropertyMetadata(OnMaximumValuePropertyChanged));
+				new PropertyMetadata(double.MaxValue, OnMaximumValuePropertyChanged));
 
 		/// <summary>
 		/// Gets or sets the MaximumValue property.
@@ -952,7 +952,7 @@ namespace ComponentArt.Silverlight.UI.Input
 				"MinimumValue",
 				typeof(double),
 				typeof(NumberInput),
-				new PropertyMetadata(OnMinimumValuePropertyChanged));
+				new PropertyMetadata(double.MinValue, OnMinimumValuePropertyChanged));
 
 		/// <summary>
 		/// Gets or sets the MinimumValue property.
@@ -1141,9 +1141,9 @@ namespace ComponentArt.Silverlight.UI.Input
 		{
 			get { return (double)GetValue(ValueProperty); }
 			// Limits are applied only after OnApplyTemplate has finished. Values set earlier, from
-			// XAML or the constructor, are stored as given. MinimumValue and MaximumValue both
-			// default to 0, so once initialized, a control with neither limit set clamps every
-			// value to 0. Example: with MinimumValue 0 and MaximumValue 10, setting 12 stores 10
+			// XAML or the constructor, are stored as given. MinimumValue and MaximumValue default
+			// to double.MinValue and double.MaxValue, so a control with no limit set keeps every
+			// value. Example: with MinimumValue 0 and MaximumValue 10, setting 12 stores 10
 			// and setting -3 stores 0.
 			set
 			{
