@@ -215,7 +215,8 @@ namespace ComponentArt.SOA.UI
             SoaDataGridCompoundDataCondition compound = this as SoaDataGridCompoundDataCondition;
             if (compound != null && compound.CompoundCondition != null)
             {
-                result += (compound.CompoundOperator == SoaDataGridDataConditionLogicalOperator.And ? " AND " : " OR ") + compound.CompoundCondition.ToSqlString();
+                // Bracketed so the chain keeps its meaning beside the list's AND: A OR (B AND C) as the grid evaluates it.
+                result = "(" + result + (compound.CompoundOperator == SoaDataGridDataConditionLogicalOperator.And ? " AND " : " OR ") + compound.CompoundCondition.ToSqlString() + ")";
             }
             return result;
         }

@@ -50,7 +50,7 @@ namespace Tests.P016
                 }
             };
             List<SoaDataGridDataCondition> filters = new List<SoaDataGridDataCondition> { compound, new SoaDataGridDataCondition("D", "x") };
-            Assert.Equal("[A] = 1 OR [B] = 2 AND [C] = 3 AND [D] = 'x'", filters.ToSqlString());
+            Assert.Equal("([A] = 1 OR ([B] = 2 AND [C] = 3)) AND [D] = 'x'", filters.ToSqlString());
             Assert.Equal("", new List<SoaDataGridDataCondition>().ToSqlString());
         }
 

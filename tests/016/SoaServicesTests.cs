@@ -34,6 +34,27 @@ namespace Tests.P016
         }
 
         [Fact]
+        public void CompoundOrKeepsItsMeaningBesideAnotherFilterOverWcf()
+        {
+            using (ServiceHost host = Program.Host<ProductGridService, ISoaDataGridService>(8763, "DataGrid"))
+            {
+                SoaDataGridSelectRequest request = new SoaDataGridSelectRequest();
+                request.Columns.Add(new SoaDataGridColumn("Name"));
+                request.Filters.Add(new SoaDataGridCompoundDataCondition
+                {
+                    DataFieldName = "Category", DataFieldValue = "Fruit", Operand = SoaDataGridDataConditionOperand.Equals,
+                    CompoundOperator = SoaDataGridDataConditionLogicalOperator.Or,
+                    CompoundCondition = new SoaDataGridDataCondition("Category", "Drink")
+                });
+                request.Filters.Add(new SoaDataGridDataCondition("Price", 3, SoaDataGridDataConditionOperand.GreaterThanOrEqual));
+
+                SoaDataGridSelectResponse response = Program.Connect<ISoaDataGridService>(8763, "DataGrid").Select(request);
+
+                Assert.Equal(new[] { "Apple", "Cherry", "O'Hara's Tea" }, response.Data.Select(row => (string)row[0]));
+            }
+        }
+
+        [Fact]
         public void GetNodesReturnsTheRequestedParentsChildrenOverWcf()
         {
             using (ServiceHost host = Program.Host<CategoryTreeService, ISoaTreeViewService>(8762, "TreeView"))

@@ -560,7 +560,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             // The result is processed only when present, not cancelled and free of errors. A
             // cancelled request raises LoadOnDemandCancelled only if it still carried a result,
             // and an error goes to OnSoaRequestFailed.
-            if (e.Result != null && !(e.Cancelled) && e.Error == null)
+            if (!(e.Cancelled) && e.Error == null && e.Result != null)
             {
                 ProcessSoaResponse(e.Result, (e.UserState as SoaRequestUserState).Request);
             }
@@ -602,7 +602,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 (sender as ComponentArt.SOA.UI.SoaTreeViewServiceClient).MoveNodeCompleted -= new System.EventHandler<ComponentArt.SOA.UI.MoveNodeCompletedEventArgs>(this.soaClient_MoveNodeCompleted);
             }
 
-            if (e.Result != null && !(e.Cancelled) && e.Error == null)
+            if (!(e.Cancelled) && e.Error == null && e.Result != null)
             {
                 ProcessSoaResponse(e.Result, (e.UserState as SoaRequestUserState).Request);
             }
@@ -625,7 +625,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 (sender as ComponentArt.SOA.UI.SoaTreeViewServiceClient).EditNodeCompleted -= new System.EventHandler<ComponentArt.SOA.UI.EditNodeCompletedEventArgs>(this.soaClient_EditNodeCompleted);
             }
 
-            if (e.Result != null && !(e.Cancelled) && e.Error == null)
+            if (!(e.Cancelled) && e.Error == null && e.Result != null)
             {
                 ProcessSoaResponse(e.Result, (e.UserState as SoaRequestUserState).Request);
             }
@@ -650,7 +650,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 (sender as ComponentArt.SOA.UI.SoaTreeViewServiceClient).DeleteNodeCompleted -= new System.EventHandler<ComponentArt.SOA.UI.DeleteNodeCompletedEventArgs>(this.soaClient_DeleteNodeCompleted);
             }
 
-            if (e.Result != null && !(e.Cancelled) && e.Error == null)
+            if (!(e.Cancelled) && e.Error == null && e.Result != null)
             {
                 ProcessSoaResponse(e.Result, (e.UserState as SoaRequestUserState).Request);
             }
@@ -675,7 +675,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 (sender as ComponentArt.SOA.UI.SoaTreeViewServiceClient).AddNodeCompleted -= new System.EventHandler<ComponentArt.SOA.UI.AddNodeCompletedEventArgs>(this.soaClient_AddNodeCompleted);
             }
 
-            if (e.Result != null && !(e.Cancelled) && e.Error == null)
+            if (!(e.Cancelled) && e.Error == null && e.Result != null)
             {
                 ProcessSoaResponse(e.Result, (e.UserState as SoaRequestUserState).Request);
             }
