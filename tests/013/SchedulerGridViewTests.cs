@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -45,11 +46,11 @@ namespace Tests.P013
     {
         public AppDomain Domain { get { return AppDomain.CurrentDomain; } }
 
-        /// <summary>A page request for the named .aspx file; returns the response text.</summary>
-        public string Get(string page)
+        /// <summary>A request for the named file (an .aspx page, WebResource.axd); returns the response text.</summary>
+        public string Get(string page, string query = "")
         {
             StringWriter response = new StringWriter();
-            HttpRuntime.ProcessRequest(new SimpleWorkerRequest(page, "", response));
+            HttpRuntime.ProcessRequest(new SimpleWorkerRequest(page, query, response));
             return response.ToString();
         }
 
@@ -200,6 +201,23 @@ namespace Tests.P013
                 "ComponentArt.Web.UI.Scheduler.client_scripts.A577AB35.js;ComponentArt.Web.UI.Scheduler.client_scripts.A577AB36.js;",
                 managed[1]);
             Assert.Contains("<span id=\"sched\"></span><span id=\"week\"></span><script type=\"text/javascript\">", managed[2]);
+        }
+
+        [Fact]
+        public void EachScriptThePageLinksIsServedFromPart013()
+        {
+            string markup = app.Runner.RunSchedulerPage(false)[2];
+            List<string> served = new List<string>();
+            foreach (Match link in Regex.Matches(markup, "<script src=\"/WebResource.axd\\?([^\"]*)\""))
+                served.Add(app.Runner.Get("WebResource.axd", link.Groups[1].Value));
+
+            List<string> scripts = new List<string>();
+            foreach (string name in new[] {
+                "ComponentArt.Web.UI.client_scripts.A573G988.js", "ComponentArt.Web.UI.client_scripts.A573P290.js",
+                "ComponentArt.Web.UI.Scheduler.client_scripts.A577AB35.js", "ComponentArt.Web.UI.Scheduler.client_scripts.A577AB36.js" })
+                using (StreamReader script = new StreamReader(typeof(SchedulerGridView).Assembly.GetManifestResourceStream(name)))
+                    scripts.Add(script.ReadToEnd());
+            Assert.Equal(scripts, served);
         }
     }
 }

@@ -1,3 +1,9 @@
+// The views' client scripts, which WriteGlobalClientScript and RegisterScriptForAtlas link.
+[assembly: System.Web.UI.WebResource("ComponentArt.Web.UI.client_scripts.A573G988.js", "text/javascript")]
+[assembly: System.Web.UI.WebResource("ComponentArt.Web.UI.client_scripts.A573P290.js", "text/javascript")]
+[assembly: System.Web.UI.WebResource("ComponentArt.Web.UI.Scheduler.client_scripts.A577AB35.js", "text/javascript")]
+[assembly: System.Web.UI.WebResource("ComponentArt.Web.UI.Scheduler.client_scripts.A577AB36.js", "text/javascript")]
+
 namespace ComponentArt.Web.UI {
     using System;
     using System.Collections.Generic;
