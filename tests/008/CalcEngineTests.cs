@@ -83,6 +83,12 @@ namespace Tests.P008
         }
 
         [Fact]
+        public void CatchAroundAFailingScriptFunctionRunsInTheCallersScope()
+        {
+            Assert.Equal(1.0, Run("var m=0; function f(x){nosuch(x)} try{f(1)} catch(e){m=1} m"));
+        }
+
+        [Fact]
         public void FilterAndGroupComputeRunOverATable()
         {
             var context = new ExpressionEvaluationContext(null);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using ComponentArt.Win.DataVisualization.Data.MD;
 using ComponentArt.Win.DataVisualization.Data.Olap.Xmla.Client;
@@ -141,6 +142,30 @@ namespace Tests.P008
             Assert.Same(bikes, raised.MemberNode);
             Assert.True(bikes.IsTrigger);
             Assert.False(axes[0].Members[0].IsTrigger);
+        }
+
+        [Fact]
+        public void FilterZoneSlicesOnTheCheckedMembers()
+        {
+            // The data source's constructor needs a WPF application, which Mono lacks: the query is
+            // built from an unconstructed source given only what the query builder reads.
+            var source = (XmlaMD.MdDataSource)FormatterServices.GetUninitializedObject(typeof(XmlaMD.MdDataSource));
+            var filter = new ComponentArt.Win.DataVisualization.Data.MD.MemberFilter { Hierarchy = new Hierarchy { UniqueName = "[Region].[Regions]" } };
+            foreach (var country in new[] { "USA", "Canada", "France" })
+                filter.Items.Add(new MemberFilterItem
+                {
+                    Member = new Member { UniqueName = "[Region].[Regions].[Country].&[" + country + "]" },
+                    FilterType = country == "USA" ? MemberFilterType.Select : MemberFilterType.Unselect
+                });
+            typeof(MdDataSource).GetProperty("Axes").SetValue(source, new AxisCollection { new XmlaMD.Axis { Expression = "[Measures].[Sales Amount]" } });
+            typeof(MdDataSource).GetProperty("Filters").SetValue(source, new FilterCollection { filter });
+            typeof(MdDataSource).GetProperty("Measures").SetValue(source, new MeasureCollection());
+            source.CubeName = "Sales";
+
+            var result = Execute(XmlaQueryBuilder.ConstructQuery(source));
+            Assert.Null(result.Error);
+            var reader = new XmlaMD.MdDataSetReader(((XmlaExecuteResponse)result.Result).ReturnValue);
+            Assert.Equal("4,400.00", reader.GetCellData(0).FormattedValue.Value);
         }
 
         [Fact]

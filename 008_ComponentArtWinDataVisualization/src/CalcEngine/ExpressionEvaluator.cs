@@ -485,9 +485,9 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 		private object EvaluateCalcFunctionCall(ASNode calcFunction, ASNode node)
 		{
 			ASNode functionNode = null;
+			ExpressionEvaluationContext currentContext = this.Context;
 			try
 			{
-				ExpressionEvaluationContext currentContext = this.Context;
 				ExpressionEvaluationContext functionContext = new ExpressionEvaluationContext(null);
 
 				// get function
@@ -511,8 +511,6 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 				this.evalContext = functionContext;
 				Evaluate(functionNode);
 				object returnValue = functionNode.RValue;
-				// Puts the caller's scope back before returning the body's value.
-				this.evalContext = currentContext;
 				return returnValue;
 			}
 			catch (ExpressionEvaluatorException)
@@ -523,6 +521,11 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 			catch (Exception)
 			{
 				throw;
+			}
+			finally
+			{
+				// Puts the caller's scope back when the call ends, on a throw too.
+				this.evalContext = currentContext;
 			}
 		}
 

@@ -211,8 +211,9 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.Client
 
         /// <summary>
         /// Writes one calculated member for each filter on an off-axis hierarchy that has at least
-        /// one Exclusive item, and records each member's name for WHERE. For a filter on
-        /// [Region].[Country] with Exclusive items A and B, the first output is "WITH MEMBER
+        /// one Inclusive (checked) item, and records each member's name for WHERE, which slices on
+        /// the included members. For a filter on [Region].[Country] with Inclusive items A and B
+        /// (its Exclusive items being left out), the first output is "WITH MEMBER
         /// [Region].[Country].[FilterSet0] AS AGGREGATE( { A, B } ) ", and the next such filter
         /// adds only "MEMBER ...[FilterSet1] ...".
         /// </summary>
@@ -238,8 +239,8 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.Client
                         foreach (MemberFilterItem memberFilterItem in memberFilter.Items)
                         {
                             // Items of other filter types are skipped; if a filter has no
-                            // Exclusive item, no MEMBER is opened and nothing is written for it.
-                            if (memberFilterItem.FilterType == MemberFilterType.Exclusive)
+                            // Inclusive item, no MEMBER is opened and nothing is written for it.
+                            if (memberFilterItem.FilterType == MemberFilterType.Inclusive)
                             {
                                 if (isFilterSetListEmpty)
                                 {
@@ -247,7 +248,7 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.Client
                                     query.Append("WITH ");
                                 }
 
-                                // The first Exclusive item of a filter opens its MEMBER
+                                // The first Inclusive item of a filter opens its MEMBER
                                 // definition; later items only add a separator.
                                 if (isFirstFilterSetItem)
                                 {
