@@ -1,8 +1,8 @@
 /*
  * Turns the grid's filters into a WHERE expression. Each condition renders as a bracketed column
  * name, an operator chosen from its Operand, and a literal built from its value according to the
- * value's type. The collection joins conditions with AND, and a compound condition appends a
- * second condition after AND or OR. For example, Name StartsWith "Jo" and Age GreaterThan 30 give
+ * value's type. The collection joins conditions with AND, and a compound condition brackets itself
+ * with a second condition after AND or OR. For example, Name StartsWith "Jo" and Age GreaterThan 30 give
  * "[Name] LIKE 'Jo%' AND [Age] > 30".
  */
 using System;
@@ -185,13 +185,13 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
                     throw new NotImplementedException("Filtering with operand " + Operand + " is not yet supported.");
 
             }
-            // A compound condition renders its right-hand condition recursively, so a chain of
-            // compounds is written left to right without parentheses. Any operator other than AND
-            // renders as OR.
+            // A compound condition renders its right-hand condition recursively and brackets the
+            // pair, so a chain keeps its meaning beside the collection's AND: A OR (B AND C) as the
+            // grid evaluates it. Any operator other than AND renders as OR.
             if (this is GridViewCompoundDataCondition && (this as GridViewCompoundDataCondition).CompoundCondition!=null)
             {
-                str += (this as GridViewCompoundDataCondition).CompoundOperator==GridViewDataConditionLogicalOperator.And?" AND ":" OR ";
-                str += (this as GridViewCompoundDataCondition).CompoundCondition.ToSqlString();
+                str = "(" + str + ((this as GridViewCompoundDataCondition).CompoundOperator==GridViewDataConditionLogicalOperator.And?" AND ":" OR ");
+                str += (this as GridViewCompoundDataCondition).CompoundCondition.ToSqlString() + ")";
             }
             return str;
         }

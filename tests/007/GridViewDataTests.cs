@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Data;
 using ComponentArt.Win.DataVisualization.DataGrids;
 using Xunit;
 
@@ -75,9 +76,28 @@ namespace Tests.P007
                 CompoundCondition = and,
             };
 
-            Assert.Equal("[A] = 1 AND [B] = 2", and.ToSqlString());
-            Assert.Equal("[C] = 3 OR [A] = 1 AND [B] = 2", or.ToSqlString());
+            Assert.Equal("([A] = 1 AND [B] = 2)", and.ToSqlString());
+            Assert.Equal("([C] = 3 OR ([A] = 1 AND [B] = 2))", or.ToSqlString());
             Assert.Equal("[D] = 4", new GridViewCompoundDataCondition("D", 4).ToSqlString());
+        }
+
+        [Fact]
+        public void CompoundBesideAnotherFilterSelectsTheClientModeRows()
+        {
+            var filters = new GridViewDataConditionCollection();
+            filters.Add(new GridViewCompoundDataCondition("City", "London")
+            {
+                CompoundOperator = GridViewDataConditionLogicalOperator.Or,
+                CompoundCondition = new GridViewDataCondition("City", "Paris"),
+            });
+            filters.Add(new GridViewDataCondition("Salary", 70, GridViewDataConditionOperand.GreaterThan));
+
+            var table = new DataTable();
+            table.Columns.Add("Name"); table.Columns.Add("City"); table.Columns.Add("Salary", typeof(int));
+            table.Rows.Add("Ann", "London", 80); table.Rows.Add("Bob", "London", 60);
+            table.Rows.Add("Cy", "Paris", 90); table.Rows.Add("Di", "Rome", 95);
+
+            Assert.Equal(2, table.Select(filters.ToSqlString()).Length);
         }
 
         [Fact]

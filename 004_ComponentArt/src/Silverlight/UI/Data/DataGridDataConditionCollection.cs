@@ -165,14 +165,13 @@ namespace ComponentArt.Silverlight.UI.Data
                                                                   " is not yet supported.");
             }
 
-            // The chain is appended without parentheses, so mixed AND and OR follow SQL
-            // precedence. Example: A = 1 OR B = 2 AND C = 3.
+            // Bracketed so the chain keeps its meaning beside the collection's AND: A OR (B AND C) as the grid evaluates it.
             if (this is DataGridCompoundDataCondition && (this as DataGridCompoundDataCondition).CompoundCondition != null)
             {
-                sResult += (this as DataGridCompoundDataCondition).CompoundOperator == DataGridDataConditionLogicalOperator.And
+                sResult = "(" + sResult + ((this as DataGridCompoundDataCondition).CompoundOperator == DataGridDataConditionLogicalOperator.And
                                ? " AND "
-                               : " OR ";
-                sResult += (this as DataGridCompoundDataCondition).CompoundCondition.ToSqlString();
+                               : " OR ");
+                sResult += (this as DataGridCompoundDataCondition).CompoundCondition.ToSqlString() + ")";
             }
 
             return sResult;
