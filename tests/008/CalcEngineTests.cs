@@ -89,6 +89,13 @@ namespace Tests.P008
         }
 
         [Fact]
+        public void CatchAfterAThrowInAForeachBodyLeavesTheLoopScope()
+        {
+            // A name found nowhere evaluates to its unresolved name, not to a value.
+            Assert.IsType<ExpressionValueName>(Run("try { foreach (v in [1,2]) { nosuch(v) } } catch(e) {} v"));
+        }
+
+        [Fact]
         public void FilterAndGroupComputeRunOverATable()
         {
             var context = new ExpressionEvaluationContext(null);

@@ -640,14 +640,16 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 		void EvaluateTryCatch(ASNode node)
 		{
 			// The optional second child names a variable that receives the exception message; the
-			// catch body runs only when the try body throws.
+			// catch body runs only when the try body throws, in the scope the try began in.
 			var arg = node[1] as ASNodeName;
+			ExpressionEvaluationContext currentContext = this.Context;
 			try
 			{
 				Evaluate(node[0]);
 			}
 			catch (Exception ex)
 			{
+				this.evalContext = currentContext;
 				if (arg != null)
 					this.Context[arg.Name] = ex.Message;
 				Evaluate(node[2]);
