@@ -3,9 +3,11 @@
 // part 008's query builder writes: WITH MEMBER ... AS AGGREGATE(set), SELECT with NON EMPTY axes,
 // DIMENSION PROPERTIES and ON n, FROM [cube], WHERE set; sets written as { ... }, ( ... ) tuples,
 // member, hierarchy or dimension names (a hierarchy or dimension stands for its default member),
-// HIERARCHIZE(set [, POST]), DRILLDOWNMEMBER(set, set [, RECURSIVE]), CROSSJOIN, INTERSECT,
-// EXCEPT, DESCENDANTS(member, , SELF_AND_AFTER) and VISUALTOTALS(set) (which returns the set as
-// is). Cell values are computed from the cube's fact rows; cells with no rows are left out.
+// HIERARCHIZE(set [, POST]), DRILLDOWNMEMBER(set, set [, RECURSIVE]), CROSSJOIN, INTERSECT (which
+// matches tuples by unique name and keeps the second set's), EXCEPT, DESCENDANTS(member, ,
+// SELF_AND_AFTER) and VISUALTOTALS(set) (which totals each member over the lowest of its
+// descendants the set holds; a member with none keeps its own value). Cell values are computed
+// from the cube's fact rows; cells with no rows are left out.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -187,9 +189,15 @@ namespace OlapServer
         {
             if (member.Aggregated != null)
                 return member.Aggregated.Any(m => Covers(m, row));
-            for (CubeMember m = row.Leaves[member.Hierarchy]; m != null; m = m.Parent)
+            return IsWithin(row.Leaves[member.Hierarchy], member);
+        }
+
+        // Whether member is ancestor or one of its descendants.
+        static bool IsWithin(CubeMember member, CubeMember ancestor)
+        {
+            for (CubeMember m = member; m != null; m = m.Parent)
             {
-                if (m == member)
+                if (m == ancestor)
                     return true;
             }
             return false;
@@ -311,7 +319,7 @@ namespace OlapServer
                 case "INTERSECT":
                     Expect(",");
                     List<List<CubeMember>> second = ParseSet();
-                    result = first.Where(t => second.Any(s => s.SequenceEqual(t))).ToList();
+                    result = first.Select(t => second.FirstOrDefault(s => s.Select(m => m.UniqueName).SequenceEqual(t.Select(m => m.UniqueName)))).Where(t => t != null).ToList();
                     break;
                 case "EXCEPT":
                     Expect(",");
@@ -327,7 +335,12 @@ namespace OlapServer
                         AddDescendants(tuple[0], result);
                     break;
                 case "VISUALTOTALS":
-                    result = first;
+                    List<CubeMember> held = first.Select(t => t[0]).ToList();
+                    foreach (CubeMember member in held)
+                    {
+                        List<CubeMember> lowest = held.Where(m => m != member && IsWithin(m, member) && !held.Any(d => d != m && IsWithin(d, m))).ToList();
+                        result.Add(new List<CubeMember> { lowest.Count == 0 ? member : member.TotalOf(lowest) });
+                    }
                     break;
                 default:
                     throw new FormatException(string.Format("Function {0} is not supported.", token));

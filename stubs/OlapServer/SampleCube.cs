@@ -19,11 +19,20 @@ namespace OlapServer
         public List<CubeMember> Children = new List<CubeMember>();
         // Index of a measure in the fact rows' values; -1 for other members.
         public int MeasureIndex = -1;
-        // Members a calculated (WITH MEMBER ... AS AGGREGATE) member stands for; null otherwise.
+        // Members a calculated (WITH MEMBER ... AS AGGREGATE) member or a VISUALTOTALS total
+        // stands for; null otherwise.
         public List<CubeMember> Aggregated;
         public int PreOrder, PostOrder;
 
         public string LevelUniqueName { get { return Hierarchy.LevelUniqueName(LevelNumber); } }
+
+        // A copy of the member that stands for the given members (a VISUALTOTALS total).
+        public CubeMember TotalOf(List<CubeMember> members)
+        {
+            CubeMember total = (CubeMember)MemberwiseClone();
+            total.Aggregated = members;
+            return total;
+        }
     }
 
     public class CubeHierarchy

@@ -144,28 +144,46 @@ namespace Tests.P008
             Assert.False(axes[0].Members[0].IsTrigger);
         }
 
-        [Fact]
-        public void FilterZoneSlicesOnTheCheckedMembers()
+        // Runs the query part 008's query builder writes for a country filter (the countries named
+        // unchecked, the others checked) and the given axes. The data source's constructor needs a
+        // WPF application, which Mono lacks: the query is built from an unconstructed source given
+        // only what the query builder reads.
+        XmlaMD.MdDataSetReader RunFilterQuery(AxisCollection axes, params string[] unselected)
         {
-            // The data source's constructor needs a WPF application, which Mono lacks: the query is
-            // built from an unconstructed source given only what the query builder reads.
             var source = (XmlaMD.MdDataSource)FormatterServices.GetUninitializedObject(typeof(XmlaMD.MdDataSource));
             var filter = new ComponentArt.Win.DataVisualization.Data.MD.MemberFilter { Hierarchy = new Hierarchy { UniqueName = "[Region].[Regions]" } };
             foreach (var country in new[] { "USA", "Canada", "France" })
                 filter.Items.Add(new MemberFilterItem
                 {
                     Member = new Member { UniqueName = "[Region].[Regions].[Country].&[" + country + "]" },
-                    FilterType = country == "USA" ? MemberFilterType.Select : MemberFilterType.Unselect
+                    FilterType = unselected.Contains(country) ? MemberFilterType.Unselect : MemberFilterType.Select
                 });
-            typeof(MdDataSource).GetProperty("Axes").SetValue(source, new AxisCollection { new XmlaMD.Axis { Expression = "[Measures].[Sales Amount]" } });
+            typeof(MdDataSource).GetProperty("Axes").SetValue(source, axes);
             typeof(MdDataSource).GetProperty("Filters").SetValue(source, new FilterCollection { filter });
             typeof(MdDataSource).GetProperty("Measures").SetValue(source, new MeasureCollection());
             source.CubeName = "Sales";
 
             var result = Execute(XmlaQueryBuilder.ConstructQuery(source));
             Assert.Null(result.Error);
-            var reader = new XmlaMD.MdDataSetReader(((XmlaExecuteResponse)result.Result).ReturnValue);
+            return new XmlaMD.MdDataSetReader(((XmlaExecuteResponse)result.Result).ReturnValue);
+        }
+
+        [Fact]
+        public void FilterZoneSlicesOnTheCheckedMembers()
+        {
+            var reader = RunFilterQuery(new AxisCollection { new XmlaMD.Axis { Expression = "[Measures].[Sales Amount]" } }, "Canada", "France");
             Assert.Equal("4,400.00", reader.GetCellData(0).FormattedValue.Value);
+        }
+
+        [Fact]
+        public void UncheckedRowMemberIsLeftOutOfItsParentsTotal()
+        {
+            var rows = new XmlaMD.Axis();
+            rows.AxisHierarchies.Add(new Hierarchy { UniqueName = "[Region].[Regions]" });
+            var reader = RunFilterQuery(new AxisCollection { new XmlaMD.Axis { Expression = "[Measures].[Sales Amount]" }, rows }, "France");
+            Assert.Equal("All Regions", reader.GetMemberTree(1).Single().Member.Caption);
+            // Canada 1,350 + USA 4,400, without France's 1,080.
+            Assert.Equal("5,750.00", reader.GetCellData(0).FormattedValue.Value);
         }
 
         [Fact]
