@@ -2184,10 +2184,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			}
 			if (ActualMarker != null && ActualMarkerVisible == true)
 				li.Marker = new Marker(ActualMarker);
-			DefaultLegendItemDataContext data = new DefaultLegendItemDataContext();
-			data.Series = this;
-			data.DataPoint = null;
-			li.Data = data;
+			if (legend.ItemDescriptionTemplate != null) {
+				DefaultLegendItemDataContext data = new DefaultLegendItemDataContext();
+				data.Series = this;
+				data.DataPoint = null;
+				li.Data = data;
+			} else
+				li.Data = ActualLabel;
 			li.ItemSymbolColor = ActualColor;
 			if (li.Marker != null) {
 				((Marker)li.Marker).Stroke = ActualBrush;
@@ -2220,7 +2223,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
 				}
 				if (!matchFound) {
 					LegendItem li = new LegendItem();
-					li.Data = new DefaultLegendItemDataContext{DataPoint = dataPoints[i], Series = this};
+					if (legend.ItemDescriptionTemplate != null)
+						li.Data = new DefaultLegendItemDataContext{DataPoint = dataPoints[i], Series = this};
+					else
+						li.Data = dataPoints[i].ActualLabel;
 					li.ItemSymbolColor = dataPoints[i].ActualColor;
 					li.ItemSymbolFillType = LegendItemFillType.Full;
 					li.InternalTag = dataPoints[i].X;

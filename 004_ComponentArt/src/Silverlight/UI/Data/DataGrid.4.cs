@@ -260,6 +260,15 @@ namespace ComponentArt.Silverlight.UI.Data
 
         internal void ReactToFilterChange(bool bProgressive)
         {
+            _currentPageIndex = 0;
+            if (_recordOffset >= 0)
+            {
+                _recordOffset = 0;
+                if (_verticalScrollBar != null && _verticalScrollBar.Visibility == Visibility.Visible)
+                {
+                    _verticalScrollBar.Value = 0;
+                }
+            }
             if (this._collectionView != null)
             {
                 ICollectionView _cv;
