@@ -515,15 +515,15 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
         /// <summary>
         /// Derives the .dbf URI by replacing .shp, in any case, with .dbf in the text, keeping the
-        /// absolute or relative kind. Resource URIs containing ;component/ are read synchronously; all others
-        /// take the web path.
+        /// absolute or relative kind. Relative, pack and ;component/ URIs are read synchronously as
+        /// resources; all others take the web path.
         /// </summary>
         public void Load(Uri shpUri)
         {
             string s = shpUri.ToString();
             Uri dbfUri = new Uri(System.Text.RegularExpressions.Regex.Replace(s, @"\.shp", ".dbf", System.Text.RegularExpressions.RegexOptions.IgnoreCase), shpUri.IsAbsoluteUri == true ? UriKind.Absolute : UriKind.Relative);
 
-            if (s.Contains(";component/"))
+            if (s.Contains(";component/") || !shpUri.IsAbsoluteUri || shpUri.Scheme == "pack")
             {
                 LoadFromResource(shpUri, dbfUri);
             }
@@ -847,7 +847,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         private void LoadDbf(Stream stream, int itemOffset)
         {
             byte[] dbfHeader = new byte[32];
-            stream.Read(dbfHeader, 0, 32);
+            ReadRecord(stream, 32).CopyTo(dbfHeader, 0);
             int recordCount = GetLittleEndianInt32(dbfHeader, 4);
             int recordSize = System.BitConverter.ToUInt16(dbfHeader, 10);
 
@@ -862,7 +862,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 {
                     break;
                 }
-                stream.Read(fieldDescriptorBuffer, 1, 31);  // Defined size is actually 2 unsigned shorts, but we don't need the last byte, anyway
+                ReadRecord(stream, 31).CopyTo(fieldDescriptorBuffer, 1);  // Defined size is actually 2 unsigned shorts, but we don't need the last byte, anyway
                 string name = "";
                 int nameTerminator;
                 for (nameTerminator = 0; nameTerminator < 10; nameTerminator++)  // Field name is defined as up to 11 16-bit chars, but we don't expect any characters over 255, so we inefficiently read one at a time
@@ -884,10 +884,10 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
             for (int i = 0; i < recordCount; i++)
             {
-                byte[] record = new byte[recordSize];
                 // A stream that ends early stops the loop; every record read advances through the
                 // stream even when no item matches it.
-                if (stream.Read(record, 0, recordSize) <= 0 && recordSize > 0)
+                byte[] record = ReadRecord(stream, recordSize);
+                if (record.Length <= 0 && recordSize > 0)
                 {
                     break;
                 }
@@ -967,7 +967,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         private void LoadShp(Stream stream)
         {
             byte[] header = new byte[100];
-            stream.Read(header, 0, 100);
+            ReadRecord(stream, 100).CopyTo(header, 0);
 
             var xMin = System.BitConverter.ToDouble(header, 36);
             var yMin = System.BitConverter.ToDouble(header, 44);
@@ -1003,9 +1003,8 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
             while (true)
             {
-                byte[] recordHeader = new byte[8];
-                int charRead = stream.Read(recordHeader, 0, 8);
-                if (charRead <= 0)
+                byte[] recordHeader = ReadRecord(stream, 8);
+                if (recordHeader.Length < 8)
                     break;
 
                 int number = GetBigEndianInt32(recordHeader, 0);
@@ -1060,8 +1059,8 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
         /// <summary>
         /// Collects up to length bytes in 4096-byte chunks, because one Read may return fewer bytes
-        /// than asked. If the stream ends early, the returned array is shorter, and LoadPoint's
-        /// caller and LoadPoly check the length before reading.
+        /// than asked. If the stream ends early, the returned array is shorter: the headers are
+        /// copied into zeroed buffers, and the other callers check the length before reading.
         /// </summary>
         private static byte[] ReadRecord(Stream stream, int length)
         {
