@@ -226,8 +226,14 @@ namespace ComponentArt.Silverlight.UI.Utils
                 return map.Container as DependencyObject;
             }
 
-            var newMap = preparedContainers.New();
-            return newMap.Container as DependencyObject;
+            // Otherwise a new T is recorded in the item's pending entry, which
+            // PrepareContainerForItemOverride then completes with its item and index.
+            if (map == null)
+            {
+                map = preparedContainers.New();
+            }
+            map.Container = new T();
+            return map.Container as DependencyObject;
         }
 
         protected override void PrepareContainerForItemOverride(DependencyObject element, object item)

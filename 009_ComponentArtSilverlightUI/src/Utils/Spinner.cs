@@ -122,6 +122,8 @@ namespace ComponentArt.Silverlight.UI.Utils
             // Resume only continues a paused storyboard. Visibility is restored because Stop()
             // collapses the control.
             if (_rotation != null) _rotation.Resume();
+            // A pending collapse from an earlier Stop() would hide the restarted spinner.
+            if (_removeSpinner != null) _removeSpinner.Stop();
             this.Visibility = Visibility.Visible;
             this._running = true;
         }
