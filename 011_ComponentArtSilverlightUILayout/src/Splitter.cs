@@ -664,6 +664,11 @@ namespace ComponentArt.Silverlight.UI.Layout
         {
             GridResizingData data = new GridResizingData(this);
 
+            // The held end value becomes CurrentPosition's own value before the animation is
+            // stopped, so the stop changes nothing and later drags are no longer hidden by it.
+            this.CurrentPosition = (double)GetValue(CurrentPositionProperty);
+            _collapseAnimation.Stop();
+
             // After expanding, the saved GridLengths, with their original star or pixel units,
             // replace the values the animation wrote. This is skipped when a star row or column
             // outside the pair exists, and the animated sizes are kept.
