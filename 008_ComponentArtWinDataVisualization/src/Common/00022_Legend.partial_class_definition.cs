@@ -660,7 +660,20 @@ namespace ComponentArt.Win.DataVisualization.Common
                 // Entries are added in collection order, which is the index order ArrangeItems and
                 // SetCoordinates rely on.
                 rootGrid.Children.Add(itemPanel);
+                HookItemEvents(itemPanel, item);
             }
+        }
+
+        /// <summary>
+        /// Pointer events on an entry's panel reach subscribers through the Raise methods, each
+        /// with a fresh LegendItemEventArgs naming the entry's item.
+        /// </summary>
+        private void HookItemEvents(FrameworkElement itemPanel, LegendItem item)
+        {
+            itemPanel.MouseEnter += (sender, e) => RaiseMouseEnter(new LegendItemEventArgs(item));
+            itemPanel.MouseLeave += (sender, e) => RaiseMouseLeave(new LegendItemEventArgs(item));
+            itemPanel.MouseLeftButtonDown += (sender, e) => RaiseMouseLeftButtonDown(new LegendItemEventArgs(item));
+            itemPanel.MouseLeftButtonUp += (sender, e) => RaiseMouseLeftButtonUp(new LegendItemEventArgs(item));
         }
 
         void itemVisual_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -834,6 +847,7 @@ namespace ComponentArt.Win.DataVisualization.Common
                     itemContainer.Children.Add(description);
                 }
                 rootGrid.Children.Add(itemContainer);
+                HookItemEvents(itemContainer, legendItem);
 
                 // Vertical fills across the columns and then moves down a row; horizontal fills
                 // down the rows and then moves right a column. With 5 items in 2 columns, vertical

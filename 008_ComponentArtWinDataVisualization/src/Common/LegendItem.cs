@@ -155,6 +155,7 @@ namespace ComponentArt.Win.DataVisualization.Common
       switch (this.ItemSymbolFillType)
       {
         case LegendItemFillType.Full:
+        case LegendItemFillType.Shape:
           root.Background = new SolidColorBrush((Color)this.ItemSymbolColor);
           break;
 
