@@ -538,8 +538,8 @@ namespace ComponentArt.Win.DataVisualization.Common
             int col = 0;
             int row = 0;
 
-            // The loop ends because each overflow sets rowCount to row - 1, which is below
-            // rowCount. Once rowCount is 0 or below, the overflow test is off.
+            // The loop ends because each overflow sets rowCount to row, which is below
+            // rowCount. Once rowCount is 0, the overflow test is off.
             while (hasToRetry)
             {
                 col = 0;
@@ -555,14 +555,14 @@ namespace ComponentArt.Win.DataVisualization.Common
                     elementHeightSum += sizes[i].Height;
 
                     // For example, with entries 20 high and 50 available, the first pass overflows
-                    // at row 2 (60 > 50) and rowCount becomes 1. The retry then gives each entry
-                    // its own column.
+                    // at row 2 (60 > 50) and rowCount becomes 2. The retry then places two entries
+                    // in each column.
                     if (elementHeightSum > containerHeight && rowCount > 0)
                     {
-                        // An overflow at row 0 or row 1 leaves rowCount at -1 or 0. The wrap test
-                        // row >= rowCount then fires after every entry, so each entry gets its own
-                        // column.
-                        rowCount = row - 1;
+                        // row is the number of entries that fit in the column before this one. If
+                        // the very first entry alone is too tall, row is 0, and the retry then
+                        // gives every entry a column of its own.
+                        rowCount = row;
                         hasToRetry = true;
                         break;
                     }
@@ -581,7 +581,7 @@ namespace ComponentArt.Win.DataVisualization.Common
             }
 
             // col + 1 counts the columns used, since col is not advanced after the last entry. A
-            // rowCount of 0 or below adds no row definitions.
+            // rowCount of 0 adds a single row definition.
             SetCoordinates(col + 1, rowCount);
         }
 

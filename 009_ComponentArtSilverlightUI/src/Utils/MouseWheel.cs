@@ -82,7 +82,7 @@ namespace ComponentArt.Silverlight.UI.Utils
             // Remember that native mouse wheel was called
             IsNativeMouseWheelEnabled = true;
 
-            double delta = e.Delta / 120;
+            double delta = (double)e.Delta / 120;
             mousePosition = e.GetPosition(Tools.GetRootVisual());
 
             if (delta != 0)

@@ -119,9 +119,13 @@ namespace ComponentArt.Silverlight.UI.Utils
         /// </summary>
         public void Start()
         {
-            // Resume only continues a paused storyboard. Visibility is restored because Stop()
-            // collapses the control.
-            if (_rotation != null) _rotation.Resume();
+            // Resume only continues a paused storyboard, so a stopped one is begun again.
+            // Visibility is restored because Stop() collapses the control.
+            if (_rotation != null)
+            {
+                if (_rotation.GetCurrentState() == ClockState.Stopped) _rotation.Begin();
+                else _rotation.Resume();
+            }
             // A pending collapse from an earlier Stop() would hide the restarted spinner.
             if (_removeSpinner != null) _removeSpinner.Stop();
             this.Visibility = Visibility.Visible;
