@@ -667,7 +667,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
             }
         }
 
-        internal AxisAnnotation(Axis axis) 
+        internal AxisAnnotation(Axis axis) : this()
         {
             Axis = axis;
         }
