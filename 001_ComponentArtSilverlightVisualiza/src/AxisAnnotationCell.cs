@@ -209,6 +209,12 @@ namespace ComponentArt.Silverlight.Visualization.Charting
             yMax = double.MinValue;
             double cosBeta = Math.Cos(this.Angle * Math.PI / 180);
             double sinBeta = Math.Sin(this.Angle * Math.PI / 180);
+            // Same 180 degree turn as in UpdateChildLayout.
+            if (cosBeta < -0.01)
+            {
+                cosBeta = -cosBeta;
+                sinBeta = -sinBeta;
+            }
             for (int i = 0; i < 2; ++i)
                 for (int j = 0; j < 2; ++j)
                 {
