@@ -227,9 +227,13 @@ namespace ComponentArt.Silverlight.Visualization.Charting
                 if (this.elements.TryGetValue(key, out v))
                 {
                     FrameworkElement f = v as FrameworkElement;
-                    if (f == value)
+                    if (v == value)
                     {
                         return;
+                    }
+                    else if (v is ChartVisual)
+                    {
+                        (v as ChartVisual).Detach();
                     }
                     else
                     {
