@@ -604,6 +604,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
         static void OnMarkerStrokeThicknessChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             DataPoint dataPoint = (DataPoint)o;
+            dataPoint.UpdateAfterPropertyChanged();
         }
         #endregion // MarkerStrokeThickness
 
