@@ -159,7 +159,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
                 Point[] cross = new Point[singlePointCount];
                 SizeF[] size = new SizeF[singlePointCount];
                 double angle;
-                angle = (angleDeg1 - 90) * Math.PI / 180.0;
+                angle = (angleDeg0 - 90) * Math.PI / 180.0;
                 ComputeCrossSectionPoints(cross, size, angleDeg0);
                 bmb.DrawConvexPolygon(cross, new SizeF((float)Math.Cos(angle), (float)Math.Sin(angle)), color);
 
