@@ -40,8 +40,8 @@ namespace ComponentArt.Silverlight.Visualization.Charting
             Point pos = DataPointPosition();
             CommonPopup popup = dataPoint.Chart.DataPointCommonPopup;
             // A popup already open for this point is left as is, so repeated calls do not rebuild
-            // it.
-            if (popup.Tag == dataPoint)
+            // it, unless it follows the mouse.
+            if (popup.Tag == dataPoint && popup.IsOpen && !MouseTracking)
             {
                 return;
             }
