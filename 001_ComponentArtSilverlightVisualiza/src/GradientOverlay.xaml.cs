@@ -34,6 +34,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
             : base()
         {
             Stretch = true;
+            Gradients = new BrushCollection();
             Clip = null;
             Width = 0;
             Height = 0;
@@ -41,7 +42,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
         }
         internal override Canvas Render(Size targetSize, Geometry clip)
         {
-            // Gradients stays null until it is assigned, and nothing is drawn in that case.
+            // Gradients is null only if it is assigned null, and nothing is drawn in that case.
             if (Gradients == null || Gradients.Count == 0)
                 return null;
 
