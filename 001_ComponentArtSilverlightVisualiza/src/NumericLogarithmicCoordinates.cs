@@ -172,6 +172,10 @@ namespace ComponentArt.Silverlight.Visualization.Charting
                     multiplier *= intervaldivisions[i];
                     annotationsValues.Add(cval * multiplier);
                 }
+                if (multiplier != ibase)
+                {
+                    annotationsValues.Add(cval * ibase);
+                }
                 cval *= ibase;
             }
             for (int i = 0; i < annotationsValues.Count; i++)
@@ -198,6 +202,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
 
             while (cBase > 1)
             {
+                bool divided = false;
                 for (int i = startPrimeNumberIndex; i < smallestPrimeNumbers.Length; i++)
                 {
                     int quotient = cBase / smallestPrimeNumbers[i];
@@ -208,8 +213,14 @@ namespace ComponentArt.Silverlight.Visualization.Charting
                         cBase = quotient;
                         this.baseFactors.Add(smallestPrimeNumbers[i]);
                         startPrimeNumberIndex = i;
+                        divided = true;
                         break;
                     }
+                }
+                if (!divided)
+                {
+                    this.baseFactors.Add(cBase);
+                    cBase = 1;
                 }
             }
         }
