@@ -397,7 +397,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
 					valueY = dp.Y0Logical;
 				bool refValue = (valueY == YAxis.ActualReferenceValue);
 				if (refValue)
-					valueY += 0.001 * Math.Abs (YAxis.LogicalMaxValue - YAxis.LogicalMaxValue);
+					valueY += 0.001 * Math.Abs (YAxis.LogicalMaxValue - YAxis.Dimension.LogicalMin(YAxis.ActualMinValue));
 				valueY = YAxis.Logical2Target(valueY);
 
 				// Non-step lines use one vertex at each point's X midpoint. Step lines use two
