@@ -131,7 +131,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
 		/// </summary>
 		internal override void CreateDataPoints()
 		{
-		if (CompositionKind == ComponentArt.Silverlight.Visualization.Charting.CompositionKind.Stacked100)
+		if (CompositionKind == ComponentArt.Silverlight.Visualization.Charting.CompositionKind.Stacked100 && SubSeries.Count > 0)
     {
       SeriesBase lastSeries = SubSeries[SubSeries.Count-1];
     }
