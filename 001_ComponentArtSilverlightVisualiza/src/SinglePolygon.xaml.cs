@@ -60,7 +60,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
                         k++;
                 }
                 else
-                    if (x1 <= x && x < x2)
+                    if (x1 < x && x <= x2)
                     {
                         var yn = y1 + (y2 - y1) / (x2 - x1) * (x - x1);
                         if (yn > y)
