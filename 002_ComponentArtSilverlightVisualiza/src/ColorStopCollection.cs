@@ -163,7 +163,7 @@ namespace ComponentArt.Silverlight.Visualization.Gauges {
                                 // For a 0..1 range, steps is the number of samples until the next
                                 // stop. Count 10, value 0.2 and next stop 0.7 give 5, so each
                                 // channel moves a fifth of the gap per sample.
-                                double steps = result.Length * (stop.Offset - value);
+                                double steps = result.Length * (stop.Offset - value) / (maxValue - minValue);
                                 inc = new double[] { (nextColor.A - currentColor.A) / steps, (nextColor.R - currentColor.R) / steps, (nextColor.G - currentColor.G) / steps, (nextColor.B - currentColor.B) / steps };
                             }
                         }
