@@ -104,6 +104,10 @@ namespace ComponentArt.Silverlight.Visualization.Gauges {
             for (int i = 0; i < this.Count; i++)
             {
                 Storyboard sb = this[i].GetStoryboard(allowedTimescale * this[i].DesiredDurationMs);
+                if (sb == null)
+                {
+                    continue;
+                }
                 sb.BeginTime = TimeSpan.FromMilliseconds(allowedTimescale * this.beginTime[i]);
                 
                 storyboard.Children.Add(sb);
