@@ -165,7 +165,7 @@ namespace ComponentArt.Silverlight.Visualization.Gauges {
             if (mappingMode == RangeMappingMode.RelativeToRangeSize) {
                 // Relative values are fractions of the range size. For example, 0.1 times 200
                 // gives 20.
-                size *= referenceSize;
+                if (stretch != TickMarkStretch.None) { size *= referenceSize; }
                 offset *= referenceSize;
             }
 
