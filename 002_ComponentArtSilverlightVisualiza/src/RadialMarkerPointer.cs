@@ -81,6 +81,8 @@ namespace ComponentArt.Silverlight.Visualization.Gauges {
                 rotation90.CenterX = this.canvasPointer.Width / 2;
                 rotation90.CenterY = this.canvasPointer.Height / 2;
                 canvasPointer.RenderTransform = rotation90;
+            } else {
+                canvasPointer.RenderTransform = null;
             }
             this.RenderTransform = tg;
         }
