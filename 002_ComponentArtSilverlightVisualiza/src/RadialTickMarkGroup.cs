@@ -188,7 +188,7 @@ namespace ComponentArt.Silverlight.Visualization.Gauges
 			{
 				// Relative mode treats size and offset as fractions of the range size, so 0.1 on a
 				// 200 range is 20.
-				size*=dimension;
+				if(stretch!=TickMarkStretch.None) size*=dimension;
 				offset*=dimension;
 			}
 
