@@ -226,6 +226,8 @@ namespace ComponentArt.Silverlight.Visualization.Gauges
                         // default one. A new collection is built from scales0 without its first
                         // entry. The handler stays on scales0, so later adds to it come back here
                         // and rebuild again.
+                        if (e.Action == NotifyCollectionChangedAction.Replace)
+                            hasDefaultScale = false;
                         if (hasDefaultScale || (scales0 != scales && sender == scales0)) {
                             if (VisualTreeHelper.GetParent(this) == null) {
                                 hasDefaultScale = false;
