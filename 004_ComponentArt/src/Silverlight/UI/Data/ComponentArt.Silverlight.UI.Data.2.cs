@@ -293,7 +293,7 @@ namespace ComponentArt.Silverlight.UI.Data
             UriBuilder builder = new System.UriBuilder(this._uploadUrl);
             if (this._cartUploadId != "")
             {
-                builder.Query = string.Format("CartUploadId={0}&RefreshRequest=true&file={1}&Tag=" + this._tag, this._cartUploadId, this._file.Name);
+                builder.Query = string.Format("CartUploadId={0}&RefreshRequest=true&file={1}&Tag={2}", this._cartUploadId, this._file.Name, this._tag);
             }
             // Set Upload State to In Progress
             UploadState = UploadStates.InProgress;
@@ -420,7 +420,7 @@ namespace ComponentArt.Silverlight.UI.Data
 
             updatedurlparams["CartUploadId"] = updatedUploadId;
             updatedurlparams["Tag"] = tag;
-            double _progress = (Math.Ceiling((double)(_fileLength / _bytesSent)) * 100);
+            double _progress = _bytesSent == 0 ? 100 : (Math.Ceiling((double)(_fileLength / _bytesSent)) * 100);
             UploaderEventArgs evargs = new UploaderEventArgs(this._file, UploadStates.Succeeded, _progress, "", updatedurlparams);
             if (handler != null)
             {
@@ -469,7 +469,7 @@ namespace ComponentArt.Silverlight.UI.Data
             {
                 this._currentError = _error;
                 UploaderErrorEventHandler handler = this.UploaderErrorEvent;
-                double _progress = (Math.Ceiling((double)(_fileLength / _bytesSent)) * 100);
+                double _progress = _bytesSent == 0 ? 100 : (Math.Ceiling((double)(_fileLength / _bytesSent)) * 100);
                 UploaderEventArgs evargs = new UploaderEventArgs(this._file, UploadStates.Failed, _progress, _error, null);
                 if (handler != null)
                 {
@@ -532,7 +532,7 @@ namespace ComponentArt.Silverlight.UI.Data
             _cartUploadId = _urlParameters["CartUploadId"];
             if (_cartUploadId != "")
             {
-                builder.Query = string.Format("CartUploadId={0}&Tag=" + _tag, _cartUploadId);
+                builder.Query = string.Format("CartUploadId={0}&Tag={1}", _cartUploadId, _tag);
             }
             webRequest = (HttpWebRequest)WebRequest.Create(builder.Uri);
 
@@ -645,11 +645,10 @@ namespace ComponentArt.Silverlight.UI.Data
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                // A failure while reading the response is not reported directly. The poll that
-                // follows picks up any error the server has recorded.
-                CheckUploadProgress(this, new EventArgs());
+                // A failure while reading the response is reported as the upload's error.
+                CancelAndFail(e.Message);
                 return;
             }
 
@@ -718,24 +717,31 @@ namespace ComponentArt.Silverlight.UI.Data
             {
                 return;
             }
-            finalRequest = (HttpWebRequest)asyncResult.AsyncState;
-            finalResponse = (HttpWebResponse)finalRequest.EndGetResponse(asyncResult);
-
-            if (System.Convert.ToInt32(finalResponse.StatusCode) != 200)
+            try
             {
-                CancelAndFail("Status Code: " + finalResponse.StatusCode);
-                return;
+                finalRequest = (HttpWebRequest)asyncResult.AsyncState;
+                finalResponse = (HttpWebResponse)finalRequest.EndGetResponse(asyncResult);
+
+                if (System.Convert.ToInt32(finalResponse.StatusCode) != 200)
+                {
+                    CancelAndFail("Status Code: " + finalResponse.StatusCode);
+                    return;
+                }
+
+                StreamReader streamRead = new StreamReader(finalResponse.GetResponseStream());
+
+                // The reply is read as "id&tag". A reply with fewer than two tokens throws here.
+                string[] tokens = streamRead.ReadToEnd().Split('&');
+                string updatedUploadId = tokens[0];
+                string tag = tokens[1];
+                streamRead.Close();
+
+                OnUploaderFinished(updatedUploadId, tag);
             }
-
-            StreamReader streamRead = new StreamReader(finalResponse.GetResponseStream());
-
-            // The reply is read as "id&tag". A reply with fewer than two tokens throws here.
-            string[] tokens = streamRead.ReadToEnd().Split('&');
-            string updatedUploadId = tokens[0];
-            string tag = tokens[1];
-            streamRead.Close();
-
-            OnUploaderFinished(updatedUploadId, tag);
+            catch (Exception e)
+            {
+                CancelAndFail(e.Message);
+            }
         }
 
         /// <summary>
@@ -792,7 +798,7 @@ namespace ComponentArt.Silverlight.UI.Data
 
                 var responseString = progressNodes.FirstOrDefault();
 
-                if (responseString != "")
+                if (!string.IsNullOrEmpty(responseString))
                 {
                     // The greedy match takes the text from the first '{' up to a final '}' whose
                     // preceding character is not '}'. For example, "x{\"Progress\":0.5}y" yields
@@ -812,7 +818,6 @@ namespace ComponentArt.Silverlight.UI.Data
                     else
                     {
                         // bad progress
-                        return;
                     }
                 }
 
