@@ -109,6 +109,7 @@ namespace ComponentArt.Silverlight.UI.Data
           // Unhandled keys return without marking the event handled, so they keep bubbling.
           return;
       }
+      e.Handled = true;
     }
 
     /// <summary>
@@ -815,7 +816,7 @@ namespace ComponentArt.Silverlight.UI.Data
               }
             }
           }
-          else if (_loadedGroups.Count > offset && _loadedGroups[offset].RowIndices.Count > 0)
+          else if (_loadedGroups.Count > offset && _loadedGroups[offset] != null && _loadedGroups[offset].RowIndices.Count > 0)
           {
             if (EnableVirtualization)
             {
@@ -1039,6 +1040,22 @@ namespace ComponentArt.Silverlight.UI.Data
 
       object result = null;
 
+      if (e.Error != null || e.Cancelled)
+      {
+        // The call produced no reply, so the waiting object that its reply would have consumed is removed.
+        var waiting = ((DataGrid)e.UserState)._objectsWaitingForResponse;
+        if (waiting.Count > 0)
+        {
+          object head = waiting.Peek();
+          bool isRowReply = e is SoaDataGridInsertCompletedEventArgs || e is SoaDataGridUpdateCompletedEventArgs || e is SoaDataGridDeleteCompletedEventArgs;
+          if (isRowReply ? head is DataGridRow : (head is DataGridGroup || (head is int && e is SoaDataGridGroupCompletedEventArgs)))
+          {
+            waiting.Dequeue();
+          }
+        }
+        return;
+      }
+
       if (e is SoaDataGridSelectCompletedEventArgs)
       {
         result = ((SoaDataGridSelectCompletedEventArgs)e).Result;
@@ -1062,8 +1079,7 @@ namespace ComponentArt.Silverlight.UI.Data
 
       if (result != null)
       {
-        // The user state is the grid passed in SendSoaRequest. A null result, such as from a
-        // failed call, is dropped and leaves its waiting object in the queue.
+        // The user state is the grid passed in SendSoaRequest. A null result is dropped.
         DataGrid caller = (DataGrid)e.UserState;
         caller.ProcessSoaResponse(result);
       }
