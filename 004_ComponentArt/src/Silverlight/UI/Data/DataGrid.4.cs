@@ -738,6 +738,10 @@ namespace ComponentArt.Silverlight.UI.Data
                                 // taken in the order requests were queued.
                                 _objectsWaitingForResponse.Enqueue(groupstorequest);
                                 RaiseNeedGroups(oargs, true);
+                                if (oargs.Cancel && SoaServiceUrl != null)
+                                {
+                                    DropLastWaitingObject();
+                                }
                             }
                         }
                         else
@@ -809,6 +813,10 @@ namespace ComponentArt.Silverlight.UI.Data
                         // load.
                         _objectsWaitingForResponse.Enqueue(oGroup);
                         RaiseNeedGroups(oargs,false);
+                        if (oargs.Cancel && SoaServiceUrl != null)
+                        {
+                            DropLastWaitingObject();
+                        }
                     }
                     else
                     {
@@ -834,6 +842,10 @@ namespace ComponentArt.Silverlight.UI.Data
 
                         _objectsWaitingForResponse.Enqueue(oGroup);
                         RaiseNeedData(oargs,false);
+                        if (oargs.Cancel && SoaServiceUrl != null)
+                        {
+                            DropLastWaitingObject();
+                        }
                     }
                     else
                     {
@@ -863,6 +875,10 @@ namespace ComponentArt.Silverlight.UI.Data
 
                         _objectsWaitingForResponse.Enqueue(oGroup);
                         RaiseNeedGroups(oargs,false);
+                        if (oargs.Cancel && SoaServiceUrl != null)
+                        {
+                            DropLastWaitingObject();
+                        }
                     }
                     else
                     {
@@ -886,6 +902,10 @@ namespace ComponentArt.Silverlight.UI.Data
 
                         _objectsWaitingForResponse.Enqueue(oGroup);
                         RaiseNeedData(oargs,false);
+                        if (oargs.Cancel && SoaServiceUrl != null)
+                        {
+                            DropLastWaitingObject();
+                        }
                     }
                     else
                     {
@@ -899,6 +919,17 @@ namespace ComponentArt.Silverlight.UI.Data
                 // rendered again.
                 oGroup.Render();
             }
+        }
+
+        private void DropLastWaitingObject()
+        {
+            // Earlier entries are moved behind the newest one, which is then taken off, so the
+            // remaining order is kept.
+            for (int i = _objectsWaitingForResponse.Count - 1; i > 0; i--)
+            {
+                _objectsWaitingForResponse.Enqueue(_objectsWaitingForResponse.Dequeue());
+            }
+            _objectsWaitingForResponse.Dequeue();
         }
         #endregion
     }
