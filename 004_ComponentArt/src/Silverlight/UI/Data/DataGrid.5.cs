@@ -236,6 +236,8 @@ namespace ComponentArt.Silverlight.UI.Data
 				}
 				else if (EnableVirtualization)
 				{
+					for (int i = Math.Min(PageSize, RecordCount); i < rows.Children.Count; i++)
+						rows.Children[i].Visibility = Visibility.Collapsed;
 					for (int i = 0; i < Math.Min(PageSize, RecordCount); i++)
 					{
 						if (rows.Children.Count > i && !(rows.Children[i] is DataGridRow))
@@ -481,8 +483,12 @@ namespace ComponentArt.Silverlight.UI.Data
 		internal void HideScrolling()
 		{
 			// Stops any pending slide tick before the scrolling state ends.
-			if (_scrollSlideTimer != null)
-				_scrollSlideTimer.Change(Timeout.Infinite, Timeout.Infinite);
+			lock (_scrollSlideLock)
+			{
+				_scrollSlideVersion++;
+				if (_scrollSlideTimer != null)
+					_scrollSlideTimer.Change(Timeout.Infinite, Timeout.Infinite);
+			}
 			if (_scrollerPopup != null)
 				_scrollerPopup.IsOpen = false;
 			VisualStateManager.GoToState(this, "Normal", true);
@@ -491,7 +497,13 @@ namespace ComponentArt.Silverlight.UI.Data
 
 		private void DataGridScrollSlideTimer_Callback(object state)
 		{
-			double goal = (double)state;
+			object[] args = (object[])state;
+			double goal = (double)args[0];
+			int version = (int)args[1];
+			lock (_scrollSlideLock)
+			{
+			// A chain superseded by a newer request or by HideScrolling ends here.
+			if (version != _scrollSlideVersion) return;
 			// The sign of the remaining distance (+1 or -1). When goal equals _lastOffset this is
 			// NaN, but the first branch below then sets result to goal without using it.
 			double dir = (goal - _lastOffset) / Math.Abs(goal - _lastOffset);
@@ -520,13 +532,14 @@ namespace ComponentArt.Silverlight.UI.Data
 					_scrollSlideTimer.Change(Timeout.Infinite, Timeout.Infinite);
 				// A one-shot 20 ms timer carries the same goal, so the slide continues until
 				// result equals goal.
-				_scrollSlideTimer = new Timer(DataGridScrollSlideTimer_Callback, goal, 20, Timeout.Infinite);
+				_scrollSlideTimer = new Timer(DataGridScrollSlideTimer_Callback, new object[] { goal, version }, 20, Timeout.Infinite);
 			}
 			else
 			{
 				if (_scrollSlideTimer != null)
 					_scrollSlideTimer.Change(Timeout.Infinite, Timeout.Infinite);
 				_scrollSlideTimer = null;
+			}
 			}
 		}
 		
@@ -539,10 +552,17 @@ namespace ComponentArt.Silverlight.UI.Data
 			_lastOffset = offset;
 		}
 		
+		private readonly object _scrollSlideLock = new object();
+		private int _scrollSlideVersion;
+
 		internal void GoToScrollAnimationOffset(double offset)
 		{
 			if (_scrollAnimation != null)
-				DataGridScrollSlideTimer_Callback(offset);
+				lock (_scrollSlideLock)
+				{
+					_scrollSlideVersion++;
+					DataGridScrollSlideTimer_Callback(new object[] { offset, _scrollSlideVersion });
+				}
 		}
 		
 		internal void ShowScrolling()
