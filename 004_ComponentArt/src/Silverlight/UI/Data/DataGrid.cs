@@ -259,7 +259,8 @@ namespace ComponentArt.Silverlight.UI.Data
                         // once after the loop and not once per removed row.
                         DeleteRow(_loadedRows[i], true);
                         // Steps back because removing the row shifts the next row into slot i.
-                        i--;
+                        if (SoaServiceUrl == null)
+                            i--;
                     }
                 }
             }
@@ -301,7 +302,7 @@ namespace ComponentArt.Silverlight.UI.Data
             {
                 _displayRows.Remove(oRow);
                 iRowIndex = _loadedRows.IndexOf(oRow);
-                if (_loadedRows.Count > iRowIndex)
+                if (iRowIndex >= 0 && _loadedRows.Count > iRowIndex)
                     _loadedRows.RemoveAt(iRowIndex);
             }
 
