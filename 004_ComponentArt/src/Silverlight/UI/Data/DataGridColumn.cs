@@ -22,6 +22,7 @@ namespace ComponentArt.Silverlight.UI.Data
             {
                 oColumn.OwningGrid = this._owningGrid;
             }
+            base.OnCollectionChanged(e);
         }
         /// <summary>
         /// Returns the first column with that name, or null. Unnamed columns match their generated
@@ -228,9 +229,9 @@ namespace ComponentArt.Silverlight.UI.Data
                 {
                     col.OwningGrid._displayColumns.Remove(col);
                 }
-                else if(col.Index < col.OwningGrid._displayColumns.Count)
+                else if(GetDisplayInsertIndex(col) < col.OwningGrid._displayColumns.Count)
                 {
-                    col.OwningGrid._displayColumns.Insert(col.Index, col);
+                    col.OwningGrid._displayColumns.Insert(GetDisplayInsertIndex(col), col);
                 }
                 else
                 {
@@ -238,6 +239,18 @@ namespace ComponentArt.Silverlight.UI.Data
                 }
                 col.OwningGrid.UpdateColumnHeadings();
             }
+        }
+        private static int GetDisplayInsertIndex(DataGridColumn col)
+        {
+            int iIndex = 0;
+            for (int i = 0; i < col.Index; i++)
+            {
+                if (col.OwningGrid.Columns[i].Visibility != Visibility.Collapsed)
+                {
+                    iIndex++;
+                }
+            }
+            return iIndex;
         }
         private static void OnWidthPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
