@@ -195,10 +195,12 @@ namespace ComponentArt.Silverlight.UI.Data
             if (_options != null)
             {
                 // Typing a value with no comparison chosen falls back to the first list entry,
-                // which raises SelectionChanged and reenters this method.
+                // selected without raising SelectionChanged so this method is not reentered.
                 if ((_options.SelectedItem == null) && (_filterValue.Text != ""))
                 {
+                    _options.SelectionChanged -= new SelectionChangedEventHandler(Filter_SelectionChanged);
                     _options.SelectedItem = _options.Items[0];
+                    _options.SelectionChanged += new SelectionChangedEventHandler(Filter_SelectionChanged);
                 }
 
                 if (_options.SelectedItem != null)
