@@ -121,6 +121,7 @@ namespace ComponentArt.Silverlight.UI.Data
 
             popup.IsOpen = false;
             popup.ReleaseMouseCapture();
+            _groupOnDrop = false;
 
             if (popup.Tag is DataGridColumnHeader)
             {
@@ -306,6 +307,7 @@ namespace ComponentArt.Silverlight.UI.Data
                         groupBox._draggingObject = CreateDragPopup(groupBox.OwningColumn);
                     }
 
+                    _draggingColumn = groupBox.OwningColumn;
                     groupBox._draggingObject.IsOpen = true;
                     groupBox._draggingObject.Tag = groupBox;
                     // Capture goes to the popup content so the move and drop events arrive at the
@@ -358,6 +360,7 @@ namespace ComponentArt.Silverlight.UI.Data
                             header._draggingObject = CreateDragPopup(header.OwningColumn);
                         }
 
+                        _draggingColumn = header.OwningColumn;
                         header._draggingObject.IsOpen = true;
                         header._draggingObject.Child.CaptureMouse();
                         oPopup = header._draggingObject;
