@@ -96,10 +96,10 @@ namespace ComponentArt.Silverlight.UI.Data
             // below use this text.
             string sEscapedValue = System.Convert.ToString(this.DataFieldValue).Replace("'", "''");
 
-            // int and double are written without quotes through ToString, which follows the
-            // current culture.
+            // int and double are written without quotes in the invariant culture; a DateTime is
+            // quoted in the current culture, which DataTable expressions parse.
             if (this.DataFieldValue is int || this.DataFieldValue is double)
-                sRightResult = this.DataFieldValue.ToString();
+                sRightResult = System.Convert.ToString(this.DataFieldValue, System.Globalization.CultureInfo.InvariantCulture);
             else if (this.DataFieldValue is System.DateTime)
                 sRightResult = "'" + this.DataFieldValue.ToString() + "'";
             else if (this.DataFieldValue is object[])
