@@ -114,10 +114,8 @@ namespace ComponentArt.Silverlight.UI.Data
                 // "_Price_System.Double".
                 sb.AppendFormat("_{0}_{1}", column.ColumnName, GetValueType(firstRow[column.Index]));
             }
-            // Only the hash of the joined text is kept, so two different layouts with the same
-            // hash share one type. A negative hash such as -123 becomes "Minus123", which is valid
-            // inside a type or assembly name.
-            return sb.ToString().GetHashCode().ToString().Replace("-", "Minus");
+            // The whole joined text is kept, so each different layout gets its own type.
+            return sb.ToString();
         }
 
         /// <summary>
@@ -140,9 +138,9 @@ namespace ComponentArt.Silverlight.UI.Data
                     {
                         var property = objectType.GetProperty(Convert.ToString(column.ColumnName));
                         // Each value is converted to the type inferred from the first row; a null
-                        // stays null for reference types and throws for value-type properties.
+                        // stays null for reference types and gives the default for value types.
                         property.SetValue(newObject,
-                                          Convert.ChangeType(
+                                          row[column.Index] == null ? null : Convert.ChangeType(
                                               row[column.Index], property.PropertyType, null), null);
                     }
                 }
@@ -157,15 +155,16 @@ namespace ComponentArt.Silverlight.UI.Data
         /// </summary>
         private static TypeBuilder GetTypeBuilder(string typeSigniture)
         {
-            // The signature is part of the assembly and type names so each layout gets a distinct
-            // dynamic assembly; these are never unloaded.
-            var an = new AssemblyName("TempDataObjectAssembly" + typeSigniture);
+            // A counter of cached layouts is part of the assembly and type names so each layout
+            // gets a distinct dynamic assembly; these are never unloaded.
+            string nameSuffix = _typeBySigniture.Count.ToString();
+            var an = new AssemblyName("TempDataObjectAssembly" + nameSuffix);
             AssemblyBuilder assemblyBuilder =
                 AppDomain.CurrentDomain.DefineDynamicAssembly(an, AssemblyBuilderAccess.Run);
 
             ModuleBuilder moduleBuilder =
                 assemblyBuilder.DefineDynamicModule("TempDataModule");
-            TypeBuilder tb = moduleBuilder.DefineType("TempDataObjectType" + typeSigniture,
+            TypeBuilder tb = moduleBuilder.DefineType("TempDataObjectType" + nameSuffix,
                                 TypeAttributes.Public |
                                 TypeAttributes.Class |
                                 TypeAttributes.AutoClass |
