@@ -1203,7 +1203,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 _popupStoryboardClose.Stop();
 
                 _sc_daukf = (DoubleAnimationUsingKeyFrames)_popupStoryboardClose.Children[0];
-                _sc_da = (DoubleAnimation)_popupStoryboardOpen.Children[2];
+                _sc_da = (DoubleAnimation)_popupStoryboardClose.Children[2];
                 if (IsTopLevel == true)
                 {
                     var prop = new PropertyPath("Y");
