@@ -334,7 +334,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
 
                     // If an explicit DropDownHeight is set, it caps the popup. The assignment
                     // changes both popupHeight and aheight.
-                    if (aheight > totalBottomLocation && item.DropDownHeight > 0)
+                    if (aheight >= levelOrigin.Y + item.ActualHeight + item.DropDownHeight && item.DropDownHeight > 0)
                     {
                         popupHeight = (aheight = item.DropDownHeight);
                         origin.Y = item.ActualHeight;
