@@ -130,7 +130,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             points[1] = p2;
             points[2] = p3;
             points[3] = p4;
-            Canvas.SetLeft(full_image, p3.X);
+            Canvas.SetLeft(full_image, p1.X);
             Canvas.SetTop(full_image, p1.Y);
             full_image.Width = (p2.X - p1.X);
             full_image.Height = (p3.Y - p1.Y);
