@@ -619,9 +619,8 @@ namespace ComponentArt.Silverlight.UI.Navigation
         }
 
         void _flyLineStoryboardOpen_Completed(object sender, EventArgs e){
-            // The duration is scaled into animation time. Fade and Slide then set the multiplier
-            // to 1, so only the other show types pass the full expand duration to the clip
-            // animation.
+            // The duration is scaled into animation time. Fade then sets the multiplier to 1, so
+            // every other show type passes the full expand duration to the clip animation.
             long multiplier = ExpandDuration * NSPerMS;
             if (ShowType == ContextMenuShowTypeMode.FlyLine){
                 // Both fly-line handlers are detached, so this run cannot trigger a second open or
@@ -673,7 +672,6 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 {
                     // Slide sets an instant 1→1 opacity animation, so that the clip slide is the
                     // only visible effect.
-                    multiplier = 1;
                     ((DoubleAnimation)_popupStoryboardOpen.Children[1]).Duration = new TimeSpan(0);
                     ((DoubleAnimation)_popupStoryboardOpen.Children[1]).To = 1;
                     ((DoubleAnimation)_popupStoryboardOpen.Children[1]).From = 1;
@@ -812,9 +810,10 @@ namespace ComponentArt.Silverlight.UI.Navigation
             else if(_openAfterHide){
                 tsShowContextMenu(_proxyPoint);
             }
-            // The sizes are zeroed after any reopen call above, so that a show run synchronously
-            // from here ends with them cleared.
-            _popupHeight = _popupWidth = 0;
+            // The sizes are zeroed only while the menu stays closed, so that a show run
+            // synchronously from here keeps its measured sizes.
+            if (_topPopup == null || !_topPopup.IsOpen)
+                _popupHeight = _popupWidth = 0;
         }
 
         void _flyLineStoryboardClose_Completed(object sender, EventArgs e)
@@ -1000,12 +999,12 @@ namespace ComponentArt.Silverlight.UI.Navigation
         /// Determines whether the item is its own container.
         /// </summary>
         /// <param name="item">The item to check</param>
-        /// <returns>True if the item is a ContextMenu</returns>
+        /// <returns>True if the item is a MenuItem</returns>
         protected override bool IsItemItsOwnContainerOverride(object item)
         {
-            // Only a ContextMenu counts as its own container. Any other item gets a generated
+            // Only a MenuItem counts as its own container. Any other item gets a generated
             // container.
-            return item is ContextMenu;
+            return item is MenuItem;
         }
         #endregion
         #region Silverlight Dependency Property Wrappers
