@@ -15,6 +15,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             // The default style is looked up under the NavBarItemHeader key, not this class, so a
             // template must exist under that type's key.
             DefaultStyleKey = typeof(NavBarItemHeader);
+            IsEnabledChanged += (s, e) => GotoState(true);
         }
 
         /// <summary>
