@@ -67,8 +67,8 @@ namespace ComponentArt.Silverlight.UI.Navigation
         private ComponentArt.SOA.UI.SoaMenuServiceClient _soaClient = null;
 
         /// <summary>
-        /// The client is built on first use and then kept. A later change to SoaServiceUrl does not
-        /// change the endpoint of an existing client.
+        /// The client is built on first use and then kept. A later change to SoaServiceUrl discards
+        /// it, so the next request builds a client for the new endpoint.
         /// </summary>
         internal ComponentArt.SOA.UI.SoaMenuServiceClient SoaClient
         {
@@ -84,7 +84,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     }
                 
                     System.ServiceModel.Channels.Binding binding = new System.ServiceModel.BasicHttpBinding();
-                    System.Uri url = new System.Uri(SoaServiceUrl);
+                    System.Uri url = new System.Uri(SoaServiceUrl, System.UriKind.RelativeOrAbsolute);
                     // A relative address is resolved against Application.Current.Host.Source. For
                     // example, "Menu.svc" becomes a sibling of the hosting package.
                     if (!url.IsAbsoluteUri)
@@ -125,6 +125,10 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 RaiseEvent(Initialized, new RoutedEventArgs());
             } 
             
+            if (e.Error != null || e.Cancelled)
+            {
+                return;
+            }
             this.ProcessSoaResponse(e.Result);
         }
 
@@ -894,9 +898,9 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 if (this.CustomAttributeMapping != null)
                 {
                     // The resource must be a CustomAttributeMappingCollection, or the cast throws.
-                    // This FindResource overload removes the entry from the Menu's own Resources,
-                    // so a later template pass falls back to application resources or FindName.
-                    customAttributeMap = (CustomAttributeMappingCollection) this.FindResource(this.CustomAttributeMapping);
+                    // The entry is kept in the Menu's own Resources, so a later template pass
+                    // finds it again.
+                    customAttributeMap = (CustomAttributeMappingCollection) this.FindResource(this.CustomAttributeMapping, false);
                 }
                 else
                 {
@@ -906,7 +910,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 CustomNodeMappingCollection customNodeMap = null;
                 if (this.CustomNodeMapping != null)
                 {
-                    customNodeMap = (CustomNodeMappingCollection) this.FindResource(this.CustomNodeMapping);
+                    customNodeMap = (CustomNodeMappingCollection) this.FindResource(this.CustomNodeMapping, false);
                 }
                 else
                 {
@@ -959,6 +963,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
 			// passes.
 			MouseRootClick.Instance.RootClick -= new MouseRootClick.RootClickEventHandler(Root_LeftButtonDown);
 			MouseRootClick.Instance.RootClick += new MouseRootClick.RootClickEventHandler(Root_LeftButtonDown);
+			ComponentArt.Silverlight.UI.Utils.MouseWheel.Moved -= new EventHandler<MouseWheelEventArgs>(MouseWheel_Moved);
 			ComponentArt.Silverlight.UI.Utils.MouseWheel.Moved += new EventHandler<MouseWheelEventArgs>(MouseWheel_Moved);
 			this.ChangeVisualState(false);
 			_menuBorder = (Border)this.GetTemplateChild(Part_Border);
@@ -2201,6 +2206,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             if (d != null)
             {
                 d.OnPropertyChanged("SoaServiceUrl");
+                d._soaClient = null;
                 if (d._initialized)
                 {
                     d.OnApplyTemplate();
