@@ -1163,6 +1163,10 @@ namespace ComponentArt.Silverlight.UI.Navigation
         {
 
             // Reading e.Result rethrows the call's error if the request failed.
+            if (e.Error != null || e.Cancelled)
+            {
+                return;
+            }
             TabStripSoaResponseCancelEventArgs args = new TabStripSoaResponseCancelEventArgs(e.Result);
             if (this.BeforeSoaResponseProcessed != null)
             {
@@ -1218,7 +1222,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
 
             // Like the check in Update_Wrap, this reads as (Overflow == Wrap) == false, meaning
             // any mode but Wrap.
-            if (Overflow == TabStripOverflow.Wrap == false)
+            if (Overflow == TabStripOverflow.Wrap == false && _ItemWrap != null)
             {
                 // Rearenge to fit
                 _ItemWrap.Width = 90210;
