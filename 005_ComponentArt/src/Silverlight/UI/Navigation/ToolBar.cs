@@ -743,6 +743,10 @@ namespace ComponentArt.Silverlight.UI.Navigation
 
     protected void soaClient_GetItemsCompleted(object sender, ComponentArt.SOA.UI.GetToolBarItemsCompletedEventArgs e)
     {
+      if(e.Error != null || e.Cancelled)
+      {
+        return;
+      }
       ToolBarSoaResponseCancelEventArgs responseCancelEvent = new ToolBarSoaResponseCancelEventArgs(e.Result);
 
       if(BeforeSoaResponseProcessed != null)
