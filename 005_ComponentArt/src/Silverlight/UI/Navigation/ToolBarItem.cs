@@ -378,6 +378,10 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 this.outerStack.Children.Add(ctrl);
                 ctrl.ApplyTemplate();
             }
+            // The callback ignores its arguments, so a default value is passed. It runs here
+            // because Icon now exists, letting the images resolve against the toolbar's
+            // BaseImageSource.
+            OnIconPropertyChanged(this, default(DependencyPropertyChangedEventArgs));
             // Covers an item that is already disabled when its template is applied, since
             // IsEnabledChanged is only hooked below.
             if (EffectiveDisabledIconSource != null && this.IsEnabled == false)
@@ -386,10 +390,6 @@ namespace ComponentArt.Silverlight.UI.Navigation
             }
 
             this.IsEnabledChanged += new DependencyPropertyChangedEventHandler(ToolBarItem_IsEnabledChanged);
-            // The callback ignores its arguments, so a default value is passed. It runs here
-            // because Icon now exists, letting the images resolve against the toolbar's
-            // BaseImageSource.
-            OnIconPropertyChanged(this, default(DependencyPropertyChangedEventArgs));
             base.OnApplyTemplate();
         }
 
@@ -516,6 +516,10 @@ namespace ComponentArt.Silverlight.UI.Navigation
             if (target != null)
             {
                 target.OnAttributesChanged(new RoutedEventArgs());
+            }
+            else if (dpObj is ToolBarItem)
+            {
+                ((ToolBarItem)dpObj).OnAttributesChanged(new RoutedEventArgs());
             }
         }
 
