@@ -174,6 +174,11 @@ namespace ComponentArt.Silverlight.UI.Navigation
 			// Computes the effective checked icons now that Parent is set, covering icon names
 			// assigned earlier while Parent was still null.
 			OnIconPropertyChanged(this, new DependencyPropertyChangedEventArgs());
+
+			if (IsChecked && EffectiveCheckedIconSource != null)
+			{
+				this.icon.Source = EffectiveCheckedIconSource;
+			}
 		}
 
 		/// <summary>
