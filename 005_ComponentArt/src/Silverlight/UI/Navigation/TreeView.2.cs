@@ -310,13 +310,13 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 soaClient.MoveNodeCompleted += new System.EventHandler<ComponentArt.SOA.UI.MoveNodeCompletedEventArgs>(this.soaClient_MoveNodeCompleted);
 
                 TreeViewNode node = soaRequest.MovedNode != null ? soaRequest.MovedNode.self : null;
-                // The old parent goes into the user state so a failure handler has a node to
-                // clear; the move itself is undone from the request data in ProcessSoaResponse.
+                // The moved node goes into the user state so a failure handler clears its
+                // indicator; the move itself is undone from the request data in ProcessSoaResponse.
                 TreeViewNode oldParentNode = soaRequest.OldParentNode != null ? soaRequest.OldParentNode.self : null;
                 if (node != null)
                     node.IsBusyIndicatorVisible = eventArgs.IsBusyIndicatorVisible;
 
-                soaClient.MoveNodeAsync(soaRequest, new SoaRequestUserState(request, node, oldParentNode, eventArgs.IsBusyIndicatorVisible));
+                soaClient.MoveNodeAsync(soaRequest, new SoaRequestUserState(request, node, eventArgs.IsBusyIndicatorVisible));
             }
             else
             {
