@@ -412,15 +412,18 @@ namespace ComponentArt.Silverlight.UI.Navigation
 
         /// <summary>
         /// A node whose IsChecked is null (indeterminate) is added to CheckedNodes just like a
-        /// checked one. Nothing here checks for duplicates, so a node reported twice appears twice.
+        /// checked one. A node already in CheckedNodes is not added again.
         /// </summary>
         internal void OnNodeChecked(TreeViewNodeCheckBoxEventArgs e)
         {
             if (e.Node.IsChecked == true)
-                CheckedNodes.Add(e.Node);
+            {
+                if (!CheckedNodes.Contains(e.Node))
+                    CheckedNodes.Add(e.Node);
+            }
             else if (e.Node.IsChecked == false)
                 CheckedNodes.Remove(e.Node);
-            else
+            else if (!CheckedNodes.Contains(e.Node))
                 CheckedNodes.Add(e.Node);
 
             if (NodeChecked != null)
@@ -575,7 +578,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
 
         /// <summary>
         /// A theme with a null Source is ignored completely: no style is applied and no property
-        /// change is raised. A null theme value reaches t.Source directly.
+        /// change is raised. A null theme value is ignored the same way.
         /// </summary>
         private static void OnThemeChangedPropertyCallback(DependencyObject dpObj, DependencyPropertyChangedEventArgs change)
         {
@@ -583,7 +586,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             if (tv != null)
             {
                 Theme t = (Theme)change.NewValue;
-                if (t.Source != null)
+                if (t != null && t.Source != null)
                 {
                     Style tvStyle = (Style)Theming.GetResource(t, typeof(TreeView));
                     if (tvStyle != null)
@@ -656,9 +659,9 @@ namespace ComponentArt.Silverlight.UI.Navigation
             {
                 if (LoadOnDemand != null)
                     LoadOnDemand(this, e);
-                // When the tree itself triggered the load, e.Node is null, so cancelling in that
-                // case dereferences null.
-                if (e.Cancel)
+                // When the tree itself triggered the load, e.Node is null, so there is no node
+                // indicator to reset in that case.
+                if (e.Cancel && e.Node != null)
                     e.Node.IsBusyIndicatorVisible = false;
                 return;
             }
