@@ -32,11 +32,11 @@ namespace ComponentArt.Silverlight.UI.Navigation
     }
 
     /// <summary>
-    /// The default hash breaks the equality contract, so hashed lookups of equal pairs can miss.
+    /// Hash combines node and position, consistent with Equals.
     /// </summary>
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      return (this.Node == null ? 0 : this.Node.GetHashCode()) ^ this.NodePosition.GetHashCode();
     }
 
     public override string ToString()
