@@ -551,6 +551,9 @@ namespace ComponentArt.Silverlight.UI.Input {
         }
         #endregion
 
+        private DataTemplate _defaultTopLeftTickMarkTemplate;
+        private DataTemplate _defaultBottomRightTickMarkTemplate;
+
         public override void OnApplyTemplate()
         {
 
@@ -568,19 +571,21 @@ namespace ComponentArt.Silverlight.UI.Input {
                 this.MainGrid = new AxisOrientExpress(this, this.elMainGrid);
                 // A template set explicitly by the user wins; otherwise the defaults come from the
                 // layout grid's resources, keyed by orientation.
-                if (this.TopLeftTickMarkTemplate == null)
+                if (this.TopLeftTickMarkTemplate == null || this.TopLeftTickMarkTemplate == this._defaultTopLeftTickMarkTemplate)
                 {
-                    this.TopLeftTickMarkTemplate =
+                    this._defaultTopLeftTickMarkTemplate =
                         this.MainGrid.HostControl
                         .Resources[HoV + "TopLeftTickMarkTemplate"]
                         as DataTemplate;
+                    this.TopLeftTickMarkTemplate = this._defaultTopLeftTickMarkTemplate;
                 }
-                if (this.BottomRightTickMarkTemplate == null)
+                if (this.BottomRightTickMarkTemplate == null || this.BottomRightTickMarkTemplate == this._defaultBottomRightTickMarkTemplate)
                 {
-                    this.BottomRightTickMarkTemplate =
+                    this._defaultBottomRightTickMarkTemplate =
                         this.MainGrid.HostControl
                         .Resources[HoV + "BottomRightTickMarkTemplate"]
                         as DataTemplate;
+                    this.BottomRightTickMarkTemplate = this._defaultBottomRightTickMarkTemplate;
                 }
                 // The layout for the other orientation is collapsed, so only one layout is visible
                 // after a change of orientation.
