@@ -58,8 +58,9 @@ namespace ComponentArt.Silverlight.UI.Input {
             if (_rootLayout != null) {
                 _rootLayout.Children.Clear();
                 // The chart is hosted as the only child of RootLayout; a null Chart, or one that
-                // is not a FrameworkElement, adds a null child.
-                _rootLayout.Children.Add((Chart as FrameworkElement));
+                // is not a FrameworkElement, leaves RootLayout empty.
+                FrameworkElement chartElement = Chart as FrameworkElement;
+                if (chartElement != null) _rootLayout.Children.Add(chartElement);
                 this.UpdateLayout();
             }
 
