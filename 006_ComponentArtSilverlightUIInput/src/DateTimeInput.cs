@@ -67,10 +67,10 @@ namespace ComponentArt.Silverlight.UI.Input {
         static void OnThemePropertyChanged(DependencyObject dpObj, DependencyPropertyChangedEventArgs change) {
             DateTimeInput c = dpObj as DateTimeInput;
             if (c != null) {
-                // Clearing the Theme passes a null NewValue, and reading Source on it throws a
-                // NullReferenceException.
+                // Clearing the Theme passes a null NewValue, which leaves the current Style in
+                // place.
                 Theme newTheme = (Theme)change.NewValue;
-                if (newTheme.Source != null)
+                if (newTheme != null && newTheme.Source != null)
                     c.Style = (Style)Theming.GetResource(newTheme, typeof(DateTimeInput));
             }
         }
