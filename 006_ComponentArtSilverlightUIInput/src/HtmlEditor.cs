@@ -182,6 +182,7 @@ namespace ComponentArt.Silverlight.UI.Input
             // ComponentArt_HtmlEditor.
             StreamReader sr = new StreamReader(s);
             string js = sr.ReadToEnd();
+            sr.Dispose();
             HtmlElement scriptElement = HtmlPage.Document.CreateElement("script");
             scriptElement.SetAttribute("type", "text/javascript");
             scriptElement.SetProperty("text",js);
@@ -190,6 +191,7 @@ namespace ComponentArt.Silverlight.UI.Input
             s = Assembly.GetExecutingAssembly().GetManifestResourceStream("ComponentArt.Silverlight.UI.Input.HtmlEditor.HtmlEditor.js");
             sr = new StreamReader(s);
             js = sr.ReadToEnd();
+            sr.Dispose();
             HtmlElement scriptElement2 = HtmlPage.Document.CreateElement("script");
             scriptElement2.SetAttribute("type", "text/javascript");
             scriptElement2.SetProperty("text", js);
@@ -198,15 +200,16 @@ namespace ComponentArt.Silverlight.UI.Input
             HtmlElement scriptElement3 = HtmlPage.Document.CreateElement("script");
             scriptElement3.SetAttribute("type", "text/javascript");
             
+            string _fonts;
             if (Fonts != null)
             {
                 // Commas become pipes and the list is wrapped in double quotes as one script
                 // string, so "Arial,Verdana" becomes "Arial|Verdana" in quotes.
-                Fonts = "\"" + Fonts.Replace(',', '|') + "\"";
+                _fonts = "\"" + Fonts.Replace(',', '|') + "\"";
             }
             else
             {
-                Fonts = "null";
+                _fonts = "null";
             }
 
             // URIs are emitted in single quotes, and a missing one becomes the script value null.
@@ -219,7 +222,7 @@ namespace ComponentArt.Silverlight.UI.Input
             string js2 = "function " + this.Name + "_Init(){ " + 
                 "if (!document.getElementById('" + EditorHtmlPanel.ClientContentID + "')) { setTimeout('" + this.Name + "_Init()',250); return; }" + 
                 this.Name + " = new ComponentArt_HtmlEditor('" + this.Name + "','" + HtmlPage.Plugin.Id + "','" + EditorHtmlPanel.ClientID + "','" + ToolBarHtmlPanel.ClientID + "'," +
-                             _support + "," + _toolbar + ",\"" + HtmlContent.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r") + "\"," + Fonts + "); }" + this.Name + "_Init();";
+                             _support + "," + _toolbar + ",\"" + (HtmlContent ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r") + "\"," + _fonts + "); }" + this.Name + "_Init();";
 
             scriptElement3.SetProperty("text", js2);
             HtmlPage.Document.DocumentElement.AppendChild(scriptElement3);
