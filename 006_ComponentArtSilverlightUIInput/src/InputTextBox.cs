@@ -34,7 +34,7 @@ namespace ComponentArt.Silverlight.UI.Input
       if (obj != null)
       {
         Theme theme = (Theme)change.NewValue;
-        if (theme.Source != null)
+        if (theme != null && theme.Source != null)
         {
           // Assigning Style replaces any style set earlier, so a theme change discards local style
           // choices.
