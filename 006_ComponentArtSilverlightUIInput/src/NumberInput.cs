@@ -164,7 +164,7 @@ namespace ComponentArt.Silverlight.UI.Input
 				Theme thm = (Theme)change.NewValue;
 				// The Style is replaced only for a theme with a Source. Otherwise the current
 				// Style stays in place.
-				if (thm.Source != null)
+				if (thm != null && thm.Source != null)
 				{
 					ctrl.Style = (Style)Theming.GetResource(thm, typeof(NumberInput));
 				}
@@ -257,11 +257,13 @@ namespace ComponentArt.Silverlight.UI.Input
 					TransformForText(this._filterTextBox.Text);
 					break;
 				case Key.Back:
-				case Key.Escape:
 				case Key.Delete:
+					this._valueHasChanged = true;
+					break;
+				case Key.Escape:
 				break;
 				// Any key not handled above marks the text as edited, so the next commit parses
-				// it. Back, Escape and Delete leave the flag as it is.
+				// it. Escape leaves the flag as it is.
 				default:
 					this._valueHasChanged = true;
 					break;
@@ -315,10 +317,11 @@ namespace ComponentArt.Silverlight.UI.Input
 			if (this._isFocused)
 				VisualStateManager.GoToState(this, StateControlFocused, true);
 			else VisualStateManager.GoToState(this, StateControlUnfocused, true);
-			// Only the watermarked state is entered here. Leaving it depends on other visual state
-			// changes in the template.
+			// The watermarked state is entered while the watermark shows text, and the active
+			// state otherwise.
 			if (this._watermarkTextBox.Text.Length > 0)
 				VisualStateManager.GoToState(this, StateControlWatermarked, true);
+			else VisualStateManager.GoToState(this, StateControlActive, true);
 		}
 
 		private void TransformForText(string inputText)
@@ -345,21 +348,25 @@ namespace ComponentArt.Silverlight.UI.Input
 			this._valueHasChanged = false;
 		}
 
-		private static double ConvertToDouble(string str)
+		private double ConvertToDouble(string str)
 		{
 			// This finds the first number in the text. The first branch is anchored at the start
 			// and accepts a number wrapped in parentheses. The second branch accepts an optional
-			// minus sign, digits with ',' groups and an optional '.' fraction. Currency symbols,
-			// percent signs and spaces around the number are skipped. Example: "$1,234.50" gives
-			// "1,234.50" and "(12.5)" gives "(12.5)".
-			string pattern = @"^\((?:\d{1,3}(?:,?\d+)*(?:\.\d+)?|\.\d+)\)|-?(?:\d{1,3}(?:,?\d+)*(?:\.\d+)?|\.\d+)";
+			// minus sign, digits with NumberFormat's group separator and an optional fraction after
+			// its decimal separator, as FormatString writes them. Currency symbols, percent signs and
+			// spaces around the number are skipped. Example: "$1,234.50" gives "1,234.50" and
+			// "(12.5)" gives "(12.5)".
+			NumberFormatInfo nfi = this.NumberFormat;
+			string grp = "(?:" + Regex.Escape(nfi.NumberGroupSeparator) + ")?";
+			string dec = Regex.Escape(nfi.NumberDecimalSeparator);
+			string pattern = @"^\((?:\d{1,3}(?:" + grp + @"\d+)*(?:" + dec + @"\d+)?|" + dec + @"\d+)\)|-?(?:\d{1,3}(?:" + grp + @"\d+)*(?:" + dec + @"\d+)?|" + dec + @"\d+)";
 			Match m = Regex.Match(str, pattern);
 
 			double value;
 			// NumberStyles.Any lets parentheses parse as a negative number and allows group
-			// separators, so "(12.5)" becomes -12.5. The null provider means the current thread
-			// culture is used. Text with no number, or text that fails to parse, yields 0.
-			if (m.Success && double.TryParse(m.Groups[0].ToString(), NumberStyles.Any, null, out value))
+			// separators, so "(12.5)" becomes -12.5. NumberFormat is used as the provider. Text
+			// with no number, or text that fails to parse, yields 0.
+			if (m.Success && double.TryParse(m.Groups[0].ToString(), NumberStyles.Any, nfi, out value))
 				return value;
 			return 0.0d;
 		}
