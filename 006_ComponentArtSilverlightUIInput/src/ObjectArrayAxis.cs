@@ -118,6 +118,9 @@ namespace ComponentArt.Silverlight.UI.Input
 
         public override object GetAxisValue(double pixel)
         {
+            if (items.Count < 1)
+                return null;
+
             return items[GetNearestTickMarkIndex(pixel)];
         }
 
