@@ -83,7 +83,10 @@ namespace ComponentArt.Silverlight.UI.Input
 
         public override object GetAxisValue(double pixel)
         {
-            return Tickmarks[GetNearestTickMarkIndex(pixel)];
+            int index = GetNearestTickMarkIndex(pixel);
+            if (index < 0)
+                return null;
+            return Tickmarks[index];
         }
 
         public override double GetPositionForAxisValue(object o, SliderAxisValueRangeEdges edge)
@@ -168,6 +171,9 @@ namespace ComponentArt.Silverlight.UI.Input
         {
             if (Tickmarks == null)
                 return -1;
+
+            if (Tickmarks.Count > 0 && pixel < Tickmarks[0])
+                return 0;
 
             double previousPoint = 0;
             int previousIndex = -1;
