@@ -7,6 +7,7 @@
  */
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 
 namespace ComponentArt.Win.DataVisualization.DataGrids
 {
@@ -109,7 +110,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
             }
             else if (DataFieldValue is int  || DataFieldValue is double)
             {
-                strValue = DataFieldValue.ToString();
+                strValue = Convert.ToString(DataFieldValue, CultureInfo.InvariantCulture);
             }
             else if (DataFieldValue is DateTime)
             {
@@ -124,7 +125,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
                 foreach (object value in (DataFieldValue as Object[]))
                 {
                     if(strValue.Length>1) strValue += ",";
-                    strValue += "'" + value.ToString().Replace("'","''") + "'";
+                    strValue += value == null ? "NULL" : "'" + value.ToString().Replace("'","''") + "'";
                 }
                 strValue += ")";
             }
