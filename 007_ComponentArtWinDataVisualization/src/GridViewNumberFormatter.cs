@@ -18,7 +18,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
                 string str = parameter.ToString();
                 if (!String.IsNullOrEmpty(str)) return String.Format(str, value);
             }
-            return value.ToString();
+            return value == null ? String.Empty : value.ToString();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
