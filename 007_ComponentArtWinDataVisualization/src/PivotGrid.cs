@@ -683,11 +683,12 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 					}
 					if (!handled)
 					{
-						// A measure dropped in the measure zone is appended to Measures, which
-						// pushes it into the data source through Measures_CollectionChanged.
+						// A measure not yet listed that is dropped in the measure zone is appended
+						// to Measures, which pushes it into the data source through
+						// Measures_CollectionChanged.
 						if (_nodeDropPoint.X == 2 && am is Measure)
 						{
-							Measures.Add(am as Measure);
+							if (!Measures.Contains(am as Measure)) Measures.Add(am as Measure);
 						}
 						else if (_nodeDropPoint.X == 3)
 						{
@@ -1111,8 +1112,8 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 			}
 
 			pgrid.Render();
-			pgrid.SelectedColumnNodes.Clear();
-			pgrid.SelectedRowNodes.Clear();
+			while (pgrid.SelectedColumnNodes.Count > 0) pgrid.SelectedColumnNodes.RemoveAt(0);
+			while (pgrid.SelectedRowNodes.Count > 0) pgrid.SelectedRowNodes.RemoveAt(0);
 		}
 
 		/// <summary>
@@ -1672,7 +1673,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 				_horizontalScrollBar.SmallChange = DataCellWidth;
 				_horizontalScrollBar.LargeChange = actualWidth/3;
 				_horizontalScrollBar.Value = -_columnGrid.Margin.Left;
-				_horizontalScrollBar.ViewportSize = (width/actualWidth)*_horizontalScrollBar.Maximum;
+				_horizontalScrollBar.ViewportSize = actualWidth > 0 ? Math.Max(0, width/actualWidth)*_horizontalScrollBar.Maximum : 0;
 				_horizontalScrollBar.Visibility = _horizontalScrollBar.Maximum > 0 ? Visibility.Visible : Visibility.Collapsed;
 				_horizontalScrollBar.ValueChanged += HorizontalScrollBar_ValueChanged;
 			}
@@ -1761,7 +1762,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 				_verticalScrollBar.SmallChange = DataCellHeight;
 				_verticalScrollBar.LargeChange = actualHeight/3;
 				_verticalScrollBar.Value = -_rowGrid.Margin.Top;
-				_verticalScrollBar.ViewportSize = (height/actualHeight)*_verticalScrollBar.Maximum;
+				_verticalScrollBar.ViewportSize = actualHeight > 0 ? Math.Max(0, height/actualHeight)*_verticalScrollBar.Maximum : 0;
 				_verticalScrollBar.Visibility = _verticalScrollBar.Maximum > 0 ? Visibility.Visible : Visibility.Collapsed;
 				_verticalScrollBar.ValueChanged += VerticalScrollBar_ValueChanged;
 
