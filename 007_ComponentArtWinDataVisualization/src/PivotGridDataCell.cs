@@ -71,6 +71,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 
         protected override void OnMouseEnter(MouseEventArgs e)
         {
+            isSelecting = isSelecting && e.LeftButton == MouseButtonState.Pressed;
             if (isSelecting && OwningGrid != null)
             {
                 for (int _columnIndex = Math.Min(ColumnIndex, lastSelectedColumnIndex); _columnIndex <= Math.Max(ColumnIndex, lastSelectedColumnIndex); _columnIndex++)
