@@ -78,7 +78,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            if (_dragPopup != null && _dragPopup.Child is FrameworkElement)
+            if (IsDragging && _dragPopup != null && _dragPopup.Child is FrameworkElement)
             {
                 Point point = e.GetPosition(this);
                 // Centres the popup horizontally on the pointer, with its bottom edge at the
