@@ -288,6 +288,11 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
             if (e.OldValue is MdDataSource)
             {
                 (e.OldValue as MdDataSource).DataStateChanged -= c.MdDataSource_DataStateChanged;
+                (e.OldValue as MdDataSource).GetMembersCompleted -= c.MdDataSource_GetMembersCompleted;
+                (e.OldValue as MdDataSource).GetCatalogsCompleted -= c.MdDataSource_GetCatalogsCompleted;
+                (e.OldValue as MdDataSource).GetCubesCompleted -= c.MdDataSource_GetCubesCompleted;
+                (e.OldValue as MdDataSource).GetMeasureGroupsCompleted -= c.MdDataSource_GetMeasureGroupsCompleted;
+                (e.OldValue as MdDataSource).GetMeasureGroupDimensionsCompleted -= c.MdDataSource_GetMeasureGroupDimensionsCompleted;
             }
 
             MdDataSource ds = e.NewValue as MdDataSource;
@@ -441,6 +446,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 
                 if (cube == null)
                 {
+                    _lastCubeLoaded = null;
                     Nodes.Clear();
                     Render();
                     return;
@@ -575,6 +581,11 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
                 _verticalScrollBar.ViewportSize = _treeGrid.DesiredSize.Height / _treeGrid.ActualHeight * _verticalScrollBar.Maximum;
                 _verticalScrollBar.Visibility = _verticalScrollBar.Maximum > 0 ? Visibility.Visible : Visibility.Collapsed;
                 _verticalScrollBar.ValueChanged += VerticalScrollBar_ValueChanged;
+                if (_verticalScrollBar.Value != -_treeGrid.Margin.Top)
+                {
+                    _treeGrid.Margin = new Thickness(_treeGrid.Margin.Left, -_verticalScrollBar.Value, 0, 0);
+                    _treeGrid.Clip = new RectangleGeometry { Rect = new Rect(0, _verticalScrollBar.Value, ActualWidth, ActualHeight) };
+                }
 
                 // Removing the handler first means the wheel handler is attached at most once, and
                 // only while the bar is visible.
