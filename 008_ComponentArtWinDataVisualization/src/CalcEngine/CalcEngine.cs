@@ -303,7 +303,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 
             // The previous error is dropped and its message hidden before any step of this refresh
             // can fail.
-            _error = null;
+            Error = null;
             string errorMessage = "";
 
             object result = null;
@@ -475,9 +475,9 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         private void Inputs_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
 
-            // Only notifications that carry new items go further; one with only removed items
+            // Only notifications that carry new or removed items go further; one with neither
             // returns here.
-            if (e.NewItems == null)
+            if (e.NewItems == null && e.OldItems == null)
                 return;
             if (e.OldItems != null)
             {
@@ -492,6 +492,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
                     }
                 }
             }
+            if (e.NewItems != null)
             foreach (CalcEngineInput input in e.NewItems)
             {
                 if (input != null)
