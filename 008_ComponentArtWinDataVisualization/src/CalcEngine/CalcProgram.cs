@@ -61,6 +61,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         {
             // Error is reset first so that it reflects only this compilation.
             errorMessage = null;
+            base.Children.Clear();
             Parser parser = new Parser();
             try
             {
