@@ -186,9 +186,9 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
             // has at least one element.
             ASNode filter = ((ASNode)scriptObj)[0];
 
-            evaluator.EnterNewScope(null);
             if (set1 == null)
                 return false;
+            evaluator.EnterNewScope(null);
 
             // Starting from false means an empty series returns false, whether or not a condition
             // was given.
@@ -296,7 +296,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
                 // The element type's own Equals decides the match, so type matters: a boxed int 2
                 // does not equal a double 2.0, and a series of ints tested against 2.0 returns
                 // false.
-                if (enu.Current.Equals(Expr.RValue))
+                if (object.Equals(enu.Current, Expr.RValue))
                 {
                     result = true;
                     break;
@@ -412,10 +412,10 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 
             bool IEqualityComparer<object>.Equals(object first, object second)
             {
-                // For an IComparable first value, equality means CompareTo returns 0. Two separate
-                // string instances with the same text are therefore equal. A null first value
-                // skips this branch.
-                if (first != null && first is IComparable)
+                // For an IComparable first value and a second value of the same type, equality
+                // means CompareTo returns 0. Two separate string instances with the same text are
+                // therefore equal. A null first value skips this branch.
+                if (first != null && first is IComparable && second != null && first.GetType() == second.GetType())
                 {
                     return ((IComparable)first).CompareTo(second) == 0;
                 }
@@ -998,9 +998,10 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 
             // The scope closes here because building the result rows needs no further evaluation.
             evaluator.ExitScope();
-            // At least one group must exist, since an empty series makes the [0] index throw
-            // ArgumentOutOfRangeException. The first group's key values fix the property types for
-            // every row.
+            // An empty series has no groups and returns an empty table. The first group's key
+            // values fix the property types for every row.
+            if (distinctValuesOnKeys.Count == 0)
+                return result;
             DynamicType itemFactory = GetGrouppingItemsFactory(groupingNames, distinctValuesOnKeys[0] as object[], computingNames);
             GenericPropertyInfo[] groupedProperies = new GenericPropertyInfo[groupingNames.Count];
             GenericPropertyInfo[] aggregateProperies = new GenericPropertyInfo[computingNames.Count];
@@ -1105,7 +1106,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         /// <summary>
         /// Declares one property per key, typed by the runtime type of the sample key value,
         /// followed by one double property per computed name. keyValues must not be shorter than
-        /// groupingNames and must contain no nulls, because GetType is called on each value.
+        /// groupingNames; a null key value gives a property of type object.
         /// </summary>
         private static DynamicType GetGrouppingItemsFactory(Collection<string> groupingNames, object[] keyValues, Collection<string> computingNames)
         {
@@ -1113,7 +1114,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 
             for (int i = 0; i < keyValues.Length; i++)
             {
-                result.AddProperty(groupingNames[i], keyValues[i].GetType());
+                result.AddProperty(groupingNames[i], keyValues[i] != null ? keyValues[i].GetType() : typeof(object));
             }
             for (int i = 0; i < computingNames.Count; i++)
             {
