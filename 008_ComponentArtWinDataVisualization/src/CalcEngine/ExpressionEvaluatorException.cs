@@ -182,7 +182,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
             // Cuts sourceLine at its first newline, so only the line holding the error remains.
             if ((ln = sourceLine.IndexOf('\n')) > 0)
             {
-                sourceLine = sourceLine.Substring(0, ln - 1);
+                sourceLine = sourceLine.Substring(0, sourceLine[ln - 1] == '\r' ? ln - 1 : ln);
             }
 
             // Ends the line at the first ';' at or after the error column, keeping that ';', so
