@@ -569,11 +569,18 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         // outParams receives the converted parameters if needed.
         private MethodInfo GetCompatibleVariantAndConvertParameters(Collection<MethodInfo> members, object[] parameters, out object[] outParams)
         {
-            // With no arguments, the first candidate is taken without checking its parameters.
+            // With no arguments, the first candidate without parameters is taken, or none.
             if (parameters == null)
             {
                 outParams = null;
-                return members[0];
+                foreach (MethodInfo member in members)
+                {
+                    if (member.GetParameters().Length == 0)
+                    {
+                        return member;
+                    }
+                }
+                return null;
             }
 
             // Check for exact match.
@@ -589,9 +596,9 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
                     for (int j = 0; j < parameters.Length; j++)
                     {
                         Type t = par[j].ParameterType;
-                        compati = parameters[j] == null && t.IsClass
-                                 || parameters[j].GetType() == t
-                                 || parameters[j].GetType().IsInstanceOfType(t);
+                        compati = parameters[j] == null ? t.IsClass
+                                 : (parameters[j].GetType() == t
+                                 || parameters[j].GetType().IsInstanceOfType(t));
 
                         if (!compati)
                         {
@@ -677,6 +684,12 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
                         }
                         catch
                         {
+                            // An argument that fits the parameter without conversion, such as a
+                            // list for a generic interface, is still accepted.
+                            if (!t.IsInstanceOfType(parameters[i]))
+                            {
+                                return false;
+                            }
                         }
                     }
                 }
@@ -733,7 +746,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 
             if (parameters != null && parameters.Length > 0)
             {
-                paramString += parameters[0].ToString();
+                paramString += parameters[0];
                 for (int i = 1; i < parameters.Length; i++)
                 {
                     paramString += "," + parameters[i];
