@@ -59,7 +59,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
                 if (i > 0)
                     ret += ",";
 
-                ret += this[i].ToString();
+                ret += Convert.ToString(this[i]);
                 if (ret.Length > maxLength)
                 {
                     if (i < (this.Count - 1))
