@@ -104,7 +104,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 
             this.SkipSpace();
             int source = this.loc;
-            if (!char.IsNumber(input[source]))
+            if (!char.IsDigit(input[source]))
             {
                 return false;
             }
@@ -172,7 +172,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
             {
                 // A backslash makes the next character literal without translating it: 'it\'s'
                 // gives it's, and \n gives n.
-                if (input[source] == '\\')
+                if (input[source] == '\\' && !this.EOF(input, source + 1))
                 {
                     source++;
                 }
