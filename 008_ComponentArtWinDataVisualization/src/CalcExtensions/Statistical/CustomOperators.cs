@@ -115,9 +115,9 @@ namespace ComponentArt.Win.DataVisualization.CalcExtensions.Statistical
 
             }
 
-            // Rejects the case where the series count equals the per-series count, for example two
-            // series of two values each.
-            if (numElements == numSeries)
+            // Rejects the case where the series count equals the total number of observations, for
+            // example series of one value each, which leaves no error degrees of freedom.
+            if (numElements * numSeries == numSeries)
             {
                 throw new ArgumentException ("Anova: Number of series (" + numSeries + ") is the same as the number of elements (" + numElements + ")");
             }
