@@ -159,7 +159,7 @@ namespace ComponentArt.Win.DataVisualization.Common
                     else
                     {
                         current = new ColorShiftStop();
-                        current.Offset = double.Parse(part) * 0.01;
+                        current.Offset = double.Parse(part, System.Globalization.CultureInfo.InvariantCulture) * 0.01;
                         Add(current);
                     }
                 }
@@ -184,7 +184,7 @@ namespace ComponentArt.Win.DataVisualization.Common
             {
                 ofs = 2;
             }
-            return double.Parse(s.Substring(ofs)) * multiplier;
+            return double.Parse(s.Substring(ofs), System.Globalization.CultureInfo.InvariantCulture) * multiplier;
         }
 
         /// <summary>
