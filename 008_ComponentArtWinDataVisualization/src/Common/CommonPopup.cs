@@ -85,8 +85,9 @@ namespace ComponentArt.Win.DataVisualization.Common
         try
         {
           // Creating a Window is the probe: it throws when top-level windows are not permitted,
-          // and the instance is simply discarded.
+          // and the instance is closed again at once.
           Window w = new Window();
+          w.Close();
         }
         catch (Exception)
         {
@@ -188,7 +189,7 @@ namespace ComponentArt.Win.DataVisualization.Common
     /// </summary>
     void CommonPopup_Initialized(object sender, EventArgs e)
     {
-        if (this.ForceAdorner)
+        if (this.ForceAdorner && mode != PopupType.Adorner)
         {
 
             if (innerPopup != null)
@@ -578,6 +579,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         return;
       }
 
+      RemoveAdorner();
       popupAdorner.Content = (FrameworkElement)Child;
 
       if (popupAdorner.Content!=null)
@@ -925,9 +927,12 @@ namespace ComponentArt.Win.DataVisualization.Common
         {
           if (commonPopup.innerPopup != null)
           {
-            // Opened or Closed is raised here as soon as IsOpen is set on the Popup.
+            // Until the template hooks the Popup's own events, Opened or Closed is raised here as
+            // soon as IsOpen is set on the Popup.
             commonPopup.innerPopup.IsOpen = commonPopup.IsOpen;
 
+            if (!commonPopup._templateApplied)
+            {
             if (commonPopup.IsOpen)
             {
               commonPopup.OnOpened();
@@ -935,6 +940,7 @@ namespace ComponentArt.Win.DataVisualization.Common
             else
             {
               commonPopup.OnClosed();
+            }
             }
           }
         }
