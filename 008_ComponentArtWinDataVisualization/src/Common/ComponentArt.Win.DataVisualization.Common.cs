@@ -45,6 +45,7 @@ namespace ComponentArt.Win.DataVisualization.Common
       DataHierarchyLevelDateTime dataHierarchyLevelDateTime = o as DataHierarchyLevelDateTime;
       if (dataHierarchyLevelDateTime == null || dataHierarchyLevelDateTime.Hierarchy == null)
         return;
+      dataHierarchyLevelDateTime.itemType = (System.Type) null;
       dataHierarchyLevelDateTime.Hierarchy.InvalidateLevels();
       dataHierarchyLevelDateTime.Hierarchy.InvalidateDataSet("OnDatePropertyNameChanged");
     }
