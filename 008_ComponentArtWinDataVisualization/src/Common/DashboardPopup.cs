@@ -609,7 +609,7 @@ namespace ComponentArt.Win.DataVisualization.Common
 
             // The fade starts HideDelay from now and lasts HideDuration. The timer below is set to
             // fire right after it ends.
-            AnimateTo(_lastPoint ?? new Point(), 0, HideDuration, HideDelay);
+            if (_containerGrid != null) AnimateTo(_lastPoint ?? new Point(), 0, HideDuration, HideDelay);
 
             if (_hideTimer == null)
                 _hideTimer = new System.Threading.Timer(new System.Threading.TimerCallback(HideCallback), null, HideDelay + HideDuration, System.Threading.Timeout.Infinite);
@@ -843,6 +843,11 @@ namespace ComponentArt.Win.DataVisualization.Common
         ///</summary>
         public void Dispose()
         {
+            if (_hideTimer != null)
+            {
+                _hideTimer.Dispose();
+                _hideTimer = null;
+            }
         }
 
         #endregion
