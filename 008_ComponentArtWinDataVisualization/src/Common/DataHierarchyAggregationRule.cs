@@ -163,11 +163,17 @@ namespace ComponentArt.Win.DataVisualization.Common
                 {
                     IComparable currentValue = this.readingPropertyInfo.GetValue(item) as IComparable;
 
-                    if (currentValue.CompareTo(min) < 0)
+                    if (currentValue == null)
+                    {
+                        continue;
+                    }
+
+                    if (min == null || currentValue.CompareTo(min) < 0)
                     {
                         min = currentValue;
                     }
-                    else if (currentValue.CompareTo(max) > 0)
+
+                    if (max == null || currentValue.CompareTo(max) > 0)
                     {
                         max = currentValue;
                     }
@@ -191,9 +197,13 @@ namespace ComponentArt.Win.DataVisualization.Common
 
                     foreach (object item in collection)
                     {
-                        double value = Convert.ToDouble(readingPropertyInfo.GetValue(item));
+                        if (this.Rule == AggregationKind.Sum || this.Rule == AggregationKind.Avg)
+                        {
+                            double value = Convert.ToDouble(readingPropertyInfo.GetValue(item));
 
-                        sum += value;
+                            sum += value;
+                        }
+
                         count++;
                     }
 
