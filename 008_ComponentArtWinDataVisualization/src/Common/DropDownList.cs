@@ -440,6 +440,15 @@ namespace ComponentArt.Win.DataVisualization.Common
         {
             Theming.UpdateTheme(this);
             UpdateContentPresenter();
+            if (popup != null)
+            {
+                AttachParentWindow(GetParentWindow());
+            }
+        }
+
+        private void DropDownList_Unloaded(object sender, RoutedEventArgs e)
+        {
+            DetachParentWindow();
         }
 
         #region Theme
@@ -591,6 +600,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         {
             // Theme and label updates wait until the control is loaded.
             Loaded += DropDownList_Loaded;
+            Unloaded += DropDownList_Unloaded;
         }
 
         static DropDownList()
@@ -652,7 +662,7 @@ namespace ComponentArt.Win.DataVisualization.Common
             // Clear/Add calls in this class, flows back through UpdateSelectedItem.
             itemsControl.SelectedItems.CollectionChanged += ItemsControlSelectedItems_CollectionChanged;
 
-            itemsControl.SelectedItemsSource = SelectedItemsSource;
+            OnSelectedItemsSourceChanged(null, SelectedItemsSource);
 
             // Example: Width 200 and toggle borders of 1 on each side give 198; with
             // DropDownMinWidth 300 the list is 300 wide. If Width was never set it is NaN, and
@@ -699,16 +709,7 @@ namespace ComponentArt.Win.DataVisualization.Common
                     itemsControlContainer.Children.Add(popupChild);
                 }
 
-                var parentWindow = GetParentWindow();
-                if (parentWindow != null)
-                {
-                    parentWindow.Deactivated += Window_Deactivated;
-                    parentWindow.LocationChanged += Window_LocationChanged;
-                    parentWindow.StateChanged += Window_StateChanged;
-                    // Registered with handledEventsToo set to true, so clicks are seen even when
-                    // another element has already handled them.
-                    parentWindow.AddHandler(PreviewMouseLeftButtonDownEvent, (MouseButtonEventHandler)Window_PreviewMouseLeftButtonDown, true);
-                }
+                AttachParentWindow(GetParentWindow());
             }
 
             if (dropDownToggle != null)
@@ -741,7 +742,7 @@ namespace ComponentArt.Win.DataVisualization.Common
                     }
                     itemsControl.ItemsSource = ItemsSource;
                 }
-                else if (Items.Count > 0)
+                else
                 {
                     itemsControl.Items.Clear();
                     itemsControl.Items.AddRange(Items.Cast<object>()); 
@@ -1140,10 +1141,12 @@ namespace ComponentArt.Win.DataVisualization.Common
             {
                 if (popup.IsOpen)
                 {
-                    // Switching VerticalOffset between 0 and a negligible 0.0000001 forces an open
+                    // Nudging VerticalOffset by a negligible 0.0000001 and back forces an open
                     // popup to recompute its placement after the window moves, with no visible
                     // shift.
-                    popup.VerticalOffset = (popup.VerticalOffset == 0 ? .0000001 : 0);
+                    double verticalOffset = popup.VerticalOffset;
+                    popup.VerticalOffset = verticalOffset + .0000001;
+                    popup.VerticalOffset = verticalOffset;
                 }
             }
         }
@@ -1162,6 +1165,35 @@ namespace ComponentArt.Win.DataVisualization.Common
                     // button and the hidden canvas are updated as well.
                     IsDropDownOpen = false;
                 }
+            }
+        }
+
+        private Window hookedWindow;
+
+        private void AttachParentWindow(Window parentWindow)
+        {
+            DetachParentWindow();
+            if (parentWindow != null)
+            {
+                hookedWindow = parentWindow;
+                parentWindow.Deactivated += Window_Deactivated;
+                parentWindow.LocationChanged += Window_LocationChanged;
+                parentWindow.StateChanged += Window_StateChanged;
+                // Registered with handledEventsToo set to true, so clicks are seen even when
+                // another element has already handled them.
+                parentWindow.AddHandler(PreviewMouseLeftButtonDownEvent, (MouseButtonEventHandler)Window_PreviewMouseLeftButtonDown, true);
+            }
+        }
+
+        private void DetachParentWindow()
+        {
+            if (hookedWindow != null)
+            {
+                hookedWindow.Deactivated -= Window_Deactivated;
+                hookedWindow.LocationChanged -= Window_LocationChanged;
+                hookedWindow.StateChanged -= Window_StateChanged;
+                hookedWindow.RemoveHandler(PreviewMouseLeftButtonDownEvent, (MouseButtonEventHandler)Window_PreviewMouseLeftButtonDown);
+                hookedWindow = null;
             }
         }
 
