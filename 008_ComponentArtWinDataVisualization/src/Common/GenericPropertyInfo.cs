@@ -192,7 +192,9 @@ namespace ComponentArt.Win.DataVisualization.Common
         internal Marker GetMarker(object data)
         {
             Object value = GetValue(data);
-            // Any other value becomes a Marker built from its text, so it must not be null here.
+            // A null value gives no marker; any other value becomes a Marker built from its text.
+            if (value == null)
+                return null;
             if (value is Marker)
                 return value as Marker;
             else
@@ -202,6 +204,8 @@ namespace ComponentArt.Win.DataVisualization.Common
         internal Color GetColor(object data)
         {
             Object value = GetValue(data);
+            if (value == null)
+                return default(Color);
             if (value is Color)
                 return (Color)value;
             else
