@@ -331,8 +331,10 @@ namespace ComponentArt.Win.DataVisualization.Common
 
         private IEnumerable<GenericTreeNode> GetNodesByQuery(object[] iDs, int startIndex)
         {         
-            // Every node the query descends into must have children and iDs must be non-empty,
-            // since a leaf's null collection throws when enumerated.
+            // iDs must be non-empty; a leaf has no children to match, so its branch yields nothing.
+            if (this.IsLeaf)
+                yield break;
+
             foreach(var child in this.Children)
             {
                 // A null entry is a wildcard that matches any child at that level.
