@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -255,10 +256,13 @@ namespace ComponentArt.Win.DataVisualization.Common
             foreach (var item in this.Items)
             {
                 // Elements are placed directly. Any other item is wrapped in a ContentPresenter,
-                // which renders it through ItemTemplate.
+                // which renders it through ItemTemplate, or shows its DisplayMemberPath member
+                // when no template is set.
                 var el = item is FrameworkElement ?
                     (FrameworkElement)item :
                     new ContentPresenter() { Content = item, ContentTemplate = itemTemplate };
+                if (!(item is FrameworkElement) && itemTemplate == null && !string.IsNullOrEmpty(this.DisplayMemberPath))
+                    ((ContentPresenter)el).SetBinding(ContentPresenter.ContentProperty, new Binding(this.DisplayMemberPath) { Source = item });
                 // Row-major placement: with 3 columns, item k = 5 lands in column 2, row 1.
                 Grid.SetColumn(el, k % colCount);
                 Grid.SetRow(el, k / colCount);
