@@ -553,9 +553,9 @@ namespace ComponentArt.Win.DataVisualization.Common
             }
 
             /// <summary>
-            /// A FrameworkElement description is used as is. A Color becomes a swatch. Other values
-            /// become text, where ToString output ending in the type name is shortened to the bare
-            /// type name.
+            /// A FrameworkElement description is used as is. A Color becomes a swatch. Strings are
+            /// shown verbatim; other values become text, where ToString output ending in the type
+            /// name is shortened to the bare type name.
             /// </summary>
             FrameworkElement GetDescriptionVisual()
             {
@@ -573,7 +573,7 @@ namespace ComponentArt.Win.DataVisualization.Common
                     desc = Description.ToString();
                     string typeName = Description.GetType().Name;
 
-                    if (desc.EndsWith(typeName))
+                    if (!(Description is string) && desc.EndsWith(typeName))
                         desc = typeName;
                 }
                 return GetTextBlock(desc);
@@ -810,7 +810,12 @@ namespace ComponentArt.Win.DataVisualization.Common
                         // Ready-made presentations such as "Base Type" or "Properties" are
                         // inserted directly; raw values are classified through CreatePresentation.
                         if (rightCol[i] is ObjectPresentation)
+                        {
                             fe2 = rightCol[i] as ObjectPresentation;
+                            Panel oldGrid = fe2.Parent as Panel;
+                            if (oldGrid != null)
+                                oldGrid.Children.Remove(fe2);
+                        }
                         else
                             fe2 = ObjectPresentation.CreatePresentation(rightCol[i]);
 
