@@ -3,7 +3,7 @@
  * entry of the items source into a DashboardTile, tag it with the entry's key and register it in
  * DtItems; this class unchecks every registered tile and then checks at most one, the tile
  * matching PresetValue. A tile click goes through dt_Click, which assigns PresetValue under the
- * _presetValueChanging flag, raises PresetChanged and then rechecks the tiles. Theme, variant,
+ * _presetValueChanging flag, rechecks the tiles and then raises PresetChanged. Theme, variant,
  * palette and items-source changes call the virtual TryUpdateItems, whose overrides bind the real
  * items source only while no tile exists. Theme and effective palette are first applied when the
  * control loads.
@@ -78,10 +78,11 @@ namespace ComponentArt.Win.DataVisualization.Common
                         // _initialPresetValue and the tile states alone.
                         _presetValueChanging = true;
                         PresetValue = presetValue;
-                        // SelectedItem is read here, before SelectPreset below, so handlers
-                        // receive whichever tile is checked at this moment.
-                        OnPresetChanged(new NavigationTileEventArgs() { PresetValue = presetValue, DashboardTile = SelectedItem });
+                        _presetValueChanging = false;
                         SelectPreset(presetValue);
+                        // SelectedItem is read here, after SelectPreset above, so handlers
+                        // receive the clicked tile.
+                        OnPresetChanged(new NavigationTileEventArgs() { PresetValue = presetValue, DashboardTile = SelectedItem });
                     }));
         }
 
@@ -130,7 +131,7 @@ namespace ComponentArt.Win.DataVisualization.Common
             {
                 DeselectAll();
 
-                if (DtItems.ContainsKey(PresetValue))
+                if (PresetValue != null && DtItems.ContainsKey(PresetValue))
                 {
                     DtItems[PresetValue].IsChecked = true;
                 }
