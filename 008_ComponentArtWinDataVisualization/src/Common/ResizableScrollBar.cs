@@ -477,7 +477,7 @@ namespace ComponentArt.Win.DataVisualization.Common
             // unclamped.
             double newViewport = Math.Max(vmin, Math.Min(ubound,actualViewportSize));
 
-            // Rescales the position so that actualValue × (1 − viewport/range) stays constant.
+            // Rescales the position so (actualValue − min) × (1 − viewport/range) stays constant.
             // Example: growing the viewport from 20 to 30 of 100 turns a value of 50 into 50 × 0.8
             // / 0.7 ≈ 57.1. A viewport equal to the whole range makes newRatio zero, and the value
             // is then set to Maximum instead of dividing by it.
@@ -486,7 +486,7 @@ namespace ComponentArt.Win.DataVisualization.Common
 
             actualValue = (newRatio == 0)
                             ? max
-                            : actualValue * oldRatio / newRatio;
+                            : min + (actualValue - min) * oldRatio / newRatio;
 
 
             // limit the 'thumb' position value
@@ -566,7 +566,7 @@ namespace ComponentArt.Win.DataVisualization.Common
 
             // Pixel position of the thumb's far edge, which this drag keeps fixed. Example: Value
             // 50, range 100, track 200 and thumb 60 give 50 × 140 / 100 + 60 = 130.
-            double pos = this.Value * (trackLength - thumbSize) / range + thumbSize;
+            double pos = (this.Value - min) * (trackLength - thumbSize) / range + thumbSize;
 
             // The sign is flipped so a drag toward the start grows the viewport: −18 pixels over a
             // usable 180 gives +0.1, which adds 10 units for a range of 100.
@@ -608,7 +608,7 @@ namespace ComponentArt.Win.DataVisualization.Common
             }
             else
             {
-                actualValue = range * (pos - avpSize) / (trackLength - avpSize);
+                actualValue = min + range * (pos - avpSize) / (trackLength - avpSize);
             }
 
             // limit the 'thumb' position value
