@@ -114,6 +114,8 @@ namespace ComponentArt.Win.DataVisualization.Common
                 _rotation.Begin(_rotatingPanel, true);
                 _rotation.Resume(_rotatingPanel);
             }
+            if (_removeSpinner != null)
+                _removeSpinner.Stop();
             Visibility = Visibility.Visible;
             _running = true;
         }
