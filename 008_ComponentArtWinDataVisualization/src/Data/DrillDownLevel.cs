@@ -88,25 +88,28 @@ namespace ComponentArt.Win.DataVisualization.Data
             
             if (DataProvider != null)
             {
-                DataProvider.DeferRefresh();
-                if (parameters != null)
+                using (DataProvider.DeferRefresh())
                 {
-                    // Null items are skipped, so any later parameters move up one position.
-                    DataProvider.MethodParameters.Clear();
-                    foreach (object parameter in parameters)
+                    if (parameters != null)
                     {
-                        if (parameter != null)
+                        // Null items are skipped, so any later parameters move up one position.
+                        DataProvider.MethodParameters.Clear();
+                        foreach (object parameter in parameters)
                         {
-                            DataProvider.MethodParameters.Add(parameter);
+                            if (parameter != null)
+                            {
+                                DataProvider.MethodParameters.Add(parameter);
+                            }
                         }
+                        
                     }
-                    
+                    // Removing the handler before adding it keeps exactly one subscription across
+                    // repeated fetches.
+                    DataProvider.DataChanged -= DataProvider_DataChanged;
+                    DataProvider.DataChanged += DataProvider_DataChanged;
+                    // Ending the deferral below refreshes the provider once; a Refresh here
+                    // would run the query a second time.
                 }
-                // Removing the handler before adding it keeps exactly one subscription across
-                // repeated fetches.
-                DataProvider.DataChanged -= DataProvider_DataChanged;
-                DataProvider.DataChanged += DataProvider_DataChanged;
-                DataProvider.Refresh();
 
             }
             
