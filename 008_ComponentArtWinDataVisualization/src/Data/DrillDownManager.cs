@@ -218,7 +218,18 @@ namespace ComponentArt.Win.DataVisualization.Data
         public DrillDownLevelCollection Levels
         {
             get { return levels; }
-            set { levels = value; }
+            set
+            {
+                if (levels != null) levels.CollectionChanged -= levels_CollectionChanged;
+                levels = value;
+                if (levels != null)
+                {
+                    levels.CollectionChanged += levels_CollectionChanged;
+                    // Levels already in the new collection are linked at once.
+                    levels_CollectionChanged(levels, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(
+                        System.Collections.Specialized.NotifyCollectionChangedAction.Add, (System.Collections.IList)levels));
+                }
+            }
         }
 
         void levels_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
