@@ -192,12 +192,12 @@ namespace ComponentArt.Win.DataVisualization.Data
         }
 
         /// <summary>
-        /// Copies only the name-to-variable references, and the copy gets its own new TimeContext
-        /// rather than this one's.
+        /// Copies the name-to-variable references, and the copy shares this one's TimeContext.
         /// </summary>
         private KPIData CreateCopy()
         {
             KPIData vars = new KPIData();
+            vars.TimeContext = this.TimeContext;
 
             foreach (string var in this.Keys)
             {
