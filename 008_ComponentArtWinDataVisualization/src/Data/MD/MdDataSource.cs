@@ -25,7 +25,10 @@ namespace ComponentArt.Win.DataVisualization.Data.MD
         protected MdDataSource()
         {
             // Design mode is read once, here. While it is set, Refresh never reaches OnRefresh.
-            this.InDesignMode = DesignerProperties.GetIsInDesignMode(Application.Current.MainWindow);
+            DependencyObject designElement = (Application.Current != null && Application.Current.MainWindow != null)
+                ? (DependencyObject)Application.Current.MainWindow
+                : new DependencyObject();
+            this.InDesignMode = DesignerProperties.GetIsInDesignMode(designElement);
 
             // Both states start as Ready, and their setters fire only on a real change, so a
             // subclass that sets Ready first raises no event.
