@@ -83,17 +83,20 @@ namespace ComponentArt.Win.DataVisualization.Data
                 // The instance is created on first read, not when the type is set. When
                 // ConstructorParameters change, the previous instance is disposed and a new one is
                 // built with the current parameters.
-                if (CreateNewInstance && objectSource == ObjectSource.Type)
+                lock (instanceLock)
                 {
-                    if (objectInstance != null)
+                    if (CreateNewInstance && objectSource == ObjectSource.Type)
                     {
-                        DisposeOfInstance(objectInstance);
-                    }
+                        if (objectInstance != null)
+                        {
+                            DisposeOfInstance(objectInstance);
+                        }
 
-                    objectInstance = CreateObjectInstance();
-                    CreateNewInstance = false;
+                        objectInstance = CreateObjectInstance();
+                        CreateNewInstance = false;
+                    }
+                    return objectInstance;
                 }
-                return objectInstance;
             }
             set
             {
@@ -301,6 +304,7 @@ namespace ComponentArt.Win.DataVisualization.Data
         private ObservableCollection<object> constructorParams;
         private ObservableCollection<object> methodParams;
         private bool ignoreInitialQuery;
+        private readonly object instanceLock = new object();
 
         /// <summary>
         /// Unset until one of the three target setters runs; Type enables lazy creation, and
