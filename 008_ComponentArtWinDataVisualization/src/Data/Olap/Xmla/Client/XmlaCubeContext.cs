@@ -201,6 +201,12 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.Client
 			// next step.
 			if (State == CubeContextState.Loading && (int)e.UserState == userState)
 			{
+				if (e.Error != null)
+				{
+					OnLoadCompleted(e.Error, false);
+					return;
+				}
+
 				XmlaDiscoverResponse Response = e.Result as XmlaDiscoverResponse;
 				RowsetCollection Collection = Response.ReturnValue as RowsetCollection;
 
@@ -241,6 +247,12 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.Client
 		{
 			if (State == CubeContextState.Loading && (int)e.UserState == userState)
 			{
+				if (e.Error != null)
+				{
+					OnLoadCompleted(e.Error, false);
+					return;
+				}
+
 				XmlaDiscoverResponse Response = e.Result as XmlaDiscoverResponse;
 				Dimensions = Response.ReturnValue as RowsetCollection;
 				// Each handler stores its collection and then starts the next discover, which
@@ -265,6 +277,12 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.Client
 		{
 			if (State == CubeContextState.Loading && (int)e.UserState == userState)
 			{
+				if (e.Error != null)
+				{
+					OnLoadCompleted(e.Error, false);
+					return;
+				}
+
 				XmlaDiscoverResponse Response = e.Result as XmlaDiscoverResponse;
 				MeasureGroups = Response.ReturnValue as RowsetCollection;
 				DiscoverMeasures();
@@ -287,6 +305,12 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.Client
 		{
 			if (State == CubeContextState.Loading && (int)e.UserState == userState)
 			{
+				if (e.Error != null)
+				{
+					OnLoadCompleted(e.Error, false);
+					return;
+				}
+
 				XmlaDiscoverResponse Response = e.Result as XmlaDiscoverResponse;
 				Measures = Response.ReturnValue as RowsetCollection;
 				DiscoverHierarchies();
@@ -309,6 +333,12 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.Client
 		{
 			if (State == CubeContextState.Loading && (int)e.UserState == userState)
 			{
+				if (e.Error != null)
+				{
+					OnLoadCompleted(e.Error, false);
+					return;
+				}
+
 				XmlaDiscoverResponse Response = e.Result as XmlaDiscoverResponse;
 				Hierarchies = Response.ReturnValue as RowsetCollection;
 				DiscoverLevels();
@@ -331,6 +361,12 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.Client
 		{
 			if (State == CubeContextState.Loading && (int)e.UserState == userState)
 			{
+				if (e.Error != null)
+				{
+					OnLoadCompleted(e.Error, false);
+					return;
+				}
+
 				XmlaDiscoverResponse Response = e.Result as XmlaDiscoverResponse;
 				Levels = Response.ReturnValue as RowsetCollection;
 				// Levels is the last step, so only here does a load finish as Ready with every
