@@ -11,6 +11,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Threading;
 using ComponentArt.Win.DataVisualization.Data.Olap.Xmla.Client;
@@ -41,6 +42,10 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.MD
         /// runs lead to one ExecuteQuery.
         /// </summary>
         bool isExecuteQueryQueued = false;
+        /// <summary>
+        /// The cube context whose load is awaited; completions from any other context are ignored.
+        /// </summary>
+        XmlaCubeContext currentCubeContext;
 
         public MdDataSource()
         {
@@ -62,7 +67,7 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.MD
                 // TryParse uses the current culture and leaves value at 0 when the text is null or
                 // not a number, so a cell whose value is "abc" becomes 0 while its formatted value
                 // is still shown unchanged.
-                Double.TryParse(result.Value.Value, out value);
+                Double.TryParse(result.Value.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value);
                 return new ComponentArt.Win.DataVisualization.Data.MD.Cell(value, result.FormattedValue.Value);
             }
             else
@@ -636,6 +641,7 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.MD
             reader = null;
             Error = null;
             CubeState = ReadyState.Changing;
+            currentCubeContext = null;
             // If any connection setting is missing, nothing is loaded, and CubeState remains
             // Changing with Cube and reader left null.
             if (Uri == null ||
@@ -646,6 +652,7 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.MD
             // cubeContext_LoadCompleted.
             XmlaCubeContext cubeContext = new XmlaCubeContext(Uri, CatalogName, CubeName);
             cubeContext.LoadCompleted += new AsyncCompletedEventHandler(cubeContext_LoadCompleted);
+            currentCubeContext = cubeContext;
             cubeContext.LoadAsync();
         }
 
@@ -656,6 +663,8 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.MD
         /// </summary>
         void cubeContext_LoadCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (sender != currentCubeContext)
+                return;
             if (e.Error != null)
             {
                 Error = e.Error;
@@ -880,7 +889,11 @@ namespace ComponentArt.Win.DataVisualization.Data.Olap.Xmla.MD
                 for (int i = 0; i < axis.AxisHierarchies.Count; i++)
                 {
                     if (axis.AxisHierarchies[i].Caption == axis.AxisHierarchies[i].UniqueName)
-                        axis.AxisHierarchies[i] = FindUniqueMember(axis.AxisHierarchies[i].UniqueName);
+                    {
+                        ComponentArt.Win.DataVisualization.Data.MD.IUniqueMember found = FindUniqueMember(axis.AxisHierarchies[i].UniqueName);
+                        if (found != null)
+                            axis.AxisHierarchies[i] = found;
+                    }
                 }
             }
         }
