@@ -209,7 +209,10 @@ namespace ComponentArt.Win.DataVisualization.Data.Operators
             foreach (string input in inputsList)
             {
                 string connPropertyName = input.Trim();
-                this.PartImplementation.GetOrCreateInputPoint(connPropertyName);
+                if (!string.IsNullOrEmpty(connPropertyName))
+                {
+                    this.PartImplementation.GetOrCreateInputPoint(connPropertyName);
+                }
             }
         }
         /// <summary>
