@@ -13,9 +13,10 @@ namespace ComponentArt.Win.DataVisualization.Data.Operators {
     public class CalcOperatorBase: OperatorBase {
         /// <summary>
         /// Filled from the first non-empty source; once set, later runs reuse it without parsing
-        /// again.
+        /// again until the source changes.
         /// </summary>
         ASNode programNode;
+        string programSource;
         ExpressionEvaluator evaluator;
         ExpressionEvaluationContext evaluationContext;
 
@@ -32,8 +33,9 @@ namespace ComponentArt.Win.DataVisualization.Data.Operators {
             }
             string source = this.ActualSource;
             try {
-                if (this.programNode == null) {
+                if (this.programNode == null || source != this.programSource) {
                     if (String.IsNullOrEmpty(source)) return;
+                    this.programSource = source;
                     if (this.evaluator == null) {
                         this.evaluator = new ExpressionEvaluator();
                     }
