@@ -135,12 +135,12 @@ namespace ComponentArt.Win.DataVisualization.Data.Operators {
                 return;
             }
             // Each name is trimmed before lookup, so "A, B" yields A and B; empty entries from
-            // ",," are passed on as empty names.
+            // ",," are skipped.
             string[] pointNames = Inputs.Split(',');
             if (InputsAndOutputsDefinedUsingProperties) {
                 // Check that the input points and outputs also declared as properties.
                 foreach (String pointName in pointNames) {
-                    if (PartImplementation.GetInputPoint(pointName.Trim()) == null) {
+                    if (pointName.Trim().Length > 0 && PartImplementation.GetInputPoint(pointName.Trim()) == null) {
                         // Throws on the first name with no declared point; names checked before it
                         // were only looked up, so nothing has changed.
                         throw new Exception(
@@ -149,7 +149,9 @@ namespace ComponentArt.Win.DataVisualization.Data.Operators {
                 }
             } else {
                 foreach (String pointName in pointNames) {
-                    PartImplementation.GetOrCreateInputPoint(pointName.Trim());
+                    if (pointName.Trim().Length > 0) {
+                        PartImplementation.GetOrCreateInputPoint(pointName.Trim());
+                    }
                 }
             }
         }
