@@ -137,7 +137,13 @@ namespace ComponentArt.Win.DataVisualization.Data.Soap {
 
             // Cancelled or failed requests pass their arguments on unchanged.
             if (!e.Cancelled && e.Error == null) {
-                SoapEnvelope soapEnvelope = new SoapEnvelope(e.Result as XElement);
+                SoapEnvelope soapEnvelope;
+                try {
+                    soapEnvelope = new SoapEnvelope(e.Result as XElement);
+                } catch (Exception ex) {
+                    RaiseRequestCompletedEvent(new SoapRequestCompletedEventArgs(ex, false, e.UserState, null));
+                    return;
+                }
                 // The reply envelope carries the request's SOAPAction.
                 soapEnvelope.SoapAction = this.SoapAction;
 
