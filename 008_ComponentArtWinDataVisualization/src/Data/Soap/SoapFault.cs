@@ -35,15 +35,15 @@ namespace ComponentArt.Win.DataVisualization.Data.Soap {
             foreach (XElement subelement in xmlElement.Elements()) {
                 switch (subelement.Name.LocalName) {
                     case "faultcode":
-                        this.FaultCode = subelement.ToString();
+                        this.FaultCode = subelement.Value;
                         break;
 
                     case "faultstring":
-                        this.FaultString = subelement.ToString();
+                        this.FaultString = subelement.Value;
                         break;
 
                     case "faultactor":
-                        this.FaultActor = subelement.ToString();
+                        this.FaultActor = subelement.Value;
                         break;
 
                     case "detail":
