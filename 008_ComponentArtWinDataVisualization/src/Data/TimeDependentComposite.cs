@@ -190,15 +190,15 @@ namespace ComponentArt.Win.DataVisualization.Data
 
         public override ITimeRangeItem GetValueForRange(TimeRange range)
         {
-            // Property infos are looked up once, on the first call, in the order of names, so
+            // Property infos are looked up once per name, in the order of names, so
             // pis[i] matches variables[i].
             if (timeRangePI == null)
             {
                 timeRangePI = new GenericPropertyInfo("TimeRange");
-                foreach (string name in names)
-                {
-                    pis.Add(dynamicType.GetPropertyInfo(name));
-                }
+            }
+            for (int i = pis.Count; i < names.Count; i++)
+            {
+                pis.Add(dynamicType.GetPropertyInfo(names[i]));
             }
 
             DynamicTypeTimeRangeItem ret = new DynamicTypeTimeRangeItem(dynamicType);
