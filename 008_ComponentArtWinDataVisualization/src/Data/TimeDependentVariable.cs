@@ -124,7 +124,7 @@ namespace ComponentArt.Win.DataVisualization.Data
         }
         private void ProcessDataSource()
         {
-            dataSource = genericTable;
+            if (dataSource == null) dataSource = genericTable;
 
 
             //GET FIELD INFO           
