@@ -229,7 +229,9 @@ namespace ComponentArt.Win.DataVisualization.Data
             // first year node and a time after the last year asks the last one.
             int yearPos = Math.Max(0, Math.Min(years.Count - 1, time.Year - years[0].Year));
 
-            return years[yearPos].GetClosestLeftItem(time);
+            DataItem item = years[yearPos].GetClosestLeftItem(time);
+            while (item == null && yearPos > 0) item = years[--yearPos].GetClosestLeftItem(time);
+            return item;
         }
 
         internal override StatisticsTimeRangeItem[] GetStatisticsInRange(DateTime startTime, DateTime endTime)
@@ -237,7 +239,7 @@ namespace ComponentArt.Win.DataVisualization.Data
             //if the set of data doesn't cover the [start,end] span, we'll need to compute the partial results.
             //if the set of data is fully contained in [start,end], we will just return the stats.
 
-            if ((startTime <= StartTime) && (EndTime <= endTime))
+            if (years.Count == 0 || ((startTime <= StartTime) && (EndTime <= endTime)))
             {
                 return Statistics;
             }
@@ -352,9 +354,12 @@ namespace ComponentArt.Win.DataVisualization.Data
                 i = 11;
 
             while (months[i] == null && i > 0) i--;
+            if (months[i] == null) return null;
 
 
-            return months[i].GetClosestLeftItem(time);
+            DataItem item = months[i].GetClosestLeftItem(time);
+            while (item == null && i > 0) if (months[--i] != null) item = months[i].GetClosestLeftItem(time);
+            return item;
         }
 
         public override IEnumerable<DataItem> GetDataItemsInRange(DateTime startTime, DateTime endTime)
