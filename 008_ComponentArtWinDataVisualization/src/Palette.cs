@@ -324,7 +324,9 @@ namespace ComponentArt.Win.DataVisualization
                         {
                             // Above 12 colours, the twelve-colour table is repeated cyclically
                             // rather than blended.
-                            CreateSimpleInterpolation(ChartingDataPoints12 as ColorTable, colorsArr);
+                            ColorTable tempCDP12 = ChartingDataPoints12 as ColorTable;
+                            if (tempCDP12 != null && tempCDP12.Count > 0)
+                                CreateSimpleInterpolation(tempCDP12, colorsArr);
                         }
                     }
                     else if (controlCategory == "Mapping")
@@ -332,28 +334,28 @@ namespace ComponentArt.Win.DataVisualization
                         // Mapping, GridView, Chrome and Gauges each use one table and copy it only
                         // when its length equals numColors exactly. Any other length returns
                         // default colours.
-                        if (((ColorTable)MappingStops).Count == numColors)
+                        if (MappingStops != null && ((ColorTable)MappingStops).Count == numColors)
                         {
                             ((ColorTable)MappingStops).CopyTo(colorsArr, 0);
                         }
                     }
                     else if (controlCategory == "GridView")
                     {
-                        if (((ColorTable)GridViewAccent).Count == numColors)
+                        if (GridViewAccent != null && ((ColorTable)GridViewAccent).Count == numColors)
                         {
                             ((ColorTable)GridViewAccent).CopyTo(colorsArr, 0);
                         }
                     }
                     else if (controlCategory == "Chrome")
                     {
-                        if (((ColorTable)ChromeAccent).Count == numColors)
+                        if (ChromeAccent != null && ((ColorTable)ChromeAccent).Count == numColors)
                         {
                             ((ColorTable)ChromeAccent).CopyTo(colorsArr, 0);
                         }
                     }
                     else if (controlCategory == "Gauges")
                     {
-                        if (((ColorTable)GaugesStops).Count == numColors)
+                        if (GaugesStops != null && ((ColorTable)GaugesStops).Count == numColors)
                         {
                             ((ColorTable)GaugesStops).CopyTo(colorsArr, 0);
                         }
