@@ -340,6 +340,7 @@ namespace ComponentArt.Win.DataVisualization.Parts
         /// </summary>
         private void ChooseValueConversionStrategy()
         {
+            valueConversion = null;
             if (Source.ValueType == null
                 || Destination.ValueType == null
                 || Source.ValueType == Destination.ValueType
@@ -406,7 +407,7 @@ namespace ComponentArt.Win.DataVisualization.Parts
         {
             try
             {
-                if (value.GetType() == Destination.ValueType || value.GetType().IsSubclassOf(Destination.ValueType))
+                if (value != null && (value.GetType() == Destination.ValueType || value.GetType().IsSubclassOf(Destination.ValueType)))
                     return value;
                 else
                     return System.Convert.ChangeType(value, Destination.ValueType, CultureInfo.InvariantCulture);
@@ -421,7 +422,7 @@ namespace ComponentArt.Win.DataVisualization.Parts
                     catch { }
 
                 // Reached when both routes fail; the message names the value and the target type.
-                throw new Exception("Cannot convert '" + value.ToString() + "' to '" + Destination.ValueType.Name + "'.");
+                throw new Exception("Cannot convert '" + (value == null ? "null" : value.ToString()) + "' to '" + Destination.ValueType.Name + "'.");
             }
         }
 
