@@ -37,6 +37,7 @@ namespace ComponentArt.Win.DataVisualization.Parts {
     public bool ShowsModel { get; set; }
 
     void GridPart_Loaded(object sender, RoutedEventArgs e) {
+      this.Loaded -= GridPart_Loaded;
       try {
         // Runs at Loaded rather than in the constructor, so children declared in XAML already
         // exist when subparts and connections are prepared.
