@@ -283,15 +283,18 @@ namespace ComponentArt.Win.DataVisualization.Parts
 
         private void GetComputingOrder()
         {
-            // The order is computed on the first call and kept; later calls return at once.
-            if (computingOrder != null)
+            // The order is computed on the first call and kept until the number of subparts or
+            // connections changes; until then later calls return at once.
+            if (computingOrder != null && computingOrder.Length == Subparts.Count
+                && removedConnections.Length == Connections.Count)
                 return;
 
             // Reset the loop flag. 
             hasLoop = false;
             // First, analyze the dependencies within the part structure.
             int n = Subparts.Count;
-            if (removedConnections == null)
+            if (removedConnections == null || removedConnections.Length != Connections.Count
+                || computingOrder == null || computingOrder.Length != n)
             {
                 removedConnections = new bool[Connections.Count];
                 computingOrder = new int[n];
