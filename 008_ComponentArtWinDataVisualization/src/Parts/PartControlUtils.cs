@@ -148,7 +148,7 @@ namespace ComponentArt.Win.DataVisualization.Parts
         /// </summary>
         public static void AddInputConnectionsOfSubparts(this IPart ActingPart)
         {
-            foreach (IPart subpart in ActingPart.Subparts)
+            foreach (IPart subpart in ActingPart.Subparts.ToList())
             {
                 Collection<Connection> inputConnections = subpart.InputConnections();
                 foreach (Connection ic in inputConnections)
