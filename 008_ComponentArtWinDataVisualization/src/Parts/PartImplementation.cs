@@ -344,7 +344,7 @@ namespace ComponentArt.Win.DataVisualization.Parts
             else
             {
                 Type type = value.GetType();
-                if ((type == targetType) || type.IsSubclassOf(targetType))
+                if ((type == targetType) || type.IsSubclassOf(targetType) || targetType.IsAssignableFrom(type))
                 {
                     convertedValue = value;
                 }
