@@ -198,7 +198,8 @@ namespace ComponentArt.Win.DataVisualization.Parts
 
     #region PropertyToConnectionPointProxy
     /// <summary>
-    /// Reads a property of an object through a two-way Binding on its Value dependency property and
+    /// Reads a property of an object through a Binding on its Value dependency property (two-way when
+    /// the property has a public setter, one-way otherwise) and
     /// copies each change into its ConnectionPoint. The point is created without an Owner; callers
     /// set one when needed.
     /// </summary>
@@ -217,7 +218,7 @@ namespace ComponentArt.Win.DataVisualization.Parts
                 throw new Exception("Type '" + element.GetType().Name + "' doesn't have property '" + elementPropertyPath + "'.");
             ConnectionPoint = new ConnectionPoint() { Id = elementPropertyPath, ValueType = propertyInfo.PropertyType };
             binding.Source = element;
-            binding.Mode = BindingMode.TwoWay;
+            binding.Mode = propertyInfo.GetSetMethod() != null ? BindingMode.TwoWay : BindingMode.OneWay;
             BindingOperations.SetBinding(this, PropertyToConnectionPointProxy.ValueProperty, binding);
         }
 
