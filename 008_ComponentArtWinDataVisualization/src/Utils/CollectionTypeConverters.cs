@@ -28,10 +28,10 @@ namespace ComponentArt.Win.DataVisualization.Utils
     public abstract class BaseCollectionTypeConverter<T> : TypeConverter
     {
         /// <summary>
-        /// Each match is a run of letters, digits or underscores, and every other character
+        /// Each match is a run of letters, digits, underscores, points or signs, and every other character
         /// separates items. So "100 12" and "100,12" both yield the tokens "100" and "12".
         /// </summary>
-        protected static readonly Regex memberRegex = new Regex(@"\w+", RegexOptions.Singleline);
+        protected static readonly Regex memberRegex = new Regex(@"[\w.+\-]+", RegexOptions.Singleline);
         /// <summary>
         /// ConvertTo appends this after every item and trims it once from the end, so the output
         /// matches the space-separated input syntax.
@@ -289,9 +289,9 @@ namespace ComponentArt.Win.DataVisualization.Utils
         /// <exception cref="FormatException"></exception>
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {
-            // Only exact string instances take this path; any other value goes to the base
+            // Only null and exact string instances take this path; any other value goes to the base
             // converter.
-            if (value.GetType() == typeof(string))
+            if (value == null || value.GetType() == typeof(string))
             {
                 string s = value as string;
                 if (s == null)
