@@ -49,6 +49,10 @@ namespace ComponentArt.Win.DataVisualization.Utils
                         throw new Exception("Cannot set value '" + (value == null ? "null" : value.ToString()) + "' to a(n) '" + propertyDesiredType.Name + "' property.");
                    }
                 }
+                else
+                {
+                    throw new Exception("Cannot set value '" + value.ToString() + "' to a(n) '" + propertyDesiredType.Name + "' property.");
+                }
 
 
             }
