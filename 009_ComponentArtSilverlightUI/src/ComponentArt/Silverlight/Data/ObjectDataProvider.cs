@@ -48,6 +48,8 @@ namespace ComponentArt.Silverlight.Data
 
 		private bool ignoreInitialQuery;
 
+		private readonly object instanceLock = new object();
+
 		public ObjectDataProvider()
 		{
 			// Property Bags must not be null, so instantiate it now
@@ -104,16 +106,19 @@ namespace ComponentArt.Silverlight.Data
 			{
 				// The instance is created lazily on read when the source is a type and it is
 				// marked stale. The previous instance is disposed first.
-				if (this.CreateNewInstance && this.objectSource == ObjectSource.Type)
+				lock (this.instanceLock)
 				{
-					if (this.objectInstance != null)
-						DisposeOfInstance(this.objectInstance);
+					if (this.CreateNewInstance && this.objectSource == ObjectSource.Type)
+					{
+						if (this.objectInstance != null)
+							DisposeOfInstance(this.objectInstance);
 
-					this.objectInstance = CreateObjectInstance();
-					this.CreateNewInstance = false;
+						this.objectInstance = CreateObjectInstance();
+						this.CreateNewInstance = false;
+					}
+
+					return this.objectInstance;
 				}
-
-				return this.objectInstance;
 			}
 			set
 			{
