@@ -20,7 +20,7 @@ namespace ComponentArt.Silverlight.UI
     {
       get
       {
-        if(Resources.Count <= 0)
+        if(Resources.Count <= 0 || Resources[0] == null)
         {
           return null;
         }
