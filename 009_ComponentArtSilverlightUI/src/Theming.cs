@@ -90,8 +90,11 @@ namespace ComponentArt.Silverlight.UI
                 return null;
             }
 
-            StreamReader reader = new StreamReader(info.Stream);
-            string sourceXamlString = reader.ReadToEnd();
+            string sourceXamlString;
+            using (StreamReader reader = new StreamReader(info.Stream))
+            {
+                sourceXamlString = reader.ReadToEnd();
+            }
                 
             string extraRDs = "";
             // Starts at 1, so the first entry of oTheme.Resources is never added; only the later
