@@ -29,6 +29,7 @@ namespace ComponentArt.Silverlight.UI.Utils
 
             // the Clip property has to be applied on the first parent that has Enable == true
             FrameworkElement parent = getClippingParent(element);
+            if (parent == null) return;
             SetClipGeometry(parent);
 
         }
