@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Reflection;
 using System.Reflection.Emit;
@@ -20,12 +21,22 @@ namespace ComponentArt.Silverlight.UI.Utils
         private static readonly Regex PropertNameRegex = new Regex(@"^[A-Za-z]+[A-Za-z0-9_]*$",
                    RegexOptions.IgnoreCase);
 
+        private static readonly Dictionary<string, Type> TypeCache = new Dictionary<string, Type>();
+
         public static object ToObject(this IDictionary list, string typeid)
         {
             IDictionary dictionary = list;
             Type objectType = null;
-            // Every call defines a new dynamic assembly and type named from the hash of typeid.
-            // Repeated calls with the same typeid produce separate types.
+            string signature = typeid;
+            foreach (DictionaryEntry e in dictionary)
+                signature += "|" + Convert.ToString(e.Key) + ":" + (e.Value == null ? typeof(object) : e.Value.GetType()).AssemblyQualifiedName;
+            lock (TypeCache)
+            {
+                if (TypeCache.TryGetValue(signature, out objectType))
+                    return GenerateEnumerable(objectType, dictionary);
+            }
+            // A new dynamic assembly and type named from the hash of typeid is defined only for a
+            // typeid and set of keys and value types not seen before.
             TypeBuilder typeBuilder = GetTypeBuilder(typeid.GetHashCode());
             // Activator.CreateInstance below needs this public parameterless constructor.
             typeBuilder.DefineDefaultConstructor(
@@ -49,6 +60,7 @@ namespace ComponentArt.Silverlight.UI.Utils
             // CreateType must come after every property is defined. The builder accepts no more
             // members afterwards.
             objectType = typeBuilder.CreateType();                   
+            lock (TypeCache) { TypeCache[signature] = objectType; }
             return (GenerateEnumerable(objectType, dictionary));
         }
  
