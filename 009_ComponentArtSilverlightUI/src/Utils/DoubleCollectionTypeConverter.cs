@@ -6,12 +6,12 @@ namespace ComponentArt.Silverlight.UI.Utils
     public class DoubleCollectionTypeConverter : BaseCollectionTypeConverter<double>
     {
         /// <summary>
-        /// Parses each comma-separated item using the current culture's number format. Invalid text
+        /// Parses each comma-separated item using the invariant culture's number format. Invalid text
         /// throws.
         /// </summary>
         protected override double StringToValueConvertor(string s)
         {
-            return double.Parse(s);
+            return double.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }
