@@ -34,8 +34,8 @@ namespace ComponentArt.Silverlight.UI.Utils
         private MouseRootClick()
         {
 
-            // Weak references keep this map from holding elements alive. Keys are hash codes, so
-            // each key is subscribed once.
+            // Weak references keep this map from holding elements alive. Keys start from hash
+            // codes, and each element is subscribed once.
             _registeredListeners = new Dictionary<int, WeakReference>();  // For controls which register for feedback
             th = new Thread(new ThreadStart(startListeningBW));
 
@@ -213,11 +213,31 @@ namespace ComponentArt.Silverlight.UI.Utils
 
                     // Posted separately for each element, so the handlers are attached after the
                     // walk returns.
-                    if (!_registeredListeners.ContainsKey(uie.GetHashCode()))
+                    int key = uie.GetHashCode();
+                    int freeKey = key;
+                    bool freeFound = false;
+                    bool registered = false;
+                    WeakReference existing;
+                    while (_registeredListeners.TryGetValue(key, out existing))
+                    {
+                        object target = existing.Target;
+                        if (object.ReferenceEquals(target, uie))
+                        {
+                            registered = true;
+                            break;
+                        }
+                        if (target == null && !freeFound)
+                        {
+                            freeKey = key;
+                            freeFound = true;
+                        }
+                        key = unchecked(key + 1);
+                    }
+                    if (!registered)
                     {
                         uie.MouseLeftButtonDown +=
                             new MouseButtonEventHandler(CatchRootClick);
-                        _registeredListeners.Add(uie.GetHashCode(), new WeakReference(uie));
+                        _registeredListeners[freeFound ? freeKey : key] = new WeakReference(uie);
                     }
                 });
             }
@@ -249,9 +269,10 @@ namespace ComponentArt.Silverlight.UI.Utils
             foreach (WeakReference wr in _registeredListeners.Values)
             {
                 // Elements that were already collected are skipped.
-                if (wr.IsAlive)
+                UIElement target = wr.Target as UIElement;
+                if (target != null)
                 {
-                    ((UIElement)wr.Target).MouseLeftButtonDown -=
+                    target.MouseLeftButtonDown -=
                         new MouseButtonEventHandler(CatchRootClick);
                 }
             }
