@@ -244,10 +244,10 @@ namespace ComponentArt.Silverlight.UI.Utils
             }
             if (ClipKind == Kind.RadialGrow)
             {
-                // Ignores Center. Radius is half the larger widened side; example: 120x70 at p =
+                // Grows from c. Radius is half the larger widened side; example: 120x70 at p =
                 // 0.5 gives 30.
                 EllipseGeometry eg = new EllipseGeometry();
-                eg.Center = new Point(w / 2.0, h / 2.0);
+                eg.Center = c;
                 eg.RadiusX = Math.Max(w, h) / 2.0 * p;
                 eg.RadiusY = eg.RadiusX;
                 fe.Clip = eg;
