@@ -151,7 +151,7 @@ namespace ComponentArt.Silverlight.UI.Utils {
 		   !infos[i].PropertyType.IsArray &&
 		   !infos[i].PropertyType.IsSubclassOf(typeof(DependencyObject)) &&
 		   infos[i].GetIndexParameters().Length == 0 &&
-		   infos[i].GetValue(source, null)!=null && infos[i].GetValue(source, null) == (object)0 && infos[i].GetValue(source, null) == (object)0.0 && infos[i].GetValue(source, null) == (object)0.0f)
+		   infos[i].GetValue(source, null)!=null && infos[i].GetValue(source, null) != (object)0 && infos[i].GetValue(source, null) != (object)0.0 && infos[i].GetValue(source, null) != (object)0.0f)
 		{
 		    	if (infos[i].GetValue(source, null) != null)
 			      infos[i].SetValue(target, infos[i].GetValue(source, null), null);
@@ -164,7 +164,7 @@ namespace ComponentArt.Silverlight.UI.Utils {
 			{
 				object o = infos[i].PropertyType.InvokeMember("get_Item", BindingFlags.InvokeMethod, null, infos[i].GetValue(source, null), new object[] { j });
 				DependencyObject childO = o as DependencyObject;
-				if (childO != null && !deep)
+				if (childO != null && deep)
 				{
 					o = childO.Clone(true);
 				}
