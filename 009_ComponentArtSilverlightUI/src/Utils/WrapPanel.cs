@@ -36,26 +36,33 @@ namespace ComponentArt.Silverlight.UI.Utils
             {
                 actualwidth = availableSize.Width;
             }
-            // Greedy wrap: a child starts a new row when it no longer fits in the remaining width.
+            // Greedy wrap: a child after the first of a row starts a new row when it no longer fits
+            // in the remaining width.
             // max keeps the smallest leftover, so the reported width is the widest row. Example:
             // width 100 and children 40, 40, 40 give rows of 80 and 40, max 20, width 80, two
             // rows.
             int stackCount = 1;
             double tmp1 = actualwidth;
             double max = actualwidth;
+            double rowHeight = 0.0;
+            double totalHeight = 0.0;
             foreach (UIElement element in this.Children)
             {
-                if (actualwidth - element.DesiredSize.Width < 0)
+                if (actualwidth - element.DesiredSize.Width < 0 && actualwidth < tmp1)
                 {
                     if (actualwidth < max)
                     {
                         max = actualwidth;
                     }
                     stackCount++;
+                    totalHeight += rowHeight;
+                    rowHeight = 0.0;
                     actualwidth = tmp1;
                 }
                 actualwidth -= element.DesiredSize.Width;
+                rowHeight = Math.Max(rowHeight, element.DesiredSize.Height);
             }
+            totalHeight += rowHeight;
             if (actualwidth < max)
             {
                 max = actualwidth;
@@ -69,9 +76,8 @@ namespace ComponentArt.Silverlight.UI.Utils
             }
             else
             {
-                // Height is the row count times the first child's height, so rows are taken as
-                // equally tall.
-                Size size = new Size(actualwidth, stackCount * this.Children[0].DesiredSize.Height);
+                // Height is the sum of the tallest child of each row.
+                Size size = new Size(actualwidth, totalHeight);
                 return size;
             }
         }
