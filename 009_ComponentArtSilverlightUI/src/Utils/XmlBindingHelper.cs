@@ -101,7 +101,7 @@ namespace ComponentArt.Silverlight.UI.Utils {
         RaiseEvent(XmlLoaded, new RoutedEventArgs());
       } else if (xmlFile.StartsWith("pack://") || xmlFile.Contains(";component")) {
         StreamResourceInfo ri = Application.GetResourceStream(new Uri(xmlFile, UriKind.RelativeOrAbsolute));
-        StreamReader sr = new StreamReader(ri.Stream);
+        using (StreamReader sr = new StreamReader(ri.Stream))
         using (XmlReader reader = XmlReader.Create(sr)) {
           reader.MoveToContent();
           // MoveToContent skips to the root element, so ReadOuterXml keeps only the root's markup.
@@ -194,6 +194,9 @@ namespace ComponentArt.Silverlight.UI.Utils {
       MethodInfo miPropGet, miColAdd;
       PropertyInfo pi;
       object colInst;
+      // Property and object waiting for the inner text of the current element.
+      PropertyInfo textPi = null;
+      object textObj = null;
 
       // for counting elements iterated over so far (for debugging)
       Int32 j = 0;
@@ -228,10 +231,11 @@ namespace ComponentArt.Silverlight.UI.Utils {
 
         // descend the tree starting with the first item
         while (reader.Read()) {
-          // Only elements and end tags drive the tree. Text, comments and other nodes are passed
-          // over.
+          // Only elements and end tags drive the tree. Text may fill a mapped property; comments
+          // and other nodes are passed over.
           switch (reader.NodeType) {
             case XmlNodeType.Element:
+              textPi = null;
               // map the node name to a .NET type
               arr = NodeMap.lookupNode(reader.Name);
               if (callingAssembly.GetType(arr[0], true) != null) {
@@ -257,10 +261,9 @@ namespace ComponentArt.Silverlight.UI.Utils {
                     // naming the same property overrides it.
                     pi.SetValue(obj, ConvertValue(kv[1], pi), null);
                   } else {
-                    if (reader.HasValue) {
-                      pi = type.GetProperty(attrName);
-                      pi.SetValue(obj, ConvertValue(reader.Value.ToString(), pi), null);
-                    }
+                    // The element's inner text follows as its own node and is assigned there.
+                    textPi = reader.IsEmptyElement ? null : type.GetProperty(attrName);
+                    textObj = obj;
                   }
                 }
               }
@@ -321,7 +324,14 @@ namespace ComponentArt.Silverlight.UI.Utils {
               objStack.Push(obj);
               }
               break;
+            case XmlNodeType.Text:
+              if (textPi != null) {
+                textPi.SetValue(textObj, ConvertValue(reader.Value, textPi), null);
+                textPi = null;
+              }
+              break;
             case XmlNodeType.EndElement:
+              textPi = null;
               // if a closing tag is found, pop its object off the stack because
               // parsing has transitioned back to that parent element.  Any elements
               // found when the current one is top of the stack, should get added
