@@ -24,8 +24,8 @@ namespace ComponentArt.Win.DataVisualization.Mapping
     {
 		#region Member Variables
         /// <summary>
-        /// Both bounds start inverted, so the first value seen with bAffectsRange becomes the
-        /// maximum and the minimum waits for a later, smaller value. For example, values 10 then 5
+        /// Both bounds start inverted, so the first value seen with bAffectsRange becomes both the
+        /// maximum and the minimum. For example, values 10 then 5
         /// leave max 10 and min 5.
         /// </summary>
         double _minValue = double.MaxValue;
@@ -273,13 +273,15 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                         _lastSource = layer.ItemsSource;
                     }
                 }
-                // Above the maximum the item gets the full MaxColor. With bAffectsRange the value
-                // becomes the new maximum and RuleChanged fires, since every other item's alpha
-                // depends on it.
-                if (value > _maxValue)
+                // At or above the maximum the item gets the full MaxColor. With bAffectsRange a
+                // larger value becomes the new maximum and RuleChanged fires, since every other
+                // item's alpha depends on it.
+                if (value >= _maxValue)
                 {
-                    if (bAffectsRange)
+                    if (bAffectsRange && value > _maxValue)
                     {
+                        if (value < _minValue)
+                            _minValue = value;
                         _maxValue = value;
                         InvokeRuleChanged();
                     }
