@@ -137,6 +137,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 				else
 				{
 					// With max 200 and MaxSize 40, value 50 gives 50 / 200 · 40 = 10.
+					if (_maxValue == 0) return 0;
 					return value / _maxValue * Convert.ToDouble(MaxSize);
 				}
 			}
