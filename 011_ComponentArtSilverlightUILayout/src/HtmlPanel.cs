@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Browser;
 using System.Windows.Controls;
@@ -50,6 +51,10 @@ namespace ComponentArt.Silverlight.UI.Layout
 			// queued after this point return without touching the DOM.
 			disposed = true;
 			StopMonitor();
+
+			FrameworkElement rootVisual = Application.Current.RootVisual as FrameworkElement;
+			if (rootVisual != null)
+				rootVisual.LayoutUpdated -= new EventHandler(Application_LayoutUpdated);
 
 			if (!enabled)
 				return;
@@ -821,10 +826,10 @@ namespace ComponentArt.Silverlight.UI.Layout
 				parentElement.SetStyleAttribute("visibility", visualState.Visible ? "visible" : "hidden");
 
 				double opacity = visualState.Opacity;
-				parentElement.SetStyleAttribute("opacity", opacity.ToString());
+				parentElement.SetStyleAttribute("opacity", opacity.ToString(CultureInfo.InvariantCulture));
 				// The "filter" form is set along with "opacity" for browsers that only honour
 				// alpha filters. Example: 0.4 gives alpha(opacity=40).
-				parentElement.SetStyleAttribute("filter", string.Format("alpha(opacity={0})", opacity * 100));
+				parentElement.SetStyleAttribute("filter", string.Format(CultureInfo.InvariantCulture, "alpha(opacity={0})", opacity * 100));
 
 				parentElement.SetStyleAttribute("overflow", GetParentScrollValue());
 
