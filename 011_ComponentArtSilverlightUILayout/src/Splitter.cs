@@ -305,7 +305,10 @@ namespace ComponentArt.Silverlight.UI.Layout
 
                 // Returns the collapse button to its Normal visual state after a drag that may
                 // have started on it.
-                VisualStateManager.GoToState(ActiveCollapseButton, "Normal", true);
+                if (ActiveCollapseButton != null)
+                {
+                    VisualStateManager.GoToState(ActiveCollapseButton, "Normal", true);
+                }
 
                 if (ResizeEnd != null)
                 {
