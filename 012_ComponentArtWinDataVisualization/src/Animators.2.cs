@@ -93,7 +93,7 @@ using ComponentArt.Win.DataVisualization.Utils;
             if (element == null) return;
 
             // A new transform each frame replaces any existing RenderTransform.
-            element.RenderTransform = new ScaleTransform { ScaleX = p, ScaleY = p };
+            element.RenderTransform = new ScaleTransform { ScaleX = p, ScaleY = p, CenterX = CenterX, CenterY = CenterY };
 		}
 	}
 }
