@@ -232,10 +232,12 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
 
             // Every tick replaces RenderTransform with a new ScaleTransform of equal factors about
-            // the visual's origin, so p = 0.5 draws it at half size. Any RenderTransform already
+            // (CenterX, CenterY), so p = 0.5 draws it at half size. Any RenderTransform already
             // on the visual is overwritten.
             visual.RenderTransform = new ScaleTransform()
             {
+                CenterX = this.CenterX,
+                CenterY = this.CenterY,
                 ScaleX = p,
                 ScaleY = p,
 
