@@ -338,9 +338,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
 		private static void OnLogarithmicChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
 		{
 			Axis axis = (Axis)o;
-			// Unlike the other range settings, this handler does not invalidate the chart, so
-			// switching to a logarithmic scale is not redrawn by this handler.
+			// Like the other range settings, a scale change moves every plotted point, so series
+			// are invalidated along with the chart visual.
 			axis.AxisMapping.Logarithmic = (bool)e.NewValue;
+			if (axis.Chart != null)
+			{
+				axis.Chart.InvalidateSeriesAndChartVisual("OnLogarithmicChanged");
+			}
 		}
 
 		#endregion Logarithmic
