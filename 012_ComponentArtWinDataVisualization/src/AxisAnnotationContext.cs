@@ -137,11 +137,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
             get
             {
                 // The converter receives the stored formatting string as its parameter and
-                // CultureInfo.CurrentCulture; the CultureInfo property of this context is not
-                // passed. A non-string result makes the cast throw InvalidCastException.
+                // the CultureInfo property of this context, or CultureInfo.CurrentCulture when
+                // that is null. A non-string result makes the cast throw InvalidCastException.
                 if (valueConverter != null)
                 {
-                    return (string)valueConverter.Convert(Annotation.Value, typeof(string), formattingString, CultureInfo.CurrentCulture);
+                    return (string)valueConverter.Convert(Annotation.Value, typeof(string), formattingString, this.CultureInfo ?? CultureInfo.CurrentCulture);
                 }
                 else
                 {
