@@ -42,5 +42,17 @@ namespace ComponentArt.Win.DataVisualization.Charting
             Utils.Detach(item);
             chart.AreaMembersContainer.Children.Remove(item);
         }
+
+        protected override void ClearItems()
+        {
+            List<AxisChartAreaMember> items = new List<AxisChartAreaMember>(this);
+            base.ClearItems();
+            foreach (AxisChartAreaMember item in items)
+            {
+                item.DetachAreaMember();
+                Utils.Detach(item);
+                chart.AreaMembersContainer.Children.Remove(item);
+            }
+        }
     }
 }
