@@ -182,7 +182,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                         break;
                     case AxisPosition.Top:
                         // Top labels end LabelMargin above the bottom of the label band.
-                        alpha.MoveAbove(new Point(mapping.Logical2Device(q, mapping.Depth), maxLabelHeight - labelMargin));
+                        alpha.MoveAbove(new Point(mapping.Logical2Device(q, mapping.Depth), maxLabelHeight));
                         break;
                     case AxisPosition.Bottom:
                         // Bottom labels hang LabelMargin below the top and use depth 0 instead of
