@@ -706,7 +706,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
       this.localStackPanel.Children.Clear();
 
       // A scheme with no Levels is built as a single level at index 0.
-      int createLevelsCount = (scheme.Levels == null || scheme.Levels.Count == 0) ? 1 : scheme.Levels.Count;
+      int createLevelsCount = System.Math.Min(maxLevel, (scheme.Levels == null || scheme.Levels.Count == 0) ? 1 : scheme.Levels.Count);
       // MinimumAnnotationLevel is 1-based, and values below 1 are treated as 1. Example: with a
       // minimum of 2 and 3 levels, indices 1 and 2 are built. If the minimum is above the level
       // count, the loop never runs and the scheme is still adopted with no labels.
