@@ -253,7 +253,7 @@ DependencyProperty.Register("Popup", typeof(XRangePopup), typeof(AxisLabels), ne
                 if (coordinateValues.Count == 1)
                     currentEnd = this.AxisMapping.Data2Logical(this.AxisMapping.ActualMaxValue, 1);
 
-                if (currentStart < currentEnd)
+                if (currentStart < currentEnd && this.Template != null)
                 {
                     Grid labelGrid = new Grid();
 
