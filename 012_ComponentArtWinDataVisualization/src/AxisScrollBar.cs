@@ -273,7 +273,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     if (MinimumViewportSize is string)
                     {
                         TimeSpan ts;
-                        if (TimeSpan.TryParse((string) MinimumViewportSize, out ts))
+                        if (AxisMapping.Dimension is DataDimensionDateTime && TimeSpan.TryParse((string) MinimumViewportSize, out ts))
                         {
                             if (!(AxisMapping.Dimension is DataDimensionDateTime))
                                 return 0;
