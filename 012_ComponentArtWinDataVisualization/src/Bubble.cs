@@ -200,14 +200,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
 						min = r;
 						n = 1;
 					}
-					if (0 < g && g < min)
+					if (0 < g)
 					{
-						min = g;
+						min = Math.Min(min, g);
 						n++;
 					}
-					if (0 < b && b < min)
+					if (0 < b)
 					{
-						min = b;
+						min = Math.Min(min, b);
 						n++;
 					}
 					int subs = target / Math.Max(n, 1);
