@@ -437,15 +437,15 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
 
             // When an axis with this Id already exists, its settings are copied into it. The new
-            // instance is added only if it is not that same object, so two entries can share one
-            // Id, and GetAxis returns the first one.
+            // instance is added only if no axis with this Id exists yet, and GetAxis returns the
+            // first one.
             Axis a = GetAxis(axis.Id);
             if (a != null)
             {
                 a.UpdateFrom(axis);
             }
 
-            if (a != axis)
+            if (a == null)
             {
                 AllAxes.Add(axis);
             }
