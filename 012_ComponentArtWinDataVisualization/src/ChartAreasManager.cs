@@ -413,7 +413,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
             Axis xAxis = this.XAxis;
             // There is no break, so every non-X axis with a MinValue is passed in order to the
             // YAxis setter. Each one is renamed "YAxis" and merged through AddAxis.
-            for (int i = 0; i < this.AllAxes.Count; i++)
+            int axisCount = this.AllAxes.Count;
+            for (int i = 0; i < axisCount; i++)
             {
                 if ((this.AllAxes[i] != xAxis) && (this.AllAxes[i].AxisMapping.MinValue != null))
                 {
@@ -1134,7 +1135,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
                 // The chart and the axis lengths learn the current plot width before the
                 // horizontal panels render, so those panels lay their labels along it.
-                this.Chart.HandleCoordinateSystemSize(new Size(availableCenterWidth, availableCenterHeight));
+                this.Chart.HandleCoordinateSystemSize(SafeSize(availableCenterWidth, availableCenterHeight));
                 this.CoordinatesMapping.AdjustAxisLengths();
 
                 H1.UpdateVisual();
