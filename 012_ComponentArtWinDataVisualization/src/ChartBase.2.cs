@@ -277,8 +277,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 Grid mainGrid = GetTemplateChild("MainGrid") as Grid;
                 double realWidth = System.Math.Max(0, newSize.Width - Padding.Left - Padding.Right);
                 double realHeight = System.Math.Max(0, newSize.Height - Padding.Top - Padding.Bottom);
-                mainGrid.Width = realWidth;
-                mainGrid.Height = realHeight;
+                if (mainGrid != null)
+                {
+                    mainGrid.Width = realWidth;
+                    mainGrid.Height = realHeight;
+                }
                 ChartControlSize = new Size(
                     realWidth,
                     realHeight);
@@ -2240,6 +2243,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // The flag is cleared before the second part, because FinishUpdatingChartVisual
             // returns early while it is set.
             this.backgroundWorkerActive = false;
+            if (e.Error != null)
+            {
+                this.AnimationManager.ChartInBuildingMode = false;
+                CreateExceptionTraceInControl(e.Error);
+                this.ProcessDelayedUpdateScheduling();
+                return;
+            }
             Trace("<<<<<<<<<<<<<<<<< Returning from Background <<<<<<<<<<<<<<");
             this.UpdateSeriesAndChartVisualSecondPart();
             // If a redraw was scheduled while background activated, do it now
