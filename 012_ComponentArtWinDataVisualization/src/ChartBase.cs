@@ -619,7 +619,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
     /// </summary>
     private void InnerGrid_MouseEnter(object sender, MouseEventArgs e) => this.InnerGrid_MouseEnter(sender, e.GetPosition((IInputElement) this.CenterCanvas));
 
-    private void InnerGrid_MouseMove(object sender, MouseEventArgs e) => this.InnerGrid_MouseEnter(sender, e.GetPosition((IInputElement) this.CenterCanvas));
+    private void InnerGrid_MouseMove(object sender, MouseEventArgs e) => this.InnerGrid_MouseMove(sender, e.GetPosition((IInputElement) this.CenterCanvas));
 
     private void InnerGrid_MouseLeave(object sender, MouseEventArgs e) => this.InnerGrid_MouseLeave(sender, e.GetPosition((IInputElement) this.CenterCanvas));
 
@@ -629,7 +629,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
     private void InnerGrid_MouseRightButtonDown(object sender, MouseButtonEventArgs e) => this.InnerGrid_MouseRightButtonDown(sender, e.GetPosition((IInputElement) this.CenterCanvas));
 
-    private void InnerGrid_MouseRightButtonUp(object sender, MouseButtonEventArgs e) => this.InnerGrid_MouseRightButtonUp(sender, e.GetPosition((IInputElement) this.InnerGrid));
+    private void InnerGrid_MouseRightButtonUp(object sender, MouseButtonEventArgs e) => this.InnerGrid_MouseRightButtonUp(sender, e.GetPosition((IInputElement) this.CenterCanvas));
 
     /// <summary>
     /// A chart enter is scheduled only if the pointer comes in inside the coordinate rectangle.
@@ -670,7 +670,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
         return;
       bool flag = this.IsMouseInMainChartArea(e);
       if (this.mouseInMainChartArea && !flag)
+      {
+        this.mouseInMainChartArea = false;
         this.ScheduleMouseHandler(e.GetPosition((IInputElement) this.CenterCanvas), ChartBase.MouseActionKind.MouseLeave);
+      }
       else if (flag)
       {
         this.mouseInMainChartArea = true;
@@ -1735,7 +1738,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
         this.activeDataPoint = (DataPoint) null;
         this.activeSeries = (Series) null;
         this.HideAllPopupsNow();
-        this.MouseLeaveCoordinateSystem((object) this, EventArgs.Empty);
+        if (this.MouseLeaveCoordinateSystem != null)
+          this.MouseLeaveCoordinateSystem((object) this, EventArgs.Empty);
       }
       catch (Exception ex)
       {
@@ -2269,7 +2273,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
     {
       this.SynchronizationContext = (SynchronizationContext) null;
       this.backgroundWorkerActive = false;
-      this.UpdateSeriesAndChartVisualSecondPart();
+      if (e.Error == null)
+        this.UpdateSeriesAndChartVisualSecondPart();
+      else
+        this.CreateExceptionTraceInControl(e.Error);
       this.ProcessDelayedUpdateScheduling();
     }
 
