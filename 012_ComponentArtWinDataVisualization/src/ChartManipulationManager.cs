@@ -52,8 +52,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
         }
         private void OnPointerPressed(object sender, PointerEventArgs e) 
         {
-            // If both buttons read as pressed, the right-button branch runs second. It leaves only
-            // rightButtonDown set, so the later release reports only a right-button up.
+            // If both buttons read as pressed, the right-button branch runs second. It keeps
+            // leftButtonDown set, so the later release reports both a left-button and a right-button up.
             if (IsLeftButtonPressed(e))
             {
                 leftButtonDown = true;
@@ -64,7 +64,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
             if (IsRightButtonPressed(e))
             {
-                leftButtonDown = false ;
+                leftButtonDown = IsLeftButtonPressed(e);
                 rightButtonDown = true;
 
                 chart.InnerGrid_MouseRightButtonDown(chart, Position(e));
