@@ -27,9 +27,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
 		public ChartPalette()
 		{
-			// Going through the Appearance setter hooks Appearance_PropertyChanged, so changes to
+			// Assigning the field and hooking Appearance_PropertyChanged once here means changes to
 			// the default appearance are re-raised by this palette.
-			Appearance = new ChartAppearance();
+			appearance = new ChartAppearance();
 			Appearance.PropertyChanged += new PropertyChangedEventHandler(Appearance_PropertyChanged);
 			PrimaryColors = new ColorTable();
 			SecondaryColors = new ColorTable();
