@@ -35,7 +35,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         public ChartPalette()
         {
-            Appearance = new ChartAppearance();
+            appearance = new ChartAppearance();
             Appearance.PropertyChanged += new PropertyChangedEventHandler(Appearance_PropertyChanged);
             // These empty tables are replaced at once, because assigning DataPointsPalette runs
             // RefreshColorArray, which fetches 12 colors from the "Earth" palette.
