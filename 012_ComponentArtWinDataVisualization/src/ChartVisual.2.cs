@@ -129,19 +129,20 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 object oldElement;
                 if (elements.TryGetValue(newElement.Key, out oldElement))
                 {
-                    if (oldElement is ChartVisual)
+                    if (oldElement is ChartVisual && newElement.Value is ChartVisual)
                     {
                         modifiedElements.Add(newElement.Key);
                         (oldElement as ChartVisual).ReplaceElements(newElement.Value as ChartVisual);
                     }
-                    else if (oldElement is FrameworkElement)
+                    else if (oldElement is FrameworkElement && newElement.Value is FrameworkElement)
                     {
                         modifiedElements.Add(newElement.Key);
                         Replace(oldElement as FrameworkElement, newElement.Value as FrameworkElement);
                     }
                     // The new value is recorded even when the old one could not be swapped inside
                     // its panel.
-                    elements[newElement.Key] = newElement.Value;
+                    if (modifiedElements.Contains(newElement.Key))
+                        elements[newElement.Key] = newElement.Value;
                 }
             }
 
@@ -206,9 +207,12 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 if (elements.TryGetValue(key, out prevObj))
                 {
                     FrameworkElement fe = prevObj as FrameworkElement;
-                    if (fe == value)
+                    if (prevObj == value)
                         return;
-                    Utils.Detach(fe);
+                    if (prevObj is ChartVisual)
+                        (prevObj as ChartVisual).Detach();
+                    else
+                        Utils.Detach(fe);
                     elements[key] = value;
                 }
                 else
