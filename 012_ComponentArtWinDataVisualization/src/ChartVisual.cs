@@ -79,7 +79,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // added. A null element is stored as given.
             if (elements.TryGetValue(name, out o))
             {
-                Utils.Detach((FrameworkElement)o);
+                if (o is ChartVisual) (o as ChartVisual).Detach();
+                else Utils.Detach(o as FrameworkElement);
                 elements[name] = visualElement;
             }
             else
@@ -205,8 +206,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
         {
             // Merging a node with itself has nothing to do, so it returns at once.
             if (newVisual == this) return;
-            // Collects keys present in both trees whose old value is a node or an element; every
-            // other old key is removed later, and every other new key is added.
+            // Collects keys present in both trees whose old and new values are both nodes or both
+            // elements; every other old key is removed later, and every other new key is added.
             Collection<string> elementsHandled = new Collection<string>();
             foreach (KeyValuePair<string, object> eo1 in newVisual.elements)
             {
@@ -215,17 +216,18 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 {
                     // A node is merged recursively, and an element is swapped in its panel; in
                     // both cases the map then points to the new value.
-                    if (o is ChartVisual)
+                    if (o is ChartVisual && eo1.Value is ChartVisual)
                     {
                         elementsHandled.Add(eo1.Key);
                         (o as ChartVisual).ReplaceElements(eo1.Value as ChartVisual);
+                        elements[eo1.Key] = eo1.Value;
                     }
-                    else if (o is FrameworkElement)
+                    else if (o is FrameworkElement && eo1.Value is FrameworkElement)
                     {
                         elementsHandled.Add(eo1.Key);
                         Replace(o as FrameworkElement, eo1.Value as FrameworkElement);
+                        elements[eo1.Key] = eo1.Value;
                     }
-                    elements[eo1.Key] = eo1.Value;
                 }
             }
 
@@ -308,16 +310,17 @@ namespace ComponentArt.Win.DataVisualization.Charting
             set
             {
                 // Setting the element already stored does nothing; otherwise the current entry is
-                // passed to Utils.Detach before the map is overwritten.
+                // detached before the map is overwritten.
                 object child = null;
                 if (elements.TryGetValue(key, out child))
                 {
                     FrameworkElement fe = child as FrameworkElement;
-                    if (fe == value)
+                    if (child == value)
                     {
                         return;
                     }
-                    Utils.Detach(fe);
+                    if (child is ChartVisual) (child as ChartVisual).Detach();
+                    else Utils.Detach(fe);
                 }
                 elements[key] = value;
             }
