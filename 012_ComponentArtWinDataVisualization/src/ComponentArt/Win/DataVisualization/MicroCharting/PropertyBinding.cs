@@ -84,7 +84,7 @@ namespace ComponentArt.Win.DataVisualization.MicroCharting
                         // A property found now or on an earlier call is read directly. Otherwise
                         // the path is treated as an expression, and Value is cleared when that
                         // fails or yields null.
-                        if (this.pi != null) Value = this.pi.GetValue(this.dataContext, null);
+                        if (this.pi != null) Value = (this.dataContext == null) ? null : this.pi.GetValue(this.dataContext, null);
                         else
                             if (!SetVauleUsinCalc()) Value = null;
                     }
@@ -122,7 +122,7 @@ namespace ComponentArt.Win.DataVisualization.MicroCharting
                 if (Value is Color) return ((Color)Value);
                 else
                 {
-                    return (ColorExt.FromString(Value.ToString()));
+                    return (ColorExt.FromString(s1));
                 }
             }
         }
