@@ -119,6 +119,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
         shadowCanvas.Effect = Series.Chart.ShadowEffect;
         containerCanvas.Children.Add(shadowCanvas);
       }
+      Panel previousContainer = canvas.Parent as Panel;
+      if (previousContainer != null)
+        previousContainer.Children.Remove(canvas);
       containerCanvas.Children.Add(canvas);
 
       BuildDataPointAnnotations(canvas);
