@@ -591,7 +591,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                         minY = rMin;
                         maxY = rMax;
                     }
-                    if (rMin <= rMax)
+                    if (visibleRMin <= visibleRMax)
                     {
                         minYVisible = visibleRMin;
                         maxYVisible = visibleRMax;
@@ -649,11 +649,15 @@ namespace ComponentArt.Win.DataVisualization.Charting
                         int n = s.DataPoints.Count;
                         if (accumulationBottomPos == null)
                         {
-                            // The arrays are sized from the first visible series. A later series
-                            // with more data points than that would index past their end, so
-                            // stacked series are expected to have the same number of points.
+                            // The arrays are sized from the first visible series and grown when a
+                            // later series has more data points.
                             accumulationBottomPos = new DataPoint[n];
                             accumulationBottomNeg = new DataPoint[n];
+                        }
+                        else if (accumulationBottomPos.Length < n)
+                        {
+                            Array.Resize(ref accumulationBottomPos, n);
+                            Array.Resize(ref accumulationBottomNeg, n);
                         }
                         for (int i = 0; i < n; i++)
                         {
@@ -1201,11 +1205,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     else
                     {
                         Series series = item as Series;
-                        // A series without a data source cache ends the whole walk, so the sub
-                        // series after it are not added to this canvas either.
+                        // A series without a data source cache is skipped, and the walk goes on
+                        // with the sub series after it.
                         if (series.ActualDataSourceCasche == null)
                         {
-                            return;
+                            continue;
                         }
                         int i0 = series.Ix0Visible;
                         int i1 = series.Ix1Visible;
