@@ -646,11 +646,9 @@ namespace ComponentArt.Win.DataVisualization.Charting {
                                 point.StackingDataPoint = negTops[previous];
                                 negTops[previous] = point;
                                 if (InternalCompositionKind == CompositionKind.Stacked100) {
-                                    // After the assignment above, negTops[previous] is the point
-                                    // itself, so both lines mark the new point as its own stack
-                                    // top.
-                                    negTops[previous].TopOfDataPointStack = point;
-                                    point.TopOfDataPointStack = point;
+                                    // Points every member of the negative chain at this newest
+                                    // point, as on the positive side.
+                                    PoropagateTopOfTheStackPoint(point);
                                 }
                                 else {
                                     // Running total of the whole negative chain, this point
@@ -1139,10 +1137,10 @@ namespace ComponentArt.Win.DataVisualization.Charting {
                     continue;
                 }
                 Series s = (Series)series;
-                // This returns rather than continues: a series without a data source cache stops
-                // the walk over the remaining subseries.
+                // A series without a data source cache is skipped, and the walk goes on over the
+                // remaining subseries.
                 if (s.ActualDataSourceCasche == null)
-                    return;
+                    continue;
                 // Only points in the visible index range contribute, with both ends inclusive.
                 int ix0 = s.Ix0Visible, ix1 = s.Ix1Visible;
                 for (int i = ix0; i <= ix1; i++) {
