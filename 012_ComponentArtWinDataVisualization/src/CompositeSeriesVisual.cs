@@ -34,7 +34,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 Series s = Series.SubSeries[i] as Series;
                 if (s == null)
+                {
                     Utils.ExceptionHandler(this, new Exception("Composite series '" + Series.SubSeries[i].Id + "' cannot be stacked."));
+                    continue;
+                }
 
                 if (s.Visible)
                 {
