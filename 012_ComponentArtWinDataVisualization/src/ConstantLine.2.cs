@@ -190,8 +190,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
         {
             get
             {
-                // Any AxisId other than "XAxis" makes the line run across the X range.
-                return this.AxisId == "XAxis" ? CoordinatesMapping.YAxisMapping : CoordinatesMapping.XAxisMapping;
+                // A line on an X axis runs across the Y range, and any other line across the X range.
+                return AxisMapping.IsXAxis ? CoordinatesMapping.YAxisMapping : CoordinatesMapping.XAxisMapping;
             }
         }
 
@@ -201,9 +201,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // nothing, and a null Value leaves the line as it was.
             if (line == null || Value == null) return;
             double v = AxisMapping.Data2Logical(Value);
-            // A value outside the visible logical range returns early, so the line keeps whatever
-            // coordinates it had from the last build.
-            if (v < AxisMapping.ActualLogicalMinValue || v > AxisMapping.ActualLogicalMaxValue) return;
+            // A value outside the visible logical range hides the line and returns early.
+            if (v < AxisMapping.ActualLogicalMinValue || v > AxisMapping.ActualLogicalMaxValue)
+            {
+                line.Visibility = Visibility.Collapsed;
+                return;
+            }
+            line.Visibility = Visibility.Visible;
 
             ChartCoordinatesMapping m = this.CoordinatesMapping;
 
