@@ -70,7 +70,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 
                 if (this.Dimension is DataDimensionString)
                 {
-                    if (Object.Equals(this.Dimension.MinValue, this.Value))
+                    if (Object.Equals(this.Dimension.MaxValue, this.Value))
                         return null;
                     return new Coordinate(this.Dimension.Logical2Data(this.Dimension.Logical(this.Value) + 1), this.Dimension, FormattingString) { Level = this.Level };
                 }
