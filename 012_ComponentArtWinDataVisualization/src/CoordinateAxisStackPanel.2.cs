@@ -369,13 +369,11 @@ namespace ComponentArt.Win.DataVisualization.Charting {
 
         /// <summary>
         /// Converts string bounds to double, or to DateTime if that fails. An unconvertible
-        /// MinValue returns early, so MaxValue is then left unconverted. A non-string MinValue also
-        /// returns early and skips MaxValue.
+        /// MinValue returns early, so MaxValue is then left unconverted. A non-string MinValue is
+        /// left as it is and MaxValue is still converted.
         /// </summary>
         private void TryToConvertMinMax() {
-            if (null != MinValue) {
-                if (!(MinValue is string))
-                    return;
+            if (null != MinValue && MinValue is string) {
                 try {
                     double min = Convert.ToDouble(MinValue);
                     MinValue = min;
