@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -410,7 +411,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
                             // A scroll bar that was kept is not rebuilt. Its index still decides
                             // where the other members are placed below.
                             if (i == scrollBarIdx)
+                            {
+                                inserted.Add(Members[i].Visual);
                                 continue;
+                            }
                             // Sizes the member's axis mapping to the chart's current coordinates
                             // before the member builds, so its ticks and labels match the plot
                             // length.
@@ -550,18 +554,18 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 // prepare the  Scroll Bar
                 int scrollBarIdx = -1;            
                 Collection<UIElement> todelete = new Collection<UIElement>();
-                // Relies on child i being member i's visual, as the build leaves it. Every
-                // non-scroll-bar child at a member's index is marked for removal, and the last
-                // scroll bar index found is kept for placement.
+                // Every child that is not a scroll bar member's visual is marked for removal, and
+                // the last scroll bar index found is kept for placement.
                 for (int i = 0; i < Members.Count; i++)
                 {   // is it a scrool bar, else get to mapping                    
                     if (Members[i] is AxisScrollBar)
                     {
                         scrollBarIdx = i;
                     }
-                    else
-                        todelete.Add(this.Children[i]);
                 }
+                foreach (UIElement child in this.Children)
+                    if (!IsScrollBarVisual(child))
+                        todelete.Add(child);
                 foreach (UIElement item in todelete)            
                     this.Children.Remove(item);
 
@@ -591,7 +595,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                                         if (member.Parent != null)
                                             Utils.Detach(member);
                                         if (i < scrollBarIdx)
-                                            this.Children.Insert(i, member);
+                                            this.Children.Insert(Math.Min(i, this.Children.Count), member);
                                         else
                                             this.Children.Add((UIElement)member);
                                     }
@@ -606,7 +610,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                                     {
                                         member = newTarget;
                                         if (i < scrollBarIdx)
-                                            this.Children.Insert(i, member);
+                                            this.Children.Insert(Math.Min(i, this.Children.Count), member);
                                         else
                                             this.Children.Add(member);
                                     }
@@ -647,6 +651,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
         
         #endregion
 
+        private bool IsScrollBarVisual(UIElement child)
+        {
+            for (int i = 0; i < Members.Count; i++)
+                if (Members[i] is AxisScrollBar && Object.ReferenceEquals(Members[i].Visual, child))
+                    return true;
+            return false;
+        }
+
         /// <summary>
         /// UpdateLayout runs measure and arrange at once, so ActualWidth and ActualHeight already
         /// include the new children when they are read.
@@ -663,7 +675,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         /// <summary>
         /// Only string values are converted. Each is tried as a double, then as a DateTime, both
-        /// using the current culture. Example: "12.5" becomes the double 12.5, and "abc" fails both
+        /// using the invariant culture. Example: "12.5" becomes the double 12.5, and "abc" fails both
         /// and stays a string. MaxValue is looked at only when MinValue is null or a string that
         /// converted.
         /// </summary>
@@ -676,14 +688,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     return;
                 try
                 {
-                    double d = Convert.ToDouble(MinValue);
+                    double d = Convert.ToDouble(MinValue, CultureInfo.InvariantCulture);
                     MinValue = d;
                 }
                 catch
                 {
                     try
                     {
-                        DateTime dt = Convert.ToDateTime(MinValue);
+                        DateTime dt = Convert.ToDateTime(MinValue, CultureInfo.InvariantCulture);
                         MinValue = dt;
                     }
                     catch
@@ -695,14 +707,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 try
                 {
-                    double d = Convert.ToDouble(MaxValue);
+                    double d = Convert.ToDouble(MaxValue, CultureInfo.InvariantCulture);
                     MaxValue = d;
                 }
                 catch
                 {
                     try
                     {
-                        DateTime dt = Convert.ToDateTime(MaxValue);
+                        DateTime dt = Convert.ToDateTime(MaxValue, CultureInfo.InvariantCulture);
                         MaxValue = dt;
                     }
                     catch
