@@ -107,6 +107,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private static void OnStripeTemplateChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             CoordinateStripes a = (CoordinateStripes)o;
+            a.UpdateVisual();
         }
 
         private DataTemplate ActualStripeTemplate
@@ -156,6 +157,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             Context = context as IMainChartAreaMemberContext;
             PrepareYAxis();
             Visual.Children.Clear();
+            visual = null;
             BuildVisual();
             if (visual != null)
                 Visual.Children.Add(visual);
@@ -176,6 +178,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private bool PrepareCoordinates()
         {
             Axis axis = ActualAxis;
+            if (axis == null)
+                return false;
 
             if (ActualCoordinates == null)
             {
@@ -401,9 +405,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     p1 = mapping.Logical2Device(minOrthogonalValue, minLogicalValue, mapping.Depth);
                     p2 = mapping.Logical2Device(maxOrthogonalValue, maxLogicalValue, mapping.Depth);
                 }
-                // A non-finite device point stops all further bands, not just the current one.
+                // A non-finite device point skips only the current band.
                 if (!ValidPoint(p1) || !ValidPoint(p2))
-                    return;
+                    continue;
 
                 FrameworkElement element;
                 Rect rect = new Rect();
