@@ -56,7 +56,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             DataHierarchyNode rx1 = x1 as DataHierarchyNode;
             DataHierarchyNode rx2 = x2 as DataHierarchyNode;
 
-            return (x1 != null && rx1 == rx2);
+            return (rx1 != null && rx1 == rx2);
         }
 
         internal AxisAnnotationSchemeCollection GetAnnotationList(Axis axis, int parentOrder, bool isLastLevel)
@@ -408,9 +408,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 formatString = info.MonthDayPattern.Replace("MMMM", "MMM");
             }
 
-            // The pattern comes from this dimension's culture, but DateTime.ToString(string) fills
-            // it in with the thread's current culture.
-            return dt.ToString(formatString);
+            // The pattern comes from this dimension's culture, and DateTime.ToString(string,
+            // IFormatProvider) fills it in with the same culture.
+            return dt.ToString(formatString, info);
         }
 
         internal override void RegisterValue(object value)
@@ -485,6 +485,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             this.maxTimeUnit = TimeUnit.None;
             this.minTimeUnit = TimeUnit.Millennium;
             this.XCoordinates.Clear();
+            this.coordinatesAreOrdered = false;
         }
 
         internal Collection<DataHierarchyNode> XCoordinates = new Collection<DataHierarchyNode>();
