@@ -197,7 +197,6 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private static void OnYChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             DataPoint dp = (DataPoint)o;
-            double y = Convert.ToDouble( dp.Y );
         }
 
 
@@ -475,6 +474,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private static void OnInputDataChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             DataPoint dp = (DataPoint)o;
+            if (e.OldValue is INotifyPropertyChanged)
+            {
+                ((INotifyPropertyChanged)e.OldValue).PropertyChanged -= dp.inpc_PropertyChanged;
+            }
             if (e.NewValue is INotifyPropertyChanged)
             {
                 dp.RegisterPropetyChangeHandling(e.NewValue as INotifyPropertyChanged );
@@ -489,7 +492,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         void inpc_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             this.Chart.InvalidateSeriesAndChartVisual("Property changed :" + e.PropertyName);
-            ((INotifyPropertyChanged)this.InputData).PropertyChanged -= inpc_PropertyChanged;
+            ((INotifyPropertyChanged)sender).PropertyChanged -= inpc_PropertyChanged;
             
         }
         #endregion  InputData
@@ -1129,11 +1132,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
             else 
             {
-                if (this.From != null && this.To != null)
+                if (this.From != null)
                 {
                     if (this.To == null)
                     {
                         Utils.ExceptionHandler(this, new Exception("In data point '" + this.X.ToString() + "' value 'From' is defined but value 'To' is not."));
+                        this.State = DataPointState.Missing;
+                        return;
                     }
                     this.Y0Logical = this.YAxis.AxisMapping.Data2Logical(this.From);
                     this.Y1Logical = this.YAxis.AxisMapping.Data2Logical(this.To);
