@@ -277,7 +277,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
           // center to light the top part.
           cover.Height = (R1 - 2);
           double x = (width - cover.Width) / 2;
-          double y = sliceCenter.Y - R1 / 2 - cover.Height / 2;
+          double y = DataPoint.Series.CoordinateSystem.Height - (sliceCenter.Y - yOffset) - R1 / 2 - cover.Height / 2;
           cover.SetValue(Canvas.LeftProperty, x + xOffset);
           cover.SetValue(Canvas.TopProperty, y - yOffset);
           cover.Fill = CoverReflectionBrush();
