@@ -469,7 +469,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 e.Width = (this.R1 - 2) * 1.5;
                 e.Height = this.R1 - 2;
                 double xCoverGlare = (width - e.Width) / 2;
-                double yCoverGlare = this.sliceCenter.Y - R1 / 2 - e.Height / 2;
+                double yCoverGlare = height - (this.sliceCenter.Y - shiftY) - R1 / 2 - e.Height / 2;
                 e.SetValue(Canvas.LeftProperty, xCoverGlare + shiftX);
                 e.SetValue(Canvas.TopProperty, yCoverGlare - shiftY);
                 e.Fill = this.CoverReflectionBrush();
