@@ -183,14 +183,14 @@ namespace ComponentArt.Win.DataVisualization.Charting {
 
 
 			// The sign of the mean angle's sine decides which pass draws the end faces. With a
-			// sine of exactly 0, neither pass draws them.
+			// sine of exactly 0, both passes run and each draws the end faces on its own side.
 			double meanAngle = 0.5 * (angle0 + angle1);
 
 			double sinM = Math.Sin(meanAngle * Math.PI / 180d);
 
 			Color color = dataPoint.ActualColor;
 
-			if (farPart && sinM > 0 || !farPart && sinM < 0) {
+			if (farPart && sinM >= 0 || !farPart && sinM <= 0) {
 
 				Point[] points = new Point[6];
 				SizeF[] stripeHeights = new SizeF[6];
