@@ -431,6 +431,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private static void OnMarkerStrokeThicknessChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             DataPoint dp = (DataPoint)o;
+            dp.UpdateAfterPropertyChanged();
         }
 
 
