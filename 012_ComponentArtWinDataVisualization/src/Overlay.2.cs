@@ -54,6 +54,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         public GradientOverlay()
         {
             this.Stretch = true;
+            this.Gradients = new BrushCollection();
             this.Clip = null;
             this.Width = 0;
             this.Height = 0;
