@@ -41,7 +41,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     if (hitY > y)
                         w++;            // a downward crossing
                 }
-                else if (x1i <= x && x < x1j)
+                else if (x1i < x && x <= x1j)
                 {        // q is upward and may intersect the ray
                     double hitY = y1i + (y1j - y1i) / (x1j - x1i) * (x - x1i);
                     if (hitY > y)
