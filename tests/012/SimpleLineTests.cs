@@ -69,5 +69,15 @@ namespace Tests.P012
             Assert.True(area[0].IsClosed());
             Assert.Equal(4, area[0].Count);
         }
+
+        [Fact]
+        public void SinglePolygon_PointAboveTheRightmostVertexIsOutside()
+        {
+            // The vertical through (10, 5) meets the triangle only at that vertex, where both right
+            // edges end; the hit test counts both or neither.
+            SinglePolygon triangle = new SinglePolygon() { new System.Windows.Point(0, 0), new System.Windows.Point(10, 5), new System.Windows.Point(0, 10) };
+            Assert.False(triangle.HasInside(new System.Windows.Point(10, 0)));
+            Assert.True(triangle.HasInside(new System.Windows.Point(5, 5)));
+        }
     }
 }
