@@ -50,6 +50,8 @@ namespace ComponentArt.Silverlight.UI
 
         public static object GetResource(Theme oTheme, object sResourceKey)
         {           
+            // A theme with no base (only Source set) has nothing to load.
+            if (oTheme.BaseSource == null) return null;
             // The cache key is the string hash of BaseSource plus Source, so two themes whose
             // combined strings hash alike share one cached dictionary.
             int iResourceHash = (oTheme.BaseSource.ToString() + oTheme.Source.ToString()).GetHashCode();
