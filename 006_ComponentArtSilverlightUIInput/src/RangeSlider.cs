@@ -232,7 +232,7 @@ namespace ComponentArt.Silverlight.UI.Input
         Theme t = (Theme)change.NewValue;
         // The style stored for RangeSlider in the theme replaces Style; a theme without a Source
         // changes nothing.
-        if (t.Source != null)
+        if (t != null && t.Source != null)
         {
           Style sf = Theming.GetResource(t, typeof(RangeSlider)) as Style;
           if (sf != null)
