@@ -42,7 +42,7 @@ namespace ComponentArt.Silverlight.UI.Input
             {
                 Theme theme = (Theme)change.NewValue;
                 // A theme without a Source leaves the current Style in place.
-                if (theme.Source != null)
+                if (theme != null && theme.Source != null)
                     ctrl.Style = (Style)Theming.GetResource(theme, typeof(MaskedInput));
             }
         }
