@@ -118,7 +118,7 @@ namespace ComponentArt.Silverlight.UI.Input
         private static void OnThemePropertyChanged(System.Windows.DependencyObject d, System.Windows.DependencyPropertyChangedEventArgs e)
         {
             HtmlEditor htmlEditor = (HtmlEditor)d;
-            if (htmlEditor != null)
+            if (htmlEditor != null && htmlEditor.Theme != null)
             {
                 htmlEditor.Style = (Style)Theming.GetResource(htmlEditor.Theme, typeof(HtmlEditor));
             }
