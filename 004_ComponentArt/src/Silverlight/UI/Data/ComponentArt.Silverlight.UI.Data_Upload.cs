@@ -493,14 +493,13 @@ namespace ComponentArt.Silverlight.UI.Data {
             get { return (Theme)GetValue(ThemeProperty); } set { SetValue(ThemeProperty, value); }
         }
         /// <summary>
-        /// A null Theme throws on the cast result below. A theme without Source leaves both styles
-        /// unchanged.
+        /// A null Theme, or a theme without Source, leaves both styles unchanged.
         /// </summary>
         private static void OnThemePropertyChanged(DependencyObject dpObj, DependencyPropertyChangedEventArgs change) {
             Upload c = dpObj as Upload;
             if (c != null) {
                 Theme thm = (Theme)change.NewValue;
-                if (thm.Source != null) {
+                if (thm != null && thm.Source != null) {
                     c.Style = (Style)Theming.GetResource(thm, typeof(Upload));
                     // Item styles only reach items added later, because AddFileToUpload copies
                     // ItemStyle when it creates each item.
