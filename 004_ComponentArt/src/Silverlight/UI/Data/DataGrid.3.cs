@@ -179,7 +179,7 @@ namespace ComponentArt.Silverlight.UI.Data
 
       // A theme without a Source leaves every current style in place; with one, each part's style
       // is replaced by the theme resource for its type.
-      if (theme.Source != null)
+      if (theme != null && theme.Source != null)
       {
         dataGrid.CellStyle = (Style)Theming.GetResource(theme, typeof(DataGridCell));
         dataGrid.ColumnHeaderStyle = (Style)Theming.GetResource(theme, typeof(DataGridColumnHeader));
