@@ -1549,7 +1549,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             {
                 Theme theme = (Theme)change.NewValue;
                 // A theme without a Source is ignored, leaving the current styles in place.
-                if (theme.Source != null)
+                if (theme != null && theme.Source != null)
                 {
                     sampleNavBar.Style = (Style)Theming.GetResource(theme, typeof(NavBar));
                     sampleNavBar.ItemStyle = (Style)Theming.GetResource(theme, typeof(NavBarItem));
