@@ -218,7 +218,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             {
                 Theme th = (Theme)change.NewValue;
                 // A theme without a Source leaves the current styles unchanged.
-                if (th.Source != null)
+                if (th != null && th.Source != null)
                 {
                     cont.Style = (Style)Theming.GetResource(th, typeof(ContextMenu));
                     cont.ItemStyle = (Style)Theming.GetResource(th, typeof(MenuItem));
