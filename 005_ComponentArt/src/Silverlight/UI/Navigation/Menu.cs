@@ -514,8 +514,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             new PropertyMetadata(OnThemePropertyChanged));
 
         /// <summary>
-        /// The new Theme must not be null, because Source is read without a check. Styles are
-        /// replaced only when Source is set.
+        /// Styles are replaced only when the new Theme is set and has a Source.
         /// </summary>
         static void OnThemePropertyChanged(DependencyObject dpObj, DependencyPropertyChangedEventArgs change)
         {
@@ -523,7 +522,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             if (d != null)
             {
                 Theme t = (Theme)change.NewValue;
-                if (t.Source != null)
+                if (t != null && t.Source != null)
                 {
                     d.Style = Theming.GetResource(t, typeof(Menu)) as Style;
                     d.ItemStyle = Theming.GetResource(t, typeof(MenuItem)) as Style;
