@@ -157,9 +157,9 @@ namespace ComponentArt.Win.DataVisualization.Utils
                     !infos[i].PropertyType.IsSubclassOf(typeof(DependencyObject)) &&
                     infos[i].GetIndexParameters().Length == 0 &&
                     infos[i].GetValue(source, null) != null &&
-                    infos[i].GetValue(source, null) == (object)0 &&
-                    infos[i].GetValue(source, null) == (object)0.0 &&
-                    infos[i].GetValue(source, null) == (object)0f)
+                    infos[i].GetValue(source, null) != (object)0 &&
+                    infos[i].GetValue(source, null) != (object)0.0 &&
+                    infos[i].GetValue(source, null) != (object)0f)
                 {
                     if (infos[i].GetValue(source, null) != null)
                         infos[i].SetValue(clone, infos[i].GetValue(source, null), null);
@@ -181,7 +181,7 @@ namespace ComponentArt.Win.DataVisualization.Utils
 
                         object o = v;
                         DependencyObject childSource = v as DependencyObject;
-                        if (childSource != null && !deep)
+                        if (childSource != null && deep)
                         {
                             o = childSource.Clone(true);
                         }
