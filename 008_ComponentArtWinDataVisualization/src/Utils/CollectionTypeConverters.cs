@@ -216,9 +216,9 @@ namespace ComponentArt.Win.DataVisualization.Utils
         /// <returns>The converted value.</returns>
         protected override double StringToValueConvertor(string s)
         {
-            // double.Parse uses the current culture and throws FormatException or
+            // double.Parse uses the invariant culture and throws FormatException or
             // OverflowException on a bad token, which ConvertFrom then wraps.
-            return double.Parse(s);
+            return double.Parse(s, CultureInfo.InvariantCulture);
         }
     }
 
