@@ -26,6 +26,16 @@ namespace Tests.P009
         }
 
         [Fact]
+        public void DictionaryToObject_reuses_the_type_for_the_same_keys()
+        {
+            object first = new Hashtable { { "Name", "North" } }.ToObject("item");
+            object second = new Hashtable { { "Name", "South" } }.ToObject("item");
+
+            Assert.Same(first.GetType(), second.GetType());
+            Assert.Equal("South", second.GetType().GetProperty("Name").GetValue(second, null));
+        }
+
+        [Fact]
         public void DictionaryToObject_rejects_a_key_that_is_not_a_name()
         {
             Assert.Throws<ArgumentException>(() => new Hashtable { { "2nd", 1 } }.ToObject("bad"));
