@@ -74,6 +74,23 @@ namespace Tests.P009
         }
 
         [Fact]
+        public void DoubleCollectionTypeConverter_reads_points_where_the_culture_uses_commas()
+        {
+            CultureInfo saved = CultureInfo.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                var doubles = (ObservableCollection<double>)new DoubleCollectionTypeConverter().ConvertFrom(null, CultureInfo.InvariantCulture, "0.5 1.5");
+
+                Assert.Equal(new[] { 0.5, 1.5 }, doubles.ToArray());
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = saved;
+            }
+        }
+
+        [Fact]
         public void DoubleCollectionTypeConverter_names_the_member_it_cannot_read()
         {
             var error = Assert.Throws<Exception>(() => new DoubleCollectionTypeConverter().ConvertFrom(null, CultureInfo.InvariantCulture, "1 x"));
