@@ -578,7 +578,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
                 _verticalScrollBar.Value = -_treeGrid.Margin.Top;
                 // Example: a desired height of 300 and an actual height of 600 give Maximum 300
                 // and a viewport of 300 / 600 * 300 = 150.
-                _verticalScrollBar.ViewportSize = _treeGrid.DesiredSize.Height / _treeGrid.ActualHeight * _verticalScrollBar.Maximum;
+                _verticalScrollBar.ViewportSize = _treeGrid.ActualHeight > 0 ? _treeGrid.DesiredSize.Height / _treeGrid.ActualHeight * _verticalScrollBar.Maximum : 0;
                 _verticalScrollBar.Visibility = _verticalScrollBar.Maximum > 0 ? Visibility.Visible : Visibility.Collapsed;
                 _verticalScrollBar.ValueChanged += VerticalScrollBar_ValueChanged;
                 if (_verticalScrollBar.Value != -_treeGrid.Margin.Top)
