@@ -1676,6 +1676,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 				_horizontalScrollBar.ViewportSize = actualWidth > 0 ? Math.Max(0, width/actualWidth)*_horizontalScrollBar.Maximum : 0;
 				_horizontalScrollBar.Visibility = _horizontalScrollBar.Maximum > 0 ? Visibility.Visible : Visibility.Collapsed;
 				_horizontalScrollBar.ValueChanged += HorizontalScrollBar_ValueChanged;
+				if (_horizontalScrollBar.Value != -_columnGrid.Margin.Left) UpdateView(false);
 			}
 		}
 
@@ -1765,6 +1766,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 				_verticalScrollBar.ViewportSize = actualHeight > 0 ? Math.Max(0, height/actualHeight)*_verticalScrollBar.Maximum : 0;
 				_verticalScrollBar.Visibility = _verticalScrollBar.Maximum > 0 ? Visibility.Visible : Visibility.Collapsed;
 				_verticalScrollBar.ValueChanged += VerticalScrollBar_ValueChanged;
+				if (_verticalScrollBar.Value != -_rowGrid.Margin.Top) UpdateView(false);
 
 				// The wheel handler is removed first and added back only while the bar is visible,
 				// so it is never attached twice and the wheel does nothing when everything fits.
