@@ -22,8 +22,8 @@ namespace ComponentArt.Silverlight.UI.Data
                     return String.Format(culture, s, value);
                 }
             }
-            // With no format, a null value throws here.
-            return value.ToString();
+            // With no format, a null value shows as empty text.
+            return value == null ? String.Empty : value.ToString();
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
