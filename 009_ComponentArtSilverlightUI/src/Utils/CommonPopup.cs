@@ -440,10 +440,12 @@ namespace ComponentArt.Silverlight.UI.Utils
             {
                 if (c.innerPopup != null)
                 {
-                    // OnOpened and OnClosed are raised here, and also from the popup's own Opened
-                    // and Closed handlers attached in OnApplyTemplate.
+                    // OnOpened and OnClosed are raised here until OnApplyTemplate attaches the
+                    // popup's own Opened and Closed handlers, which raise them from then on.
                     c.innerPopup.IsOpen = c.IsOpen;
 
+                    if (!c._templateApplied)
+                    {
                     if (c.IsOpen)
                     {
                         c.OnOpened();
@@ -451,6 +453,7 @@ namespace ComponentArt.Silverlight.UI.Utils
                     else
                     {
                         c.OnClosed();
+                    }
                     }
                 }
             }
