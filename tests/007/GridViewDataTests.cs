@@ -39,6 +39,21 @@ namespace Tests.P007
         }
 
         [Fact]
+        public void NumbersKeepTheirDecimalPointUnderAnyCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("[Name] < 2.5", Sql(2.5, GridViewDataConditionOperand.LessThan));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void NullValuesUseIsNullOnlyForEquality()
         {
             Assert.Equal("[Name] IS NULL", Sql(null, GridViewDataConditionOperand.Equals));
