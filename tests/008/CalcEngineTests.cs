@@ -121,6 +121,14 @@ namespace Tests.P008
         }
 
         [Fact]
+        public void GroupComputeOverNoRowsGivesAnEmptyTable()
+        {
+            var context = new ExpressionEvaluationContext(null);
+            context["sales"] = Sales();
+            Assert.Empty((IEnumerable)Run("sales.Filter(Sales > 100).Group(Region) Compute(total = sum(Sales))", context));
+        }
+
+        [Fact]
         public void StatisticalMedianOfAProjection()
         {
             var context = new ExpressionEvaluationContext(null);
