@@ -138,6 +138,19 @@ namespace Tests.P008
         }
 
         [Fact]
+        public void StatisticalAnovaOfTwoSeriesOfTwoValues()
+        {
+            var context = new ExpressionEvaluationContext(null);
+            context.RegisterCustomOperator(typeof(ComponentArt.Win.DataVisualization.CalcExtensions.Statistical.CustomOperators));
+            context["a"] = new[] { 1.0, 2.0 };
+            context["b"] = new[] { 3.0, 5.0 };
+
+            // Treatment SS 6.25 over 1 degree of freedom, error SS 2.5 over 2: F = 6.25 / 1.25.
+            var anova = (ComponentArt.Win.DataVisualization.CalcExtensions.Statistical.Anova)Run("a.Anova(Series1 = b)", context);
+            Assert.Equal(5.0, anova.F, 9);
+        }
+
+        [Fact]
         public void FinancialSimpleMovingAverageTakesItsPeriodByName()
         {
             var context = new ExpressionEvaluationContext(null);
