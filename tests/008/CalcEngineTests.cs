@@ -197,5 +197,11 @@ namespace Tests.P008
             Assert.Equal("String literal not closed", new CalcProgram { Source = "a + 'open" }.Error);
             Assert.Null(new CalcProgram { Source = "if (a) { b } c" }.Error);
         }
+
+        [Fact]
+        public void ALiteralEndingInABackslashIsNotClosed()
+        {
+            Assert.Equal("String literal not closed", new CalcProgram { Source = "'abc\\" }.Error);
+        }
     }
 }
