@@ -203,5 +203,13 @@ namespace Tests.P008
         {
             Assert.Equal("String literal not closed", new CalcProgram { Source = "'abc\\" }.Error);
         }
+
+        [Fact]
+        public void ANewProgramSourceReplacesTheOldTree()
+        {
+            var program = new CalcProgram { Source = "1 + 1" };
+            program.Source = "2 + 3";
+            Assert.Single(program.Children);
+        }
     }
 }
