@@ -89,5 +89,16 @@ namespace ComponentArt.Win.DataVisualization.Charting
             Utils.Detach(m);
             this.chart.AreaMembersContainer.Children.Remove(m);
         }
+        protected override void ClearItems()
+        {
+            var items = new List<AxisChartAreaMember>(this);
+            base.ClearItems();
+            foreach (var m in items)
+            {
+                m.DetachAreaMember();
+                Utils.Detach(m);
+                this.chart.AreaMembersContainer.Children.Remove(m);
+            }
+        }
     }
 }
