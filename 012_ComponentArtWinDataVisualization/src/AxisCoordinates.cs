@@ -296,7 +296,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                         break;
                     case AxisPosition.Right: coordinateLabel.MoveToTheRightOf(new Point(margin, mapping.Logical2Device(effectiveValue, mapping.Depth)));
                         break;
-                    case AxisPosition.Top: coordinateLabel.MoveAbove(new Point(mapping.Logical2Device(effectiveValue, mapping.Depth), h - margin));
+                    case AxisPosition.Top: coordinateLabel.MoveAbove(new Point(mapping.Logical2Device(effectiveValue, mapping.Depth), h));
                         break;
                     // Bottom labels are positioned at depth 0, unlike the other sides, which use
                     // mapping.Depth.
