@@ -287,7 +287,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     curMax = AxisMapping.Data2Logical(AxisMapping.ActualMaxValue, 1);
                 }
 
-                if (curMin < curMax)
+                if (curMin < curMax && Template != null)
                 {
                     Grid grid = new Grid();
 
