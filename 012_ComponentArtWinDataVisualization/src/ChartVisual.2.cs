@@ -27,15 +27,17 @@ namespace ComponentArt.Win.DataVisualization.Charting
         public object ObjectShown { get; set; }             // The data object shown by the visual; for debugging only
 
         /// <summary>
-        /// Re-adding under an existing name detaches the previous element first; the cast assumes
-        /// the previous entry was a FrameworkElement.
+        /// Re-adding under an existing name detaches the previous element or nested visual first.
         /// </summary>
         public void Add(string name, FrameworkElement visualElement)
         {
             object prevObj;
             if (elements.TryGetValue(name, out prevObj))
             {
-                Utils.Detach((FrameworkElement)prevObj);
+                if (prevObj is ChartVisual)
+                    (prevObj as ChartVisual).Detach();
+                else
+                    Utils.Detach(prevObj as FrameworkElement);
                 elements[name] = visualElement;
             }
             else
