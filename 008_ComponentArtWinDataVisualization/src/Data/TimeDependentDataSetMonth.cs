@@ -81,7 +81,9 @@ namespace ComponentArt.Win.DataVisualization.Data
             // The backward scan finds the nearest populated day at or before the requested one,
             // and the forward scan moves only if none was found. The chosen day then returns its
             // latest item not later than time, or null.
-            return days[i].GetClosestLeftItem(time);
+            DataItem item = days[i].GetClosestLeftItem(time);
+            while (item == null && i > 0) if (days[--i] != null) item = days[i].GetClosestLeftItem(time);
+            return item;
         }
 
         internal override StatisticsTimeRangeItem[] GetStatisticsInRange(System.DateTime startTime, System.DateTime endTime)
