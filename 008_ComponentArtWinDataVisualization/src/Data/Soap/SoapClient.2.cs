@@ -145,7 +145,16 @@ namespace ComponentArt.Win.DataVisualization.Data.Soap
             // unpacked.
             if (!e.Cancelled && e.Error == null)
             {
-                SoapEnvelope returnedEnvelope = new SoapEnvelope(e.Result as XElement);
+                SoapEnvelope returnedEnvelope;
+                try
+                {
+                    returnedEnvelope = new SoapEnvelope(e.Result as XElement);
+                }
+                catch (Exception ex)
+                {
+                    this.RaiseRequestCompletedEvent(new SoapRequestCompletedEventArgs(ex, false, e.UserState, null));
+                    return;
+                }
                 returnedEnvelope.SoapAction = this.SoapAction;
                 if (returnedEnvelope.Fault != null)
                 {
