@@ -25,9 +25,10 @@ namespace ComponentArt.Win.DataVisualization.Data.Operators
     {
         /// <summary>
         /// Parsed script tree, filled on the first run with a non-empty script and reused on every
-        /// later run.
+        /// later run until the script changes.
         /// </summary>
         private ASNode programNode;
+        private string programCode;
         private ExpressionEvaluator evaluator;
         /// <summary>
         /// Created on the first run and kept. It holds one variable per output point that existed
@@ -115,7 +116,7 @@ namespace ComponentArt.Win.DataVisualization.Data.Operators
             string code = (string)Content;
             try
             {
-                if (programNode == null)
+                if (programNode == null || code != programCode)
                 {
                     // An empty script leaves programNode null, so a later run with non-empty
                     // Content still gets parsed.
@@ -123,6 +124,7 @@ namespace ComponentArt.Win.DataVisualization.Data.Operators
                     {
                         return;
                     }
+                    programCode = code;
                     if (evaluator == null)
                     {
                         Parser parser = new Parser();
