@@ -199,5 +199,14 @@ namespace Tests.P008
             Assert.Contains("Cube [Nope] not found.", result.Error.Message);
             Assert.Throws<TargetInvocationException>(() => result.Result);
         }
+
+        [Fact]
+        public void AFaultOnADiscoverStepEndsTheLoadWithTheServersError()
+        {
+            var context = new XmlaCubeContext(uri, "Nope", "Sales");
+            var load = Load(context);
+            Assert.Equal("Catalog 'Nope' not found.", load.Error.Message);
+            Assert.Equal(CubeContextState.Error, context.State);
+        }
     }
 }
