@@ -149,5 +149,34 @@ namespace Tests.P008
 
             Assert.Equal(range.GetHashCode(), new TimeRange().GetHashCode(range));
         }
+
+        [Fact]
+        public void CompositeTakesAVariableAddedAfterItWasRead()
+        {
+            var table = new GenericTableFromCSV();
+            table.Read("Date,Sales,Units\n2020-03-01,1,4\n2020-03-02,2,5\n");
+            var ctx = Context("en-US");
+            var range = new TimeRange(new DateTime(2020, 3, 1), new DateTime(2020, 3, 3));
+            var composite = new TimeDependentCompositeVariable();
+            composite.Add(new TimeDependentVariableFromGenericTable(table, "Sales", ctx));
+            composite.GetValueForRange(range);
+
+            composite.Add(new TimeDependentVariableFromGenericTable(table, "Units", ctx));
+
+            Assert.Equal(9.0, new GenericPropertyInfo("Units").GetValue(composite.GetValueForRange(range)));
+        }
+
+        [Fact]
+        public void ClosestLeftItemIsTheLatestRowAtOrBeforeTheTime()
+        {
+            var table = new GenericTableFromCSV();
+            table.Read("Date,Sales\n2019-12-01 00:00,1\n2020-02-03 00:00,2\n2020-03-02 12:00,3\n2020-03-05 12:00,4\n");
+            var root = new TimeDependentDataSetRoot(table);
+            Func<DateTime, DateTime> closest = t => root.GetClosestLeftItem(t).Date;
+
+            Assert.Equal(new DateTime(2019, 12, 1), closest(new DateTime(2020, 1, 20)));
+            Assert.Equal(new DateTime(2020, 2, 3), closest(new DateTime(2020, 3, 2, 9, 0, 0)));
+            Assert.Equal(new DateTime(2020, 3, 2, 12, 0, 0), closest(new DateTime(2020, 3, 5, 9, 0, 0)));
+        }
     }
 }
