@@ -69,5 +69,15 @@ namespace Tests.P008
 
             Assert.Equal(new double[] { 10, 10, 10 }, items.Select(i => Math.Round(i.Value, 6)).ToArray());
         }
+
+        [Fact]
+        public void AddedVariableKeepsTheDataTimeContext()
+        {
+            var ctx = new TimeContext();
+
+            KPIData data = new KPIData() { TimeContext = ctx }.AddVariable(DailySales(), "Sales");
+
+            Assert.Same(ctx, data.TimeContext);
+        }
     }
 }
