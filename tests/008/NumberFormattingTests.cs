@@ -51,5 +51,14 @@ namespace Tests.P008
             Assert.Equal("12.5", Format("12.5", NumberFormat.Decimal));
             Assert.Equal("", Format(null, NumberFormat.None));
         }
+
+        [Fact]
+        public void DoubleCollectionKeepsDecimalPointsAndSigns()
+        {
+            var values = (System.Collections.ObjectModel.ObservableCollection<double>)new DoubleCollectionTypeConverter()
+                .ConvertFrom(null, System.Globalization.CultureInfo.InvariantCulture, "1.5 -2");
+
+            Assert.Equal(new[] { 1.5, -2 }, values.ToArray());
+        }
     }
 }
