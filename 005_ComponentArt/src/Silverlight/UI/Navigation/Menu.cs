@@ -1006,7 +1006,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
 
 		protected override bool  IsItemItsOwnContainerOverride(object item)
 		{
-			return(item is Menu);
+			return(item is MenuItem);
 		}
 
         private CustomAttributeMappingCollection ConstructDefaultAttributeMap()
