@@ -93,7 +93,7 @@ namespace ComponentArt.SOA.UI
 
             if (DataFieldValue is Int32 || DataFieldValue is Double)
             {
-                sSqlFormattedValue = DataFieldValue.ToString();
+                sSqlFormattedValue = Convert.ToString(DataFieldValue, System.Globalization.CultureInfo.InvariantCulture);
             }
             else if (DataFieldValue is DateTime)
             {
