@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
 using ComponentArt.SOA.UI;
 using Xunit;
 
@@ -25,6 +27,21 @@ namespace Tests.P016
             Assert.Equal("[Name] LIKE 'b%'", Sql("b", SoaDataGridDataConditionOperand.StartsWith));
             Assert.Equal("[Name] IN ('1','x')", Sql(new object[] { 1, "x" }, SoaDataGridDataConditionOperand.In));
             Assert.Equal("[Name] NOT IN ('1')", Sql(new object[] { 1 }, SoaDataGridDataConditionOperand.NotIn));
+        }
+
+        [Fact]
+        public void ADecimalValueIsWrittenWithAPointUnderACommaCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("[Name] > 2.5", Sql(2.5, SoaDataGridDataConditionOperand.GreaterThan));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
