@@ -190,9 +190,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
         {
             get
             {
-                // Any AxisId other than the X axis name, including a secondary Y axis, spans the
-                // main X axis; an X axis line spans the main Y axis.
-                if (this.AxisId != "XAxis")
+                // A line on any X axis spans the main Y axis; any other line spans the main X axis.
+                if (!this.AxisMapping.IsXAxis)
                 {
                     return this.CoordinatesMapping.XAxisMapping;
                 }
@@ -213,12 +212,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 return;
             }
             double line = this.AxisMapping.Data2Logical(this.Value);
-            // A value outside the axis's current logical range draws nothing new, and the Line
-            // element keeps whatever coordinates it already had.
+            // A value outside the axis's current logical range hides the line and draws nothing new.
             if (line < this.AxisMapping.ActualLogicalMinValue || line > this.AxisMapping.ActualLogicalMaxValue)
             {
+                this.line.Visibility = Visibility.Collapsed;
                 return;
             }
+            this.line.Visibility = Visibility.Visible;
             double min = this.OtherAxisMapping.ActualLogicalMinValue;
             double max = this.OtherAxisMapping.ActualLogicalMaxValue;
             double depth = this.CoordinatesMapping.ActualDepth;
