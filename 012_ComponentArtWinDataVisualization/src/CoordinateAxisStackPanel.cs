@@ -676,16 +676,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// <summary>
         /// Only string values are converted. Each is tried as a double, then as a DateTime, both
         /// using the invariant culture. Example: "12.5" becomes the double 12.5, and "abc" fails both
-        /// and stays a string. MaxValue is looked at only when MinValue is null or a string that
-        /// converted.
+        /// and stays a string. MaxValue is looked at unless MinValue is a string that fails both.
         /// </summary>
         private void TryToConvertMinMax()
         { 
             // is double
-            if (MinValue != null)
+            if (MinValue != null && MinValue is string)
             {
-                if (!(MinValue is string))
-                    return;
                 try
                 {
                     double d = Convert.ToDouble(MinValue, CultureInfo.InvariantCulture);
