@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -331,7 +332,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
                                     // slot in front of the scrollbars. Other visuals are appended
                                     // at the end.
                                     if(i < indexOfFirstScrollBar)
-                                        Children.Insert(i, visual);
+                                        Children.Insert(Math.Min(i, Children.Count), visual);
                                     else
                                         Children.Add(visual);                                    
                                 }
@@ -375,11 +376,11 @@ namespace ComponentArt.Win.DataVisualization.Charting {
         private void TryToConvertMinMax() {
             if (null != MinValue && MinValue is string) {
                 try {
-                    double min = Convert.ToDouble(MinValue);
+                    double min = Convert.ToDouble(MinValue, CultureInfo.InvariantCulture);
                     MinValue = min;
                 } catch {
                     try {
-                        DateTime dateMin = Convert.ToDateTime(MinValue);
+                        DateTime dateMin = Convert.ToDateTime(MinValue, CultureInfo.InvariantCulture);
                         MinValue = dateMin;
                     } catch {
                         return;
@@ -390,11 +391,11 @@ namespace ComponentArt.Win.DataVisualization.Charting {
             if (null != MaxValue) {
                 if (MaxValue is string) {
                     try {
-                        double max = Convert.ToDouble(MaxValue);
+                        double max = Convert.ToDouble(MaxValue, CultureInfo.InvariantCulture);
                         MaxValue = max;
                     } catch {
                         try {
-                            DateTime dateMax = Convert.ToDateTime(MaxValue);
+                            DateTime dateMax = Convert.ToDateTime(MaxValue, CultureInfo.InvariantCulture);
                             MaxValue = dateMax;
                         } catch {
                             return;
