@@ -108,6 +108,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 		static void OnStripeTemplateChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
 		{
 			CoordinateStripes uie = (CoordinateStripes)o;
+			uie.UpdateVisual();
 		}
 		DataTemplate ActualStripeTemplate
 		{
@@ -165,6 +166,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			
 			PrepareYAxis();		
 			Visual.Children.Clear();			
+			visual = null;
 			BuildVisual();
 			if (visual != null)
 				Visual.Children.Add(visual);
@@ -184,6 +186,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 		bool PrepareCoordinates()
 		{
 			Axis axis = ActualAxis;		
+			if (axis == null)
+				return false;
 			if (ActualCoordinates == null)
 			{
 				AxisAnnotation annotation = axis.ActualAnnotation;
@@ -398,10 +402,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
 					p2 = coords.Logical2Device(omax, value2, coords.Depth);
 				}
 
-				// Returning here also drops bands already built, because this pass never adds the
-				// canvas.
+				// Only this band is skipped; the others are still drawn.
 				if (!ValidPoint(p1) || !ValidPoint(p2))
-					return;				// should pick up during resize
+					continue;				// should pick up during resize
 
 				// The rectangle is normalised from two opposite corners, whichever order they came
 				// in.
