@@ -301,7 +301,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     System.Globalization.DateTimeFormatInfo info = CultureInfo.DateTimeFormat;
                     formatString = info.MonthDayPattern.Replace("MMMM", "MMM");
                 }
-                return ((DateTime)val).ToString(formatString);
+                return ((DateTime)val).ToString(formatString, CultureInfo);
             }
         }
 
@@ -345,7 +345,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         internal string Format(DateTime val)
         {
-            return val.ToString(FormatString(level, upperLevel));
+            return val.ToString(FormatString(level, upperLevel), CultureInfo);
         }
 
     }
