@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Threading;
 using ComponentArt.Win.DataVisualization.Charting;
 using Xunit;
 
@@ -77,6 +78,23 @@ namespace Tests.P012
             DataDimensionDateTime d = Register<DataDimensionDateTime>(true, new DateTime(2020, 1, 1), new DateTime(2020, 1, 2));
             Assert.Equal(DateTimeLevel.Day, d.GetDefaultAnnotationLevel(new DateTime(2020, 1, 1), new DateTime(2020, 1, 8)));
             Assert.Equal(DateTimeLevel.Month, d.GetDefaultAnnotationLevel(new DateTime(2020, 1, 1), new DateTime(2020, 6, 1)));
+        }
+
+        [Fact]
+        public void DateLabels_TakeMonthNamesFromTheDimensionCulture()
+        {
+            CultureInfo saved = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+                CultureInfo fr = new CultureInfo("fr-FR");
+                string february = fr.DateTimeFormat.AbbreviatedMonthNames[1];
+                Assert.Contains(february, new DataDimensionDateTime() { CultureInfo = fr }.Format(new DateTime(2020, 2, 1), "y"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = saved;
+            }
         }
     }
 }
