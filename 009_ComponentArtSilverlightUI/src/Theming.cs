@@ -50,6 +50,8 @@ namespace ComponentArt.Silverlight.UI
 
         public static object GetResource(Theme oTheme, object sResourceKey)
         {           
+            // A theme with no base (only Source set) has nothing to load.
+            if (oTheme.BaseSource == null) return null;
             // The cache key is the string hash of BaseSource plus Source, so two themes whose
             // combined strings hash alike share one cached dictionary.
             int iResourceHash = (oTheme.BaseSource.ToString() + oTheme.Source.ToString()).GetHashCode();
@@ -90,8 +92,11 @@ namespace ComponentArt.Silverlight.UI
                 return null;
             }
 
-            StreamReader reader = new StreamReader(info.Stream);
-            string sourceXamlString = reader.ReadToEnd();
+            string sourceXamlString;
+            using (StreamReader reader = new StreamReader(info.Stream))
+            {
+                sourceXamlString = reader.ReadToEnd();
+            }
                 
             string extraRDs = "";
             // Starts at 1, so the first entry of oTheme.Resources is never added; only the later

@@ -27,15 +27,17 @@ namespace ComponentArt.Win.DataVisualization.Charting
         public object ObjectShown { get; set; }             // The data object shown by the visual; for debugging only
 
         /// <summary>
-        /// Re-adding under an existing name detaches the previous element first; the cast assumes
-        /// the previous entry was a FrameworkElement.
+        /// Re-adding under an existing name detaches the previous element or nested visual first.
         /// </summary>
         public void Add(string name, FrameworkElement visualElement)
         {
             object prevObj;
             if (elements.TryGetValue(name, out prevObj))
             {
-                Utils.Detach((FrameworkElement)prevObj);
+                if (prevObj is ChartVisual)
+                    (prevObj as ChartVisual).Detach();
+                else
+                    Utils.Detach(prevObj as FrameworkElement);
                 elements[name] = visualElement;
             }
             else
@@ -129,19 +131,20 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 object oldElement;
                 if (elements.TryGetValue(newElement.Key, out oldElement))
                 {
-                    if (oldElement is ChartVisual)
+                    if (oldElement is ChartVisual && newElement.Value is ChartVisual)
                     {
                         modifiedElements.Add(newElement.Key);
                         (oldElement as ChartVisual).ReplaceElements(newElement.Value as ChartVisual);
                     }
-                    else if (oldElement is FrameworkElement)
+                    else if (oldElement is FrameworkElement && newElement.Value is FrameworkElement)
                     {
                         modifiedElements.Add(newElement.Key);
                         Replace(oldElement as FrameworkElement, newElement.Value as FrameworkElement);
                     }
                     // The new value is recorded even when the old one could not be swapped inside
                     // its panel.
-                    elements[newElement.Key] = newElement.Value;
+                    if (modifiedElements.Contains(newElement.Key))
+                        elements[newElement.Key] = newElement.Value;
                 }
             }
 
@@ -206,9 +209,12 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 if (elements.TryGetValue(key, out prevObj))
                 {
                     FrameworkElement fe = prevObj as FrameworkElement;
-                    if (fe == value)
+                    if (prevObj == value)
                         return;
-                    Utils.Detach(fe);
+                    if (prevObj is ChartVisual)
+                        (prevObj as ChartVisual).Detach();
+                    else
+                        Utils.Detach(fe);
                     elements[key] = value;
                 }
                 else

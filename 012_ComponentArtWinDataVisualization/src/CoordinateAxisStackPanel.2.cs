@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -331,7 +332,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
                                     // slot in front of the scrollbars. Other visuals are appended
                                     // at the end.
                                     if(i < indexOfFirstScrollBar)
-                                        Children.Insert(i, visual);
+                                        Children.Insert(Math.Min(i, Children.Count), visual);
                                     else
                                         Children.Add(visual);                                    
                                 }
@@ -369,19 +370,17 @@ namespace ComponentArt.Win.DataVisualization.Charting {
 
         /// <summary>
         /// Converts string bounds to double, or to DateTime if that fails. An unconvertible
-        /// MinValue returns early, so MaxValue is then left unconverted. A non-string MinValue also
-        /// returns early and skips MaxValue.
+        /// MinValue returns early, so MaxValue is then left unconverted. A non-string MinValue is
+        /// left as it is and MaxValue is still converted.
         /// </summary>
         private void TryToConvertMinMax() {
-            if (null != MinValue) {
-                if (!(MinValue is string))
-                    return;
+            if (null != MinValue && MinValue is string) {
                 try {
-                    double min = Convert.ToDouble(MinValue);
+                    double min = Convert.ToDouble(MinValue, CultureInfo.InvariantCulture);
                     MinValue = min;
                 } catch {
                     try {
-                        DateTime dateMin = Convert.ToDateTime(MinValue);
+                        DateTime dateMin = Convert.ToDateTime(MinValue, CultureInfo.InvariantCulture);
                         MinValue = dateMin;
                     } catch {
                         return;
@@ -392,11 +391,11 @@ namespace ComponentArt.Win.DataVisualization.Charting {
             if (null != MaxValue) {
                 if (MaxValue is string) {
                     try {
-                        double max = Convert.ToDouble(MaxValue);
+                        double max = Convert.ToDouble(MaxValue, CultureInfo.InvariantCulture);
                         MaxValue = max;
                     } catch {
                         try {
-                            DateTime dateMax = Convert.ToDateTime(MaxValue);
+                            DateTime dateMax = Convert.ToDateTime(MaxValue, CultureInfo.InvariantCulture);
                             MaxValue = dateMax;
                         } catch {
                             return;

@@ -121,12 +121,33 @@ namespace Tests.P008
         }
 
         [Fact]
+        public void GroupComputeOverNoRowsGivesAnEmptyTable()
+        {
+            var context = new ExpressionEvaluationContext(null);
+            context["sales"] = Sales();
+            Assert.Empty((IEnumerable)Run("sales.Filter(Sales > 100).Group(Region) Compute(total = sum(Sales))", context));
+        }
+
+        [Fact]
         public void StatisticalMedianOfAProjection()
         {
             var context = new ExpressionEvaluationContext(null);
             context.RegisterCustomOperator(typeof(ComponentArt.Win.DataVisualization.CalcExtensions.Statistical.CustomOperators));
             context["sales"] = Sales();
             Assert.Equal(6.0, Run("sales.Median(Sales)", context));
+        }
+
+        [Fact]
+        public void StatisticalAnovaOfTwoSeriesOfTwoValues()
+        {
+            var context = new ExpressionEvaluationContext(null);
+            context.RegisterCustomOperator(typeof(ComponentArt.Win.DataVisualization.CalcExtensions.Statistical.CustomOperators));
+            context["a"] = new[] { 1.0, 2.0 };
+            context["b"] = new[] { 3.0, 5.0 };
+
+            // Treatment SS 6.25 over 1 degree of freedom, error SS 2.5 over 2: F = 6.25 / 1.25.
+            var anova = (ComponentArt.Win.DataVisualization.CalcExtensions.Statistical.Anova)Run("a.Anova(Series1 = b)", context);
+            Assert.Equal(5.0, anova.F, 9);
         }
 
         [Fact]
@@ -175,6 +196,20 @@ namespace Tests.P008
             Assert.Equal("Expected ')'", new CalcProgram { Source = "f(1, 2" }.Error);
             Assert.Equal("String literal not closed", new CalcProgram { Source = "a + 'open" }.Error);
             Assert.Null(new CalcProgram { Source = "if (a) { b } c" }.Error);
+        }
+
+        [Fact]
+        public void ALiteralEndingInABackslashIsNotClosed()
+        {
+            Assert.Equal("String literal not closed", new CalcProgram { Source = "'abc\\" }.Error);
+        }
+
+        [Fact]
+        public void ANewProgramSourceReplacesTheOldTree()
+        {
+            var program = new CalcProgram { Source = "1 + 1" };
+            program.Source = "2 + 3";
+            Assert.Single(program.Children);
         }
     }
 }

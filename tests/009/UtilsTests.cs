@@ -26,6 +26,16 @@ namespace Tests.P009
         }
 
         [Fact]
+        public void DictionaryToObject_reuses_the_type_for_the_same_keys()
+        {
+            object first = new Hashtable { { "Name", "North" } }.ToObject("item");
+            object second = new Hashtable { { "Name", "South" } }.ToObject("item");
+
+            Assert.Same(first.GetType(), second.GetType());
+            Assert.Equal("South", second.GetType().GetProperty("Name").GetValue(second, null));
+        }
+
+        [Fact]
         public void DictionaryToObject_rejects_a_key_that_is_not_a_name()
         {
             Assert.Throws<ArgumentException>(() => new Hashtable { { "2nd", 1 } }.ToObject("bad"));
@@ -61,6 +71,23 @@ namespace Tests.P009
             Assert.Equal(new[] { 1.5, -2, 3 }, doubles.ToArray());
             Assert.Equal("a b", objects.ConvertTo(null, CultureInfo.InvariantCulture, objects.ConvertFrom(null, CultureInfo.InvariantCulture, "a,b"), typeof(string)));
             Assert.Equal("", objects.ConvertTo(null, CultureInfo.InvariantCulture, new ObservableCollection<object>(), typeof(string)));
+        }
+
+        [Fact]
+        public void DoubleCollectionTypeConverter_reads_points_where_the_culture_uses_commas()
+        {
+            CultureInfo saved = CultureInfo.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                var doubles = (ObservableCollection<double>)new DoubleCollectionTypeConverter().ConvertFrom(null, CultureInfo.InvariantCulture, "0.5 1.5");
+
+                Assert.Equal(new[] { 0.5, 1.5 }, doubles.ToArray());
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = saved;
+            }
         }
 
         [Fact]
