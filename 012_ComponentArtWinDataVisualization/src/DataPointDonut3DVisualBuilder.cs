@@ -274,7 +274,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 if (points.Count > 0)
                 {
                     // Add vertices from bottom polygons
-                    for (int i2 = i1; i2 >= i0; i2--)
+                    for (int i2 = i0 + points.Count - 1; i2 >= i0; i2--)
                         points.Add(botPoints[i2]);
                     this.RenderDataPointFront(canvas, points, farPart);
                     // Cleared so the next run starts a new polygon.
@@ -386,7 +386,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// </summary>
         internal void RenderShadow(Canvas shadowCanvas)
         {
-            if (shadowCanvas == null)
+            if (shadowCanvas == null || botPolygon1.Count == 0)
                 return;
 
             double xShift = 2;
