@@ -44,6 +44,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
 		void Frames_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
+			if (e.Action != NotifyCollectionChangedAction.Add)
+			{
+				Children.Clear();
+				Children.Add(rectangle);
+				foreach (DataPointRectangleFrame frame in Frames)
+					frame.Rectangle = null;
+			}
 			UpdateFrameSet();
 		}
 
@@ -138,7 +145,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 		{
 			DataPointRectangle dataPointRectangle = (DataPointRectangle)o;
 
-			dataPointRectangle.UpdateFrameSet();
+			dataPointRectangle.UpdateElementsBrush();
 		}
 		#endregion
 
@@ -220,8 +227,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 				// must be reapplied whenever Color changes.
 				rect.Stroke = new SolidColorBrush(frame.ColorShift.ApplyOn(Color));
 
-				rect.Width = rectangle.Width - 2 * offset;
-				rect.Height = rectangle.Height - 2 * offset;
+				rect.Width = System.Math.Max(0, rectangle.Width - 2 * offset);
+				rect.Height = System.Math.Max(0, rectangle.Height - 2 * offset);
 
 				offset += frame.Thickness;
 
@@ -299,6 +306,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			{
 				linearGradientBrush.StartPoint = new Point(0, 0);
 				linearGradientBrush.EndPoint = new Point(x, y);
+				linearGradientBrush.MappingMode = BrushMappingMode.RelativeToBoundingBox;
 			}
 		}
 
@@ -311,6 +319,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			if (ColorShifts != null)
 			{
 				linearGradientBrush.GradientStops = ColorShifts.GradientStopCollection(Color);
+				rectangle.Fill = linearGradientBrush;
 			}
 			else
 			{
