@@ -124,6 +124,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
       BuildAnnotation();
       if (this.DataPoint.ActualMarkerVisible)
         BuildMarker();
+      else
+        this.ChartVisual["Marker"] = null;
       return this.ChartVisual;
     }
 
