@@ -158,6 +158,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
             // Example: a range of 100 with a minimal distance of 0.5 gives 201 samples, and nPts
             // is then clamped to 2..WorkingSetSize.
             if (minimalLogDistance > 0 && SubsamplingEnabled) { nPts = (int) ((log1 - log0) / minimalLogDistance) + 1; }
+            if (!SubsamplingEnabled) { WorkingSetSize = dataIn.Count; }
             nPts = Math.Min(WorkingSetSize, Math.Max(nPts, 2));
 
             int i;
