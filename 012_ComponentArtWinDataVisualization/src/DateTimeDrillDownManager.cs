@@ -208,6 +208,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 		private void ConnectToChart()
 		{
 			if( string.IsNullOrEmpty( TargetChartName ) ) throw new ExceptionWithContext( "The property 'TargetChartName' is not set", null, this );
+			if( chart != null ) chart.MouseLeftButtonDownOnDataPoint -= new EventHandler<SelectedDataPointEventArgs>( chart_MouseLeftButtonDownOnDataPoint );
 			chart = this.FindName( TargetChartName ) as ChartBase;
 			// Both failures throw at load time rather than leaving the manager silently detached.
 			if( chart == null ) throw new ExceptionWithContext( "The property 'TargetChartName = " + TargetChartName + "' is invalid - there is no such chart.", null, this );
