@@ -201,6 +201,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 return 0;
             }
 
+            if (control == null)
+                return 0;
+
             control.DataContext = segment;
 
             canvas.Children.Add(control);
