@@ -251,13 +251,17 @@ namespace ComponentArt.Win.DataVisualization.Charting
 				}
 			}
 
-			// LeftY and RightY are refreshed only for sides that show labels; otherwise they keep
-			// their previous value.
+			// LeftY and RightY are refreshed for sides that show labels; otherwise they are reset
+			// so the background falls back to the segment boundaries.
 			if (Funnel.ShowLeftLabels)
 				LeftY = RenderLabelsInSection(LeftCanvas, Funnel.BackgroundAreasSeparatorHeight);
+			else
+				LeftY = null;
 
 			if (Funnel.ShowRightLabels)
 				RightY = RenderLabelsInSection(RightCanvas, Funnel.BackgroundAreasSeparatorHeight);
+			else
+				RightY = null;
 
 			return true;
 		}
@@ -280,7 +284,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			double[] y = CalculateLabelYCoordinates(canvas, minDistance);
 
 			// render labels
-			for (int i = 0; i < segmentNumber; i++)
+			for (int i = 0; i < segmentNumber && i < canvas.Children.Count; i++)
 			{
 				// This relies on the canvas holding one label per segment, added in segment order,
 				// as RenderLabels does.
@@ -453,7 +457,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 				int i;
 				FrameworkElement element;
 
-				for (i = 0; i < segmentNumber; i++)
+				for (i = 0; i < segmentNumber && i < canvas.Children.Count; i++)
 				{
 					element = canvas.Children[i] as FrameworkElement;
 					// Each label is measured within a 1000 by 1000 bound, and the separator gap is
