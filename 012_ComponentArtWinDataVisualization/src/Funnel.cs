@@ -188,6 +188,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             Column0 = new ColumnDefinition();
             Column1 = new ColumnDefinition();
             Column2 = new ColumnDefinition();
+            ColumnDefinitions.Clear();
             ColumnDefinitions.Add(Column0);
             ColumnDefinitions.Add(Column1);
             ColumnDefinitions.Add(Column2);
@@ -313,6 +314,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private static void OnDataSourceChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             Funnel funnel = (Funnel)o;
+            if (e.OldValue is DataSourceProvider)
+                (e.OldValue as DataSourceProvider).DataChanged -= funnel.DataSource_DataChanged;
             funnel.HandleDataSource();
         }
 
@@ -907,7 +910,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 // We subscribe to the Data Changed to know when the data asynchronously becomes ready
                 DataSourceProvider p = dataSource as DataSourceProvider;
                 dataSource = p.Data;
+                p.DataChanged -= new EventHandler(DataSource_DataChanged);
                 p.DataChanged += new EventHandler(DataSource_DataChanged);
+                if (dataSource == null)
+                    return;
             }
             // An IListSource, such as a DataTable, is unwrapped to its list before it is
             // enumerated.
@@ -986,15 +992,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
         }
         private void DataSource_DataChanged(object sender, EventArgs e)
         {
-            QueueUpdateVisual();
+            HandleDataSource();
         }
         /// <summary>
-        /// Only queues a redraw of the existing segments. The segment list itself is rebuilt by
-        /// CreateSegmentsFromDataSource when DataSource or a path property changes.
+        /// Rebuilds the segment list from the stored data source when the collection changes.
         /// </summary>
         private void Funnel_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            QueueUpdateVisual();
+            CreateSegmentsFromDataSource();
         }
 
         /// <summary>
@@ -1062,7 +1067,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             for (int i = 0; i < Segments.Count; i++)
             {
                 Segments[i].H0 = Geometry.H(relativeHeight) + (i > 0 ? gap * 0.5 : 0);
-                double nextRelativeHeight = relativeHeight + Segments[i].Value / total;
+                double nextRelativeHeight = relativeHeight + (total != 0 ? Segments[i].Value / total : 1.0 / Segments.Count);
                 Segments[i].H1 = Geometry.H(nextRelativeHeight) - (i < Segments.Count - 1 ? gap * 0.5 : 0);
                 Segments[i].H1 = Math.Max(Segments[i].H0, Segments[i].H1);
                 relativeHeight = nextRelativeHeight;
