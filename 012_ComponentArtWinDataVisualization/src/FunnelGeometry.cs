@@ -161,7 +161,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
             var hn = (this.FunnelHNeck - this.FunnelH0) / (this.FunnelH1 - this.FunnelH0);
             // Values are in height fractions; r is the normalised area of the cone part and s the
             // total area, so after division the cone covers 0..r and the tube r..1.
-            var p  = -0.5 * (this.FunnelR0 - this.FunnelR1);
+            var p  = -0.5 * (this.FunnelR0 - this.FunnelR1) / hn;
             var q  = this.FunnelR0;
             var r  = p * hn * hn + q * hn;
             var s  = r + (1 - hn) * this.FunnelR1;
@@ -171,7 +171,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
             double dh;
             //in primary (desired) coordinates:
             if(valueRelative < r)
-                dh = (-q + Math.Sqrt(q * q + 4 * p * valueRelative)) / (2 * p);
+                dh = p == 0 ? valueRelative / q : (-q + Math.Sqrt(q * q + 4 * p * valueRelative)) / (2 * p);
             else {
                 // Tube area grows linearly, so the remainder interpolates from the neck to the
                 // bottom.
@@ -203,16 +203,16 @@ namespace ComponentArt.Win.DataVisualization.Charting {
             var h1 = this.FunnelH1 - this.FunnelH0;
             var gamma = (this.FunnelR1 - this.FunnelR0) / hn;
             var delta = this.FunnelR0;
-            // Integral of radius^3-style volume term for the cone, (Rn^3 - R0^3)/(3*gamma); gamma
-            // is 0 when R0 equals R1, dividing by zero.
-            var f1   = (Math.Pow(gamma * hn + delta, 3) - Math.Pow(delta, 3)) / (3 * gamma);
+            // Integral of radius^3-style volume term for the cone, (Rn^3 - R0^3)/(3*gamma); when
+            // gamma is 0 (R0 equals R1) the cone is a column with volume term hn*R0^2.
+            var f1   = gamma == 0 ? hn * delta * delta : (Math.Pow(gamma * hn + delta, 3) - Math.Pow(delta, 3)) / (3 * gamma);
             // The tube adds height times R1 squared; both terms omit the shared constant factor,
             // so their ratio stays correct.
             var f1n  = f1 + (h1 - hn) * this.FunnelR1 * this.FunnelR1;
             var valueAbs = valueRelative * f1n;
             double dh;
             if(valueAbs < f1)
-                dh = this.FunnelH0 + (Math.Pow(valueAbs * 3 * gamma + delta * delta * delta, 1.0 / 3.0) - delta) / gamma;
+                dh = this.FunnelH0 + (gamma == 0 ? valueAbs / (delta * delta) : (Math.Pow(valueAbs * 3 * gamma + delta * delta * delta, 1.0 / 3.0) - delta) / gamma);
             else {
                 // Past the cone, volume grows linearly with height, so interpolate from the neck
                 // to FunnelH1.
