@@ -64,7 +64,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// </summary>
         public static string rgba(Color c)
         {
-            return (string.Format("rgba({0},{1},{2},{3})", c.R, c.G, c.B, (c.A / 255.0).ToString("0.000")));
+            return (string.Format("rgba({0},{1},{2},{3})", c.R, c.G, c.B, (c.A / 255.0).ToString("0.000", System.Globalization.CultureInfo.InvariantCulture)));
         }
 
     }
