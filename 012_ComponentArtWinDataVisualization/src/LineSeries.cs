@@ -118,8 +118,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			set
 			{
 				// The value and MarkerProperty are passed to
-				// DependencyObjectExt.SetValueWithConversion with Marker as the target type. The
-				// base setter, by contrast, writes MarkerInternalProperty directly.
+				// DependencyObjectExt.SetValueWithConversion with Marker as the target type.
 				DependencyObjectExt.SetValueWithConversion(
 					this, MarkerProperty, typeof(Marker), value);
 			}

@@ -97,13 +97,17 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			set
 			{
 				// Accepts a Marker, null, or a string that is turned into a new Marker; a value of
-				// any other type is silently ignored. The value is stored in
-				// MarkerInternalProperty, not MarkerProperty, so OnMarkerChanged runs only when
-				// MarkerProperty itself is set, for example through SetValue or a binding.
+				// any other type is silently ignored. The value is stored in MarkerProperty, so
+				// OnMarkerChanged copies it into MarkerInternal and redraws. A Marker or null is
+				// copied here too, because null set while Marker is still null raises no change
+				// and would leave the default Bubble marker.
 				if (value is Marker || value == null)
-					SetValue(MarkerInternalProperty, value);
+				{
+					SetValue(MarkerProperty, value);
+					MarkerInternal = (Marker)value;
+				}
 				else if (value is string)
-					SetValue(MarkerInternalProperty, new Marker((string)value));
+					SetValue(MarkerProperty, new Marker((string)value));
 			}
 		}
 		
