@@ -300,7 +300,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 s = s + "  ";
             }
 
-            s = " Visual Shown: " + ((Visual == null || Visual.ObjectShown == null) ? "null" : Visual.ObjectShown.GetType().Name);
+            s = s + " Visual Shown: " + ((Visual == null || Visual.ObjectShown == null) ? "null" : Visual.ObjectShown.GetType().Name);
+            System.Diagnostics.Debug.WriteLine(s);
             if (children != null && children.Count > 0)
             {
                 int i = 0;
