@@ -76,20 +76,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 Rectangle r = new Rectangle();
 
-                // A non-positive size takes the target size and is written back to the property,
-                // so later renders keep the first target's size. For example, Width 0 on a 400x300
-                // target becomes 400, and a later 800-wide render then scales by 2.
-                if (this.Width <= 0)
-                {
-                    this.Width = targetSize.Width;
-                }
-                if (this.Height <= 0)
-                {
-                    this.Height = targetSize.Height;
-                }
+                // A non-positive size takes the target size for this render only. For example,
+                // Width 0 on a 400x300 target renders 400 wide, and on an 800-wide target 800 wide.
+                double width = this.Width <= 0 ? targetSize.Width : this.Width;
+                double height = this.Height <= 0 ? targetSize.Height : this.Height;
 
-                r.Width = this.Width;
-                r.Height = this.Height;
+                r.Width = width;
+                r.Height = height;
 
                 // Stretch scales the rectangle from its own size to the target's, so Width 200 on
                 // a 400-wide target gives ScaleX 2. Center is a relative origin for the transform:
@@ -97,8 +90,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 if (this.Stretch)
                 {
                     ScaleTransform t = new ScaleTransform();
-                    t.ScaleX = targetSize.Width / this.Width;
-                    t.ScaleY = targetSize.Height / this.Height;
+                    t.ScaleX = targetSize.Width / width;
+                    t.ScaleY = targetSize.Height / height;
                     r.RenderTransform = t;
                     r.RenderTransformOrigin = this.Center;
                 }
