@@ -135,9 +135,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private static void OnRelativeInnerCircleRadiusChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             PieChart chart = (PieChart)o;
-            // This only forwards the value to the base class. Unlike the outer radius, no
-            // invalidation is requested here.
+            // This forwards the value to the base class and requests invalidation, as the outer
+            // radius does.
             chart.RelativeDonutInnerCircleRadius = (double)e.NewValue;
+            chart.InvalidateChartVisual("RelativeInnerCircleRadius changed");
         }
 
         /// <summary>
@@ -330,10 +331,24 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         protected override void ClearItems()
         {
+            List<IPieMainChartAreaMember> removedItems = new List<IPieMainChartAreaMember>(this);
             base.ClearItems();
             // With the collection now empty, the rebuild leaves the main area with no members and
             // no sub-series.
             PopulateMainChartArea();
+            foreach (IPieMainChartAreaMember removed in removedItems)
+            {
+                MainChartAreaMember item = removed as MainChartAreaMember;
+                if (item is SeriesBase)
+                {
+                    (item as SeriesBase).RemoveFromVisualTree(chart.AreaMembersContainer);
+                }
+                else
+                {
+                    Utils.Detach(item);
+                    chart.AreaMembersContainer.Children.Remove(item);
+                }
+            }
         }
 
         /// <summary>
