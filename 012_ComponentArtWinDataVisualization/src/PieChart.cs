@@ -198,9 +198,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private static void OnRelativeInnerCircleRadiusChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             PieChart chart = (PieChart)o;
-            // The value is only copied into RelativeDonutInnerCircleRadius; this callback requests
-            // no redraw itself.
+            // Copied into RelativeDonutInnerCircleRadius before the redraw, so the drawing reads
+            // the new inner radius.
             chart.RelativeDonutInnerCircleRadius = (double)e.NewValue;
+            chart.InvalidateChartVisual("RelativeInnerCircleRadius changed");
         }
 
 
