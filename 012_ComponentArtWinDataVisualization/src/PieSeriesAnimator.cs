@@ -59,7 +59,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 				CreateFadeInAnimator();
 			}
 			else
-				SetType("default"); 
+				{ SetType("default"); return; }
 			isDefault = false;
 		}
 
