@@ -236,7 +236,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
 
             // Calculate new opacity
-            A = NewAlpha + (1 - TotalWeight);
+            A = NewAlpha / TotalWeight;
 
             //calculate new color
             float sum = k1 + k2;
