@@ -50,7 +50,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
             // The point is inside the polygon exactly when w is nonzero
             // When the point is right on the border use zero to have a representative answer
-            return Math.Abs(w) == 1;
+            return w != 0;
         }
 
         internal Geometry GetGeometry()
