@@ -166,9 +166,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
             else if (animatorType == "none")
             {
-                // "none" doesn't touch SeriesLineAnimator, so the line keeps the animator set
-                // before this call.
+                // "none" clears SeriesLineAnimator too, so the line doesn't animate.
                 animator.PolygonAnimator = null;
+                animator.SeriesLineAnimator = null;
                 animator.MarkersAnimator = null;
                 animator.AnnotationAnimator = null;
             }
