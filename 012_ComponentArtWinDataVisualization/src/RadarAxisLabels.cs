@@ -267,6 +267,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         static void OnFontStyleChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             RadarAxisLabels m = (RadarAxisLabels)o;
+            m.BuildVisual();
         }
 
         /// <summary>
