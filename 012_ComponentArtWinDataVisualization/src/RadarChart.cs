@@ -1,4 +1,5 @@
 namespace ComponentArt.Win.DataVisualization.Charting {
+	using System.Collections.Generic;
 	using System.Collections.ObjectModel;
 	using System.Windows;
 	using System.Windows.Controls;
@@ -256,8 +257,19 @@ namespace ComponentArt.Win.DataVisualization.Charting {
 
 
 		protected override void ClearItems() {
+			List<IRadarMainChartAreaMember> removed = new List<IRadarMainChartAreaMember>(this);
 			base.ClearItems();
-			MainChartArea.MembersClear();
+			PopulateMainChartArea();
+			foreach (IRadarMainChartAreaMember item in removed) {
+				MainChartAreaMember temp = item as MainChartAreaMember;
+				if (temp is SeriesBase) {
+					(temp as SeriesBase).RemoveFromVisualTree(chart.AreaMembersContainer);
+				}
+				else {
+					Utils.Detach(temp);
+					chart.AreaMembersContainer.Children.Remove(temp);
+				}
+			}
 		}
 
 
