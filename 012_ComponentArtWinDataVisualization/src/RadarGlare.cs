@@ -132,7 +132,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
 
 		/// <summary>
 		/// The ellipse is 1.5r wide and r tall, horizontally centered on the radar, with its top at
-		/// canvas 0.
+		/// the top of the radar circle.
 		/// </summary>
 		private Ellipse GetEllipse() {
 			double width = 1.5 * r;
@@ -140,7 +140,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
 			Ellipse ellipse = new Ellipse();
 			ellipse.Width = width;
 			ellipse.Height = height;
-			ellipse.SetValue(Canvas.TopProperty, 0.0);
+			ellipse.SetValue(Canvas.TopProperty, centerDevice.Y - r);
 			ellipse.SetValue(Canvas.LeftProperty, centerDevice.X - width * 0.5);
 			return ellipse;
 		}
