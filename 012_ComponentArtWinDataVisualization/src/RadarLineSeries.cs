@@ -167,11 +167,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 if (value is Marker || value == null)
                 {
-                    SetValue(MarkerInternalProperty, value);
+                    SetValue(MarkerProperty, value);
                 }
                 else if (value is string)
                 {
-                    SetValue(MarkerInternalProperty, new Marker((string)value));
+                    SetValue(MarkerProperty, new Marker((string)value));
                 }
             }
         }
