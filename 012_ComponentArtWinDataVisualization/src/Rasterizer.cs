@@ -277,9 +277,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 cb += QpBA;
             }
 
-            // cq now equals the coverage weight of the union of both masks, so 1 - cq is the
-            // weight of samples that neither fragment covers.
-            A = a + (1 - cq);
+            // cq now equals the coverage weight of the union of both masks, so dividing by it
+            // gives the average alpha over the covered samples.
+            A = a / cq;
             // The colour weights are renormalised to sum to one. For example, old A = 1 on mask
             // 0x0F and new pA = 1 on 0xF0 share no samples, so each group adds weight 0.5, A ends
             // at 1 and the two colours are averaged equally.
