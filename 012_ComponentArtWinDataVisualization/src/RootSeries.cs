@@ -256,6 +256,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			this.customDrawingCanvas.Children.Clear();
 			this.annotationCanvas.Children.Clear();
 			this.highlightCanvas.Children.Clear();
+            this.highlightedCoordinate0 = double.NaN;
+            this.highlightedCoordinate1 = double.NaN;
             // Only the root, main, shadow and annotation canvases get explicit sizes here.
             double width = this.CoordinatesMapping.Width;
             double height = this.CoordinatesMapping.Height;
