@@ -65,11 +65,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
         internal Series Clone()
         {
             Series copy = Utils.Clone(this) as Series;
-            // The new node is given to this instance, not to the copy, which keeps whatever
-            // Utils.Clone produced. The copy gets its own empty collection with its own handler.
-            this.objectModelNode = new ObjectModelNode(this);
-            copy.dataPoints = new DataPointCollection();
-            copy.dataPoints.CollectionChanged += copy.dataPoints_CollectionChanged;
+            // The copy is given its own new node, and its own empty collection with its own handler.
+            copy.objectModelNode = new ObjectModelNode(copy);
+            copy.DataPoints = new DataPointCollection();
             return copy;
         }
 
@@ -140,8 +138,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 x0 = xyChart.ActualXRangeStart;
                 x1 = xyChart.ActualXRangeEnd;
 
-                // When there is no X range end, the cache stays unset and the throw below, from
-                // reading .Value on a null, reaches the caller.
+                // When there is no X range end, the cache stays unset and the average spacing
+                // check is returned instead.
                 if (x1 != null)
                 {
                     double r = Math.Abs(this.XAxisMapping.Data2Logical(x1) - this.XAxisMapping.Data2Logical(x0));
@@ -168,6 +166,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
                         }
                     }
                     toShowDefaultLineMarkers = true;
+                }
+                else
+                {
+                    return a / Math.Max(dataPoints.Count - 1, 1) > s;
                 }
             }
             else
@@ -438,7 +440,19 @@ namespace ComponentArt.Win.DataVisualization.Charting
         public DataPointCollection DataPoints
         {
             get { return this.dataPoints; }
-            set { this.dataPoints = value; }
+            set
+            {
+                if (this.dataPoints != null)
+                {
+                    this.dataPoints.CollectionChanged -= dataPoints_CollectionChanged;
+                }
+
+                this.dataPoints = value;
+                if (this.dataPoints != null)
+                {
+                    this.dataPoints.CollectionChanged += dataPoints_CollectionChanged;
+                }
+            }
         }
 
         public DataPoint GetPointAtX(object xCoordinate)
@@ -639,7 +653,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     child = CreateAndCopyProperties(s);
                     // A group hidden earlier by the user stays hidden when its child is recreated
                     // on a later data pass.
-                    if (this.invisibleChildren.Contains(s))
+                    if (this.invisibleChildren.Contains((this.Id + "." + s).Replace(' ', '_')))
                     {
                         child.Visible = false;
                     }
@@ -888,8 +902,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         internal void NotifyChildVisibility(string childId, bool childVisible)
         {
-            // This tests this series' own visibility, not childVisible.
-            if (this.visible)
+            // This tests the child's reported visibility.
+            if (childVisible)
             {
                 invisibleChildren.Remove(childId);
             }
