@@ -77,7 +77,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			// and handler, so points added to the clone are parented to the clone and not to this
 			// series.
 			Series s = Utils.Clone(this) as Series;
-			this.objectModelNode = new ObjectModelNode(this);
+			s.objectModelNode = new ObjectModelNode(s);
 			s.dataPoints = new DataPointCollection();
 			s.dataPoints.CollectionChanged += new NotifyCollectionChangedEventHandler(s.dataPoints_CollectionChanged);
 			return s;
@@ -218,6 +218,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 							return (bool)(toShowDefaultLineMarkers = false);
 					}
 					toShowDefaultLineMarkers = true;
+				} else {
+					return size / Math.Max(DataPoints.Count - 1, 1) > limit;
 				}
 			} else {
 				// Without an XYChart, points are treated as evenly spread. Example: 400 px and 9
