@@ -106,12 +106,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			SeriesAnnotationTracker tracker = (SeriesAnnotationTracker)o;
 			// The id list is trimmed, and the cached series and popup are discarded, so both are
 			// rebuilt against the new ids on the next hover.
-			tracker.seriesIds = ((string)e.NewValue).Split(',');
+			tracker.seriesIds = ((string)e.NewValue ?? "").Split(',');
 			for (int i = 0; i < tracker.seriesIds.Length; i++)
 			{
 				tracker.seriesIds[i] = tracker.seriesIds[i].Trim();
 			}
 			tracker.series = null;
+			tracker.currentDataPoint = null;
 			if (tracker.popup != null)
 			{
 				tracker.popup.Dispose();
@@ -238,7 +239,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			// The last series that has a point at this X becomes the popup anchor.
 			for (int i = 0; i < dataPoints.Length; i++)
 			{
-				dataPoints[i] = series[i].GetPointAtX(e.XCoordinate);
+				dataPoints[i] = series[i] == null ? null : series[i].GetPointAtX(e.XCoordinate);
 				if (dataPoints[i] != null)
 				{
 					nextDataPoint = dataPoints[i];
@@ -337,7 +338,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			for (int i = 0; i < series.Length; i++)
 			{
 				Series s = series[i];
-				DataPoint p = s.GetPointAtX(firstDataPoint.X);
+				DataPoint p = s == null ? null : s.GetPointAtX(firstDataPoint.X);
 				// Only points found during the current hover are counted; the vertical popup
 				// centre is the average Y of those points.
 				dataPointContexts[i] = dataPoints[i] == null ? null : new DataPointContext(dataPoints[i]);
@@ -390,7 +391,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
 				for (int i = 0; i < series.Length; i++)
 				{
-					if (series[i].Visible)
+					if (series[i] != null && series[i].Visible)
 					{
 						DataPoint p = series[i].GetPointAtX(firstDataPoint.X);
 						if (p != null)
@@ -398,6 +399,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 							DataTemplate vTemplate = ActualDataPointTemplate(p);
 							FrameworkElement valueContent = vTemplate.LoadContent() as FrameworkElement;
 							valueContent.DataContext = dataPointContexts[i];
+							valueContent.Tag = i;
 							valueStackPanel.Children.Add(valueContent);
 						}
 					}
@@ -413,11 +415,12 @@ namespace ComponentArt.Win.DataVisualization.Charting
 				StackPanel valueStackPanel = popup.Value as StackPanel;
 				if (valueStackPanel != null)
 				{
-					for (int i = 0; i < series.Length; i++)
+					for (int i = 0; i < valueStackPanel.Children.Count; i++)
 					{
-						if (series[i].Visible)
+						FrameworkElement row = valueStackPanel.Children[i] as FrameworkElement;
+						if (series[(int)row.Tag].Visible)
 						{
-							(valueStackPanel.Children[i] as FrameworkElement).DataContext = dataPointContexts[i];
+							row.DataContext = dataPointContexts[(int)row.Tag];
 						}
 					}
 				}
