@@ -148,7 +148,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
             set
             {
-                string traceRef = String.Format("Series '" + this.Id + "' assigned DataSource = " +
+                string traceRef = String.Format("{0}", "Series '" + this.Id + "' assigned DataSource = " +
                     (value == null ? "null" : 
                     value.GetType().Name + (value is IList ? "[" + (value as IList).Count + "]" : "")));
                 // Set even when null is assigned. It records that an assignment happened, not that
@@ -201,6 +201,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 DataSourceProvider dsp = newDataSource as DataSourceProvider;
                 newDataSource = dsp.Data;
+                dsp.DataChanged -= new EventHandler(IDataSourceProvider_DataChanged);
                 dsp.DataChanged += new EventHandler(IDataSourceProvider_DataChanged);
             }
             if (newDataSource is IListSource)
