@@ -282,6 +282,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         System.Windows.Data.DataSourceProvider dsp = newDataSource as System.Windows.Data.DataSourceProvider;
         newDataSource = dsp.Data;
         // subscribe to be informed when the data has been loaded
+        dsp.DataChanged -= new System.EventHandler(IDataSourceProvider_DataChanged);
         dsp.DataChanged += new System.EventHandler(IDataSourceProvider_DataChanged);
       }
       if (newDataSource is System.ComponentModel.IListSource) {
