@@ -265,6 +265,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
             this.customDrawingCanvas.Children.Clear();
             this.annotationCanvas.Children.Clear();
             this.highlightCanvas.Children.Clear();
+            this.highlightedCoordinate0 = double.NaN;
+            this.highlightedCoordinate1 = double.NaN;
 
             double width = this.CoordinatesMapping.Width;
             double height = this.CoordinatesMapping.Height;
