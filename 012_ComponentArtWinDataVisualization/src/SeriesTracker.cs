@@ -64,6 +64,12 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			{
 				Utils.Detach(Visual);					
 			}
+			if (eventHandlersDefined && Chart != null)
+			{
+				Chart.MouseHoverOverCoordinateSystem -= new EventHandler<CoordinateSystemPointEventArgs>(Chart_MouseHoverOverCoordinateSystem);
+				Chart.MouseLeftButtonDownOnCoordinateSystem -= new EventHandler<CoordinateSystemPointEventArgs>(Chart_MouseHoverOverCoordinateSystem);
+				eventHandlersDefined = false;
+			}
 		}
 		/// <summary>
 		/// The VerticalVisible dependency property.
@@ -486,7 +492,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 					{
 						// A hidden series collapses its marker and lines; a visible series with no
 						// point at this X keeps its previous state.
-						if (series[i].Visible)
+						if (series[i] != null && series[i].Visible)
 						{
 							DataPoint p = series[i].GetPointAtX(e.XCoordinate);
 							if (p != null)
