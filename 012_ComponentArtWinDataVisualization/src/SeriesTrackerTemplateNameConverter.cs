@@ -66,7 +66,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 						}
 						else if (i < n - 1)
 						{
-							message += "or ";
+							message += n > 2 ? ", or " : " or ";
 						}
 						i++;
 					}
