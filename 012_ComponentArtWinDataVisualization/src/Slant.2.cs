@@ -99,7 +99,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// </summary>
         private void Update()
         {
-            if(this.Children.Count == 0)
+            if(this.Children.Count == 0 || x0.Count < this.Children.Count)
             {
                 return;
             }
