@@ -1,7 +1,8 @@
 /*
  * Rotates every child of a canvas by Angle about its own top-left corner, then resizes the canvas
  * to the rotated bounding box and shifts the children into it. Each child's starting
- * Canvas.Left/Top is recorded once, on Loaded, in lists indexed like Children. Update reads those
+ * Canvas.Left/Top is recorded once, on Loaded or by the first Update that sees the child, in lists
+ * indexed like Children. Update reads those
  * starting points, so the positions it writes never feed back into it. Update runs on load, on
  * resize and whenever Angle changes. HShift and VShift expose the offset added to every child, so
  * callers can map original positions into the canvas.
@@ -36,13 +37,15 @@ namespace ComponentArt.Win.DataVisualization.Charting
         }
 
         /// <summary>
-        /// Records each child's start position before the first Update rewrites Canvas.Left/Top.
+        /// Records the start position of each child not yet recorded, before Update rewrites its
+        /// Canvas.Left/Top.
         /// Update relies on one entry per child, in the same order as Children.
         /// </summary>
         private void Slant_Loaded(object sender, RoutedEventArgs e)
         {
-            foreach (UIElement item in Children)
+            for (int i = x0.Count; i < Children.Count; ++i)
             {
+                UIElement item = Children[i];
                 if (item is FrameworkElement)
                 {
                     FrameworkElement fe = item as FrameworkElement;
@@ -97,6 +100,12 @@ namespace ComponentArt.Win.DataVisualization.Charting
             if (Children.Count == 0)
             {
                 return;
+            }
+            for (int i = x0.Count; i < Children.Count; ++i)
+            {
+                FrameworkElement nfe = Children[i] as FrameworkElement;
+                x0.Add(nfe != null ? (double)nfe.GetValue(Canvas.LeftProperty) : 0);
+                y0.Add(nfe != null ? (double)nfe.GetValue(Canvas.TopProperty) : 0);
             }
 
             // Each child's four corners are rotated about its recorded top-left: (lx, ly) becomes
