@@ -128,6 +128,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 {
                     BitmapImage src = new BitmapImage();
                     src.BeginInit();
+                    src.CacheOption = BitmapCacheOption.OnLoad;
                     src.StreamSource = stream;
                     src.EndInit();
                     return src;
