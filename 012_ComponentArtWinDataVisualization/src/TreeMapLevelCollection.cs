@@ -47,5 +47,27 @@ namespace ComponentArt.Win.DataVisualization.Charting
             TreeMap.LevelMembersContainer.Children.Remove(l);
             base.RemoveItem(index);
         }
+
+        /// <summary>
+        /// Handles an item replacement.
+        /// </summary>
+        /// <param name="index">The index.</param>
+        /// <param name="item">The item.</param>
+        protected override void SetItem(int index, TreeMapLevel item)
+        {
+            TreeMap.LevelMembersContainer.Children.Remove(this[index]);
+            base.SetItem(index, item);
+            TreeMap.LevelMembersContainer.Children.Add(item);
+        }
+
+        /// <summary>
+        /// Handles clearing the collection.
+        /// </summary>
+        protected override void ClearItems()
+        {
+            foreach (TreeMapLevel l in this)
+                TreeMap.LevelMembersContainer.Children.Remove(l);
+            base.ClearItems();
+        }
     }
 }
