@@ -120,6 +120,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             if (targetObject == null)
             {
                 Utils.ExceptionHandler(new Exception("Cannot assign value to the property '" + targetProperty + "' of a null object."));
+                return;
             }
             Type propType = targetProperty.PropertyType;
             if ((valueObject == null && !propType.IsValueType) || propType.IsInstanceOfType(valueObject))
@@ -573,7 +574,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                                    new object[] { cloneV });
                         }
                     }
-                    else if (value is UIElement)
+                    else if (value is UIElement && pi.CanWrite)
                     {
                         object pClone = pi.PropertyType.GetConstructors()[0].Invoke(null);
                         Clone(pClone);
