@@ -577,9 +577,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                                 }
                                 else if (o is UIElement)
                                 {
-                                    object oc = pi.PropertyType.
-                                        GetConstructor(new Type[0]).Invoke(null);
-                                    Clone(oc);
+                                    object oc = Clone(o);
                                     pi.SetValue(copy, oc, null);
                                 }
                                 else
