@@ -82,9 +82,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // unscaled. Example: Min -20, Max 50, Center 0 gives a domain of max(50, 20) = 50, so
             // 25 maps to 0.5 and -20 maps to -0.4.
             double adjustedDomain = 1;
-            value -= CenterValue;
-            double max = double.IsNaN(MaximumValue) ? double.NaN : MaximumValue - CenterValue;
-            double min = double.IsNaN(MinimumValue) ? double.NaN : MinimumValue - CenterValue;
+            double center = double.IsNaN(CenterValue) ? 0 : CenterValue;
+            value -= center;
+            double max = double.IsNaN(MaximumValue) ? double.NaN : MaximumValue - center;
+            double min = double.IsNaN(MinimumValue) ? double.NaN : MinimumValue - center;
             if (IsRelativeMapping)
             {
                 // If mapping relative, the Max and Min are the limits 
@@ -95,7 +96,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 }
                 if (!double.IsNaN(min))
                 {
-                    adjustedDomain = System.Math.Max(adjustedDomain, System.Math.Abs(min));
+                    adjustedDomain = double.IsNaN(max) ? System.Math.Abs(min) : System.Math.Max(adjustedDomain, System.Math.Abs(min));
                 }
                 value = value / adjustedDomain;
             }
@@ -132,7 +133,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     // entry.
                     if (low == null)
                     {
-                        c = high.Color;
+                        c = (high ?? this[0]).Color;
                     }
                     else if (high == null)
                     {
