@@ -108,12 +108,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
         }
 
         /// <summary>
-        /// Like most callbacks here, this only asks for a rebuild, and nothing is drawn until every
+        /// Like most callbacks here, this asks for a rebuild, and nothing is drawn until every
         /// input InvalidateVisual checks is set.
         /// </summary>
         static void OnValueChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             ValuesStrip vs = (ValuesStrip)o;
+            vs.PIValue = null;
             vs.InvalidateVisual();
         }
 
@@ -255,6 +256,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         static void OnValueKindChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             ValuesStrip vs = (ValuesStrip)o;
+            vs.InvalidateVisual();
         }
 
         public static readonly DependencyProperty ValueKindProperty =
@@ -312,6 +314,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         static void OnX0PathChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             ValuesStrip vs = (ValuesStrip)o;
+            vs.x0PI = null;
             vs.InvalidateVisual();
         }
 
@@ -328,6 +331,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         static void OnX1PathChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             ValuesStrip vs = (ValuesStrip)o;
+            vs.x1PI = null;
             vs.InvalidateVisual();
         }
 
@@ -348,6 +352,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         static void OnCellSpacingChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             ValuesStrip vs = (ValuesStrip)o;
+            vs.InvalidateVisual();
         }
 
         public static readonly DependencyProperty CellSpacingProperty =
