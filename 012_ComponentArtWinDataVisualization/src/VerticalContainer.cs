@@ -61,6 +61,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private static void OnUpwardsChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             VerticalContainer container = (VerticalContainer)o;
+            container.InvalidateArrange();
         }
 
         /// <summary>
