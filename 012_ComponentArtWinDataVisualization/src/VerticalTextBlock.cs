@@ -78,7 +78,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
             border = this.GetTemplateChild("BorderElement") as Border;
 
             // The template must provide a Canvas named BlockCanvas. The inner TextBlock is created
-            // once and placed in it here.
+            // once and placed in it here, leaving any canvas from an earlier template first.
+            Panel oldParent = VisualTreeHelper.GetParent(textBlock) as Panel;
+            if (oldParent != null)
+                oldParent.Children.Remove(textBlock);
             canvas.Children.Add(textBlock);
 
             Update();
