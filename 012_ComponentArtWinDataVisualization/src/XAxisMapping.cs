@@ -179,7 +179,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // is 36, so a horizontal axis returns 41. A vertical axis flips this to 54 and returns
             // 59, which puts larger values nearer the top.
             double eff = AxisLength - Padding0 - Padding1;
-            double x = (Logical(xCoordinate) - ActualXMinimumVisible) / (ActualXMaximumVisible - ActualXMinimumVisible) * eff;
+            double range = ActualXMaximumVisible - ActualXMinimumVisible;
+            double x = range == 0 ? eff / 2 : (Logical(xCoordinate) - ActualXMinimumVisible) / range * eff;
 
             if (!IsAxisHorizontal) x = eff - x;
             return (x + Padding0);
