@@ -106,6 +106,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private static void OnChartChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             var obj = (XAxisScrollBar)o;
+            var oldChart = e.OldValue as XYChart;
+            if (oldChart != null)
+                oldChart.ChartVisualUpdated -= new EventHandler<EventArgs>(obj.Chart_DataStructureCreated);
             obj.BindToChart();
         }
         void SB_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -151,6 +154,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         {
             if (this.Chart == null)
                 return;
+            this.Chart.ChartVisualUpdated -= new EventHandler<EventArgs>(Chart_DataStructureCreated);
             this.Chart.ChartVisualUpdated += new EventHandler<EventArgs>(Chart_DataStructureCreated);
 
         }
