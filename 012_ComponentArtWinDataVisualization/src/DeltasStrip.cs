@@ -1,8 +1,8 @@
 /*
  * A values strip whose cells show the change from Target to Value (part 012): XDeltasStrip builds
  * one under the X axis and copies its settings onto it. Each delta indicator that the values strip
- * makes for a cell takes this strip's brushes for rises, falls and unchanged values, its formats
- * and its value orientation; a brush or format left unset keeps the indicator's own.
+ * makes for a cell takes this strip's brushes for rises, falls and unchanged values, its formats,
+ * its unit type and its value orientation; a brush or format left unset keeps the indicator's own.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -20,6 +20,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         public string FormatShort { get; set; }
         public string FormatPercent { get; set; }
         public FormatType FormatType { get; set; }
+        public UnitType UnitType { get; set; }
         public ValueOrientation ValueOrientation { get; set; }
 
         protected override FrameworkElement GetCell(object item, double x0, double x1)
@@ -42,6 +43,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     di.FormatType = FormatType;
                 }
                 if (!string.IsNullOrEmpty(FormatPercent)) di.FormatPercent = FormatPercent;
+                di.UnitType = UnitType;
                 di.ValueOrientation = ValueOrientation;
                 di.Foreground = Foreground;
             }

@@ -291,6 +291,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             valueStrip.FormatLong = this.FormatLong;
             valueStrip.FormatShort = this.FormatShort;
             valueStrip.FormatType = this.FormatType;
+            valueStrip.UnitType = this.UnitType;
             valueStrip.FormatPercent = this.FormatPercent;
             valueStrip.ValueOrientation = this.ValueOrientation;
             // Chart is cast to XYChart here, so a chart of any other type throws
