@@ -50,6 +50,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         public void Dispose()
         {
+            if (eventHandlersDefined && Chart != null)
+            {
+                this.Chart.MouseLeftButtonDownOnCoordinateSystem -= Chart_MouseLeftButtonDownOnCoordinateSystem;
+                this.Chart.MouseLeftButtonUpOnCoordinateSystem -= Chart_MouseLeftButtonUpOnCoordinateSystem;
+                this.Chart.MouseHoverOverCoordinateSystem -= Chart_MouseHoverOverCoordinateSystem;
+                this.Chart.MouseLeave -= Chart_MouseLeave;
+                this.eventHandlersDefined = false;
+            }
             if (Visual != null)
             {
                 Utils.Detach(Visual);
@@ -98,7 +106,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
         public override void OnVisibleChanged(bool visible)
         {
             Visual.Children.Clear();
-          
+            if (visible)
+                Visual.Children.Add(canvas);
         }
 
         private void SetMouseTracking(object context)
@@ -170,7 +179,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
             mouseUpX = e.XCoordinate;
 
             HandleTracking();
-            closeButton.Opacity = 0;  // Hide button
+            if (closeButton != null)
+                closeButton.Opacity = 0;  // Hide button
         }
 
 
@@ -182,7 +192,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
             if (Visual.Opacity == 0)
                 return; // Button / close tracker was pressed
 
-            closeButton.Opacity = 1;
+            if (closeButton != null)
+                closeButton.Opacity = 1;
 
             mouseDown = false;
             mousePosition = e.MousePosition;
@@ -279,7 +290,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 }
             }
 
-            if (Chart.DataSource is IEnumerable)
+            if (Chart.DataSource is IEnumerable && Chart.DataSource.GetType().GetConstructor(Type.EmptyTypes) != null)
             {
                 dataSourceType = Chart.DataSource.GetType();
                 object selection = dataSourceType.GetConstructor(Type.EmptyTypes).Invoke(null);
