@@ -290,6 +290,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
             if (e.XCoordinate == null)
             {
+                context = null;
                 HidePopup(true);
             }
             else
