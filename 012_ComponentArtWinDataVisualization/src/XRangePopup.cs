@@ -379,6 +379,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // event was seen. Repeated leaves do nothing until the next enter.
             if (inside)
             {
+                context = null;
                 HidePopup(true);
                 inside = false;
             }
@@ -461,6 +462,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         void chart_MouseLeaveCoordinateSystem(object sender, EventArgs e)
         {
+            context = null;
             HidePopup(true);
         }
 
