@@ -760,13 +760,24 @@ namespace ComponentArt.Win.DataVisualization.Charting
         }
 
         /// <summary>
-        /// Clears only the area's members; the root series' SubSeries and the visual children are
-        /// left as they are.
+        /// Clears the area's members, the root series' SubSeries and the members' visuals.
         /// </summary>
         protected override void ClearItems()
         {
+            foreach (IXYMainChartAreaMember item in this)
+            {
+                if (item is SeriesBase)
+                {
+                    (item as SeriesBase).RemoveFromVisualTree(chart.AreaMembersContainer);
+                }
+                else
+                {
+                    chart.AreaMembersContainer.Children.Remove(item as MainChartAreaMember);
+                }
+            }
             base.ClearItems();
             MainChartArea.MembersClear();
+            MainChartArea.RootSeries.SubSeries.Clear();
         }
 
         /// <summary>
