@@ -993,12 +993,30 @@ namespace ComponentArt.Win.DataVisualization.Charting
         }
 
         /// <summary>
-        /// Empties the collection and then the main area's member list in one step.
+        /// Takes every member out of the visual tree, empties the collection, and then rebuilds the
+        /// main area from the now empty collection.
         /// </summary>
         protected override void ClearItems()
         {
+            foreach (IXYMainChartAreaMember item in this)
+            {
+                MainChartAreaMember member = item as MainChartAreaMember;
+                if (!InInternalContentsUpdate)
+                {
+                    member.DetachAreaMember();
+                }
+                if (member is SeriesBase)
+                {
+                    (member as SeriesBase).RemoveFromVisualTree(chart.AreaMembersContainer);
+                }
+                else
+                {
+                    Utils.Detach(member);
+                    chart.AreaMembersContainer.Children.Remove(member);
+                }
+            }
             base.ClearItems();
-            MainChartArea.MembersClear();
+            PopulateMainChartArea();
         }
 
         /// <summary>
