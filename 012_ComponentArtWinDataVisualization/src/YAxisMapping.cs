@@ -56,7 +56,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
             double eff = AxisLength - Padding0 - Padding1;
             // Example: range 0 to 50, AxisLength 40, no padding, y=10. This gives 8, and a
             // vertical axis flips it to 32, so larger values are drawn higher up.
-            double y = (yCoordinate - Minimum) / (Maximum - Minimum) * eff; ;
+            double range = Maximum - Minimum;
+            double y = range == 0 ? eff / 2 : (yCoordinate - Minimum) / range * eff; ;
             if (!IsAxisHorizontal) y = eff - y;
             return (y + Padding0);
         }
