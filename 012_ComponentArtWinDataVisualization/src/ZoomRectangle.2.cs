@@ -268,6 +268,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         public void Dispose()
         {
+            if (eventHandlersDefined)
+            {
+                this.Chart.MouseLeftButtonDownOnCoordinateSystem -= Chart_MouseLeftButtonDownOnCoordinateSystem;
+                this.Chart.MouseLeftButtonUpOnCoordinateSystem -= Chart_MouseLeftButtonUpOnCoordinateSystem;
+                this.Chart.MouseHoverOverCoordinateSystem -= Chart_MouseHoverOverCoordinateSystem;
+                this.Chart.MouseLeave -= Chart_MouseLeave;
+            }
             if (Visual != null)
                 Utils.Detach(Visual);
         }
@@ -405,6 +412,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         private void Chart_MouseLeave(object sender, MouseEventArgs e)
         {
+            if (!Visible)
+                return;
+
+            if (mouseDown && stackDepth <= 1)
+                this.Chart.YAxis.InScrollingMode = yInnScrollingMode;
             mouseDown = false;
             HandleTracking();
         }
@@ -426,10 +438,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 return;
             }
+            SelectedZoomRectangle previousRectangle = SelectedRectangle;
             SetZoomCoordinateRanges();
 
             mouseDown = false;
-            StackZoomFrame();
+            if (SelectedRectangle != previousRectangle)
+                StackZoomFrame();
+            else if (stackDepth <= 1)
+                this.Chart.YAxis.InScrollingMode = yInnScrollingMode;
 
             if (crossHairDown != null)
                 this.crossHairDown.Remove();
