@@ -358,6 +358,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
         public void Dispose()
         {
             if (Visual != null) Utils.Detach(Visual);
+            if (eventHandlersDefined && Chart != null)
+            {
+                Chart.MouseLeftButtonDownOnCoordinateSystem -= Chart_MouseLeftButtonDownOnCoordinateSystem;
+                Chart.MouseLeftButtonUpOnCoordinateSystem -= Chart_MouseLeftButtonUpOnCoordinateSystem;
+                Chart.MouseHoverOverCoordinateSystem -= Chart_MouseHoverOverCoordinateSystem;
+                Chart.MouseLeaveCoordinateSystem -= Chart_MouseLeaveCoordinateSystem;
+                eventHandlersDefined = false;
+            }
         }
 
         #endregion
@@ -446,7 +454,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
             mouseDown = false;
             if (crossHairDown != null)
                 crossHairDown.Remove();
-            HandleTracking();
+            if (crossHair != null)
+                HandleTracking();
         }
 
         private void SetupMouseExitHandling()
@@ -737,7 +746,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// </summary>
         void StackZoomFrame()
         {
-            if (Object.Equals(XMouse, XMouseDown) && Object.Equals(YMouse, YMouseDown)) return;
+            if (Object.Equals(XMouse, XMouseDown) || Object.Equals(YMouse, YMouseDown)) return;
             ZoomStackFrame frame = new ZoomStackFrame
             {
                 XMouse = XMouse,
