@@ -145,9 +145,13 @@ namespace IECaptSvc
                 }
                 
                 thumb.Save(ms, ImageFormat.Png);
+                tempMakeThumbG.Dispose();
+                thumb.Dispose();
+                cutBitmap.Dispose();
 
                 ms.Position = 0;
                 sourceImage.Dispose();
+                outStream.Dispose();
 
                 WebOperationContext.Current.OutgoingResponse.LastModified = DateTime.Now.AddMinutes(1);
                 WebOperationContext.Current.OutgoingResponse.ContentType = "image/png";
