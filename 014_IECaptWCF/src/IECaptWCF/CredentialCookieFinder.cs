@@ -118,7 +118,7 @@ namespace IECaptWCF
                     if (pagecontent.IndexOf("id=\"__epiAntiForgeryToken") >= 0)
                     {
                         strIndex = pagecontent.Substring(pagecontent.IndexOf("id=\"__epiAntiForgeryToken"));
-                        antiname = strIndex.Substring(strIndex.IndexOf("\"") + 1);
+                        antiname = strIndex.Substring(strIndex.IndexOf("value=\"") + 7);
                         antiname = antiname.Substring(0, antiname.IndexOf("\""));
 
                         strIndex = pagecontent.Substring(pagecontent.IndexOf("id=\"" + antiname + "\""));
@@ -139,8 +139,14 @@ namespace IECaptWCF
                     PostData.Close();
 
                     response = (HttpWebResponse)request.GetResponse();
-                    token = response.Cookies[".EPiServerLogin"].Value;
-                    response.Close();
+                    try
+                    {
+                        token = response.Cookies[".EPiServerLogin"].Value;
+                    }
+                    finally
+                    {
+                        response.Close();
+                    }
                     CookieData.SetToken(loginurl, username, password, token);
 
                     LogWriter.Debug(string.Format("Got cookie for url {0}", url));
