@@ -146,7 +146,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
 
 
 		internal void RenderShadow(Canvas shadowCanvas) {
-			if (shadowCanvas != null) {
+			if (shadowCanvas != null && botPolygon1.Count > 0) {
 				// The shadow is offset from the bottom outline by 2 to the right and 1 up, in
 				// device units.
 				double x = 2, y = -1;
