@@ -1,11 +1,11 @@
 /*
  * Draws a bar or column as a Grid holding a base Rectangle filled by one LinearGradientBrush, plus
  * one Rectangle per entry in Frames, drawn as nested outlines each inset by the thicknesses of the
- * frames before it. Property changes route to four update steps: Color to UpdateElementsBrush, the
- * two vertical flags and AbsoluteMappingMode to UpdateEndPoints, ColorShifts and Frames changes to
- * UpdateFrameSet, and size changes to UpdateElementsSize, which also recomputes the gradient end
- * points. Each frame caches its own Rectangle once created, and all frame strokes are derived from
- * the shared Color through the frame's ColorShift.
+ * frames before it. Property changes route to four update steps: Color and ColorShifts to
+ * UpdateElementsBrush, the two vertical flags and AbsoluteMappingMode to UpdateEndPoints, Frames
+ * changes to UpdateFrameSet, and size changes to UpdateElementsSize, which also recomputes the
+ * gradient end points. Each frame caches its own Rectangle once created, and all frame strokes
+ * are derived from the shared Color through the frame's ColorShift.
  */
 using System;
 using System.Windows;
@@ -78,10 +78,18 @@ namespace ComponentArt.Win.DataVisualization.Charting
         
         /// <summary>
         /// Any change re-walks the current frames to create missing rectangles and refresh strokes
-        /// and sizes.
+        /// and sizes. Any change other than an add first drops every frame rectangle, so the
+        /// remaining frames get new ones with fresh insets.
         /// </summary>
         void Frames_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action != NotifyCollectionChangedAction.Add)
+            {
+                Children.Clear();
+                Children.Add(rectangle);
+                foreach (DataPointRectangleFrame frame in Frames)
+                    frame.Rectangle = null;
+            }
             UpdateFrameSet();
         }
 
@@ -181,9 +189,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private static void OnColorShiftsChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             DataPointRectangle dataPointRectangle = (DataPointRectangle)o;
-            // Gradient stops are built from ColorShifts only in UpdateElementsBrush, which runs on
-            // Color changes, so they take effect once Color is set after ColorShifts.
-            dataPointRectangle.UpdateFrameSet();
+            dataPointRectangle.UpdateElementsBrush();
         }
         #endregion
 
@@ -265,8 +271,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
                 // Before the first size change the base rectangle's Width and Height are NaN, so
                 // frame sizes stay NaN until UpdateElementsSize runs.
-                rect.Width = rectangle.Width - 2 * margin;
-                rect.Height = rectangle.Height - 2 * margin;
+                rect.Width = Math.Max(0, rectangle.Width - 2 * margin);
+                rect.Height = Math.Max(0, rectangle.Height - 2 * margin);
 
                 margin += frame.Thickness;
             }         
@@ -343,6 +349,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 this.linearGradientBrush.StartPoint = new Point(0, 0);
                 this.linearGradientBrush.EndPoint = new Point(x, y);
+                this.linearGradientBrush.MappingMode = BrushMappingMode.RelativeToBoundingBox;
             }
         }
 
@@ -353,7 +360,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private void UpdateElementsBrush()
         {
             if (ColorShifts != null)
+            {
                 linearGradientBrush.GradientStops = ((ColorShiftStopCollection)ColorShifts).GradientStopCollection(Color);
+                rectangle.Fill = linearGradientBrush;
+            }
             else
                 rectangle.Fill = new SolidColorBrush(Color);
 
