@@ -339,6 +339,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
 				// 0.
 				return 0;
 			}
+
+			if (label == null)
+				return 0;
 			
 			label.Language = Funnel.Language;
 			// Template bindings resolve against the segment.
