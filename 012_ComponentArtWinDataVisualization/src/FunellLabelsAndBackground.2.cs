@@ -152,9 +152,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
             if (Funnel.ShowLeftLabels)
                 LeftY = RenderLabelsInSection(LeftCanvas, Funnel.BackgroundAreasSeparatorHeight);
+            else
+                LeftY = null;
 
             if (Funnel.ShowRightLabels)
                 RightY = RenderLabelsInSection(RightCanvas, Funnel.BackgroundAreasSeparatorHeight);
+            else
+                RightY = null;
 
             return true;
         }
@@ -252,13 +256,12 @@ namespace ComponentArt.Win.DataVisualization.Charting
             else
             {
                 double[] labelHeight = new double[count];
-                for (int i = 0; i < count; i++)
+                for (int i = 0; i < count && i < canvas.Children.Count; i++)
                 {
                     FrameworkElement box = canvas.Children[i] as FrameworkElement;
                     // The measure bound is fixed at 1000 x 1000, not the geometry size, so a label
-                    // taller than that is clipped in spacing. This loop assumes one child per
-                    // segment; a failed or null template leaves fewer children and index i would
-                    // run past them.
+                    // taller than that is clipped in spacing. A failed or null template leaves
+                    // fewer children than segments; the missing labels count as height 0.
                     box.Measure(new Size(1000, 1000));
                     labelHeight[i] = box.DesiredSize.Height + minDistance;
                 }
