@@ -230,6 +230,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 		private static void OnDataSourceChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
 		{
 			var c = (Funnel)o;
+			if (e.OldValue is DataSourceProvider)
+				(e.OldValue as DataSourceProvider).DataChanged -= c.DataSource_DataChanged;
 			c.HandleDataSource();
 		}
 
@@ -988,14 +990,17 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
 			GetSegmentColors();
 
-			// A DataSourceProvider is replaced by its current Data, and its DataChanged event only
-			// queues a redraw. It does not rebuild the segments. Note that dataSource itself is
+			// A DataSourceProvider is replaced by its current Data, and its DataChanged event
+			// rebuilds the segments once data arrives. Note that dataSource itself is
 			// overwritten here, so the next call no longer sees the provider.
 			if (dataSource is DataSourceProvider)
 			{
 				var dsp = dataSource as DataSourceProvider;
 				dataSource = dsp.Data;
+				dsp.DataChanged -= new EventHandler(DataSource_DataChanged);
 				dsp.DataChanged += new EventHandler(DataSource_DataChanged);
+				if (dataSource == null)
+					return;
 			}
 			// IListSource objects, such as a DataTable, are unwrapped to their list before
 			// enumeration.
@@ -1061,15 +1066,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
 		#region Event handlers
 		void DataSource_DataChanged(object sender, EventArgs e)
 		{
-			QueueUpdateVisual();
+			HandleDataSource();
 		}
 		/// <summary>
-		/// Collection changes only queue a redraw. Segments are not rebuilt from the changed
-		/// collection here.
+		/// Collection changes rebuild the segments from the changed collection.
 		/// </summary>
 		void Funnel_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
-			QueueUpdateVisual();
+			CreateSegmentsFromDataSource();
 		}
 		#endregion
 		#region Visual update
@@ -1134,9 +1138,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
 				Segments[i].H0 = Geometry.H(prevH1) + (i > 0 ? hGap * 0.5 : 0);
 				// Each segment's share of the height is its value over the sum of all values. With
 				// the sample values 450, 190, 60 and 20 (sum 720), the first segment spans t from
-				// 0 to 0.625 and the second from 0.625 to about 0.889. A sum of zero gives NaN
-				// positions.
-				var t = prevH1 + Segments[i].Value / sumV;
+				// 0 to 0.625 and the second from 0.625 to about 0.889. A sum of zero gives
+				// equal shares.
+				var t = prevH1 + (sumV != 0 ? Segments[i].Value / sumV : 1.0 / Segments.Count);
 				Segments[i].H1 = Geometry.H(t) - (i < Segments.Count - 1 ? hGap * 0.5 : 0);
 				prevH1 = t;
 			}
