@@ -264,7 +264,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         // for the conical part of the funnel
         // the relative height is the root of the quadratic equation
         // A * h * h + B * h = valueRelative.
-        h = (-B + Math.Sqrt(B * B + 4 * A * valueRelative)) / 2 / A;
+        h = A == 0 ? valueRelative / B : (-B + Math.Sqrt(B * B + 4 * A * valueRelative)) / 2 / A;
       }
       else
       {
@@ -283,12 +283,12 @@ namespace ComponentArt.Win.DataVisualization.Charting
       double a = this.FunnelHNeck - this.FunnelH0;
       double ab = this.FunnelH1 - this.FunnelH0;
       // k is the change in radius per point of height. It is negative when the funnel narrows
-      // upward, and the cone formulas below divide by it.
+      // upward, and 0 for a straight column (neck radius 1), where the cone is a cylinder.
       double k = (this.FunnelR1 - this.FunnelR0) / a;
       double r = this.FunnelR0;
 
       // volume of the conical part and of the whole funnel
-      double volumeConusNeck = (Math.Pow(k * a + r, 3) - Math.Pow(r, 3)) / 3 / k;
+      double volumeConusNeck = k == 0 ? a * r * r : (Math.Pow(k * a + r, 3) - Math.Pow(r, 3)) / 3 / k;
       // The neck is treated as a cylinder of radius R1. Both volumes leave out the common factor
       // π, which cancels in the ratio. With the example figures the cone holds about 95.5% of the
       // total.
@@ -299,7 +299,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
       {
         // Inverts the cone's cumulative volume ((k·x + r)³ − r³)/(3k) for x and adds H0. Unlike
         // HQuadratic, the result is already in points, so HLinear is not applied.
-        h = this.FunnelH0 + (Math.Pow(volumeFrom0 * 3 * k + r * r * r, 1.0 / 3.0) - r) / k;
+        h = this.FunnelH0 + (k == 0 ? volumeFrom0 / (r * r) : (Math.Pow(volumeFrom0 * 3 * k + r * r * r, 1.0 / 3.0) - r) / k);
       }
       else
       {
