@@ -62,5 +62,17 @@ namespace Tests.P012
                 }
             }
         }
+
+        [Fact]
+        public void H_OfAStraightColumnGrowsWithTheHeight()
+        {
+            // A neck as wide as the bottom makes area and volume grow linearly with the height.
+            foreach (ProportionMeasure measure in new[] { ProportionMeasure.Area, ProportionMeasure.Volume })
+            {
+                FunnelGeometry g = new FunnelGeometry() { Width = 200, Height = 400, RelativeNeckRadius = 1, ProportionMeasure = measure };
+                g.PrepareCoordinates();
+                Assert.Equal(100.0, g.H(0.25), 9);
+            }
+        }
     }
 }
