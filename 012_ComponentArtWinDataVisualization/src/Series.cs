@@ -78,8 +78,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			// series.
 			Series s = Utils.Clone(this) as Series;
 			s.objectModelNode = new ObjectModelNode(s);
-			s.dataPoints = new DataPointCollection();
-			s.dataPoints.CollectionChanged += new NotifyCollectionChangedEventHandler(s.dataPoints_CollectionChanged);
+			s.DataPoints = new DataPointCollection();
 			return s;
 		}
 		#endregion Series Clone()
@@ -459,7 +458,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
 		/// </summary>
 		public DataPointCollection DataPoints {
 			get { return dataPoints; }
-			set { dataPoints = value; }
+			set {
+				if (dataPoints != null)
+					dataPoints.CollectionChanged -= new NotifyCollectionChangedEventHandler(dataPoints_CollectionChanged);
+				dataPoints = value;
+				if (dataPoints != null)
+					dataPoints.CollectionChanged += new NotifyCollectionChangedEventHandler(dataPoints_CollectionChanged);
+			}
 		}
 		#endregion DataPoint DataPoints
 
