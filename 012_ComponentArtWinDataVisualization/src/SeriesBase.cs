@@ -226,7 +226,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
     /// </summary>
     private void SetDataSource(object value) {
       // Built before any state changes and passed to the chart as the reason for invalidation.
-      string message = String.Format("Series '" + Id + "' assigned DataSource = " + (value == null ? "null" : value.GetType().Name + ((value is System.Collections.IList) ? "[" + (value as System.Collections.IList).Count + "]" : "")));
+      string message = String.Format("{0}", "Series '" + Id + "' assigned DataSource = " + (value == null ? "null" : value.GetType().Name + ((value is System.Collections.IList) ? "[" + (value as System.Collections.IList).Count + "]" : "")));
       // Set even when value is null, so a series that was given null still counts as having
       // assigned its own source.
       AssignedOwnDataSource = true;
