@@ -136,7 +136,7 @@ namespace Tests.P014
             + "<input type=\"hidden\" name=\"__EVENTVALIDATION\" id=\"__EVENTVALIDATION\" value=\"ev2\" />"
             + "<input name=\"ctl00$FullRegion$LoginControl$Login\" /></form>";
 
-        private static LocalSite LoginSite(string cookie, Action<string> posted)
+        private static LocalSite LoginSite(string cookie, Action<string> posted, string loginPage = LoginPage)
         {
             return new LocalSite(c =>
             {
@@ -158,7 +158,7 @@ namespace Tests.P014
                 }
                 else
                 {
-                    LocalSite.Write(c, LoginPage);
+                    LocalSite.Write(c, loginPage);
                 }
             });
         }
@@ -183,6 +183,18 @@ namespace Tests.P014
         }
 
         [Fact]
+        public void FindCookie_PostsTheAntiForgeryTokenUnderTheNameItsKeyGives()
+        {
+            string body = null;
+            using (var site = LoginSite("T0KEN", b => body = b, LoginPage
+                + "<input type=\"hidden\" id=\"__epiAntiForgeryToken_key\" value=\"af1\"/><input type=\"hidden\" id=\"af1\" value=\"t+k\"/>"))
+            {
+                Assert.Equal("T0KEN", new CredentialCookieFinder().FindCookie(site.BaseUrl.TrimEnd('/'), "editor", "pw"));
+                Assert.EndsWith("&af1=t%2bk", body);
+            }
+        }
+
+        [Fact]
         public void FindCookie_ReturnsEmptyAndCachesNothingWhenNoLoginCookieComes()
         {
             using (var site = LoginSite(null, b => { }))
@@ -191,6 +203,22 @@ namespace Tests.P014
                 Assert.Equal(string.Empty, new CredentialCookieFinder().FindCookie(url, "editor", "wrong"));
                 Assert.Equal(string.Empty, new CredentialCookieFinder().FindCookie(url, "editor", "wrong"));
                 Assert.Equal(4, site.Requests);
+            }
+        }
+
+        [Fact]
+        public void FindCookie_FreesTheConnectionWhenNoLoginCookieComes()
+        {
+            using (var site = LoginSite(null, b => { }))
+            {
+                var url = site.BaseUrl.TrimEnd('/');
+                new CredentialCookieFinder().FindCookie(url, "editor", "wrong");
+                new CredentialCookieFinder().FindCookie(url, "editor", "wrong");
+                var request = (HttpWebRequest)WebRequest.Create(url + "/util/login.aspx");
+                request.Timeout = 5000;
+                using (request.GetResponse())
+                {
+                }
             }
         }
     }
