@@ -106,7 +106,7 @@ namespace ComponentArt.SOA.UI
                 foreach(Object subValue in (Object[]) DataFieldValue)
                 {
                     if (sSqlFormattedValue.Length > 1) sSqlFormattedValue += ",";
-                    sSqlFormattedValue += "'" + subValue.ToString().Replace("'", "''") + "'";
+                    sSqlFormattedValue += subValue == null ? "NULL" : "'" + subValue.ToString().Replace("'", "''") + "'";
                 }
                 sSqlFormattedValue += ")";
             }
@@ -153,7 +153,10 @@ namespace ComponentArt.SOA.UI
                     result = sFieldName + " LIKE '" + Convert.ToString(DataFieldValue).Replace("'", "''") + "%'";
                     break;
                 case SoaComboBoxDataConditionOperand.In:
-                    result = sFieldName + " IN " + sSqlFormattedValue;
+                    if (sSqlFormattedValue == "()")
+                        result = "1 = 0";
+                    else
+                        result = sFieldName + " IN " + sSqlFormattedValue;
                     break;
                 default:
                     throw new NotImplementedException("Filtering with operand " + Operand + " is not yet supported.");
