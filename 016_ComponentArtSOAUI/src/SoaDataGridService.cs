@@ -37,7 +37,7 @@ namespace ComponentArt.SOA.UI
 
                 for (int index = 0; index < list.Count; index++)
                 {
-                    if (index > 0) str += ", ";
+                    if (str != "" && list[index].ToSqlString() != "") str += ", ";
 
                     str += list[index].ToSqlString();
                 }
@@ -57,7 +57,7 @@ namespace ComponentArt.SOA.UI
 
                 for (int index = 0; index < list.Count; index++)
                 {
-                    if (index > 0) str += ", ";
+                    if (str != "" && list[index].ToSqlString() != "") str += ", ";
 
                     str += list[index].ToSqlString();
                 }
@@ -157,7 +157,7 @@ namespace ComponentArt.SOA.UI
                 foreach (Object subValue in (Object[])DataFieldValue)
                 {
                     if (sSqlFormattedValue.Length > 1) sSqlFormattedValue += ",";
-                    sSqlFormattedValue += "'" + subValue.ToString().Replace("'", "''") + "'";
+                    sSqlFormattedValue += subValue == null ? "NULL" : "'" + subValue.ToString().Replace("'", "''") + "'";
                 }
                 sSqlFormattedValue += ")";
             }
