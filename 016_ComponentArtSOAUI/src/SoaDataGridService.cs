@@ -204,10 +204,16 @@ namespace ComponentArt.SOA.UI
                     result = sFieldName + " LIKE '" + Convert.ToString(DataFieldValue).Replace("'", "''") + "%'";
                     break;
                 case SoaDataGridDataConditionOperand.In:
-                    result = sFieldName + " IN " + sSqlFormattedValue;
+                    if (sSqlFormattedValue == "()")
+                        result = "1 = 0";
+                    else
+                        result = sFieldName + " IN " + sSqlFormattedValue;
                     break;
                 case SoaDataGridDataConditionOperand.NotIn:
-                    result = sFieldName + " NOT IN " + sSqlFormattedValue;
+                    if (sSqlFormattedValue == "()")
+                        result = "1 = 1";
+                    else
+                        result = sFieldName + " NOT IN " + sSqlFormattedValue;
                     break;
                 default:
                     throw new NotImplementedException("Filtering with operand " + Operand + " is not yet supported.");
