@@ -84,5 +84,30 @@ namespace Tests.P016
             Assert.Equal("[G]]] DESC", groupings.ToSqlString());
             Assert.Equal("", new SoaDataGridSorting(new SoaDataGridColumn(""), SoaSortDirection.Ascending).ToSqlString());
         }
+
+        [Fact]
+        public void ArraysWithANullOrNoElementGiveValidSql()
+        {
+            Assert.Equal("[Name] IN ('a',NULL)", Sql(new object[] { "a", null }, SoaDataGridDataConditionOperand.In));
+            Assert.Equal("1 = 0", Sql(new object[0], SoaDataGridDataConditionOperand.In));
+            Assert.Equal("1 = 1", Sql(new object[0], SoaDataGridDataConditionOperand.NotIn));
+            Assert.Equal("[Name] IN ('a',NULL)", new SoaComboBoxDataCondition("Name", new object[] { "a", null }, SoaComboBoxDataConditionOperand.In).ToSqlString());
+            Assert.Equal("1 = 0", new SoaComboBoxDataCondition("Name", new object[0], SoaComboBoxDataConditionOperand.In).ToSqlString());
+        }
+
+        [Fact]
+        public void SortingsAndGroupingsWithoutAColumnAreLeftOut()
+        {
+            List<SoaDataGridSorting> sortings = new List<SoaDataGridSorting>
+            {
+                new SoaDataGridSorting(),
+                new SoaDataGridSorting(new SoaDataGridColumn("A"), SoaSortDirection.Ascending),
+                new SoaDataGridSorting(new SoaDataGridColumn(""), SoaSortDirection.Ascending),
+                new SoaDataGridSorting(new SoaDataGridColumn("B"), SoaSortDirection.Descending)
+            };
+            Assert.Equal("[A] ASC, [B] DESC", sortings.ToSqlString());
+            List<SoaDataGridGrouping> groupings = new List<SoaDataGridGrouping> { new SoaDataGridGrouping(new SoaDataGridColumn("G"), SoaSortDirection.Ascending), new SoaDataGridGrouping() };
+            Assert.Equal("[G] ASC", groupings.ToSqlString());
+        }
     }
 }
