@@ -248,6 +248,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
 
 		private static void OnFontStyleChanged(DependencyObject o, DependencyPropertyChangedEventArgs e) {
 			RadarAxisLabels target = (RadarAxisLabels)o;
+			target.BuildVisual();
 		}
 		#region public FontStyle FontStyle
 
