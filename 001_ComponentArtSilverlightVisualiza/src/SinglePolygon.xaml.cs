@@ -30,7 +30,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
             return sPol;
         }
 
-        // Returns true if the signed count of ray intersections is one.
+        // Returns true if the signed count of ray intersections is nonzero.
         internal bool HasInside(Point p)
         {
             // Build Right-hand ray and count intersections
@@ -67,9 +67,9 @@ namespace ComponentArt.Silverlight.Visualization.Charting
                             k--;
                     }
             }
-            // Abs accepts either vertex order. A point wound around twice (k = 2) counts as
-            // outside.
-            return Math.Abs(k) == 1;
+            // Either vertex order works, and a point wound around twice (k = 2) counts as
+            // inside.
+            return k != 0;
         }
 
         internal Geometry GetGeometry()
