@@ -79,5 +79,15 @@ namespace Tests.P012
             Assert.False(triangle.HasInside(new System.Windows.Point(10, 0)));
             Assert.True(triangle.HasInside(new System.Windows.Point(5, 5)));
         }
+
+        [Fact]
+        public void SinglePolygon_CentreOfAStarWoundTwiceIsInside()
+        {
+            // A five-pointed star drawn in one stroke winds twice around its centre.
+            SinglePolygon star = new SinglePolygon() { new System.Windows.Point(0, 10), new System.Windows.Point(6, -8), new System.Windows.Point(-10, 3), new System.Windows.Point(10, 3), new System.Windows.Point(-6, -8) };
+            Assert.True(star.HasInside(new System.Windows.Point(0, 0)));
+            Assert.True(star.HasInside(new System.Windows.Point(0, 5)));
+            Assert.False(star.HasInside(new System.Windows.Point(20, 0)));
+        }
     }
 }
