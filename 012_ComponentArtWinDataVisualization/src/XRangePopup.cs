@@ -447,7 +447,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 }
                 else
                 {
-                    // A missing X coordinate hides both elements but keeps the current context.
+                    // A missing X coordinate hides both elements and clears the context.
+                    context = null;
                     HidePopup(true);
                 }
             }
