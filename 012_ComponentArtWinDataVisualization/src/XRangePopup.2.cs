@@ -242,6 +242,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // again, hover events are ignored.
             if (inside)
             {
+                context = null;
                 HidePopup(true);
                 inside = false;
             }
