@@ -451,6 +451,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// </summary>
         void Chart_MouseLeaveCoordinateSystem(object sender, EventArgs e)
         {
+            if (mouseDown && stackDepth <= 1)
+                Chart.YAxis.InScrollingMode = yInnScrollingMode;
             mouseDown = false;
             if (crossHairDown != null)
                 crossHairDown.Remove();
@@ -602,6 +604,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
             mouseDown = false;
             StackZoomFrame();
+            if (stackDepth <= 1)
+                Chart.YAxis.InScrollingMode = yInnScrollingMode;
             if (crossHairDown != null)
                 crossHairDown.Remove();
             HandleTracking();
