@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.P012
 {
-    // The perspective of 3D pies, as ChartCoordinatesMapping makes it.
+    // The perspective of 3D pies, as ChartCoordinatesMapping makes it; the microcharts' Y mapping.
     public class PerspectiveMappingTests
     {
         [Fact]
@@ -28,6 +28,14 @@ namespace Tests.P012
 
             map.UpdateMapping(800, 600);
             Assert.Equal(300.0, map.MapPerspective(400, 300, 0).Y, 9);
+        }
+
+        [Fact]
+        public void MicroYAxisMapping_DrawsAConstantSeriesInTheMiddle()
+        {
+            YAxisMapping map = new YAxisMapping() { AxisLength = 40 };
+            map.ReportRange(this, 5, 5);
+            Assert.Equal(20.0, map.Pixel(5));
         }
     }
 }
