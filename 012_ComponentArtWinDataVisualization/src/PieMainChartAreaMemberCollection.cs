@@ -1,9 +1,9 @@
 /*
  * Collection behind PieChartMainArea that keeps the chart's main area and visual tree in step with
  * its items. Each insert, removal or clear rebuilds the main area's member list from scratch
- * through PopulateMainChartArea. Insert and remove also update the chart's AreaMembersContainer:
- * series use their own AddToVisualTree and RemoveFromVisualTree, and other members are added or
- * removed as direct children.
+ * through PopulateMainChartArea. Insert, remove and clear also update the chart's
+ * AreaMembersContainer: series use their own AddToVisualTree and RemoveFromVisualTree, and other
+ * members are added or removed as direct children.
  */
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -64,8 +64,21 @@ namespace ComponentArt.Win.DataVisualization.Charting
         protected override void ClearItems()
         {
             // The rebuild runs on the emptied collection and leaves the area with no members.
+            List<IPieMainChartAreaMember> items = new List<IPieMainChartAreaMember>(this);
             base.ClearItems();
             PopulateMainChartArea();
+
+            foreach (IPieMainChartAreaMember v in items)
+            {
+                MainChartAreaMember c = v as MainChartAreaMember;
+                if (c is SeriesBase)
+                    (c as SeriesBase).RemoveFromVisualTree(chart.AreaMembersContainer);
+                else
+                {
+                    Utils.Detach(c);
+                    chart.AreaMembersContainer.Children.Remove(c);
+                }
+            }
         }
 
         void PopulateMainChartArea()
