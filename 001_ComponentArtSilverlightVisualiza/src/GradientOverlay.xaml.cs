@@ -53,20 +53,17 @@ namespace ComponentArt.Silverlight.Visualization.Charting
             {
                 Rectangle rectangle = new System.Windows.Shapes.Rectangle();
                 rectangle.Clip = Clip;
-                // The fallback is written back into the properties. Later renders therefore keep
-                // the first target size and rely on the scale. Example: Width 200 with a target
-                // width of 400 gives ScaleX 2.
-                if (Width <= 0)
-                    Width = targetSize.Width;
-                if (Height <= 0)
-                    Height = targetSize.Height;
-                rectangle.Width = Width;
-                rectangle.Height = Height;
+                // A non-positive size takes the target size for this render only. Example: Width
+                // 200 with a target width of 400 gives ScaleX 2.
+                double width = Width <= 0 ? targetSize.Width : Width;
+                double height = Height <= 0 ? targetSize.Height : Height;
+                rectangle.Width = width;
+                rectangle.Height = height;
                 if (Stretch)
                 {
                     ScaleTransform scale = new ScaleTransform();
-                    scale.ScaleX = targetSize.Width / Width;
-                    scale.ScaleY = targetSize.Height / Height;
+                    scale.ScaleX = targetSize.Width / width;
+                    scale.ScaleY = targetSize.Height / height;
                     rectangle.RenderTransform = scale;
                     // RenderTransformOrigin is relative to the rectangle, so (0,0) scales from its
                     // top-left and (0.5,0.5) from its middle.
