@@ -275,6 +275,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
                 tab += "  ";
             }
 
+            System.Diagnostics.Debug.WriteLine(tab + " Visual Shown: " + ((this.Visual == null || this.Visual.ObjectShown == null) ? "null" : this.Visual.ObjectShown.GetType().Name));
             if (this.children != null && this.children.Count > 0)
             {
                 int count = 0;
