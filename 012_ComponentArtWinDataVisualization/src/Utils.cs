@@ -158,6 +158,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 ExceptionHandler(new Exception("Cannot assign value to the property '"
                     + targetProperty + "' of a null object."));
+                return;
             }
             Type targetType = targetProperty.PropertyType;
             // A null value is assigned as is when TypeExt.IsValueType reports the target is not a
