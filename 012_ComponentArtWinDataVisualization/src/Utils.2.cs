@@ -540,9 +540,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// <summary>
         /// The first public constructor is invoked with no arguments, so it must be parameterless.
         /// Collection items are cloned recursively and added to the collection the new instance
-        /// already exposes. UIElement-valued properties get a fresh instance of the declared
-        /// property type. Other writable properties are copied by reference, and read-only
-        /// non-collection properties are skipped.
+        /// already exposes. Writable UIElement-valued properties get a clone of their value. Other
+        /// writable properties are copied by reference, and read-only non-collection properties are
+        /// skipped.
         /// </summary>
         internal static object Clone(object obj)
         {
@@ -576,8 +576,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     }
                     else if (value is UIElement && pi.CanWrite)
                     {
-                        object pClone = pi.PropertyType.GetConstructors()[0].Invoke(null);
-                        Clone(pClone);
+                        object pClone = Clone(value);
                         pi.SetValue(clone, pClone, null);
                     }
                     else if (pi.CanWrite)
