@@ -45,6 +45,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private static void OnUpwardsChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             VerticalContainer vc = (VerticalContainer) o;
+            vc.InvalidateArrange();
         }
 
         #endregion
