@@ -96,5 +96,13 @@ namespace Tests.P012
                 Thread.CurrentThread.CurrentCulture = saved;
             }
         }
+
+        [Fact]
+        public void MicroXAxis_SingleValueLandsMidAxis()
+        {
+            // A microchart whose data has one X value: its minimum and maximum are equal.
+            XAxisMapping x = new XAxisMapping() { AxisLength = 100, DataMinimum = 3.0, DataMaximum = 3.0 };
+            Assert.Equal(50.0, x.Pixel(3.0));
+        }
     }
 }
