@@ -77,9 +77,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			// and handler, so points added to the clone are parented to the clone and not to this
 			// series.
 			Series s = Utils.Clone(this) as Series;
-			this.objectModelNode = new ObjectModelNode(this);
-			s.dataPoints = new DataPointCollection();
-			s.dataPoints.CollectionChanged += new NotifyCollectionChangedEventHandler(s.dataPoints_CollectionChanged);
+			s.objectModelNode = new ObjectModelNode(s);
+			s.DataPoints = new DataPointCollection();
 			return s;
 		}
 		#endregion Series Clone()
@@ -218,6 +217,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 							return (bool)(toShowDefaultLineMarkers = false);
 					}
 					toShowDefaultLineMarkers = true;
+				} else {
+					return size / Math.Max(DataPoints.Count - 1, 1) > limit;
 				}
 			} else {
 				// Without an XYChart, points are treated as evenly spread. Example: 400 px and 9
@@ -457,7 +458,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
 		/// </summary>
 		public DataPointCollection DataPoints {
 			get { return dataPoints; }
-			set { dataPoints = value; }
+			set {
+				if (dataPoints != null)
+					dataPoints.CollectionChanged -= new NotifyCollectionChangedEventHandler(dataPoints_CollectionChanged);
+				dataPoints = value;
+				if (dataPoints != null)
+					dataPoints.CollectionChanged += new NotifyCollectionChangedEventHandler(dataPoints_CollectionChanged);
+			}
 		}
 		#endregion DataPoint DataPoints
 

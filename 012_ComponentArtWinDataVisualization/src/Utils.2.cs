@@ -120,6 +120,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             if (targetObject == null)
             {
                 Utils.ExceptionHandler(new Exception("Cannot assign value to the property '" + targetProperty + "' of a null object."));
+                return;
             }
             Type propType = targetProperty.PropertyType;
             if ((valueObject == null && !propType.IsValueType) || propType.IsInstanceOfType(valueObject))
@@ -539,9 +540,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// <summary>
         /// The first public constructor is invoked with no arguments, so it must be parameterless.
         /// Collection items are cloned recursively and added to the collection the new instance
-        /// already exposes. UIElement-valued properties get a fresh instance of the declared
-        /// property type. Other writable properties are copied by reference, and read-only
-        /// non-collection properties are skipped.
+        /// already exposes. Writable UIElement-valued properties get a clone of their value. Other
+        /// writable properties are copied by reference, and read-only non-collection properties are
+        /// skipped.
         /// </summary>
         internal static object Clone(object obj)
         {
@@ -573,10 +574,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
                                    new object[] { cloneV });
                         }
                     }
-                    else if (value is UIElement)
+                    else if (value is UIElement && pi.CanWrite)
                     {
-                        object pClone = pi.PropertyType.GetConstructors()[0].Invoke(null);
-                        Clone(pClone);
+                        object pClone = Clone(value);
                         pi.SetValue(clone, pClone, null);
                     }
                     else if (pi.CanWrite)

@@ -158,6 +158,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 ExceptionHandler(new Exception("Cannot assign value to the property '"
                     + targetProperty + "' of a null object."));
+                return;
             }
             Type targetType = targetProperty.PropertyType;
             // A null value is assigned as is when TypeExt.IsValueType reports the target is not a
@@ -577,9 +578,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                                 }
                                 else if (o is UIElement)
                                 {
-                                    object oc = pi.PropertyType.
-                                        GetConstructor(new Type[0]).Invoke(null);
-                                    Clone(oc);
+                                    object oc = Clone(o);
                                     pi.SetValue(copy, oc, null);
                                 }
                                 else

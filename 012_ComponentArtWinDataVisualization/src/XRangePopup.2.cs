@@ -242,6 +242,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // again, hover events are ignored.
             if (inside)
             {
+                context = null;
                 HidePopup(true);
                 inside = false;
             }
@@ -290,6 +291,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
             if (e.XCoordinate == null)
             {
+                context = null;
                 HidePopup(true);
             }
             else

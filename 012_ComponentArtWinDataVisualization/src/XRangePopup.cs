@@ -379,6 +379,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // event was seen. Repeated leaves do nothing until the next enter.
             if (inside)
             {
+                context = null;
                 HidePopup(true);
                 inside = false;
             }
@@ -446,7 +447,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 }
                 else
                 {
-                    // A missing X coordinate hides both elements but keeps the current context.
+                    // A missing X coordinate hides both elements and clears the context.
+                    context = null;
                     HidePopup(true);
                 }
             }
@@ -461,6 +463,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         void chart_MouseLeaveCoordinateSystem(object sender, EventArgs e)
         {
+            context = null;
             HidePopup(true);
         }
 
