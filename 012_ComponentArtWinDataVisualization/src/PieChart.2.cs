@@ -318,6 +318,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // The area is rebuilt from the remaining items before the removed item's visuals are
             // taken out.
             PopulateMainChartArea();
+            RemoveFromAreaMembersContainer(item);
+        }
+
+        private void RemoveFromAreaMembersContainer(MainChartAreaMember item)
+        {
             if (item is SeriesBase)
             {
                 (item as SeriesBase).RemoveFromVisualTree(chart.AreaMembersContainer);
@@ -338,16 +343,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             PopulateMainChartArea();
             foreach (IPieMainChartAreaMember removed in removedItems)
             {
-                MainChartAreaMember item = removed as MainChartAreaMember;
-                if (item is SeriesBase)
-                {
-                    (item as SeriesBase).RemoveFromVisualTree(chart.AreaMembersContainer);
-                }
-                else
-                {
-                    Utils.Detach(item);
-                    chart.AreaMembersContainer.Children.Remove(item);
-                }
+                RemoveFromAreaMembersContainer(removed as MainChartAreaMember);
             }
         }
 

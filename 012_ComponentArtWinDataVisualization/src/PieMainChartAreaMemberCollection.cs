@@ -51,6 +51,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
             base.RemoveItem(index);
             PopulateMainChartArea();
 
+            RemoveFromAreaMembersContainer(c);
+        }
+
+        private void RemoveFromAreaMembersContainer(MainChartAreaMember c)
+        {
             if (c is SeriesBase)
                 (c as SeriesBase).RemoveFromVisualTree(chart.AreaMembersContainer);
             
@@ -69,16 +74,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             PopulateMainChartArea();
 
             foreach (IPieMainChartAreaMember v in items)
-            {
-                MainChartAreaMember c = v as MainChartAreaMember;
-                if (c is SeriesBase)
-                    (c as SeriesBase).RemoveFromVisualTree(chart.AreaMembersContainer);
-                else
-                {
-                    Utils.Detach(c);
-                    chart.AreaMembersContainer.Children.Remove(c);
-                }
-            }
+                RemoveFromAreaMembersContainer(v as MainChartAreaMember);
         }
 
         void PopulateMainChartArea()

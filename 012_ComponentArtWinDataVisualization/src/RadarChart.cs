@@ -246,6 +246,10 @@ namespace ComponentArt.Win.DataVisualization.Charting {
 			MainChartAreaMember temp = this[index] as MainChartAreaMember;
 			base.RemoveItem(index);
 			PopulateMainChartArea();
+			RemoveFromAreaMembersContainer(temp);
+		}
+
+		private void RemoveFromAreaMembersContainer(MainChartAreaMember temp) {
 			if (temp is SeriesBase) {
 				(temp as SeriesBase).RemoveFromVisualTree(chart.AreaMembersContainer);
 			}
@@ -261,14 +265,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
 			base.ClearItems();
 			PopulateMainChartArea();
 			foreach (IRadarMainChartAreaMember item in removed) {
-				MainChartAreaMember temp = item as MainChartAreaMember;
-				if (temp is SeriesBase) {
-					(temp as SeriesBase).RemoveFromVisualTree(chart.AreaMembersContainer);
-				}
-				else {
-					Utils.Detach(temp);
-					chart.AreaMembersContainer.Children.Remove(temp);
-				}
+				RemoveFromAreaMembersContainer(item as MainChartAreaMember);
 			}
 		}
 

@@ -979,8 +979,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 base.RemoveItem(index);
                 PopulateMainChartArea();
             }
-            // Visual-tree cleanup mirrors InsertItem: series remove their own visuals, and other
-            // members are detached and taken out of the container.
+            RemoveFromAreaMembersContainer(member);
+        }
+
+        // Visual-tree cleanup mirrors InsertItem: series remove their own visuals, and other
+        // members are detached and taken out of the container.
+        private void RemoveFromAreaMembersContainer(MainChartAreaMember member)
+        {
             if(member is SeriesBase)
             {
                 (member as SeriesBase).RemoveFromVisualTree(chart.AreaMembersContainer);
@@ -1005,15 +1010,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 {
                     member.DetachAreaMember();
                 }
-                if (member is SeriesBase)
-                {
-                    (member as SeriesBase).RemoveFromVisualTree(chart.AreaMembersContainer);
-                }
-                else
-                {
-                    Utils.Detach(member);
-                    chart.AreaMembersContainer.Children.Remove(member);
-                }
+                RemoveFromAreaMembersContainer(member);
             }
             base.ClearItems();
             PopulateMainChartArea();
