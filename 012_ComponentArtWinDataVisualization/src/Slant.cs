@@ -1,8 +1,8 @@
 /*
  * Rotates every child of a canvas by Angle about its own top-left corner, then resizes the canvas
  * to the rotated bounding box and shifts the children into it. Each child's starting
- * Canvas.Left/Top is recorded once, on Loaded or by the first Update that sees the child, in lists
- * indexed like Children. Update reads those
+ * Canvas.Left/Top is recorded once, by the first Update that sees the child, in lists indexed
+ * like Children. Update reads those
  * starting points, so the positions it writes never feed back into it. Update runs on load, on
  * resize and whenever Angle changes. HShift and VShift expose the offset added to every child, so
  * callers can map original positions into the canvas.
@@ -36,12 +36,17 @@ namespace ComponentArt.Win.DataVisualization.Charting
             Update();
         }
 
+        private void Slant_Loaded(object sender, RoutedEventArgs e)
+        {
+            Update();
+        }
+
         /// <summary>
         /// Records the start position of each child not yet recorded, before Update rewrites its
         /// Canvas.Left/Top.
         /// Update relies on one entry per child, in the same order as Children.
         /// </summary>
-        private void Slant_Loaded(object sender, RoutedEventArgs e)
+        private void RecordStartPositions()
         {
             for (int i = x0.Count; i < Children.Count; ++i)
             {
@@ -59,7 +64,6 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     y0.Add(0);
                 }
             }
-            Update();
         }
 
         private void Child_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -101,12 +105,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
                 return;
             }
-            for (int i = x0.Count; i < Children.Count; ++i)
-            {
-                FrameworkElement nfe = Children[i] as FrameworkElement;
-                x0.Add(nfe != null ? (double)nfe.GetValue(Canvas.LeftProperty) : 0);
-                y0.Add(nfe != null ? (double)nfe.GetValue(Canvas.TopProperty) : 0);
-            }
+            RecordStartPositions();
 
             // Each child's four corners are rotated about its recorded top-left: (lx, ly) becomes
             // (x0 + lx·cos - ly·sin, y0 + lx·sin + ly·cos). Example: a 100×20 child at (0, 0) with
