@@ -11,9 +11,9 @@ namespace ComponentArt.Silverlight.UI.Utils {
 		public static readonly DependencyProperty ToProperty = DependencyProperty.Register("To", typeof(string), typeof(AttributeMap), new PropertyMetadata(new PropertyChangedCallback(OnToPropertyChanged)));
 
 		private static void OnToPropertyChanged(DependencyObject dpObj, DependencyPropertyChangedEventArgs change) {
-			AttributeMap tipsSelectionModel = dpObj as AttributeMap;
-			if (tipsSelectionModel != null) {
-				tipsSelectionModel.OnToChanged(new RoutedEventArgs());
+			AttributeMap attributeMap = dpObj as AttributeMap;
+			if (attributeMap != null) {
+				attributeMap.OnToChanged(new RoutedEventArgs());
 			}
 		}
 
@@ -25,9 +25,9 @@ namespace ComponentArt.Silverlight.UI.Utils {
 		public static readonly DependencyProperty FromProperty = DependencyProperty.Register("From", typeof(string), typeof(AttributeMap), new PropertyMetadata(new PropertyChangedCallback(OnFromPropertyChanged)));
 
 		private static void OnFromPropertyChanged(DependencyObject dpObj, DependencyPropertyChangedEventArgs change) {
-			AttributeMap tipsSelectionModel = dpObj as AttributeMap;
-			if (tipsSelectionModel != null) {
-				tipsSelectionModel.OnFromChanged(new RoutedEventArgs());
+			AttributeMap attributeMap = dpObj as AttributeMap;
+			if (attributeMap != null) {
+				attributeMap.OnFromChanged(new RoutedEventArgs());
 			}
 		}
 
