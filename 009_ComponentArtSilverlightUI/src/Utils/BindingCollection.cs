@@ -87,12 +87,12 @@ namespace ComponentArt.Silverlight.UI.Utils
         /// Shared empty handler that the field starts with. The field is thus never null and can be
         /// invoked without a check, and removing every subscriber leaves this handler in place.
         /// </summary>
-        static PropertyChangedEventHandler noop1 = delegate { };
+        static PropertyChangedEventHandler noopPropertyChanged = delegate { };
 
         /// <summary>
         /// Occurs when a property value changes.
         /// </summary>
-        PropertyChangedEventHandler handlerPropertyChanged = noop1;
+        PropertyChangedEventHandler handlerPropertyChanged = noopPropertyChanged;
 
         /// <summary>
         /// Subscription without a lock. The combined list is stored only if the field still holds
@@ -158,14 +158,14 @@ namespace ComponentArt.Silverlight.UI.Utils
 
         #region INotifyCollectionChanged Members
         /// <summary>
-        /// Same role as noop1, for collection change handlers.
+        /// Same role as noopPropertyChanged, for collection change handlers.
         /// </summary>
-        static NotifyCollectionChangedEventHandler noop2 = delegate { };
+        static NotifyCollectionChangedEventHandler noopCollectionChanged = delegate { };
 
         /// <summary>
         /// Occurs when a property collection changed.
         /// </summary>
-        NotifyCollectionChangedEventHandler handlerCollectionChanged = noop2;
+        NotifyCollectionChangedEventHandler handlerCollectionChanged = noopCollectionChanged;
 
         /// <summary>
         /// Same combine-and-retry loop as PropertyChanged.
