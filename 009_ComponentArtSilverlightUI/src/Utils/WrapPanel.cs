@@ -42,13 +42,13 @@ namespace ComponentArt.Silverlight.UI.Utils
             // width 100 and children 40, 40, 40 give rows of 80 and 40, max 20, width 80, two
             // rows.
             int stackCount = 1;
-            double tmp1 = actualwidth;
+            double rowWidth = actualwidth;
             double max = actualwidth;
             double rowHeight = 0.0;
             double totalHeight = 0.0;
             foreach (UIElement element in this.Children)
             {
-                if (actualwidth - element.DesiredSize.Width < 0 && actualwidth < tmp1)
+                if (actualwidth - element.DesiredSize.Width < 0 && actualwidth < rowWidth)
                 {
                     if (actualwidth < max)
                     {
@@ -57,7 +57,7 @@ namespace ComponentArt.Silverlight.UI.Utils
                     stackCount++;
                     totalHeight += rowHeight;
                     rowHeight = 0.0;
-                    actualwidth = tmp1;
+                    actualwidth = rowWidth;
                 }
                 actualwidth -= element.DesiredSize.Width;
                 rowHeight = Math.Max(rowHeight, element.DesiredSize.Height);
@@ -67,7 +67,7 @@ namespace ComponentArt.Silverlight.UI.Utils
             {
                 max = actualwidth;
             }
-            actualwidth = tmp1 - max;
+            actualwidth = rowWidth - max;
             // With no children, max equals the starting width, so the result is 0 wide and 10
             // high.
             if (this.Children == null || this.Children.Count == 0)
@@ -90,7 +90,7 @@ namespace ComponentArt.Silverlight.UI.Utils
         protected override Size ArrangeOverride(Size finalSize)
         {
             Point currentLocation = new Point(0.0, 0.0);
-            int childCountTmp = 0;
+            int nextChildIndex = 0;
             if (this.Orientation == System.Windows.Controls.Orientation.Horizontal)
             {
                 double largest = 0.0;
@@ -102,10 +102,10 @@ namespace ComponentArt.Silverlight.UI.Utils
                         largest = element.DesiredSize.Height;
                     }
                     currentLocation.X += element.DesiredSize.Width;
-                    childCountTmp++;
-                    if (childCountTmp < this.Children.Count)
+                    nextChildIndex++;
+                    if (nextChildIndex < this.Children.Count)
                     {
-                        if (currentLocation.X + this.Children[childCountTmp].DesiredSize.Width > finalSize.Width)
+                        if (currentLocation.X + this.Children[nextChildIndex].DesiredSize.Width > finalSize.Width)
                         {
                             currentLocation.X = 0;
                             currentLocation.Y += largest;
@@ -125,10 +125,10 @@ namespace ComponentArt.Silverlight.UI.Utils
                         largest = element.DesiredSize.Width;
                     }
                     currentLocation.Y += element.DesiredSize.Height;
-                    childCountTmp++;
-                    if (childCountTmp < this.Children.Count)
+                    nextChildIndex++;
+                    if (nextChildIndex < this.Children.Count)
                     {
-                        if (currentLocation.Y + this.Children[childCountTmp].DesiredSize.Height > finalSize.Height)
+                        if (currentLocation.Y + this.Children[nextChildIndex].DesiredSize.Height > finalSize.Height)
                         {
                             currentLocation.Y = 0;
                             currentLocation.X += largest;
@@ -162,11 +162,11 @@ namespace ComponentArt.Silverlight.UI.Utils
         private static void OnOrientationPropertyChanged(DependencyObject dpObj, DependencyPropertyChangedEventArgs change)
         {
             WrapPanel wp = dpObj as WrapPanel;
-            System.Windows.Controls.Orientation vale = (Orientation)change.NewValue;
+            System.Windows.Controls.Orientation orientation = (Orientation)change.NewValue;
 
             if (wp != null)
             {
-                if (vale != System.Windows.Controls.Orientation.Horizontal && vale != System.Windows.Controls.Orientation.Vertical)
+                if (orientation != System.Windows.Controls.Orientation.Horizontal && orientation != System.Windows.Controls.Orientation.Vertical)
                 {
                     throw new NotImplementedException();
                 }
