@@ -1048,7 +1048,7 @@ namespace ComponentArt.Silverlight.UI.Layout
             // Tolerance in pixels for treating the splitter as sitting at an edge. With
             // MaxPosition 500, a position of 0.6 counts as collapsed toward the start and 499.5 as
             // collapsed toward the end.
-            const double errorBus = 1;
+            const double edgeTolerance = 1;
 
             if (newPosition < 0.0)
             {
@@ -1067,7 +1067,7 @@ namespace ComponentArt.Silverlight.UI.Layout
                 this.CurrentPosition = this.MaxPosition;
                 return;
             }
-            else if (Math.Abs(newPosition) < errorBus)
+            else if (Math.Abs(newPosition) < edgeTolerance)
             {
                 // Collapse
                 _isCollapsed = true;
@@ -1079,7 +1079,7 @@ namespace ComponentArt.Silverlight.UI.Layout
                     }
                 }
             }
-            else if (newPosition > this.MaxPosition - errorBus)
+            else if (newPosition > this.MaxPosition - edgeTolerance)
             {
                 _isCollapsed = true;
 
