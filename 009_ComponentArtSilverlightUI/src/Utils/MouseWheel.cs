@@ -27,7 +27,7 @@ namespace ComponentArt.Silverlight.UI.Utils
                 "Ignore",
                 typeof(bool),
                 typeof(MouseWheel),
-                new PropertyMetadata((bool)true, new PropertyChangedCallback(IgnorePropertyChanged)));
+                new PropertyMetadata(true, new PropertyChangedCallback(IgnorePropertyChanged)));
 
 
             IsNativeMouseWheelEnabled = false;

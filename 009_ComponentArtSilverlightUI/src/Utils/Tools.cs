@@ -22,7 +22,7 @@ namespace ComponentArt.Silverlight.UI.Utils {
 		DoubleCollection collection = new DoubleCollection();
 		foreach(double item in source)
 		{
-			collection.Add((double)item);
+			collection.Add(item);
 		}
 
 		return collection;
