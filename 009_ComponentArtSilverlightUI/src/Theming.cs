@@ -59,8 +59,7 @@ namespace ComponentArt.Silverlight.UI
             if (MergedDictionaries.ContainsKey(iResourceHash))
             {
                 // The indexer returns null for a key that is not in the dictionary.
-                object o = MergedDictionaries[iResourceHash][sResourceKey];
-                return o;
+                return MergedDictionaries[iResourceHash][sResourceKey];
             }
             else
             {

@@ -77,8 +77,7 @@ namespace ComponentArt.Silverlight.UI.Utils
             else
             {
                 // Height is the sum of the tallest child of each row.
-                Size size = new Size(actualwidth, totalHeight);
-                return size;
+                return new Size(actualwidth, totalHeight);
             }
         }
 

@@ -161,8 +161,7 @@ namespace ComponentArt.Silverlight.UI.Utils {
       if (xml != null) {
         LoadedXml = xml;
       }
-      object newObj = ConvertUsingNodeMap(LoadedXml);
-      return newObj;
+      return ConvertUsingNodeMap(LoadedXml);
     }
 
 
@@ -422,8 +421,7 @@ namespace ComponentArt.Silverlight.UI.Utils {
 
         if (pi.PropertyType == typeof(System.Windows.Media.ImageSource)) {
           // The URI may be relative or absolute and is passed to BitmapImage as given.
-          System.Windows.Media.Imaging.BitmapImage bms = new System.Windows.Media.Imaging.BitmapImage(new Uri(value.ToString(), UriKind.RelativeOrAbsolute));
-          return bms;
+          return new System.Windows.Media.Imaging.BitmapImage(new Uri(value.ToString(), UriKind.RelativeOrAbsolute));
         }
 
         if (pi.PropertyType == typeof(FontWeight)) {
