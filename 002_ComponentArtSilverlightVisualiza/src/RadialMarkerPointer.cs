@@ -55,15 +55,15 @@ namespace ComponentArt.Silverlight.Visualization.Gauges {
 
             // Pointers that are not on top are pulled inward by their own width so they sit inside
             // the scale edge.
-            double RotationAngle90 = 0;
+            double inwardShift = 0;
             if (!this.OnTop)
-                RotationAngle90 = -1 * this.canvasPointer.Width;
+                inwardShift = -1 * this.canvasPointer.Width;
 
             TranslateTransform translation = new TranslateTransform();
             // The translation moves the pointer out along the value angle to the scale radius plus
             // Offset.
-            translation.X = (scale.CalculatedSize + Offset + RotationAngle90) * System.Math.Cos(angle);
-            translation.Y = -1 * (scale.CalculatedSize + Offset + RotationAngle90) * System.Math.Sin(angle);
+            translation.X = (scale.CalculatedSize + Offset + inwardShift) * System.Math.Cos(angle);
+            translation.Y = -1 * (scale.CalculatedSize + Offset + inwardShift) * System.Math.Sin(angle);
             RotateTransform rotation = new RotateTransform();
             // The angle is negated because screen Y grows downward while the scale angles are
             // measured counter-clockwise.
@@ -76,11 +76,11 @@ namespace ComponentArt.Silverlight.Visualization.Gauges {
             if (this.OnTop) {
                 // Pointers on top are flipped half a turn about their own centre so they face the
                 // other way.
-                RotateTransform rotation90 = new RotateTransform();
-                rotation90.Angle = 180;
-                rotation90.CenterX = this.canvasPointer.Width / 2;
-                rotation90.CenterY = this.canvasPointer.Height / 2;
-                canvasPointer.RenderTransform = rotation90;
+                RotateTransform halfTurn = new RotateTransform();
+                halfTurn.Angle = 180;
+                halfTurn.CenterX = this.canvasPointer.Width / 2;
+                halfTurn.CenterY = this.canvasPointer.Height / 2;
+                canvasPointer.RenderTransform = halfTurn;
             } else {
                 canvasPointer.RenderTransform = null;
             }
