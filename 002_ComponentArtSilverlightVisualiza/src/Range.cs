@@ -978,7 +978,7 @@ namespace ComponentArt.Silverlight.Visualization.Gauges
         /// </summary>
         internal double CalculateDefaultStep(int nSteps)
         {
-            double[] medList = new double[] { 2, 2.5, 2 };
+            double[] divisors = new double[] { 2, 2.5, 2 };
 
             Scale scale = ScaleContext.Scale;
             double lowLimit = scale.MinValue;
@@ -1015,7 +1015,7 @@ namespace ComponentArt.Silverlight.Visualization.Gauges
 
                 // The divisors cycle through 2, 2.5 and 2, so each step stays of the form 1, 2 or
                 // 5 times a power of ten.
-                gap /= medList[n % 3];
+                gap /= divisors[n % 3];
                 n++;
             }
 
