@@ -52,8 +52,7 @@ namespace ComponentArt.Silverlight.Visualization.Gauges {
         }
         public ColorStopCollection Colors {
             get {
-                ColorStopCollection result=(ColorStopCollection)GetValue(ColorsProperty);
-                return result;
+                return (ColorStopCollection)GetValue(ColorsProperty);
             }
             set { SetValue(ColorsProperty, value); }
         }

@@ -112,9 +112,7 @@ namespace ComponentArt.Silverlight.UI
             sourceXamlString = emptyRD.Replace(sourceXamlString, extraRDs);
 
             object firstXaml = System.Windows.Markup.XamlReader.Load(sourceXamlString);
-            ResourceDictionary firstRS = firstXaml as ResourceDictionary;
-
-            return firstRS;
+            return firstXaml as ResourceDictionary;
         }
     }
 }

@@ -239,9 +239,7 @@ namespace ComponentArt.Silverlight.UI.Utils {
 	  
 	  public static CommonPopup CreatePopup()
 	  {
-		CommonPopup popup=new CommonPopup();
-
-		return popup;
+		return new CommonPopup();
 	  }
 
 	}
