@@ -228,7 +228,7 @@ namespace ComponentArt.Silverlight.UI.Utils
         {
             if (el != null)
             {
-                el.MouseLeftButtonUp -= new MouseButtonEventHandler(Mouse.mouseDownListener);
+                el.MouseLeftButtonUp -= new MouseButtonEventHandler(Mouse.mouseUpListener);
             }
         }
 
@@ -237,12 +237,12 @@ namespace ComponentArt.Silverlight.UI.Utils
             if (el != null)
             {
                 // Removing first keeps at most one handler attached, however often this is called.
-                el.MouseLeftButtonUp -= new MouseButtonEventHandler(Mouse.mouseDownListener);
-                el.MouseLeftButtonUp += new MouseButtonEventHandler(Mouse.mouseDownListener);
+                el.MouseLeftButtonUp -= new MouseButtonEventHandler(Mouse.mouseUpListener);
+                el.MouseLeftButtonUp += new MouseButtonEventHandler(Mouse.mouseUpListener);
             }
         }
 
-        private static void mouseDownListener(object sender, MouseButtonEventArgs e)
+        private static void mouseUpListener(object sender, MouseButtonEventArgs e)
         {
             if (sender != null)
             {
