@@ -249,7 +249,7 @@ namespace ComponentArt.Silverlight.UI.Utils
                 // The listener is attached to MouseLeftButtonUp. Positions are taken relative to
                 // the root visual, so clicks on different elements are compared in one coordinate
                 // space.
-                Mouse.RegisterClick(sender as UIElement, ((MouseEventArgs)e).GetPosition(Tools.GetRootVisual()));
+                Mouse.RegisterClick(sender as UIElement, e.GetPosition(Tools.GetRootVisual()));
             }
         }
         #endregion
