@@ -171,11 +171,11 @@ namespace ComponentArt.Silverlight.Visualization.Gauges {
 
             // A zero width is not measured yet, so it gets scale 1 to avoid dividing by zero.
             double w = tickMark.ActualWidth == 0 ? 1 : (size / tickMark.ActualWidth);
-            double scaleX = stretch == TickMarkStretch.Uniform ? w : 1;
+            double thicknessScale = stretch == TickMarkStretch.Uniform ? w : 1;
 
             // This is half the scaled thickness, used to centre the mark on its point. A height of
             // 4 at scale 1 gives 2.
-            double scaleY = scaleX * tickMark.ActualHeight / 2;
+            double halfThickness = thicknessScale * tickMark.ActualHeight / 2;
             double sizePosition = 0;
 
             ScaleTransform scaleTransform = new ScaleTransform();
@@ -198,21 +198,21 @@ namespace ComponentArt.Silverlight.Visualization.Gauges {
             double newSizePosition = sign * sizePosition + offset;
             if (isHorizontalScale) {
                 if (orientation == TickMarkOrientation.Inverted) {
-                    point.X += scaleY;
+                    point.X += halfThickness;
                     point.Y += newSizePosition - size;
                     rotateTransform.Angle = 90;
                 } else {
-                    point.X -= scaleY;
+                    point.X -= halfThickness;
                     point.Y += newSizePosition;
                     rotateTransform.Angle = -90;
                 }
             } else {
                 if (orientation == TickMarkOrientation.Inverted) {
                     point.X += newSizePosition;
-                    point.Y -= scaleY;
+                    point.Y -= halfThickness;
                 } else {
                     point.X += newSizePosition + size;
-                    point.Y += scaleY;
+                    point.Y += halfThickness;
                     rotateTransform.Angle = 180;
                 }
             }
