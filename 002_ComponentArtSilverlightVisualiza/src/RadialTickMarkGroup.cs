@@ -197,14 +197,14 @@ namespace ComponentArt.Silverlight.Visualization.Gauges
 			// Half the scaled height, used to center the mark across the radial line.
 			double ySquish=((stretch==TickMarkStretch.Uniform ? xFactor : 1)*tickMark.ActualHeight)/2;
 
-			double offset2=0;
+			double positionOffset=0;
 
 			// Inside pulls the mark inward by its full length, Middle by half, Outside leaves it
 			// starting at the range radius.
-			if(position==RangePosition.Inside) offset2=-1*size;
-			else if(position==RangePosition.Middle) offset2=-0.5*size;
+			if(position==RangePosition.Inside) positionOffset=-1*size;
+			else if(position==RangePosition.Middle) positionOffset=-0.5*size;
 
-			double r=dimension+offset2+offset;
+			double r=dimension+positionOffset+offset;
 			// Perpendicular to the radius, used for the half-height shift.
 			double o=angle+Math.PI/2;
 
