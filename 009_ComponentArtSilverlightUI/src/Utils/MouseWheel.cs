@@ -73,7 +73,7 @@ namespace ComponentArt.Silverlight.UI.Utils
                 isHtmlMouseWheelEnabled = false;
                 // If an HTML event was already handled, this first native event only makes the
                 // switch and does not scroll. Later native events do scroll.
-                if (firstCall)
+                if (htmlEventSeen)
                 {
                     return;  // Allows switch to native mouse wheel
                 }
@@ -120,7 +120,7 @@ namespace ComponentArt.Silverlight.UI.Utils
 
             // Records that the HTML path has delivered an event, for the native handler's first
             // call.
-            firstCall = true;
+            htmlEventSeen = true;
             double delta = 0;
             // HTML events give no position, so the last one recorded by TrackMousePosition is
             // used.
@@ -183,7 +183,7 @@ namespace ComponentArt.Silverlight.UI.Utils
         public static int ScrollIncrement = 20;
 
         private static bool isHtmlMouseWheelEnabled = false;
-        private static bool firstCall = false;
+        private static bool htmlEventSeen = false;
 
 
         public static event EventHandler<MouseWheelEventArgs> BeforeScrolling;
