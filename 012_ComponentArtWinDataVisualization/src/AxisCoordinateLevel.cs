@@ -157,12 +157,12 @@ namespace ComponentArt.Win.DataVisualization.Charting
             if (mapping.IsHorizontal)
             {
                 localCanvas.Height = maxLabelHeight + labelMargin;
-                localCanvas.Width = ((AxisCoordinatesMapping)mapping).TargetLength;
+                localCanvas.Width = mapping.TargetLength;
             }
             else
             {
                 localCanvas.Width = maxLabelWidth + labelMargin;
-                localCanvas.Height = ((AxisCoordinatesMapping)mapping).TargetLength;
+                localCanvas.Height = mapping.TargetLength;
             }
 
             for (int i = 0; i < alphas.Count; ++i)

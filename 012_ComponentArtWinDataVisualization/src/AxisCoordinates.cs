@@ -456,13 +456,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
         axisMapping = this.Axis.AxisMapping;
         axisMapping.AdjustRangeWithReferenceValue();
                 
-        Coordinates coordinates = this.Coordinates as Coordinates;
+        Coordinates coordinates = this.Coordinates;
 
         // Without user coordinates, this falls back to the coordinates of the annotation adopted
         // by the last successful build.
         if ((coordinates == null) && (this.ActualAxisAnnotation != null))
         {
-          coordinates = (Coordinates)this.ActualAxisAnnotation.ActualLabelCoordinates;
+          coordinates = this.ActualAxisAnnotation.ActualLabelCoordinates;
         }
 
         if (coordinates != null)
@@ -877,7 +877,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         this.AdjustYAxisRangeUsingAnnotationValues();
       }
 
-      Coordinates coordinates = (Coordinates)axisAnnotation.ActualLabelCoordinates;
+      Coordinates coordinates = axisAnnotation.ActualLabelCoordinates;
 
       // Copy formatting and style if present
       string mergeCells = null;

@@ -335,7 +335,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 // ColorExt.FromString. A value of another type throws InvalidCastException at that
                 // cast, before the field is written, so the old colour stays and no event is
                 // raised.
-                _valueOf_CandlestickDownColor = value is Color ? (Color)value : (Color)ChartUtils.ColorExt.FromString((string)value);
+                _valueOf_CandlestickDownColor = value is Color ? (Color)value : ChartUtils.ColorExt.FromString((string)value);
                 NotifyPropertyChanged("CandlestickDownColor");
             }
         }
@@ -355,7 +355,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
             set
             {
-                _valueOf_CandlestickUpColor = value is Color ? (Color)value : (Color)ChartUtils.ColorExt.FromString((string)value);
+                _valueOf_CandlestickUpColor = value is Color ? (Color)value : ChartUtils.ColorExt.FromString((string)value);
                 NotifyPropertyChanged("CandlestickUpColor");
             }
         }
@@ -376,7 +376,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
             set
             {
-                _valueOf_DataPointPopupValueColor = value is Color ? (Color)value : (Color)ChartUtils.ColorExt.FromString((string)value);
+                _valueOf_DataPointPopupValueColor = value is Color ? (Color)value : ChartUtils.ColorExt.FromString((string)value);
                 NotifyPropertyChanged("DataPointPopupValueColor");
             }
         }
@@ -396,7 +396,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
             set
             {
-                _valueOf_DataPointPopupIndexColor = value is Color ? (Color)value : (Color)ChartUtils.ColorExt.FromString((string)value);
+                _valueOf_DataPointPopupIndexColor = value is Color ? (Color)value : ChartUtils.ColorExt.FromString((string)value);
                 NotifyPropertyChanged("DataPointPopupIndexColor");
             }
         }
@@ -416,7 +416,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
             set
             {
-                _valueOf_DataPointAnnotationValueColor = value is Color ? (Color)value : (Color)ChartUtils.ColorExt.FromString((string)value);
+                _valueOf_DataPointAnnotationValueColor = value is Color ? (Color)value : ChartUtils.ColorExt.FromString((string)value);
                 NotifyPropertyChanged("DataPointAnnotationValueColor");
             }
         }
@@ -436,7 +436,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
             set
             {
-                _valueOf_DataPointAnnotationIndexColor = value is Color ? (Color)value : (Color)ChartUtils.ColorExt.FromString((string)value);
+                _valueOf_DataPointAnnotationIndexColor = value is Color ? (Color)value : ChartUtils.ColorExt.FromString((string)value);
                 NotifyPropertyChanged("DataPointAnnotationIndexColor");
             }
         }
@@ -453,7 +453,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
             set
             {
-                _valueOf_DataPointAnnotationBackground = value is Color ? (Color)value : (Color)ChartUtils.ColorExt.FromString((string)value);
+                _valueOf_DataPointAnnotationBackground = value is Color ? (Color)value : ChartUtils.ColorExt.FromString((string)value);
                 NotifyPropertyChanged("DataPointAnnotationBackground");
             }
         }
@@ -536,7 +536,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             }
             set
             {
-                _valueOf_DefaultMarkerFillColor = value is Color ? (Color)value : (Color)ChartUtils.ColorExt.FromString((string)value);
+                _valueOf_DefaultMarkerFillColor = value is Color ? (Color)value : ChartUtils.ColorExt.FromString((string)value);
                 NotifyPropertyChanged("DefaultMarkerFillColor");
             }
         }

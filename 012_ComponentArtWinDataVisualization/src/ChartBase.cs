@@ -2383,7 +2383,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             this.HideAllPopupsNow();
             this.CoordinatesMapping.Is3D = this.InternalIs3D;
             if (this is PieChart)
-              this.CoordinatesMapping.PreparePieDounutParameters((ChartBase) this);
+              this.CoordinatesMapping.PreparePieDounutParameters(this);
             if (this is XYChart)
               (this as XYChart).UpdateActualXRange();
             this.ChartAreasManager.RenderChartAreas();
@@ -2392,7 +2392,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             {
               this.toAnimateAfterVisualUpdate = false;
               this.AnimationManager.ChartInBuildingMode = false;
-              this.AnimationManager.ProcessChartAnimation((ChartBase) this);
+              this.AnimationManager.ProcessChartAnimation(this);
             }
           }
         }
@@ -2408,7 +2408,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
       }
     }
 
-    private void StartAnimation() => this.AnimationManager.ProcessChartAnimation((ChartBase) this);
+    private void StartAnimation() => this.AnimationManager.ProcessChartAnimation(this);
 
     internal void UpdateLegend()
     {

@@ -159,7 +159,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         {
             // Looks the axis up by AxisId in the chart's full axis collection, so secondary axes
             // can be named as well as the main ones.
-            get { return this.Chart.ChartAreasManager.AllAxes[(string)this.AxisId]; }
+            get { return this.Chart.ChartAreasManager.AllAxes[this.AxisId]; }
         }
 
         /// <summary>

@@ -134,7 +134,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// </summary>
         internal Axis ActualAxis
         {
-            get { return this.Chart.ChartAreasManager.AllAxes[(string)this.AxisId]; }
+            get { return this.Chart.ChartAreasManager.AllAxes[this.AxisId]; }
         }
 
         /// <summary>

@@ -877,7 +877,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         public Object DataSource
         {
-            get { return (Object)GetValue(DataSourceProperty); }
+            get { return GetValue(DataSourceProperty); }
             set { SetValue(DataSourceProperty, value); }
         }
 

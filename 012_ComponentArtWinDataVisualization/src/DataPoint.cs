@@ -466,7 +466,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         public object InputData
         {
-            get { return (object)GetValue(InputDataProperty); }
+            get { return GetValue(InputDataProperty); }
             set { SetValue(InputDataProperty, value); }
         }
         public static readonly DependencyProperty InputDataProperty =

@@ -37,9 +37,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
             if (status == AnimationStatus.Begin)
             {
-                // If the bar's main visual is not a framework element, the method returns early
+                // If the data point has no main visual, the method returns early
                 // and the base never receives the status change.
-                this.bar = (dataPoint.MainVisual as FrameworkElement);
+                this.bar = dataPoint.MainVisual;
                 if (this.bar == null)
                 {
                     return;

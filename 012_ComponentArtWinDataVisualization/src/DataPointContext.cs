@@ -38,7 +38,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
         /// Throws if the owning chart is not a ChartBase.
         /// </summary>
         public CompositeSeries RootSeries {
-            get { return ((ChartBase)Chart).RootSeries; }
+            get { return Chart.RootSeries; }
         }
 
 

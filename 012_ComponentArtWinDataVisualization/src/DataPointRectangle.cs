@@ -34,14 +34,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// With the defaults true and false the two flags differ, so UpdateEndPoints runs the
         /// gradient horizontally, from (0,0) to (1,0).
         /// </summary>
-        public static readonly DependencyProperty IsDataPointVerticalProperty = DependencyProperty.Register("IsDataPointVertical", typeof(bool), typeof(DataPointRectangle), new System.Windows.PropertyMetadata((bool)true, OnIsDataPointVerticalChanged));
-        public static readonly DependencyProperty IsGradientVerticalProperty = DependencyProperty.Register("IsGradientVertical", typeof(bool), typeof(DataPointRectangle), new System.Windows.PropertyMetadata((bool)false, OnIsGradientVerticalChanged));
+        public static readonly DependencyProperty IsDataPointVerticalProperty = DependencyProperty.Register("IsDataPointVertical", typeof(bool), typeof(DataPointRectangle), new System.Windows.PropertyMetadata(true, OnIsDataPointVerticalChanged));
+        public static readonly DependencyProperty IsGradientVerticalProperty = DependencyProperty.Register("IsGradientVertical", typeof(bool), typeof(DataPointRectangle), new System.Windows.PropertyMetadata(false, OnIsGradientVerticalChanged));
         /// <summary>
         /// Typed as object so the setter can take either a string or a ColorShiftStopCollection.
         /// </summary>
         public static readonly DependencyProperty ColorShiftsProperty = DependencyProperty.Register( "ColorShifts", typeof(object), typeof( DataPointRectangle ), new System.Windows.PropertyMetadata( (object)null, OnColorShiftsChanged ) );
         public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register( "CornerRadius", typeof( double ), typeof( DataPointRectangle ), new System.Windows.PropertyMetadata( (double)0, OnCornerRadiusChanged ) );
-        public static readonly DependencyProperty AbsoluteMappingModeProperty = DependencyProperty.Register("AbsoluteMappingMode", typeof(bool), typeof(DataPointRectangle), new System.Windows.PropertyMetadata((bool)false, OnAbsoluteMappingModeChanged));
+        public static readonly DependencyProperty AbsoluteMappingModeProperty = DependencyProperty.Register("AbsoluteMappingMode", typeof(bool), typeof(DataPointRectangle), new System.Windows.PropertyMetadata(false, OnAbsoluteMappingModeChanged));
 
         /// <summary>
         /// Base fill shape, added first so frame rectangles draw on top of it.
@@ -266,8 +266,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 
                 }
                 // Each frame's stroke is its ColorShift applied to the shared Color; the frame's
-                // ColorShift must already be set, since it is cast directly.
-                rect.Stroke = new SolidColorBrush(((ColorShift)frame.ColorShift).ApplyOn(Color));
+                // ColorShift must already be set, since ApplyOn is called on it directly.
+                rect.Stroke = new SolidColorBrush(frame.ColorShift.ApplyOn(Color));
 
                 // Before the first size change the base rectangle's Width and Height are NaN, so
                 // frame sizes stay NaN until UpdateElementsSize runs.
@@ -372,7 +372,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 Windows.Shapes.Rectangle rect = frame.Rectangle;
                 if ( rect != null )
                 {
-                    rect.Stroke = new SolidColorBrush(((ColorShift)frame.ColorShift).ApplyOn(Color));
+                    rect.Stroke = new SolidColorBrush(frame.ColorShift.ApplyOn(Color));
                 }
             }
         }

@@ -250,7 +250,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
 					// Passing clickTime as both bounds asks for the node at this level that
 					// contains that instant. Its range becomes the new window.
-					TimeNode[] nodes = timeLevel.GetNodes( this.DataSource.TimeContext, clickTime, clickTime ) as TimeNode[];
+					TimeNode[] nodes = timeLevel.GetNodes( this.DataSource.TimeContext, clickTime, clickTime );
 					this.timeStart = nodes[0].Start;
 					this.timeEnd = nodes[0].End;
 					

@@ -164,7 +164,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         public object Value
         {
-            get { return (object)GetValue(ValueProperty); }
+            get { return GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
         }
 

@@ -164,9 +164,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
             Polygon poly = new Polygon();
             for (int i = 0; i < pol.Count; i++)
             {
-                poly.Points.Add((Point)pol[i]);
+                poly.Points.Add(pol[i]);
             }
-            poly.Fill = (Brush)Series.SeriesBrush();
+            poly.Fill = Series.SeriesBrush();
             areaCanvas.Children.Add(poly);
         }
         /// <summary>
@@ -343,7 +343,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 Polygon poly = new Polygon();
                 for (int i = 0; i < pol.Count; i++)
                 {
-                    poly.Points.Add((Point)pol[i]);
+                    poly.Points.Add(pol[i]);
                 }
                 poly.Stroke = borderBrush;
                 poly.StrokeThickness = borderThickness;

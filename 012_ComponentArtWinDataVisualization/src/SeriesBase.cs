@@ -2001,7 +2001,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             typeof(SelectionVisualHint),
             typeof(SeriesBase),
             new PropertyMetadata(
-                (SelectionVisualHint)Charting.SelectionVisualHint.DashedLine,
+                Charting.SelectionVisualHint.DashedLine,
                 new PropertyChangedCallback(OnSelectionVisualHintChanged)
             ));
     public SelectionVisualHint SelectionVisualHint

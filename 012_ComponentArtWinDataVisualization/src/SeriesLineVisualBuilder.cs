@@ -103,7 +103,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                     poly.StrokeMiterLimit = 2.0;
                     for (int i = 0; i < pol.Count; i++)
                     {
-                        poly.Points.Add((Point)pol[i]);
+                        poly.Points.Add(pol[i]);
                     }
                     // The outline is the line colour darkened by 0.3 and drawn 2 units thicker, so
                     // it shows as a 1-unit rim on each side, under the main line that is added
@@ -122,7 +122,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             polyline.StrokeMiterLimit = 2.0;
             for (int i = 0; i < pol.Count; i++)
             {
-                polyline.Points.Add((Point)pol[i]);
+                polyline.Points.Add(pol[i]);
             }
             polyline.Stroke = brush;
             polyline.StrokeThickness = thickness;

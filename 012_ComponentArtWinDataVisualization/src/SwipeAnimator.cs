@@ -38,7 +38,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             set { SetValue(SmoothnessProperty, value); }
         }
 
-        public static readonly DependencyProperty SmoothnessProperty = DependencyProperty.Register("Smoothness", typeof(double), typeof(SwipeAnimator), new PropertyMetadata((double)0.5, OnSmoothnessChanged));
+        public static readonly DependencyProperty SmoothnessProperty = DependencyProperty.Register("Smoothness", typeof(double), typeof(SwipeAnimator), new PropertyMetadata(0.5, OnSmoothnessChanged));
 
         static void OnSmoothnessChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {

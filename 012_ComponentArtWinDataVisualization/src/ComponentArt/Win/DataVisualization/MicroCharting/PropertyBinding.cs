@@ -177,8 +177,8 @@ namespace ComponentArt.Win.DataVisualization.MicroCharting
         /// </summary>
         public object Value
         {
-            get { return (object)GetValue(ValueProperty); }
-            set { SetValue(ValueProperty, (object)value); }
+            get { return GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
         }
 
     }
