@@ -703,8 +703,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
       // would use it; see ToHandleMouseMovements.
       if (!this.ToHandleMouseMovements())
         return;
-      DataPoint activeDataPoint = (DataPoint) null;
-      Series activeSeries = (Series) null;
+      DataPoint activeDataPoint = null;
+      Series activeSeries = null;
       this.HandleCoordinateHighlight(position);
       object xCoordinate = this.CoordinatesMapping.XCoordinate(position);
       object yCoordinate = this.CoordinatesMapping.YCoordinate(position);
@@ -753,8 +753,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
     {
       if (!this.ToHandleMouseMovements())
         return;
-      DataPoint dataPoint = (DataPoint) null;
-      Series series = (Series) null;
+      DataPoint dataPoint = null;
+      Series series = null;
       this.SelectedXCoordinate = this.CoordinatesMapping.XCoordinate(position);
       object coordinate = this.CoordinatesMapping.YCoordinate(position);
       if (this.SelectedXCoordinate != null && coordinate != null)
@@ -1735,8 +1735,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
           this.MouseLeaveDataPoint((object) this, new SelectedDataPointEventArgs(this.activeDataPoint, position));
         if (this.activeSeries != null && this.MouseLeaveSeries != null)
           this.MouseLeaveSeries((object) this, new SelectedSeriesEventArgs(this.activeSeries, position));
-        this.activeDataPoint = (DataPoint) null;
-        this.activeSeries = (Series) null;
+        this.activeDataPoint = null;
+        this.activeSeries = null;
         this.HideAllPopupsNow();
         if (this.MouseLeaveCoordinateSystem != null)
           this.MouseLeaveCoordinateSystem((object) this, EventArgs.Empty);
@@ -1788,8 +1788,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
     /// </summary>
     private void MouseAtPosition(Point position)
     {
-      DataPoint dataPoint = (DataPoint) null;
-      Series series = (Series) null;
+      DataPoint dataPoint = null;
+      Series series = null;
       if (!this.ToHandleMouseMovements())
         return;
       if (0.0 < position.X && position.X < this.CenterCanvas.Width && 0.0 < position.Y && position.Y < this.CenterCanvas.Height)
@@ -1830,7 +1830,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
       if (this.ChartPopup == null)
         return;
       this.ChartPopup.Hide();
-      this.ChartPopup.Tag = (object) null;
+      this.ChartPopup.Tag = null;
     }
 
     /// <summary>
@@ -1864,7 +1864,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
     {
       if (this is RadarChart || this.CenterCanvas == null || !this.ActualHighlightXCoordinateOnHover)
         return;
-      object obj = (object) null;
+      object obj = null;
       if (this.IsHorizontal)
         obj = !double.IsNaN(this.CoordinatesMapping.YAxisMapping.Device2Logical(position.X)) ? this.CoordinatesMapping.XAxisMapping.Device2Data(position.Y) : (object) null;
       else if (!double.IsNaN(this.CoordinatesMapping.YAxisMapping.Device2Logical(position.Y)))
@@ -1912,7 +1912,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
       if (dataPoint == null)
       {
         this.RootSeries.SelectAllPoints(false);
-        this.lastSelectedPoint = (DataPoint) null;
+        this.lastSelectedPoint = null;
       }
       else if (flag1)
       {
@@ -1920,7 +1920,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         dataPoint.Selected = flag3;
         this.Trace("Ctrl pressed - " + (flag3 ? "select " : "unselect ") + dataPoint.X.ToString());
         if (!dataPoint.Selected)
-          dataPoint = (DataPoint) null;
+          dataPoint = null;
       }
       else if (flag2 && this.lastSelectedPoint != null && dataPoint.Series == this.lastSelectedPoint.Series)
       {
@@ -1951,7 +1951,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
       if (dataPoint == null)
       {
         this.RootSeries.SelectAllSeries(false);
-        this.lastSelectedPoint = (DataPoint) null;
+        this.lastSelectedPoint = null;
       }
       else if (Keyboard.Modifiers == ModifierKeys.Control)
       {
@@ -2069,7 +2069,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
       }
       else
       {
-        this.YAxis = (Axis) null;
+        this.YAxis = null;
         foreach (Axis axis in this.ChartAreasManager.AllAxes)
         {
           if (axis != this.XAxis)
@@ -2209,8 +2209,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
       {
         this.TraceEnter("UpdateSeriesAndChartVisual(" + reason + ")");
         this.CoordinatesMapping.PieRadiusReduction = 0.0;
-        this.activeDataPoint = (DataPoint) null;
-        this.activeSeries = (Series) null;
+        this.activeDataPoint = null;
+        this.activeSeries = null;
         this.ChartState = BuildState.CreatingDataTree;
         this.RootSeries.RestoreDynamicParents();
         this.dataPointsCreated = false;
@@ -2271,7 +2271,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
       object sender,
       RunWorkerCompletedEventArgs e)
     {
-      this.SynchronizationContext = (SynchronizationContext) null;
+      this.SynchronizationContext = null;
       this.backgroundWorkerActive = false;
       if (e.Error == null)
         this.UpdateSeriesAndChartVisualSecondPart();
@@ -2374,7 +2374,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
           if (this.exceptionMessageElement != null)
           {
             this.InnerGrid.Children.Remove(this.exceptionMessageElement);
-            this.exceptionMessageElement = (UIElement) null;
+            this.exceptionMessageElement = null;
           }
           if (this.templateLoaded && this.InnerGridValidSize && this.xyAreaResized)
           {
@@ -2723,7 +2723,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
     internal virtual Animator DefaultAnimator()
     {
       if (this.RootSeries.ChartVisual == null)
-        return (Animator) null;
+        return null;
       this.defaultAnimator = new ChartAnimator();
       this.defaultAnimator.Chart = this;
       this.defaultAnimator.SeriesAnimator = this.RootSeries.ActualAnimator;
@@ -2844,7 +2844,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
     {
       lock (ChartBase.resourceDictionaries)
       {
-        object o = (object) null;
+        object o = null;
         if (ChartBase.resourceDictionaries.TryGetValue(resourceName, out o))
           return o;
         object embededResources = Utils.LoadFromEmbededResources(typeof (ChartBase), resourceName);
@@ -3095,14 +3095,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
     internal object GetSeriesShapeInfo(string seriesType)
     {
       if (string.IsNullOrEmpty(this.SeriesShape))
-        return (object) null;
+        return null;
       try
       {
         return this.DefaultDataTemplates[(object) ("SeriesShape." + this.SeriesShape + "." + seriesType)];
       }
       catch
       {
-        return (object) null;
+        return null;
       }
     }
 
