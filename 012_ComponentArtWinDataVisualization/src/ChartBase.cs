@@ -668,13 +668,13 @@ namespace ComponentArt.Win.DataVisualization.Charting
       base.OnMouseMove(e);
       if (e.OriginalSource is ResizableScrollBar)
         return;
-      bool flag = this.IsMouseInMainChartArea(e);
-      if (this.mouseInMainChartArea && !flag)
+      bool inMainChartArea = this.IsMouseInMainChartArea(e);
+      if (this.mouseInMainChartArea && !inMainChartArea)
       {
         this.mouseInMainChartArea = false;
         this.ScheduleMouseHandler(e.GetPosition((IInputElement) this.CenterCanvas), ChartBase.MouseActionKind.MouseLeave);
       }
-      else if (flag)
+      else if (inMainChartArea)
       {
         this.mouseInMainChartArea = true;
         this.ScheduleMouseHandler(e.GetPosition((IInputElement) this.CenterCanvas), ChartBase.MouseActionKind.MouseMove);
@@ -1794,20 +1794,20 @@ namespace ComponentArt.Win.DataVisualization.Charting
         return;
       if (0.0 < position.X && position.X < this.CenterCanvas.Width && 0.0 < position.Y && position.Y < this.CenterCanvas.Height)
         this.RootSeries.GetActiveObjects(position, ref series, ref dataPoint);
-      bool flag1 = dataPoint != this.activeDataPoint;
-      bool flag2 = series != this.activeSeries;
+      bool pointChanged = dataPoint != this.activeDataPoint;
+      bool seriesChanged = series != this.activeSeries;
       if (this.activeSeries != null)
       {
-        if (flag1 && this.activeDataPoint != null && this.MouseLeaveDataPoint != null)
+        if (pointChanged && this.activeDataPoint != null && this.MouseLeaveDataPoint != null)
           this.MouseLeaveDataPoint((object) this, new SelectedDataPointEventArgs(this.activeDataPoint, position));
-        if (flag2 && this.MouseLeaveSeries != null)
+        if (seriesChanged && this.MouseLeaveSeries != null)
           this.MouseLeaveSeries((object) this, new SelectedSeriesEventArgs(this.activeSeries, position));
       }
       this.activeDataPoint = dataPoint;
       this.activeSeries = series;
-      if (flag2 && this.activeSeries != null && this.MouseEnterSeries != null)
+      if (seriesChanged && this.activeSeries != null && this.MouseEnterSeries != null)
         this.MouseEnterSeries((object) this, new SelectedSeriesEventArgs(this.activeSeries, position));
-      if (flag1 && this.activeDataPoint != null && this.MouseEnterDataPoint != null)
+      if (pointChanged && this.activeDataPoint != null && this.MouseEnterDataPoint != null)
         this.MouseEnterDataPoint((object) this, new SelectedDataPointEventArgs(this.activeDataPoint, position));
       if (this.EnableDataPointPopup && this.activeDataPoint != null)
       {
@@ -1839,7 +1839,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
     /// </summary>
     internal void HideAllPopupsNow()
     {
-      int num = 0;
+      int hiddenCount = 0;
       if (this.ChartPopup != null)
         this.ChartPopup.HideNow();
       if (this.InnerGrid == null)
@@ -1849,7 +1849,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
         if (child is DashboardPopup)
         {
           (child as DashboardPopup).HideNow();
-          ++num;
+          ++hiddenCount;
         }
       }
     }
@@ -1864,12 +1864,12 @@ namespace ComponentArt.Win.DataVisualization.Charting
     {
       if (this is RadarChart || this.CenterCanvas == null || !this.ActualHighlightXCoordinateOnHover)
         return;
-      object obj = null;
+      object xValue = null;
       if (this.IsHorizontal)
-        obj = !double.IsNaN(this.CoordinatesMapping.YAxisMapping.Device2Logical(position.X)) ? this.CoordinatesMapping.XAxisMapping.Device2Data(position.Y) : (object) null;
+        xValue = !double.IsNaN(this.CoordinatesMapping.YAxisMapping.Device2Logical(position.X)) ? this.CoordinatesMapping.XAxisMapping.Device2Data(position.Y) : (object) null;
       else if (!double.IsNaN(this.CoordinatesMapping.YAxisMapping.Device2Logical(position.Y)))
-        obj = this.CoordinatesMapping.XAxisMapping.Device2Data(position.X);
-      this.RootSeries.HighlightXYChartRange(this.XAxis.AxisMapping, obj, obj);
+        xValue = this.CoordinatesMapping.XAxisMapping.Device2Data(position.X);
+      this.RootSeries.HighlightXYChartRange(this.XAxis.AxisMapping, xValue, xValue);
     }
 
     /// <summary>
@@ -1907,22 +1907,22 @@ namespace ComponentArt.Win.DataVisualization.Charting
     /// </summary>
     private void HandleCLickonDataPoint(DataPoint dataPoint)
     {
-      bool flag1 = Keyboard.Modifiers == ModifierKeys.Control;
-      bool flag2 = Keyboard.Modifiers == ModifierKeys.Shift;
+      bool controlPressed = Keyboard.Modifiers == ModifierKeys.Control;
+      bool shiftPressed = Keyboard.Modifiers == ModifierKeys.Shift;
       if (dataPoint == null)
       {
         this.RootSeries.SelectAllPoints(false);
         this.lastSelectedPoint = null;
       }
-      else if (flag1)
+      else if (controlPressed)
       {
-        bool flag3 = !dataPoint.Selected;
-        dataPoint.Selected = flag3;
-        this.Trace("Ctrl pressed - " + (flag3 ? "select " : "unselect ") + dataPoint.X.ToString());
+        bool state = !dataPoint.Selected;
+        dataPoint.Selected = state;
+        this.Trace("Ctrl pressed - " + (state ? "select " : "unselect ") + dataPoint.X.ToString());
         if (!dataPoint.Selected)
           dataPoint = null;
       }
-      else if (flag2 && this.lastSelectedPoint != null && dataPoint.Series == this.lastSelectedPoint.Series)
+      else if (shiftPressed && this.lastSelectedPoint != null && dataPoint.Series == this.lastSelectedPoint.Series)
       {
         int index1 = dataPoint.Index;
         int index2 = this.lastSelectedPoint.Index;
@@ -1956,8 +1956,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
       else if (Keyboard.Modifiers == ModifierKeys.Control)
       {
         Series series = dataPoint.Series;
-        bool flag = !series.Selected;
-        series.Selected = flag;
+        bool state = !series.Selected;
+        series.Selected = state;
       }
       else
       {
@@ -2011,25 +2011,25 @@ namespace ComponentArt.Win.DataVisualization.Charting
     /// </summary>
     internal Thickness GetInnerMarginsCorrectedForLegendSize()
     {
-      Size size1 = this.ChartControlSize;
-      double width1 = this.LegendPanelSize(this.RightLegendsPanel).Width;
-      double width2 = this.LegendPanelSize(this.LeftLegendsPanel).Width;
-      double height1 = this.LegendPanelSize(this.TopLegendsPanel).Height;
-      double height2 = this.LegendPanelSize(this.BottomLegendsPanel).Height;
-      Thickness thickness = !(this.InnerMargins != ChartBase.defaultInnerMargins) ? new Thickness(this.LeftMarginFraction * size1.Width, this.TopMarginFraction * size1.Height, this.RightMarginFraction * size1.Width, this.BottomMarginFraction * size1.Height) : this.InnerMargins;
+      Size size = this.ChartControlSize;
+      double rightLegendWidth = this.LegendPanelSize(this.RightLegendsPanel).Width;
+      double leftLegendWidth = this.LegendPanelSize(this.LeftLegendsPanel).Width;
+      double topLegendHeight = this.LegendPanelSize(this.TopLegendsPanel).Height;
+      double bottomLegendHeight = this.LegendPanelSize(this.BottomLegendsPanel).Height;
+      Thickness thickness = !(this.InnerMargins != ChartBase.defaultInnerMargins) ? new Thickness(this.LeftMarginFraction * size.Width, this.TopMarginFraction * size.Height, this.RightMarginFraction * size.Width, this.BottomMarginFraction * size.Height) : this.InnerMargins;
       double top = thickness.Top;
       double left = thickness.Left;
       double right = thickness.Right;
       double bottom = thickness.Bottom;
-      double num1 = Math.Max(0.0, right - width1);
-      double num2 = Math.Max(0.0, left - width2);
-      double num3 = Math.Max(0.0, top - height1);
-      double num4 = Math.Max(0.0, bottom - height2);
-      double num5 = Math.Round(num1);
-      double num6 = Math.Round(num2);
-      double num7 = Math.Round(num3);
-      double num8 = Math.Round(num4);
-      return new Thickness(num6, num7, num5, num8);
+      double rightWithoutLegend = Math.Max(0.0, right - rightLegendWidth);
+      double leftWithoutLegend = Math.Max(0.0, left - leftLegendWidth);
+      double topWithoutLegend = Math.Max(0.0, top - topLegendHeight);
+      double bottomWithoutLegend = Math.Max(0.0, bottom - bottomLegendHeight);
+      double roundedRight = Math.Round(rightWithoutLegend);
+      double roundedLeft = Math.Round(leftWithoutLegend);
+      double roundedTop = Math.Round(topWithoutLegend);
+      double roundedBottom = Math.Round(bottomWithoutLegend);
+      return new Thickness(roundedLeft, roundedTop, roundedRight, roundedBottom);
     }
 
     /// <summary>
@@ -2480,18 +2480,18 @@ namespace ComponentArt.Win.DataVisualization.Charting
     /// </summary>
     private void ProcessLegend()
     {
-      double width1 = 0.0;
-      double height1 = 0.0;
-      double width2 = 0.0;
-      double height2 = 0.0;
+      double leftLegendWidth = 0.0;
+      double topLegendHeight = 0.0;
+      double rightLegendWidth = 0.0;
+      double bottomLegendHeight = 0.0;
       if (this.Legend != null)
       {
-        bool flag1 = this.LegendVisible || this.Legend != null && this.Legend.Visibility == Visibility.Visible;
-        bool flag2 = this.Legend.Parent != null;
+        bool visible = this.LegendVisible || this.Legend != null && this.Legend.Visibility == Visibility.Visible;
+        bool isShown = this.Legend.Parent != null;
         // The palette's colour count must match the series tree before legend items pick their
         // colours.
         this.ChartPalette.NumberOfColors = this.RootSeries.GetNumberOfColors();
-        if (flag1)
+        if (visible)
         {
           if (!this.layoutRootSized)
             return;
@@ -2506,16 +2506,16 @@ namespace ComponentArt.Win.DataVisualization.Charting
             this.TopLegendsPanel.Measure(availableSize);
             this.RightLegendsPanel.Measure(availableSize);
             this.BottomLegendsPanel.Measure(availableSize);
-            width1 = this.LeftLegendsPanel.DesiredSize.Width;
-            height1 = this.TopLegendsPanel.DesiredSize.Height;
-            width2 = this.RightLegendsPanel.DesiredSize.Width;
-            height2 = this.BottomLegendsPanel.DesiredSize.Height;
+            leftLegendWidth = this.LeftLegendsPanel.DesiredSize.Width;
+            topLegendHeight = this.TopLegendsPanel.DesiredSize.Height;
+            rightLegendWidth = this.RightLegendsPanel.DesiredSize.Width;
+            bottomLegendHeight = this.BottomLegendsPanel.DesiredSize.Height;
           }
         }
-        else if (flag2)
+        else if (isShown)
           Utils.Detach((FrameworkElement) this.Legend);
       }
-      this.legendMargins = new Thickness(width1, height1, width2, height2);
+      this.legendMargins = new Thickness(leftLegendWidth, topLegendHeight, rightLegendWidth, bottomLegendHeight);
     }
 
     /// <summary>
@@ -2639,28 +2639,28 @@ namespace ComponentArt.Win.DataVisualization.Charting
     /// </summary>
     internal int SeriesIndex(Series s)
     {
-      int num = 0;
-      return this.RootSeries.SeriesIndex(ref num, s);
+      int seriesCount = 0;
+      return this.RootSeries.SeriesIndex(ref seriesCount, s);
     }
 
     internal static void Dump(string title, FrameworkElement fe, int depth)
     {
-      string str1 = "";
+      string indent = "";
       for (int index = 0; index < depth; ++index)
-        str1 += "  ";
-      string str2 = "";
+        indent += "  ";
+      string leftTop = "";
       double left = (double) fe.GetValue(Canvas.LeftProperty);
       double top = (double) fe.GetValue(Canvas.TopProperty);
       if (!double.IsNaN(left) || !double.IsNaN(top))
-        str2 = " Left=" + (object) left + " Top=" + (object) top;
-      string str3 = fe is TextBlock ? "(" + fe.GetType().Name + " \"" + (fe as TextBlock).Text + "\" " : "(" + fe.GetType().Name + " ";
-      string str4 = str3 + fe.GetHashCode().ToString("X") + ") AW=" + (object) fe.ActualWidth + " AH=" + (object) fe.ActualHeight + " W=" + (object) fe.Width + " H=" + (object) fe.Height + " DS=" + fe.DesiredSize.ToString() + str2;
+        leftTop = " Left=" + (object) left + " Top=" + (object) top;
+      string prefix = fe is TextBlock ? "(" + fe.GetType().Name + " \"" + (fe as TextBlock).Text + "\" " : "(" + fe.GetType().Name + " ";
+      string message = prefix + fe.GetHashCode().ToString("X") + ") AW=" + (object) fe.ActualWidth + " AH=" + (object) fe.ActualHeight + " W=" + (object) fe.Width + " H=" + (object) fe.Height + " DS=" + fe.DesiredSize.ToString() + leftTop;
       if (!(fe is Panel panel))
         return;
       for (int index = 0; index < panel.Children.Count; ++index)
       {
-        if (panel.Children[index] is FrameworkElement fe1)
-          ChartBase.Dump((string) null, fe1, depth + 1);
+        if (panel.Children[index] is FrameworkElement child)
+          ChartBase.Dump((string) null, child, depth + 1);
       }
     }
 
