@@ -3,7 +3,7 @@ using System.Collections;
 using System.Windows.Data;
 using System.Collections.ObjectModel;
 
-// Part 001: members of DataDimensionDateTime.cs in the first commit's text that the build replaced:
+// Part 001: older members of DataDimensionDateTime that the built DataDimensionDateTime.cs replaces:
 // the old date tree registration (PreprocessDataSource), annotation context and list building
 // (CreateAnnotationContext, LogicalMin/LogicalMax per annotation level, GetAnnotationList,
 // ModifyToFitLevel, GetAnnotationValues, GetDefaultAnnotationValues), CultureInfo and

@@ -5,10 +5,10 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 
-// Part 001: members of DataDimensions.cs in the first commit's text that the build replaced: the
-// old value registration (PreprocessDataSource, RegisterValue with a data point) and annotation
-// building (CreateDefaultAnnotation, GetAnnotationList, GetAnnotationValues, CreateAnnotations,
-// SafeMaxValue as a property).
+// Part 001: older members of DataDimensionNumeric and DataDimensionString that the built
+// DataDimensions.cs replaces: the old value registration (PreprocessDataSource, RegisterValue
+// with a data point) and annotation building (CreateDefaultAnnotation, GetAnnotationList,
+// GetAnnotationValues, CreateAnnotations, SafeMaxValue as a property).
 // This file stays out of the build (old API nothing calls); the built classes are in DataDimensions.cs.
 namespace ComponentArt.Silverlight.Visualization.Charting
 {

@@ -1,6 +1,6 @@
 using System;
 
-// Part 001: members of DateTimeCoordinates.cs in the first commit's text that the build replaced:
+// Part 001: older members of DateTimeCoordinates that the built DateTimeCoordinates.cs replaces:
 // the old ComputeListItems and the list builders it called, which filled the collection itself.
 // This file stays out of the build (old API nothing calls); the built classes are in DateTimeCoordinates.cs.
 namespace ComponentArt.Silverlight.Visualization.Charting
