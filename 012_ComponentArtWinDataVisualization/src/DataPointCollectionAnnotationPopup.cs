@@ -213,7 +213,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
             set { SetValue(RelativePositionXProperty, value); }
         }
         private static void OnRelativePositionXChanged(DependencyObject o, DependencyPropertyChangedEventArgs e) {
-            DataPointPopup dpa = (DataPointPopup)o;
+            DataPointPopup popup = (DataPointPopup)o;
         }
 
         public static readonly DependencyProperty RelativePositionYProperty = DependencyProperty.Register("RelativePositionY", typeof(double), typeof(DataPointPopup), new PropertyMetadata(double.NaN, OnRelativePositionYChanged));
@@ -222,7 +222,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
             set { SetValue(RelativePositionYProperty, value); }
         }
         private static void OnRelativePositionYChanged(DependencyObject o, DependencyPropertyChangedEventArgs e) {
-            DataPointPopup dpa = (DataPointPopup)o;
+            DataPointPopup popup = (DataPointPopup)o;
         }
 
         public static readonly DependencyProperty ValueTemplateProperty = DependencyProperty.Register("ValueTemplate", typeof(DataTemplate), typeof(DataPointPopup), new PropertyMetadata(null, OnValueTemplateChanged));
@@ -231,7 +231,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
             set { SetValue(ValueTemplateProperty, value); }
         }
         private static void OnValueTemplateChanged(DependencyObject o, DependencyPropertyChangedEventArgs e) {
-            DataPointPopup dpa = (DataPointPopup)o;
+            DataPointPopup popup = (DataPointPopup)o;
         }
 
         public static readonly DependencyProperty IndexTemplateProperty = DependencyProperty.Register("IndexTemplate", typeof(DataTemplate), typeof(DataPointPopup), new PropertyMetadata(OnIndexTemplateChanged));
@@ -240,7 +240,7 @@ namespace ComponentArt.Win.DataVisualization.Charting {
             set { SetValue(IndexTemplateProperty, value); }
         }
         private static void OnIndexTemplateChanged(DependencyObject o, DependencyPropertyChangedEventArgs e) {
-            DataPointPopup dpa = (DataPointPopup)o;
+            DataPointPopup popup = (DataPointPopup)o;
         }
         #endregion dependency properties
 
