@@ -1,4 +1,4 @@
-// Part 005: TreeViewNode, written from its callers (TreeView.cs, TreeView.2.cs, BaseTreeViewNode.cs,
+// Part 005: TreeViewNode, written from its callers (TreeView.cs, TreeView.SoaAndDragDrop.cs, BaseTreeViewNode.cs,
 // the TreeView event arguments) and the SOA node it mirrors (SoaTreeViewNode). The node reports its
 // pointer, selection, expansion, check and edit changes to its TreeView, which raises the events.
 using System;
