@@ -69,7 +69,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             ((SplineDoubleKeyFrame)daukf.KeyFrames[0]).KeySpline.ControlPoint1 = spline1;
             ((SplineDoubleKeyFrame)daukf.KeyFrames[0]).KeySpline.ControlPoint2 = spline2;
             daukf.Duration = new Duration(timeSpan);
-            ((DoubleKeyFrame)daukf.KeyFrames[0]).KeyTime = timeSpan;
+            daukf.KeyFrames[0].KeyTime = timeSpan;
 
             // Animation Collapse
             if (collapseRect != null && collapseRect.Count > 0)
@@ -78,11 +78,11 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 // menus slide on Y and vertical menus slide on X. Nothing is repositioned.
                 if (orientation == Orientation.Horizontal)
                 {
-                    ((DoubleKeyFrame)daukf.KeyFrames[0]).Value = (collapseRect[collapseRect.Count - 1].Y);
+                    daukf.KeyFrames[0].Value = (collapseRect[collapseRect.Count - 1].Y);
                 }
                 else
                 {
-                    ((DoubleKeyFrame)daukf.KeyFrames[0]).Value = (collapseRect[collapseRect.Count - 1].X);
+                    daukf.KeyFrames[0].Value = (collapseRect[collapseRect.Count - 1].X);
                 }
 
                 return;
@@ -132,7 +132,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     item._itemsBorderTranslate.Y = inittY;
                     item._itemsBorderTranslate.X = 0;
 
-                    ((DoubleKeyFrame)daukf.KeyFrames[0]).Value = 0;
+                    daukf.KeyFrames[0].Value = 0;
                     collapseRect.Add(new Point(inittX, inittY));
                 }
                 else if (hfo == HorizontalFlyOut.Left && orientation == Orientation.Horizontal)
@@ -147,7 +147,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     item._itemsBorderTranslate.Y = inittY;
                     item._itemsBorderTranslate.X = 0;
 
-                    ((DoubleKeyFrame)daukf.KeyFrames[0]).Value = 0;
+                    daukf.KeyFrames[0].Value = 0;
                     collapseRect.Add(new Point(inittX, inittY));
                 }
                 else if (hfo == HorizontalFlyOut.Right && orientation == Orientation.Vertical)
@@ -163,7 +163,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     item._itemsBorderTranslate.X = inittX;
                     item._itemsBorderTranslate.Y = 0;
 
-                    ((DoubleKeyFrame)daukf.KeyFrames[0]).Value = 0;
+                    daukf.KeyFrames[0].Value = 0;
                     collapseRect.Add(new Point(inittX, 0));
                 }
                 else if (hfo == HorizontalFlyOut.Left && orientation == Orientation.Vertical)
@@ -178,7 +178,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     item._itemsBorderTranslate.X = inittX;
                     item._itemsBorderTranslate.Y = 0;
 
-                    ((DoubleKeyFrame)daukf.KeyFrames[0]).Value = 0;
+                    daukf.KeyFrames[0].Value = 0;
                     collapseRect.Add(new Point(inittX, 0));
                 }
             }

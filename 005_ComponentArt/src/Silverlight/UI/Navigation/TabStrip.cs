@@ -781,7 +781,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             if (DragTemplate != null)
             {
                 // Data Template wants an object with the properties it want, but all we have is a dictionary
-                DataTemplate dTemp = DragTemplate as DataTemplate;
+                DataTemplate dTemp = DragTemplate;
                 if (dTemp != null)
                 {
                     // The DataTemplate binds to properties, so the tab's Attributes dictionary is

@@ -827,8 +827,8 @@ namespace ComponentArt.Silverlight.UI.Navigation
             {
               item.Style = this.ItemStyle;
             }
-            returnItems.Add((ToolBarItem)item);
-            this.Items.Add((ToolBarItem)item);
+            returnItems.Add(item);
+            this.Items.Add(item);
 
             break;
 

@@ -145,7 +145,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             set
             {
                 SetValue(ItemTemplateProperty,
-                         value as DataTemplate);
+                         value);
             }
         }
         /// <summary>

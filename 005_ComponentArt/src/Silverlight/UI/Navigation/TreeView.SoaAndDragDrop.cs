@@ -109,7 +109,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 result.HeaderVisibility = (this.HeaderVisibility == Visibility.Visible);
 
                 result.SoaServiceUrl = this.SoaServiceUrl;
-                result.Tag = (object)this.Tag;
+                result.Tag = this.Tag;
 
                 return result;
             }
@@ -122,7 +122,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     throw new ArgumentNullException("SoaData", "Parameter cannot be set to NULL");
 
                 if (!string.IsNullOrEmpty(value.Id))
-                    this.SetValue(FrameworkElement.NameProperty, ((string)value.Id).ToString());
+                    this.SetValue(FrameworkElement.NameProperty, value.Id.ToString());
 
                 this.MultiSelect = (TreeViewMultiSelectModes)value.MultiSelect;
                 this.AllowDrag = value.AllowDrag;
@@ -158,7 +158,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
         #region SoaRequestTag
         public override object SoaRequestTag
         {
-            get { return (object)GetValue(SoaRequestTagProperty); }
+            get { return GetValue(SoaRequestTagProperty); }
             set { SetValue(SoaRequestTagProperty, value); }
         }
         public static readonly DependencyProperty SoaRequestTagProperty = DependencyProperty.Register("SoaRequestTag", typeof(object), typeof(TreeView), new PropertyMetadata((object)null));
@@ -167,7 +167,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
         #region SoaResponseTag
         public override object SoaResponseTag
         {
-            get { return (object)GetValue(SoaResponseTagProperty); }
+            get { return GetValue(SoaResponseTagProperty); }
             set { SetValue(SoaResponseTagProperty, value); }
         }
 
@@ -591,7 +591,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     affectedNodes.Add(newNode);
 
                 if (l_node.Items != null && l_node.Items.Count > 0)
-                    _deserializeNewSoaNodes(newNode, (ObservableCollection<ComponentArt.SOA.UI.SoaTreeViewNode>)(l_node.Items), affectedNodes);
+                    _deserializeNewSoaNodes(newNode, l_node.Items, affectedNodes);
             }
         }
 
@@ -1356,7 +1356,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     if (dd.Items.Count > 0)
                     {
                         dd.Show();
-                        DragEventArgs args = dd.EventArgsFactory(null) as DragEventArgs;
+                        DragEventArgs args = dd.EventArgsFactory(null);
                         OnDragStarted(args);
                         if (args.Cancel) { dd.CancelDrag(); }
                     }
@@ -2459,7 +2459,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
         {
             // protect against setting the BorderThickness to a value that is not supported yet
             TreeView tv = d as TreeView;
-            Thickness bt = (Thickness)(((Thickness)(e.NewValue)));
+            Thickness bt = ((Thickness)(e.NewValue));
             if (tv != null && tv._rootBorder != null)
             {
                 Thickness supported = new Thickness();

@@ -333,7 +333,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 tv.OnPropertyChanged("CollapseNodeOnSelect");
         }
 
-        public static readonly DependencyProperty ExpandAnimationDurationProperty = DependencyProperty.Register("ExpandAnimationDuration", typeof(int), typeof(TreeView), new PropertyMetadata((Int32)600, OnExpandAnimationDurationPropertyChanged));
+        public static readonly DependencyProperty ExpandAnimationDurationProperty = DependencyProperty.Register("ExpandAnimationDuration", typeof(int), typeof(TreeView), new PropertyMetadata(600, OnExpandAnimationDurationPropertyChanged));
 
         /// <summary>
         /// Gets or sets the duration for the animation of a node expanding or collapsing.

@@ -35,7 +35,7 @@ namespace ComponentArt.Silverlight.UI.Utils
         /// </summary>
         public void startListening()
         {
-            UIElement root = Tools.GetRootVisual() as UIElement;
+            UIElement root = Tools.GetRootVisual();
             if (root == null || root == _usingRootVisual)
             {
                 return;
