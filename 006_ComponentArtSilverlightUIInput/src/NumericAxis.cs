@@ -193,11 +193,11 @@ namespace ComponentArt.Silverlight.UI.Input
         #region Dependency properties
         public static readonly DependencyProperty MinimumProperty =
         DependencyProperty.Register("Minimum", typeof(Double), typeof(NumericAxis),
-        new PropertyMetadata((Double)0.0, OnMinimumPropertyChanged));
+        new PropertyMetadata(0.0, OnMinimumPropertyChanged));
 
         public static readonly DependencyProperty MaximumProperty =
         DependencyProperty.Register("Maximum", typeof(Double), typeof(NumericAxis),
-        new PropertyMetadata((Double)100.0, OnMaximumPropertyChanged));
+        new PropertyMetadata(100.0, OnMaximumPropertyChanged));
 
         public static readonly DependencyProperty LargeChangeProperty =
         DependencyProperty.Register("LargeChange", typeof(Double), typeof(NumericAxis),

@@ -27,7 +27,7 @@ namespace ComponentArt.Silverlight.UI.Input
 
         public static readonly DependencyProperty LargeChangeProperty =
             DependencyProperty.Register("LargeChange", typeof(Int32), typeof(ObjectArrayAxis),
-            new PropertyMetadata((Int32)5, new PropertyChangedCallback(OnLargeChangePropertyChanged)));
+            new PropertyMetadata(5, new PropertyChangedCallback(OnLargeChangePropertyChanged)));
 
         public static readonly DependencyProperty ItemsProperty =
             DependencyProperty.Register("Items", typeof(ICollection), typeof(ObjectArrayAxis),

@@ -317,7 +317,7 @@ namespace ComponentArt.Silverlight.UI.Input
 
         public static readonly DependencyProperty LargeChangeProperty =
         DependencyProperty.Register("LargeChange", typeof(Int32), typeof(PixelMapAxis),
-        new PropertyMetadata((Int32)5, new PropertyChangedCallback(OnMajorTickMarkFrequencyPropertyChanged)));
+        new PropertyMetadata(5, new PropertyChangedCallback(OnMajorTickMarkFrequencyPropertyChanged)));
 
         #endregion
 
