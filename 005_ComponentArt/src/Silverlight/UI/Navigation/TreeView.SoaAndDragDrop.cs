@@ -1623,13 +1623,13 @@ namespace ComponentArt.Silverlight.UI.Navigation
         private void OnNodeDropReal(object sender, TreeViewNodeDragEventArgs e)
         {
             // basic event
-            TreeViewNodeDropEventArgs node = this._getDropIndex(e);
+            TreeViewNodeDropEventArgs dropArgs = this._getDropIndex(e);
             if (NodeDrop != null)
-                NodeDrop(this, node);
+                NodeDrop(this, dropArgs);
             // drag event
-            e.Cancel = node.Cancel;
-            e.Handled = node.Handled;
-            e.ExpandParentOnDrop = node.ExpandParentOnDrop;
+            e.Cancel = dropArgs.Cancel;
+            e.Handled = dropArgs.Handled;
+            e.ExpandParentOnDrop = dropArgs.ExpandParentOnDrop;
         }
 
         /// <summary>
@@ -1638,13 +1638,13 @@ namespace ComponentArt.Silverlight.UI.Navigation
         private void OnNodeBeforeDropReal(object sender, TreeViewNodeDragEventArgs e)
         {
             // basic event
-            TreeViewNodeDropEventArgs node = this._getDropIndex(e);
+            TreeViewNodeDropEventArgs dropArgs = this._getDropIndex(e);
             if (BeforeNodeDrop != null)
-                BeforeNodeDrop(this, node);
+                BeforeNodeDrop(this, dropArgs);
             // drag event
-            e.Cancel = node.Cancel;
-            e.Handled = node.Handled;
-            e.ExpandParentOnDrop = node.ExpandParentOnDrop;
+            e.Cancel = dropArgs.Cancel;
+            e.Handled = dropArgs.Handled;
+            e.ExpandParentOnDrop = dropArgs.ExpandParentOnDrop;
         }
 
         /// <summary>
@@ -1965,42 +1965,42 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 this.DropTargetNode = null;
                 return;
             }
-            TreeViewNodeDragEventArgs node = new TreeViewNodeDragEventArgs(e);
-            node.TargetNode = target.Node;
-            node.TargetNodePosition = target.NodePosition;
+            TreeViewNodeDragEventArgs nodeDragArgs = new TreeViewNodeDragEventArgs(e);
+            nodeDragArgs.TargetNode = target.Node;
+            nodeDragArgs.TargetNodePosition = target.NodePosition;
             if (this.DropTargetNode != null && this.DropTargetNode.Equals(target))
             {
-                TreeViewNode realNode = node.TargetNode;
-                node.TargetNode = this._getDropIndex(node).TargetParentNode;
+                TreeViewNode realNode = nodeDragArgs.TargetNode;
+                nodeDragArgs.TargetNode = this._getDropIndex(nodeDragArgs).TargetParentNode;
                 if (this.NodeDragOver != null) // by default allow drag
                 {
-                    NodeDragOver(this, node);
+                    NodeDragOver(this, nodeDragArgs);
                 }
-                node.TargetNode = realNode;
+                nodeDragArgs.TargetNode = realNode;
                 _lastDragTargetNode = this.DropTargetNode;
-                _lastDragEventArgs = node;
+                _lastDragEventArgs = nodeDragArgs;
             }
             else
             {
                 if (this.DropTargetNode != null)
                 {
-                    node.TargetNode = this.DropTargetNode.Node;
-                    node.TargetNodePosition = this.DropTargetNode.NodePosition;
-                    this.OnNodeDragLeave(node);
+                    nodeDragArgs.TargetNode = this.DropTargetNode.Node;
+                    nodeDragArgs.TargetNodePosition = this.DropTargetNode.NodePosition;
+                    this.OnNodeDragLeave(nodeDragArgs);
                 }
-                node.TargetNode = target.Node;
-                node.TargetNodePosition = target.NodePosition;
+                nodeDragArgs.TargetNode = target.Node;
+                nodeDragArgs.TargetNodePosition = target.NodePosition;
 
                 if (_hoverTimer != null)
                     _hoverTimer.Stop();
                 _lastDragTargetNode = null;
 
-                this.OnNodeDragEnter(node);
-                if (node.Handled)
+                this.OnNodeDragEnter(nodeDragArgs);
+                if (nodeDragArgs.Handled)
                 {
                     this.DropTargetNode = target;
                     _lastDragTargetNode = this.DropTargetNode;
-                    _lastDragEventArgs = node;
+                    _lastDragEventArgs = nodeDragArgs;
                     startHoverTimer((sender as DragDrop).HoverDelay);
                 }
                 else
