@@ -1424,7 +1424,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
         {
             TreeViewNodePositions navigationOption = TreeViewNodePositions.OnTarget;
             TreeViewNode node = NodeAtPoint(p);
-            TreeViewNode anodenode = null;
+            TreeViewNode anchorNode = null;
             if (node != null) // the drop is directly OnTarget nodes collection
             {
                 Rect range = node.headerRect;
@@ -1434,23 +1434,23 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     if (node.Index == 0) // first among the siblings
                     {
                         navigationOption = TreeViewNodePositions.BelowTarget;
-                        anodenode = node;
+                        anchorNode = node;
                     }
                     else
                     {
                         navigationOption = TreeViewNodePositions.AboveTarget;
-                        anodenode = NodeAbovePoint(p);
+                        anchorNode = NodeAbovePoint(p);
                     }
                 }
                 else if (((range.Top + range.Height) - p.Y) < DropCaretGutter / 2)
                 {
                     navigationOption = TreeViewNodePositions.AboveTarget;
-                    anodenode = node;
+                    anchorNode = node;
                 }
                 else
                 {
                     navigationOption = TreeViewNodePositions.OnTarget;
-                    anodenode = node;
+                    anchorNode = node;
                 }
             }
             else
@@ -1458,16 +1458,16 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 // Over empty space, the drop goes after the nearest node above it, or before the
                 // first root node when nothing is above.
                 navigationOption = TreeViewNodePositions.AboveTarget;
-                anodenode = NodeAbovePoint(p);
-                if (anodenode == null && this.Items.Count > 0)
+                anchorNode = NodeAbovePoint(p);
+                if (anchorNode == null && this.Items.Count > 0)
                 {
-                    anodenode = this.Items[0] as TreeViewNode;
+                    anchorNode = this.Items[0] as TreeViewNode;
                     navigationOption = TreeViewNodePositions.BelowTarget;
                 }
             }
-            if (anodenode == null)
+            if (anchorNode == null)
                 navigationOption = TreeViewNodePositions.OnTarget;
-            return new TreeViewNodePosition(anodenode, navigationOption);
+            return new TreeViewNodePosition(anchorNode, navigationOption);
         }
 
         /// <summary>
