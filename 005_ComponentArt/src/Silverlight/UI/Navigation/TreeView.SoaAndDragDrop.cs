@@ -722,11 +722,11 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 if (request is ComponentArt.SOA.UI.SoaTreeViewMoveRequest)
                     destinationRequest = "MoveNode";
 
-                string serverSideStackTrace = string.Format("Error invoking a SOA.UI web service {0}, method {1}", this.SoaServiceUrl, destinationRequest);
+                string errorMessage = string.Format("Error invoking a SOA.UI web service {0}, method {1}", this.SoaServiceUrl, destinationRequest);
                 if (parentNode != null && !(string.IsNullOrEmpty(parentNode.Text)))
-                    serverSideStackTrace = string.Format("{0} on the node {1}", serverSideStackTrace, parentNode.Text);
+                    errorMessage = string.Format("{0} on the node {1}", errorMessage, parentNode.Text);
 
-                throw new Exception(serverSideStackTrace, error);
+                throw new Exception(errorMessage, error);
             }
         }
         #region SoaServiceUrl
