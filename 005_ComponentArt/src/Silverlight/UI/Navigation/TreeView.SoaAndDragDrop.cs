@@ -1197,7 +1197,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             }
         }
         #endregion TreeLineStrokeThickness
-        private DoubleCollection TreeLineStrokeDashArrayProperty;
+        private DoubleCollection _treeLineStrokeDashArray;
 
         /// <summary>
         /// Both accessors copy the collection, so callers never share the stored dash array.
@@ -1206,11 +1206,11 @@ namespace ComponentArt.Silverlight.UI.Navigation
         {
             get
             {
-                return this.TreeLineStrokeDashArrayProperty.duplicate(); ;
+                return this._treeLineStrokeDashArray.duplicate(); ;
             }
             set
             {
-                this.TreeLineStrokeDashArrayProperty = value.duplicate();
+                this._treeLineStrokeDashArray = value.duplicate();
             }
         }
 
