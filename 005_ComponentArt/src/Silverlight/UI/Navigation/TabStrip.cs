@@ -410,8 +410,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 // an icon of "left.png" give "Images/left.png". Both sources must be BitmapImage,
                 // or the cast throws InvalidCastException. With no base, the icon is returned
                 // unchanged.
-                ImageSource newImageSource = new BitmapImage(new Uri(((BitmapImage)baseImageSource).UriSource.ToString() + ((BitmapImage)imageSource).UriSource.ToString(), UriKind.RelativeOrAbsolute));
-                return newImageSource;
+                return new BitmapImage(new Uri(((BitmapImage)baseImageSource).UriSource.ToString() + ((BitmapImage)imageSource).UriSource.ToString(), UriKind.RelativeOrAbsolute));
             }
 
             return imageSource;

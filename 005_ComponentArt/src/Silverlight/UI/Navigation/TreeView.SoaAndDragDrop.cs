@@ -1378,8 +1378,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             // Snapshots the rendered node so the drag visual looks like the node without moving
             // the node itself.
             var wb = new WriteableBitmap(tvn, tvn.RenderTransform);
-            Image result = new Image { Source = wb, Height = tvn.ActualHeight, Width = tvn.ActualWidth };
-            return result;
+            return new Image { Source = wb, Height = tvn.ActualHeight, Width = tvn.ActualWidth };
         }
         #region Dragging Support
         /// <summary>
