@@ -65,8 +65,7 @@ namespace ComponentArt.Silverlight.UI.Input
                 public override string Unmask(string input)
                 {
                     // Removes every dash, so Unmask(Mask(x)) gives back x for digit-only input.
-                    String returnValue = input.Replace("-","");
-                    return returnValue;
+                    return input.Replace("-","");
                 }
 
                 public override bool Validate(string input)
@@ -113,8 +112,7 @@ namespace ComponentArt.Silverlight.UI.Input
 
                 public override string Unmask(string input)
                 {
-                    String returnValue = input.Replace("-", "");
-                    return returnValue;
+                    return input.Replace("-", "");
                 }
 
                 public override bool Validate(string input)
@@ -274,8 +272,7 @@ namespace ComponentArt.Silverlight.UI.Input
                 {
                     // Removes every space, including any the user typed, not only the one Mask
                     // inserted.
-                    String returnValue = input.Replace(" ","");
-                    return returnValue;
+                    return input.Replace(" ","");
                 }
 
                 public override bool Validate(string input)
