@@ -1,5 +1,5 @@
-// Part 005: the tree service's response types and completed-event arguments, written from the
-// calls in SoaTreeViewServiceClient and TreeView; fields as in part 016's server types.
+// Part 005: the tree service's response types and completed-event arguments, as
+// SoaTreeViewServiceClient and TreeView use them; fields as in part 016's server types.
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.Serialization;

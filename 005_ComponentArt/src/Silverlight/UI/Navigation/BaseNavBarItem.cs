@@ -1,6 +1,5 @@
-// Part 005: the common base of NavBar and NavBarItem, written from their callers on the pattern
-// of BaseTreeViewNode: the items of a level, property change notice and the SOA load-on-demand
-// members that both override.
+// Part 005: the common base of NavBar and NavBarItem, on the pattern of BaseTreeViewNode: the
+// items of a level, property change notice and the SOA load-on-demand members that both override.
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using ComponentArt.Silverlight.UI.Utils;

@@ -1,4 +1,4 @@
-// Part 005: BreadCrumb, ported from its twin Menu.cs (BreadCrumbItem is MenuItem's twin), with only
+// Part 005: BreadCrumb, the twin of Menu.cs (BreadCrumbItem is MenuItem's twin), with only
 // the members that BreadCrumbItem, BreadcrumbLayout and BreadCrumbCommandEventArgs use. The bar
 // shows the path from RootItem to the current item; each crumb drops down the children of its item.
 using System;

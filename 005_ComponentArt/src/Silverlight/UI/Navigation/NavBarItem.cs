@@ -1,5 +1,5 @@
-// Part 005: NavBarItem, written from its callers (NavBar.cs, HeaderButton.cs, the NavBar event
-// arguments) on the pattern of the part's other item controls. A top-level item is a group: its
+// Part 005: NavBarItem, used by NavBar.cs, HeaderButton.cs and the NavBar event arguments, on the
+// pattern of the part's other item controls. A top-level item is a group: its
 // header expands it (IsSelected) and its children panel gets a height from the NavBar; a child
 // item is a leaf that the NavBar can select.
 using System;

@@ -1,5 +1,4 @@
-// Part 005: the NavBar's event arguments, written from NavBar.cs on the pattern of
-// TreeViewNodeEventArgs.cs.
+// Part 005: the NavBar's event arguments, on the pattern of TreeViewNodeEventArgs.cs.
 using System;
 using System.Windows;
 using System.Windows.Controls;

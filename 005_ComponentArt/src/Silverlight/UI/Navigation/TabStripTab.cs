@@ -1,4 +1,4 @@
-// Part 005: TabStripTab, written from TabStrip.cs, its one caller: a button that reports its
+// Part 005: TabStripTab, used by TabStrip.cs alone: a button that reports its
 // pointer events to the TabStrip holding it (Tab_MouseEnter/Leave, Tab_Click, StartDrag), with
 // the Selected/Unselected states the strip sets.
 using System.Collections.Generic;

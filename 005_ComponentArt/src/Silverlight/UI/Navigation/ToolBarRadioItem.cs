@@ -1,4 +1,4 @@
-// Part 005: ToolBarRadioItem, ported from its twin ToolBarToggleItem.cs with a RadioButton in
+// Part 005: ToolBarRadioItem, the twin of ToolBarToggleItem.cs with a RadioButton in
 // place of the ToggleButton; ToolBar.itemRadioButton_Click keeps its group exclusive.
 using System;
 using System.Windows;

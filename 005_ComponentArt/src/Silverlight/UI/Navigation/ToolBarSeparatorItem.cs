@@ -1,4 +1,4 @@
-// Part 005: ToolBarSeparatorItem, written from ToolBar.cs, which styles it with SeparatorItemStyle
+// Part 005: ToolBarSeparatorItem. ToolBar.cs styles it with SeparatorItemStyle
 // and fills its OuterStack from the toolbar's separator templates.
 namespace ComponentArt.Silverlight.UI.Navigation
 {

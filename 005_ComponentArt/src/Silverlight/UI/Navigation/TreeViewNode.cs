@@ -1,5 +1,5 @@
-// Part 005: TreeViewNode, written from its callers (TreeView.cs, TreeView.SoaAndDragDrop.cs, BaseTreeViewNode.cs,
-// the TreeView event arguments) and the SOA node it mirrors (SoaTreeViewNode). The node reports its
+// Part 005: TreeViewNode, used by TreeView.cs, TreeView.SoaAndDragDrop.cs, BaseTreeViewNode.cs and
+// the TreeView event arguments, and mirroring the SOA node SoaTreeViewNode. The node reports its
 // pointer, selection, expansion, check and edit changes to its TreeView, which raises the events.
 using System;
 using System.Collections.Generic;

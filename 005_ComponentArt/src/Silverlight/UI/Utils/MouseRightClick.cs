@@ -1,5 +1,5 @@
-// Part 005: the right-click listener that ContextMenu subscribes to, written from its callers on
-// the pattern of part 009's MouseRootClick (only part 005 uses it).
+// Part 005: the right-click listener that ContextMenu subscribes to, on the pattern of part 009's
+// MouseRootClick (only part 005 uses it).
 namespace ComponentArt.Silverlight.UI.Utils
 {
     using System;
