@@ -1,6 +1,5 @@
 // Part 006: the ComboBox control (its enums are in ComboBox.cs, its popup layout in
-// ComboBoxLayout.cs), written for the build from what those files and the ComboBox service
-// contract use: a text box with a drop-down list of items, selection, the popup placed and
+// ComboBoxLayout.cs): a text box with a drop-down list of items, selection, the popup placed and
 // animated by ComboBoxLayout per the expand/collapse modes, and items from the Items collection,
 // from a local event, or from the ComboBox service (SOA), a page at a time.
 namespace ComponentArt.Silverlight.UI.Input

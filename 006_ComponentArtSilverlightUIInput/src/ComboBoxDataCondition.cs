@@ -1,5 +1,4 @@
-// Part 006: the ComboBox's filter condition and the arguments of its data request event (written
-// for the build from what the ComboBox uses).
+// Part 006: the ComboBox's filter condition and the arguments of its data request event.
 namespace ComponentArt.Silverlight.UI.Input
 {
     using System;

@@ -1,5 +1,4 @@
-// Part 006: an entry of the ComboBox's drop-down list (written for the build from what the
-// ComboBox uses).
+// Part 006: an entry of the ComboBox's drop-down list.
 namespace ComponentArt.Silverlight.UI.Input
 {
     using System.Windows;
