@@ -1166,11 +1166,11 @@ namespace ComponentArt.Silverlight.UI.Navigation
             {
                 // The template must define the ItemControlStates group with ControlOpened and
                 // ControlClosed states. First() throws when either state is missing.
-                var enumerable1 = from stateGroup in VisualStateManager.GetVisualStateGroups(_layoutRoot).Cast<VisualStateGroup>()
+                var controlGroups = from stateGroup in VisualStateManager.GetVisualStateGroups(_layoutRoot).Cast<VisualStateGroup>()
                                   where stateGroup.Name == GroupControl
                                   select stateGroup;
-                var enumerable2 = from state in enumerable1.FirstOrDefault().States.Cast<VisualState>() where state.Name == StateControlOpened select state;
-                _popupStoryboardOpen = enumerable2.First().Storyboard;
+                var openedStates = from state in controlGroups.FirstOrDefault().States.Cast<VisualState>() where state.Name == StateControlOpened select state;
+                _popupStoryboardOpen = openedStates.First().Storyboard;
                 // The storyboards are stopped here and started again only from ShowItemsPopup and
                 // HideItemsPopup, after their values have been set.
                 _popupStoryboardOpen.Stop();
@@ -1195,11 +1195,11 @@ namespace ComponentArt.Silverlight.UI.Navigation
               
             }
             {
-                var enumerable3 = from stateGroup in VisualStateManager.GetVisualStateGroups(_layoutRoot).Cast<VisualStateGroup>()
+                var controlGroups = from stateGroup in VisualStateManager.GetVisualStateGroups(_layoutRoot).Cast<VisualStateGroup>()
                                   where stateGroup.Name == GroupControl
                                   select stateGroup;
-                var enumerable2 = from state in enumerable3.FirstOrDefault().States.Cast<VisualState>() where state.Name == StateControlClosed select state;
-                _popupStoryboardClose = enumerable2.First().Storyboard;
+                var closedStates = from state in controlGroups.FirstOrDefault().States.Cast<VisualState>() where state.Name == StateControlClosed select state;
+                _popupStoryboardClose = closedStates.First().Storyboard;
                 _popupStoryboardClose.Stop();
 
                 _sc_daukf = (DoubleAnimationUsingKeyFrames)_popupStoryboardClose.Children[0];
