@@ -1221,23 +1221,23 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 {
                     // In an open branch, only the deepest open descendant is collapsed. A branch
                     // with nothing open collapses its top-level item itself.
-                    MenuItem lowestOpenIndex = GetLowestOpenedItem(((MenuItem)this.Items[i]).Items);
-                    if (lowestOpenIndex != null)
+                    MenuItem lowestOpenItem = GetLowestOpenedItem(((MenuItem)this.Items[i]).Items);
+                    if (lowestOpenItem != null)
                     {
                         // A branch whose children are still closing is left alone, so an item
                         // already mid-close is not collapsed twice.
-                        bool cancan = CheckCanCollapse(lowestOpenIndex);
+                        bool cancan = CheckCanCollapse(lowestOpenItem);
                         if (cancan)
                         {
-                            lowestOpenIndex.Self_Collapse_Now();
+                            lowestOpenItem.Self_Collapse_Now();
                         }
                     }
                     else
                     {
-                        lowestOpenIndex = (MenuItem)this.Items[i];
-                        if (CheckCanCollapse(lowestOpenIndex))
+                        lowestOpenItem = (MenuItem)this.Items[i];
+                        if (CheckCanCollapse(lowestOpenItem))
                         {
-                            lowestOpenIndex.Self_Collapse_Now();
+                            lowestOpenItem.Self_Collapse_Now();
                         }
                     }
                 }
