@@ -1293,7 +1293,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
         /// Only the horizontal perspective ratio affects the result; the four corner points are not
         /// read. Half the item width is an integer division, so odd widths lose half a pixel.
         /// Example: ItemWidth 200, HorizontalPerspective 0.75 gives left_bottom_right_top = 25,
-        /// base_length = 75, benz_length = 100, so the angle is acos(0.75), about 41.4 degrees. The
+        /// base_length = 75, hypotenuse_length = 100, so the angle is acos(0.75), about 41.4 degrees. The
         /// cosine argument works out to the perspective ratio itself. A ratio outside [-1, 1] makes
         /// Acos return NaN, and the method then returns 1 degree.
         /// </summary>
@@ -1304,8 +1304,8 @@ namespace ComponentArt.Silverlight.UI.Navigation
             if (HorizontalPerspective == 1) return 0;
             double left_bottom_right_top = (((double)this.ItemWidth) - ((double)this.ItemWidth) * this.HorizontalPerspective) / 2;
             double base_length = this.ItemWidth / 2 - left_bottom_right_top;
-            double benz_length = this.ItemWidth / 2;
-            double angle = Math.Acos(base_length / benz_length) * 180.0 / Math.PI;
+            double hypotenuse_length = this.ItemWidth / 2;
+            double angle = Math.Acos(base_length / hypotenuse_length) * 180.0 / Math.PI;
             if (angle.ToString() == "NaN") angle = 1.0;
             return angle;
         }
