@@ -1226,8 +1226,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     {
                         // A branch whose children are still closing is left alone, so an item
                         // already mid-close is not collapsed twice.
-                        bool cancan = CheckCanCollapse(lowestOpenItem);
-                        if (cancan)
+                        if (CheckCanCollapse(lowestOpenItem))
                         {
                             lowestOpenItem.Self_Collapse_Now();
                         }
