@@ -862,19 +862,19 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 return;
             }
 
-            NavBarItem test = null;
+            NavBarItem parentGroup = null;
             if (e.UserState is SoaNavBarGetItemsRequest && (e.UserState as SoaNavBarGetItemsRequest).ParentGroup != null)
             {
-                test = GetItemFromSoaData((e.UserState as SoaNavBarGetItemsRequest).ParentGroup);
+                parentGroup = GetItemFromSoaData((e.UserState as SoaNavBarGetItemsRequest).ParentGroup);
             }
             if (e.Cancelled && e.Result != null && e.UserState is SoaNavBarGetItemsRequest)
             {
-                OnLoadOnDemandCancelled(new NavBarItemEventArgs(test));
+                OnLoadOnDemandCancelled(new NavBarItemEventArgs(parentGroup));
             }
 
             if (e.Error != null)
             {
-                OnSoaRequestFailed(e.UserState as SoaNavBarRequest, e.Error, test);
+                OnSoaRequestFailed(e.UserState as SoaNavBarRequest, e.Error, parentGroup);
             }
         }
         /// <summary>
