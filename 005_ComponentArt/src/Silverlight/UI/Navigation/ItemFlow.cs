@@ -846,7 +846,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             int id = ((ItemFlowItemVisual)sender).Index;
             // Horizontal travel since mouse down decides click versus drag. Vertical travel is
             // ignored.
-            int var_x = System.Math.Abs(System.Convert.ToInt16(startcoords.X - e.GetPosition(myCanvas).X));
+            int horizontalTravel = System.Math.Abs(System.Convert.ToInt16(startcoords.X - e.GetPosition(myCanvas).X));
 
             // if the mouse is down for a period of time, treat it as a completed dragging operation
             bool heldDown = false;
@@ -862,7 +862,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             }
 
             // if the mouse has moved more than 5 pixels in either direction, we are going to assume that some kind of scrolling operation happend (click + drag)
-            if (heldDown || var_x > 5)
+            if (heldDown || horizontalTravel > 5)
             {
                 _isDragging = false;
                 if (_onDragSelectedHandler != null)
