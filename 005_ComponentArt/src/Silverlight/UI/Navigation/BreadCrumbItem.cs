@@ -490,24 +490,24 @@ namespace ComponentArt.Silverlight.UI.Navigation
 
             // Read before SetIsOpened, because for items without children SetIsOpened sets
             // IsOpened immediately.
-            var ioc = IsOpened;
+            var wasOpened = IsOpened;
             if (IsTopLevel && Enabled)
             {
                     if (_breadcrumbControl._isExpanded && _breadcrumbControl.ExpandOnClick)
                     {
                         _breadcrumbControl.HandleTopItemClick(this);
-                        SetIsOpened(!ioc);
+                        SetIsOpened(!wasOpened);
                            ClearSiblings();
-                        _breadcrumbControl._isExpanded = !ioc;
+                        _breadcrumbControl._isExpanded = !wasOpened;
 
                     }
                     else
                     {
 
                             _breadcrumbControl.HandleTopItemClick(this);
-                            SetIsOpened(!ioc);
+                            SetIsOpened(!wasOpened);
                             ClearSiblings();
-                            _breadcrumbControl._isExpanded = !ioc;
+                            _breadcrumbControl._isExpanded = !wasOpened;
 
                     }
 
