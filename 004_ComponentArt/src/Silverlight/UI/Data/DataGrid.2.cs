@@ -325,9 +325,9 @@ namespace ComponentArt.Silverlight.UI.Data
               _loadedRows.Remove(row);
               _displayRows.Remove(row);
               RecordCount--;
-              if (an != null)
+              if (_rowDeleted != null)
               {
-                an(this, new DataGridRowDeletedEventArgs(row));
+                _rowDeleted(this, new DataGridRowDeletedEventArgs(row));
               }
               SelectedIndices.Clear();
               Render();
@@ -492,9 +492,9 @@ namespace ComponentArt.Silverlight.UI.Data
           selectionChange.AddedItems.Add(row);
         }
       }
-      if (av != null)
+      if (_selectionChanged != null)
       {
-        av(this, selectionChange);
+        _selectionChanged(this, selectionChange);
       }
     }
 
@@ -1001,9 +1001,9 @@ namespace ComponentArt.Silverlight.UI.Data
             _scrollTimer.Change(400, Timeout.Infinite);
           }
 
-          if (al != null)
+          if (_recordOffsetChanged != null)
           {
-            al(this, new DataGridRecordOffsetChangedEventArgs(_recordOffset));
+            _recordOffsetChanged(this, new DataGridRecordOffsetChangedEventArgs(_recordOffset));
           }
         }
       }
@@ -1099,9 +1099,9 @@ namespace ComponentArt.Silverlight.UI.Data
     public void OnDragEnter(object sender, DragEventArgs e)
     {
       e.Handled = true;
-      if (ax != null)
+      if (_dragEnter != null)
       {
-        ax(this, e);
+        _dragEnter(this, e);
       }
     }
 
@@ -1115,9 +1115,9 @@ namespace ComponentArt.Silverlight.UI.Data
     public void OnDragHover(object sender, DragEventArgs e)
     {
       e.Handled = true;
-      if (az != null)
+      if (_dragHover != null)
       {
-        az(this, e);
+        _dragHover(this, e);
       }
     }
 
@@ -1131,9 +1131,9 @@ namespace ComponentArt.Silverlight.UI.Data
     public void OnDragLeave(object sender, DragEventArgs e)
     {
       e.Handled = true;
-      if (ay != null)
+      if (_dragLeave != null)
       {
-        ay(this, e);
+        _dragLeave(this, e);
       }
     }
 
@@ -1147,9 +1147,9 @@ namespace ComponentArt.Silverlight.UI.Data
     public void OnDragOver(object sender, DragEventArgs e)
     {
       e.Handled = true;
-      if (ba != null)
+      if (_dragOver != null)
       {
-        ba(this, e);
+        _dragOver(this, e);
       }
     }
 
@@ -1165,15 +1165,15 @@ namespace ComponentArt.Silverlight.UI.Data
       // On drop, Handled starts false. The second handler runs only if the first marked the event
       // handled and did not cancel it.
       e.Handled = false;
-      if (bc != null)
+      if (_beforeDrop != null)
       {
-        bc(this, e);
+        _beforeDrop(this, e);
       }
       if (e.Handled && !e.Cancel)
       {
-        if (bb != null)
+        if (_drop != null)
         {
-          bb(this, e);
+          _drop(this, e);
         }
       }
     }

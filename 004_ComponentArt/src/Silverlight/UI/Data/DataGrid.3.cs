@@ -922,9 +922,9 @@ namespace ComponentArt.Silverlight.UI.Data
           rowCount++;
           // GroupLoaded is raised for each group when the next one starts, and for the last one
           // after the loop.
-          if (lastGroup != null && ag != null)
+          if (lastGroup != null && _groupLoaded != null)
           {
-            ag(this, new DataGridGroupEventArgs(lastGroup));
+            _groupLoaded(this, new DataGridGroupEventArgs(lastGroup));
           }
 
           lastGroup = new DataGridGroup(this, oParentGroup, oGroupingByColumn, cellValue);
@@ -941,9 +941,9 @@ namespace ComponentArt.Silverlight.UI.Data
           lastGroup.RowIndices.Add((_itemsSourceEnumerable as IList).IndexOf(oItem));
         }
       }
-      if (lastGroup != null && ag != null)
+      if (lastGroup != null && _groupLoaded != null)
       {
-        ag(this, new DataGridGroupEventArgs(lastGroup));
+        _groupLoaded(this, new DataGridGroupEventArgs(lastGroup));
       }
       // work recursively to further load subgroups
       if (Groupings.Count > iCurrentDepth + 1)

@@ -85,9 +85,9 @@ namespace ComponentArt.Silverlight.UI.Data
             }
             _loadedRows.Add(oRow);
             _displayRows.Add(oRow);
-            if (au != null)
+            if (_rowLoaded != null)
             {
-                au(this, new DataGridRowEventArgs(oRow));
+                _rowLoaded(this, new DataGridRowEventArgs(oRow));
             }
         }
 
@@ -106,17 +106,17 @@ namespace ComponentArt.Silverlight.UI.Data
 
         internal void OnRowDetailsLoaded(DataGridRowDetailsEventArgs args)
         {
-            if (ao != null)
+            if (_rowDetailsLoaded != null)
             {
-                ao(this, args);
+                _rowDetailsLoaded(this, args);
             }
         }
 
         internal void OnRowDetailsVisibilityChanged(DataGridRowDetailsEventArgs args)
         {
-            if (ap != null)
+            if (_rowDetailsVisibilityChanged != null)
             {
-                ap(this, args);
+                _rowDetailsVisibilityChanged(this, args);
             }
         }
 
@@ -140,16 +140,16 @@ namespace ComponentArt.Silverlight.UI.Data
         {
             // Nothing happens unless a handler is attached or a service URL is set. A null
             // argument is replaced with a default request.
-            if (ai != null || this.SoaServiceUrl != null)
+            if (_needData != null || this.SoaServiceUrl != null)
             {
                 if (args == null)
                 {
                     args = new DataGridNeedDataCancelEventArgs(this);
                 }
 
-                if (ai != null)
+                if (_needData != null)
                 {
-                    ai(this, args);
+                    _needData(this, args);
                 }
 
                 if (!args.Cancel)
@@ -175,11 +175,11 @@ namespace ComponentArt.Silverlight.UI.Data
         {
             // Unlike RaiseNeedData, a null args value is not replaced here, so callers must pass
             // one.
-            if (aj != null || this.SoaServiceUrl != null)
+            if (_needGroups != null || this.SoaServiceUrl != null)
             {
-                if (aj != null)
+                if (_needGroups != null)
                 {
-                    aj(this, args);
+                    _needGroups(this, args);
                 }
 
                 if (!args.Cancel)
@@ -199,9 +199,9 @@ namespace ComponentArt.Silverlight.UI.Data
         internal bool RaiseRowAdded(DataGridRow oRow)
         {
             DataGridRowAddedEventArgs args = new DataGridRowAddedEventArgs(oRow);
-            if (am!=null)
+            if (_rowAdded!=null)
             {
-                am(this, args);
+                _rowAdded(this, args);
                 if (args.Cancel) return false;
             }
             if (SoaServiceUrl != null)
@@ -216,17 +216,17 @@ namespace ComponentArt.Silverlight.UI.Data
 
         internal void RaiseRowClicked(DataGridRow oRow)
         {
-            if (aq!=null)
+            if (_rowClicked!=null)
             {
-                aq(this, new DataGridRowEventArgs(oRow));
+                _rowClicked(this, new DataGridRowEventArgs(oRow));
             }
         }
 
         internal void RaiseRowDoubleClicked(DataGridRow oRow)
         {
-            if (ar != null)
+            if (_rowDoubleClicked != null)
             {
-                ar(this, new DataGridRowEventArgs(oRow));
+                _rowDoubleClicked(this, new DataGridRowEventArgs(oRow));
             }
         }
 
@@ -236,9 +236,9 @@ namespace ComponentArt.Silverlight.UI.Data
             // Old and new values are captured before handlers run, so handlers see both snapshots.
             args.OldValues = oRow.GetPreviousData();
             args.NewValues = oRow.GetData();
-            if (at != null)
+            if (_rowEdited != null)
             {
-                at(this, args);
+                _rowEdited(this, args);
                 if (args.Cancel) return false;
             }
             if (this.SoaServiceUrl != null)
@@ -484,9 +484,9 @@ namespace ComponentArt.Silverlight.UI.Data
             // incorrect display index of -1 which will cause the column to be removed from the grid.
             this.UpdateHeaderInfo();
 
-            if (ah != null)
+            if (_groupingChanged != null)
             {
-                ah(this, new DataGridGroupingChangedEventArgs(this.Groupings));
+                _groupingChanged(this, new DataGridGroupingChangedEventArgs(this.Groupings));
             }
         }
 
@@ -540,9 +540,9 @@ namespace ComponentArt.Silverlight.UI.Data
                 return;
             }
 
-            if (ak != null)
+            if (_pageIndexChanged != null)
             {
-                ak(this, new DataGridPageIndexChangedEventArgs(_currentPageIndex));
+                _pageIndexChanged(this, new DataGridPageIndexChangedEventArgs(_currentPageIndex));
             }
 
             if (_collectionView != null)
@@ -650,9 +650,9 @@ namespace ComponentArt.Silverlight.UI.Data
                 UpdateFooterInfo();
             }
 
-            if (aw != null)
+            if (_sortingChanged != null)
             {
-                aw(this, new DataGridSortingChangedEventArgs(this.Sortings));
+                _sortingChanged(this, new DataGridSortingChangedEventArgs(this.Sortings));
             }
         }
 
@@ -683,7 +683,7 @@ namespace ComponentArt.Silverlight.UI.Data
                     else
                     {
                         // Group data load by groups
-                        if (aj != null || this.SoaServiceUrl != null)
+                        if (_needGroups != null || this.SoaServiceUrl != null)
                         {
                             bool bNeedToLoad = false;
                             if (_groupAccessIndex != null)
@@ -754,7 +754,7 @@ namespace ComponentArt.Silverlight.UI.Data
                 }
                 else if (GroupingMode == DataGridGroupingMode.ConstantGroups)
                 {
-                    if (aj != null || this.SoaServiceUrl != null)
+                    if (_needGroups != null || this.SoaServiceUrl != null)
                     {
                         DataGridNeedGroupsCancelEventArgs oargs = new DataGridNeedGroupsCancelEventArgs(this, this.Groupings);
                         oargs.Offset = this.RecordOffset;
@@ -787,7 +787,7 @@ namespace ComponentArt.Silverlight.UI.Data
                 // load their rows.
                 if (oGroup.Depth < this.Groupings.Count - 1)
                 {
-                    if (aj != null || SoaServiceUrl != null)
+                    if (_needGroups != null || SoaServiceUrl != null)
                     {
                         DataGridGroupingCollection targetgroupings = new DataGridGroupingCollection();
                         // Only the grouping levels below this group are requested. For a group at
@@ -825,7 +825,7 @@ namespace ComponentArt.Silverlight.UI.Data
                 }
                 else
                 {
-                    if (ai != null || SoaServiceUrl != null)
+                    if (_needData != null || SoaServiceUrl != null)
                     {
                         DataGridNeedDataCancelEventArgs oargs = new DataGridNeedDataCancelEventArgs(this);
                         oargs.Offset = 0;
@@ -857,7 +857,7 @@ namespace ComponentArt.Silverlight.UI.Data
             {
                 if (oGroup.Depth < this.Groupings.Count - 1)
                 {
-                    if (aj != null || SoaServiceUrl != null)
+                    if (_needGroups != null || SoaServiceUrl != null)
                     {
                         DataGridGroupingCollection targetgroupings = new DataGridGroupingCollection();
                         for (int i = oGroup.Depth + 1; i < Groupings.Count; i++)
@@ -887,7 +887,7 @@ namespace ComponentArt.Silverlight.UI.Data
                 }
                 else
                 {
-                    if (ai != null || SoaServiceUrl != null)
+                    if (_needData != null || SoaServiceUrl != null)
                     {
                         DataGridNeedDataCancelEventArgs oargs = new DataGridNeedDataCancelEventArgs(this);
                         oargs.Offset = 0;

@@ -77,28 +77,28 @@ namespace ComponentArt.Silverlight.UI.Data
         internal bool _templateApplied;
 
         // Backing fields of the events declared in ComponentArt.Silverlight.UI.Data.cs.
-        private EventHandler<DataGridGroupEventArgs> ag;
-        private EventHandler<DataGridGroupingChangedEventArgs> ah;
-        private EventHandler<DataGridNeedDataCancelEventArgs> ai;
-        private EventHandler<DataGridNeedGroupsCancelEventArgs> aj;
-        private EventHandler<DataGridPageIndexChangedEventArgs> ak;
-        private EventHandler<DataGridRecordOffsetChangedEventArgs> al;
-        private EventHandler<DataGridRowAddedEventArgs> am;
-        private EventHandler<DataGridRowDeletedEventArgs> an;
-        private EventHandler<DataGridRowDetailsEventArgs> ao;
-        private EventHandler<DataGridRowDetailsEventArgs> ap;
-        private EventHandler<DataGridRowEventArgs> aq;
-        private EventHandler<DataGridRowEventArgs> ar;
-        private EventHandler<DataGridRowEditedEventArgs> at;
-        private EventHandler<DataGridRowEventArgs> au;
-        private EventHandler<DataGridSelectionChangedEventArgs> av;
-        private EventHandler<DataGridSortingChangedEventArgs> aw;
-        private EventHandler<DragEventArgs> ax;
-        private EventHandler<DragEventArgs> ay;
-        private EventHandler<DragEventArgs> az;
-        private EventHandler<DragEventArgs> ba;
-        private EventHandler<DragEventArgs> bb;
-        private EventHandler<DragEventArgs> bc;
+        private EventHandler<DataGridGroupEventArgs> _groupLoaded;
+        private EventHandler<DataGridGroupingChangedEventArgs> _groupingChanged;
+        private EventHandler<DataGridNeedDataCancelEventArgs> _needData;
+        private EventHandler<DataGridNeedGroupsCancelEventArgs> _needGroups;
+        private EventHandler<DataGridPageIndexChangedEventArgs> _pageIndexChanged;
+        private EventHandler<DataGridRecordOffsetChangedEventArgs> _recordOffsetChanged;
+        private EventHandler<DataGridRowAddedEventArgs> _rowAdded;
+        private EventHandler<DataGridRowDeletedEventArgs> _rowDeleted;
+        private EventHandler<DataGridRowDetailsEventArgs> _rowDetailsLoaded;
+        private EventHandler<DataGridRowDetailsEventArgs> _rowDetailsVisibilityChanged;
+        private EventHandler<DataGridRowEventArgs> _rowClicked;
+        private EventHandler<DataGridRowEventArgs> _rowDoubleClicked;
+        private EventHandler<DataGridRowEditedEventArgs> _rowEdited;
+        private EventHandler<DataGridRowEventArgs> _rowLoaded;
+        private EventHandler<DataGridSelectionChangedEventArgs> _selectionChanged;
+        private EventHandler<DataGridSortingChangedEventArgs> _sortingChanged;
+        private EventHandler<DragEventArgs> _dragEnter;
+        private EventHandler<DragEventArgs> _dragLeave;
+        private EventHandler<DragEventArgs> _dragHover;
+        private EventHandler<DragEventArgs> _dragOver;
+        private EventHandler<DragEventArgs> _drop;
+        private EventHandler<DragEventArgs> _beforeDrop;
 
         #endregion Fields
 

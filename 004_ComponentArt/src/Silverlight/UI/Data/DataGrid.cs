@@ -310,8 +310,8 @@ namespace ComponentArt.Silverlight.UI.Data
             // response.
             RecordCount -= 1;
 
-            if (this.an != null)
-                this.an(this, oArgs);
+            if (this._rowDeleted != null)
+                this._rowDeleted(this, oArgs);
 
             // Selection is kept in step with the removal. The deleted index is dropped and later
             // indices move down by one. For example, deleting index 3 with selection {1, 3, 5}
