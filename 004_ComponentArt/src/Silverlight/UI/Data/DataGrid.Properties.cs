@@ -1,6 +1,4 @@
-// Part 004: the piece of DataGrid that holds its properties, dependency properties and fields,
-// written from their uses in the other pieces (DataGrid.cs, DataGrid.2-.6.cs and the events in
-// ComponentArt.Silverlight.UI.Data.cs).
+// The piece of DataGrid that holds its properties, dependency properties and fields.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -76,7 +74,7 @@ namespace ComponentArt.Silverlight.UI.Data
         internal bool _rendered;
         internal bool _templateApplied;
 
-        // Backing fields of the events declared in ComponentArt.Silverlight.UI.Data.cs.
+        // Backing fields of the events declared in DataGrid.Events.cs.
         private EventHandler<DataGridGroupEventArgs> _groupLoaded;
         private EventHandler<DataGridGroupingChangedEventArgs> _groupingChanged;
         private EventHandler<DataGridNeedDataCancelEventArgs> _needData;
