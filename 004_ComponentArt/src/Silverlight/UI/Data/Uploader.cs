@@ -187,7 +187,7 @@ namespace ComponentArt.Silverlight.UI.Data
         /// <summary>
         /// 10000 ticks of 100 ns each make one millisecond.
         /// </summary>
-        internal const long NSPerMS = 10000;
+        internal const long NSPerMS = TimeSpan.TicksPerMillisecond;
         /// <summary>
         /// The file is read into the request in 4 KB buffers.
         /// </summary>
