@@ -1,5 +1,4 @@
-// Part 004: client for the DataGrid service (ISoaDataGridService), on the pattern of part 005's
-// SoaTreeViewServiceClient, with the members the DataGrid calls.
+// Client for the DataGrid service (ISoaDataGridService), with the members the DataGrid calls.
 using System;
 using System.ServiceModel;
 using ComponentArt.SOA.UI;

@@ -1,5 +1,4 @@
-// Part 004: completed-event arguments of the DataGrid service client's calls, on the pattern of
-// part 005's MenuGetItemsCompletedEventArgs; Result is the call's response.
+// Completed-event arguments of the DataGrid service client's calls; Result is the call's response.
 namespace ComponentArt.SOA.UI {
 
     public class SoaDataGridSelectCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
