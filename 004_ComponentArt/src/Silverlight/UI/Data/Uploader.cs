@@ -342,26 +342,26 @@ namespace ComponentArt.Silverlight.UI.Data
             add
             {
                 UploaderStartedEventHandler handler = this.UploaderStartedEvent;
-                UploaderStartedEventHandler handler2;
+                UploaderStartedEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    UploaderStartedEventHandler handler3 = (UploaderStartedEventHandler)System.Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<UploaderStartedEventHandler>(ref this.UploaderStartedEvent, handler3, handler2);
+                    expected = handler;
+                    UploaderStartedEventHandler updated = (UploaderStartedEventHandler)System.Delegate.Combine(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange<UploaderStartedEventHandler>(ref this.UploaderStartedEvent, updated, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
             remove
             {
                 UploaderStartedEventHandler handler = this.UploaderStartedEvent;
-                UploaderStartedEventHandler handler2;
+                UploaderStartedEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    UploaderStartedEventHandler handler3 = (UploaderStartedEventHandler)System.Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<UploaderStartedEventHandler>(ref this.UploaderStartedEvent, handler3, handler2);
+                    expected = handler;
+                    UploaderStartedEventHandler updated = (UploaderStartedEventHandler)System.Delegate.Remove(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange<UploaderStartedEventHandler>(ref this.UploaderStartedEvent, updated, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
         }
 
@@ -384,26 +384,26 @@ namespace ComponentArt.Silverlight.UI.Data
             add
             {
                 UploaderFinishedEventHandler handler = this.UploaderFinishedEvent;
-                UploaderFinishedEventHandler handler2;
+                UploaderFinishedEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    UploaderFinishedEventHandler handler3 = (UploaderFinishedEventHandler)System.Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<UploaderFinishedEventHandler>(ref this.UploaderFinishedEvent, handler3, handler2);
+                    expected = handler;
+                    UploaderFinishedEventHandler updated = (UploaderFinishedEventHandler)System.Delegate.Combine(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange<UploaderFinishedEventHandler>(ref this.UploaderFinishedEvent, updated, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
             remove
             {
                 UploaderFinishedEventHandler handler = this.UploaderFinishedEvent;
-                UploaderFinishedEventHandler handler2;
+                UploaderFinishedEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    UploaderFinishedEventHandler handler3 = (UploaderFinishedEventHandler)System.Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<UploaderFinishedEventHandler>(ref this.UploaderFinishedEvent, handler3, handler2);
+                    expected = handler;
+                    UploaderFinishedEventHandler updated = (UploaderFinishedEventHandler)System.Delegate.Remove(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange<UploaderFinishedEventHandler>(ref this.UploaderFinishedEvent, updated, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
         }
 
@@ -436,26 +436,26 @@ namespace ComponentArt.Silverlight.UI.Data
             add
             {
                 UploaderErrorEventHandler handler = this.UploaderErrorEvent;
-                UploaderErrorEventHandler handler2;
+                UploaderErrorEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    UploaderErrorEventHandler handler3 = (UploaderErrorEventHandler)System.Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<UploaderErrorEventHandler>(ref this.UploaderErrorEvent, handler3, handler2);
+                    expected = handler;
+                    UploaderErrorEventHandler updated = (UploaderErrorEventHandler)System.Delegate.Combine(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange<UploaderErrorEventHandler>(ref this.UploaderErrorEvent, updated, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
             remove
             {
                 UploaderErrorEventHandler handler = this.UploaderErrorEvent;
-                UploaderErrorEventHandler handler2;
+                UploaderErrorEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    UploaderErrorEventHandler handler3 = (UploaderErrorEventHandler)System.Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<UploaderErrorEventHandler>(ref this.UploaderErrorEvent, handler3, handler2);
+                    expected = handler;
+                    UploaderErrorEventHandler updated = (UploaderErrorEventHandler)System.Delegate.Remove(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange<UploaderErrorEventHandler>(ref this.UploaderErrorEvent, updated, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
         }
 
@@ -483,26 +483,26 @@ namespace ComponentArt.Silverlight.UI.Data
             add
             {
                UploaderProgressEventHandler handler = this.UploaderProgressEvent;
-                UploaderProgressEventHandler handler2;
+                UploaderProgressEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    UploaderProgressEventHandler handler3 = (UploaderProgressEventHandler)System.Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<UploaderProgressEventHandler>(ref this.UploaderProgressEvent, handler3, handler2);
+                    expected = handler;
+                    UploaderProgressEventHandler updated = (UploaderProgressEventHandler)System.Delegate.Combine(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange<UploaderProgressEventHandler>(ref this.UploaderProgressEvent, updated, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
             remove
             {
                UploaderProgressEventHandler handler = this.UploaderProgressEvent;
-               UploaderProgressEventHandler handler2;
+               UploaderProgressEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    UploaderProgressEventHandler handler3 = (UploaderProgressEventHandler)System.Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<UploaderProgressEventHandler>(ref this.UploaderProgressEvent, handler3, handler2);
+                    expected = handler;
+                    UploaderProgressEventHandler updated = (UploaderProgressEventHandler)System.Delegate.Remove(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange<UploaderProgressEventHandler>(ref this.UploaderProgressEvent, updated, expected);
                 }
-                while (handler != handler2);
+                while (handler != expected);
             }
         }
 
