@@ -586,7 +586,7 @@ namespace ComponentArt.Silverlight.UI.Data
         private void DataGridToolTip_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             try {
-            (((((sender as FrameworkElement).Parent as Popup)).Tag as DataGridCell).OwningRow as DataGridRow).RaiseMouseLeftButtonDown(e);
+            ((((sender as FrameworkElement).Parent as Popup)).Tag as DataGridCell).OwningRow.RaiseMouseLeftButtonDown(e);
             }catch{}
 
         }
@@ -595,7 +595,7 @@ namespace ComponentArt.Silverlight.UI.Data
         {
             try
             {
-                (((((sender as FrameworkElement).Parent as Popup)).Tag as DataGridCell).OwningRow as DataGridRow).RaiseMouseLeftButtonUp(e);
+                ((((sender as FrameworkElement).Parent as Popup)).Tag as DataGridCell).OwningRow.RaiseMouseLeftButtonUp(e);
             }
             catch { }
         }

@@ -242,7 +242,7 @@ namespace ComponentArt.Silverlight.UI.Data
 		/// </summary>
 		public object Value
 		{
-			get { return (object)GetValue(ValueProperty); }
+			get { return GetValue(ValueProperty); }
 			set { SetValue(ValueProperty, value); }
 		}
 

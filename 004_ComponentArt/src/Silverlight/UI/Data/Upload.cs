@@ -184,9 +184,8 @@ namespace ComponentArt.Silverlight.UI.Data {
         /// <param name="uea"></param>
         internal virtual void OnUploadItemProgressChanged(UploadItem ui, Uploader.UploaderEventArgs uea) {
             UploadItemProgressChangedEventHandler uploadItemProgressChanged = UploadItemProgressChanged;
-            // The uploader reports progress in percent; it is widened to double for the event
-            // args.
-            UploadEventArgs args = new UploadEventArgs(ui, UploadStates.InProgress, (double)uea.uploadProgress);
+            // The uploader reports progress in percent.
+            UploadEventArgs args = new UploadEventArgs(ui, UploadStates.InProgress, uea.uploadProgress);
             if (uploadItemProgressChanged != null) uploadItemProgressChanged(this, args);
         }
         #endregion
