@@ -33,16 +33,15 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
         {
             if (OwningGrid != null)
             {
-                // shiftDown reflects the Control key and controlDown reflects the Shift key.
-                bool shiftDown = ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control);
-                bool controlDown = ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift);
-                if (!shiftDown && !controlDown)
+                bool controlDown = ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control);
+                bool shiftDown = ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift);
+                if (!controlDown && !shiftDown)
                 {
                     while (OwningGrid.SelectedColumnNodes.Count > 0) OwningGrid.SelectedColumnNodes.RemoveAt(0);
                     while (OwningGrid.SelectedRowNodes.Count > 0) OwningGrid.SelectedRowNodes.RemoveAt(0);
                 }
 
-                if (controlDown)
+                if (shiftDown)
                 {
                     // Selects an inclusive rectangle between the anchor and this cell, in either
                     // direction. With anchor (1, 2) and a click on (3, 0), columns 1 to 3 and rows

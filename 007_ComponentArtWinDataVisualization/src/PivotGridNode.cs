@@ -227,10 +227,10 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
             base.OnMouseLeftButtonDown(e);
 
             //handle multiselect
-            bool bLastSelected = ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control);
+            bool controlDown = ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control);
 
             // deselect all columns and rows
-            if (!bLastSelected)
+            if (!controlDown)
             {
                 while (OwningGrid.SelectedColumnNodes.Count > 0)
                 {
