@@ -441,14 +441,13 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
                 if (layer.AllowSelection)
                 {
-                    // The local named shift actually tests the Control key. For an item that is
-                    // already selected, Control removes it. Without Control, a selection of
-                    // several items is reduced to this item alone, and a sole selection is left
-                    // unchanged.
-                    bool shift = (Keyboard.Modifiers & ModifierKeys.Control) > 0;
+                    // For an item that is already selected, Control removes it. Without Control,
+                    // a selection of several items is reduced to this item alone, and a sole
+                    // selection is left unchanged.
+                    bool control = (Keyboard.Modifiers & ModifierKeys.Control) > 0;
                     if (layer.SelectedItems.Contains(item))
                     {
-                        if (shift)
+                        if (control)
                         {
                             layer.SelectedItems.Remove(item);
                             layer.InvokeItemSelectionChanged();
@@ -470,7 +469,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                         // allows multiple selection and Control is held; otherwise it replaces the
                         // whole selection. Every branch that changes the selection raises the
                         // layer's selection-changed event once, after the edit.
-                        bool ok = layer.AllowMultipleSelection && shift;
+                        bool ok = layer.AllowMultipleSelection && control;
                         if (!ok)
                         {
                             layer.SelectedItems.Clear();
