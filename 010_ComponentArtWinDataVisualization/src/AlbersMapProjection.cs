@@ -61,7 +61,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         public override Point Convert(Point p)
         {
             double lon = p.X * Math.PI / 180;
-            double lat0 = Origin.X * Math.PI / 180;
+            double lon0 = Origin.X * Math.PI / 180;
             double lat1 = p.Y * Math.PI / 180;
             double lat00 = Origin.Y * Math.PI / 180;
             double lat01 = FirstStandardParallel * Math.PI / 180;
@@ -70,7 +70,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
             // n is the cone constant, the mean of the sines of the two parallels. With 0 and 60 it
             // is 0.5·(0 + 0.866) = 0.433. An n of 0 makes the radii below infinite or NaN.
             double n = 0.5 * (Math.Sin(lat01) + Math.Sin(lat02));
-            double theta = n * (lon - lat0);
+            double theta = n * (lon - lon0);
             // C is cos²(first parallel) + 2n·sin(first parallel). no is the radius for the point's
             // latitude and no0 the radius for Origin.Y.
             double C = Math.Pow(Math.Cos(lat01), 2) + 2 * n * Math.Sin(lat01);

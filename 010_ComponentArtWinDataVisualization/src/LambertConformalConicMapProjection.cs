@@ -61,7 +61,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         public override Point Convert(Point p)
         {
             double lon = p.X * Math.PI / 180;
-            double lat0 = Origin.X * Math.PI / 180;
+            double lon0 = Origin.X * Math.PI / 180;
             double lat1 = p.Y * Math.PI / 180;
             double lat00 = Origin.Y * Math.PI / 180;
             double lat01 = FirstStandardParallel * Math.PI / 180;
@@ -82,7 +82,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
             // θ turns the longitude offset from Origin.X into a cone angle. x and y place the
             // point on the flattened cone, with y measured from the Origin.Y arc.
-            double θ = n * (lon - lat0);
+            double θ = n * (lon - lon0);
             double x = P * Math.Sin(θ);
             double y = P0 - P * Math.Cos(θ);
 
