@@ -1952,20 +1952,20 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         /// </summary>
         static void OnItemsSourcePropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            var tv = o as MapLayer;
-            if (tv == null) return;
+            var layer = o as MapLayer;
+            if (layer == null) return;
 
-            if (tv._itemsSourceINotifyCollectionChanged != null)
+            if (layer._itemsSourceINotifyCollectionChanged != null)
             {
-                tv._itemsSourceINotifyCollectionChanged.CollectionChanged -= tv._itemsSourceINotifyCollectionChanged_CollectionChanged;
+                layer._itemsSourceINotifyCollectionChanged.CollectionChanged -= layer._itemsSourceINotifyCollectionChanged_CollectionChanged;
             }
 
-            tv.LoadDataFromItemsSource();
+            layer.LoadDataFromItemsSource();
 
-            tv._itemsSourceINotifyCollectionChanged = e.NewValue as System.Collections.Specialized.INotifyCollectionChanged;
-            if (tv._itemsSourceINotifyCollectionChanged != null)
+            layer._itemsSourceINotifyCollectionChanged = e.NewValue as System.Collections.Specialized.INotifyCollectionChanged;
+            if (layer._itemsSourceINotifyCollectionChanged != null)
             {
-                tv._itemsSourceINotifyCollectionChanged.CollectionChanged += tv._itemsSourceINotifyCollectionChanged_CollectionChanged;
+                layer._itemsSourceINotifyCollectionChanged.CollectionChanged += layer._itemsSourceINotifyCollectionChanged_CollectionChanged;
             }
         }
 
