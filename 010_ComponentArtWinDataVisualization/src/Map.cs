@@ -2244,14 +2244,14 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
             sb.Append(", \"features\": [");
 
-            // Each first flag starts false and turns true after the first entry, so a separator
-            // goes before every entry except the first.
-            bool first1 = false;
+            // Each ...Written flag starts false and turns true after the first entry, so a
+            // separator goes before every entry except the first.
+            bool featureWritten = false;
             foreach (MapLayer l in Layers)
             {
                 foreach (MapItem i in l.Items)
                 {
-                    if (first1)
+                    if (featureWritten)
                         sb.Append(", ");
                     sb.Append("{ \"type\": \"Feature\", \"geometry\": {");
                     
@@ -2262,50 +2262,50 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                     {
                         sb.Append("\"type\": \"MultiPolygon\", \"coordinates\": [");
 
-                        bool first2 = false;
+                        bool polygonWritten = false;
                         foreach (var p in i.Points)
                         {
-                            if (first2)
+                            if (polygonWritten)
                                 sb.Append(", ");
 
                             sb.Append("[[");
 
-                            bool first3 = false;
+                            bool pointWritten = false;
                             foreach (System.Windows.Point p2 in p)
                             {
                                 // Points are translated and projected but not fitted to the
                                 // screen, so the output is in projected source units.
                                 var geoPoint = ConvertPointForMap(p2, false);
 
-                                if (first3)
+                                if (pointWritten)
                                     sb.Append(",");
 
                                 sb.Append("[" + geoPoint.X + "," + geoPoint.Y + "]");
 
-                                first3 = true;
+                                pointWritten = true;
                             }
 
                             sb.Append("]]");
-                            first2 = true;
+                            polygonWritten = true;
                         }
                         sb.Append("]");
                     }
 
                     sb.Append("}, \"properties\": {");
-                    bool first4 = false;
+                    bool propertyWritten = false;
                     // Every metadata value is written as a quoted string of its ToString text.
                     foreach (KeyValuePair<string, object> kvp in i.MetaData)
                     {
-                        if (first4)
+                        if (propertyWritten)
                             sb.Append(", ");
  
                         sb.Append("\"" + kvp.Key + "\": \"" + kvp.Value + "\"");                     
 
-                        first4 = true;
+                        propertyWritten = true;
                     }
                     sb.Append("} }");
 
-                    first1 = true;
+                    featureWritten = true;
                 }
             }
 
