@@ -1346,13 +1346,13 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 for (int i = 0; i < numParts; i++)
                 {
                     PointCollection points = new PointCollection();
-                    int con = Math.Max(0, indices[i]);
+                    int pointIndex = Math.Max(0, indices[i]);
                     // A part runs from its start index up to the next part's start, or to
                     // numPoints for the last part. Starts 0 and 5 with 8 points give parts of 5
                     // and 3 points.
-                    while (con < numPoints && (i + 1 >= numParts || con < indices[i + 1]))
+                    while (pointIndex < numPoints && (i + 1 >= numParts || pointIndex < indices[i + 1]))
                     {
-                        int pointDefStart = pointsOffset + (con * pointSize);
+                        int pointDefStart = pointsOffset + (pointIndex * pointSize);
                         if (pointDefStart >= 0 && pointDefStart + pointSize <= record.Length)
                         {
                             Point p = new Point(BitConverter.ToDouble(record, pointDefStart), BitConverter.ToDouble(record, pointDefStart + (pointSize / 2)));
@@ -1365,7 +1365,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                             points.Add(p);
                         }
 
-                        con++;
+                        pointIndex++;
                     }
 
                     if (points.Count >= 2)  // Degenerate lines are one point; they're useless to us
