@@ -218,11 +218,11 @@ namespace ComponentArt.Win.DataVisualization.DataGrids {
                 // check also runs after a grouping or reordering drop.
                 if (OwningGrid.AllowColumnDragging && !String.IsNullOrEmpty(OwningGrid.ColumnDropTargets)) {
                     var ss = OwningGrid.ColumnDropTargets.Split(new char[] { ',' });
-                    List<string> sss = new List<string>(ss);
+                    List<string> dropTargetNames = new List<string>(ss);
 
                     foreach (var elem in Utils.Visual.FindElementsInHostCoordinates<FrameworkElement>(TranslatePoint(e.Position, Utils.Visual.RootVisual(OwningGrid)), Utils.Visual.RootVisual(OwningGrid))) {
                         if (elem != null && !string.IsNullOrEmpty(elem.Name)
-                            && sss.Contains(elem.Name)) {
+                            && dropTargetNames.Contains(elem.Name)) {
 
                             OwningGrid.RaiseColumnDroppedOnTarget(new GridViewColumnDropEventArgs(OwningColumn, elem.Name));
                             break;

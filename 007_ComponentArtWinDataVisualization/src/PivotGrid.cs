@@ -516,10 +516,10 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 			if (element == null) element = GetTemplateChild("DimensionDropPopup") as FrameworkElement;
 			if (element != null)
 			{
-				var state = element.Resources["DimensionDropAnimation"] as Storyboard;
-				if (state != null)
+				var animation = element.Resources["DimensionDropAnimation"] as Storyboard;
+				if (animation != null)
 				{
-					state.Pause();
+					animation.Pause();
 				}
 				element.Visibility = Visibility.Collapsed;
 			}
@@ -535,10 +535,10 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 			if (element == null) element = GetTemplateChild("DimensionDropPopup") as FrameworkElement;
 			if (element != null)
 			{
-				var state = element.Resources["DimensionDropAnimation"] as Storyboard;
-				if (state != null)
+				var animation = element.Resources["DimensionDropAnimation"] as Storyboard;
+				if (animation != null)
 				{
-					state.Begin();
+					animation.Begin();
 				}
 				element.Visibility = Visibility.Visible;
 			}
@@ -1265,7 +1265,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 
 			if (Filters.Count > 0)
 			{
-				var measureColumnwidth = (GridLength)GridLength.Auto;
+				var filterColumnWidth = (GridLength)GridLength.Auto;
 
 				foreach (var filter in Filters)
 				{
@@ -1278,7 +1278,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 						});
 					_filterHeaderGrid.ColumnDefinitions.Add(new ColumnDefinition
 					{
-						Width = measureColumnwidth
+						Width = filterColumnWidth
 					});
 					_filterHeaderGrid.Children[_filterHeaderGrid.Children.Count - 1].SetValue(Grid.ColumnProperty, _filterHeaderGrid.ColumnDefinitions.Count - 1);
 				}
