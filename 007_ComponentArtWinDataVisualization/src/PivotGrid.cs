@@ -1265,7 +1265,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 
 			if (Filters.Count > 0)
 			{
-				var filterColumnWidth = (GridLength)GridLength.Auto;
+				var filterColumnWidth = GridLength.Auto;
 
 				foreach (var filter in Filters)
 				{
@@ -1314,7 +1314,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 
 			if (Measures.Count > 0)
 			{
-				var measureColumnwidth = (GridLength)GridLength.Auto;
+				var measureColumnwidth = GridLength.Auto;
 
 				foreach (var measure in Measures)
 				{
@@ -1387,7 +1387,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 
 			if (RowHierarchies.Count > 0)
 			{
-				var rowHeaderWidth = (GridLength)GridLength.Auto;
+				var rowHeaderWidth = GridLength.Auto;
 
 				foreach (var hierarchy in RowHierarchies)
 				{

@@ -54,7 +54,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
         public object DataSource
         {
             set { SetValue(DataSourceProperty, value); }
-            get { return (object)GetValue(DataSourceProperty); }
+            get { return GetValue(DataSourceProperty); }
         }
 
         /// <summary>

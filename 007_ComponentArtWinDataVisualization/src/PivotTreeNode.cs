@@ -249,12 +249,12 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
                     // Dragging a dimension that names a default hierarchy drags that hierarchy's
                     // object instead, found by UniqueName among the loaded child nodes. If no
                     // loaded child matches, the dimension itself is dragged.
-                    if (source as Dimension != null && !string.IsNullOrEmpty(((source as Dimension) as DimensionBase).DefaultHierarchy))
+                    if (source as Dimension != null && !string.IsNullOrEmpty((source as Dimension).DefaultHierarchy))
                     {
                         foreach (PivotTreeNode node in Nodes)
                         {
                             if (node.DataContext as Hierarchy != null && (node.DataContext as Hierarchy).UniqueName ==
-                                ((source as Dimension) as DimensionBase).DefaultHierarchy)
+                                (source as Dimension).DefaultHierarchy)
                             {
                                 source = node.DataContext;
                                 break;

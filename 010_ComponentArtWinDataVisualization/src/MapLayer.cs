@@ -370,7 +370,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 else
                 {
                     System.Diagnostics.Debug.Assert(item.Point != null);
-                    p = (Point)item.Point;
+                    p = item.Point;
                 }
             }
             else if (ItemCenterPosition == MapItemCenterPosition.WeightedAverageOfCentroids)
@@ -399,7 +399,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 else
                 {
                     System.Diagnostics.Debug.Assert(item.Point != null);
-                    p = (Point)item.Point;
+                    p = item.Point;
                 }
             }
             else if (ItemCenterPosition == MapItemCenterPosition.CenterOfBoundingBox)
@@ -420,7 +420,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 else
                 {
                     System.Diagnostics.Debug.Assert(item.Point != null);
-                    p = (Point)item.Point;
+                    p = item.Point;
                 }
             }
             else if (ItemCenterPosition == MapItemCenterPosition.AverageOfVerticesOfLargestPolygon)
@@ -439,7 +439,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 else
                 {
                     System.Diagnostics.Debug.Assert(item.Point != null);
-                    p = (Point)item.Point;
+                    p = item.Point;
                 }
             }
             else if (ItemCenterPosition == MapItemCenterPosition.AverageOfVertices)
@@ -465,7 +465,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 else
                 {
                     System.Diagnostics.Debug.Assert(item.Point != null);
-                    p = (Point)item.Point;
+                    p = item.Point;
                 }
             }
 
@@ -1392,7 +1392,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
             // When templates do not scale, the template canvas has no zoom transform, so the
             // marker's geometry takes it to follow the map.
-            EllipseGeometry ellipse = new EllipseGeometry() { Center = (Point)point, RadiusX = 3, RadiusY = 3, Transform = OwningMap.ScaleTemplates ? null : OwningMap.ZoomTransform };
+            EllipseGeometry ellipse = new EllipseGeometry() { Center = point, RadiusX = 3, RadiusY = 3, Transform = OwningMap.ScaleTemplates ? null : OwningMap.ZoomTransform };
             Path path = new Path() { Data = ellipse, Stroke = new SolidColorBrush(Colors.Black), Fill = new SolidColorBrush(Colors.White) };
             path.Visibility = this.Visibility;
             OwningMap.TemplateCanvas.Children.Add(path);
@@ -1609,7 +1609,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 return;
             }
 
-            ColorTable pm = (palette.MappingStops as ColorTable);
+            ColorTable pm = palette.MappingStops;
             if (rule.Colors.Count <= pm.Count && pm.Count == 3)
             {
                 Color pm1 = rule.ValueOrientation == ValueOrientation.Horizontal ? pm[0] : pm[2];
@@ -1676,10 +1676,10 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                     return BubbleFillRule.GetColorForValue(this, 0);
                 }
             }
-            else if (OwningMap.EffectivePalette != null && (OwningMap.EffectivePalette.MappingStops as ColorTable).Count > 0)
+            else if (OwningMap.EffectivePalette != null && OwningMap.EffectivePalette.MappingStops.Count > 0)
             {
                 // Use a single color from the map palette
-                return (OwningMap.EffectivePalette.MappingStops as ColorTable)[0];
+                return OwningMap.EffectivePalette.MappingStops[0];
             }
             else
             {

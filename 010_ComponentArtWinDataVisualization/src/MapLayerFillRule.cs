@@ -294,7 +294,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                     if (bAffectsRange)
                         _minValue = value;
 
-                    return Color.FromArgb((byte)0, 0, 0, 0);
+                    return Color.FromArgb(0, 0, 0, 0);
                 }
                 else
                 {
