@@ -217,8 +217,7 @@ namespace ComponentArt.Win.DataVisualization.DataGrids {
                 // and only the first whose name is in the list raises ColumnDroppedOnTarget. This
                 // check also runs after a grouping or reordering drop.
                 if (OwningGrid.AllowColumnDragging && !String.IsNullOrEmpty(OwningGrid.ColumnDropTargets)) {
-                    var ss = OwningGrid.ColumnDropTargets.Split(new char[] { ',' });
-                    List<string> dropTargetNames = new List<string>(ss);
+                    List<string> dropTargetNames = new List<string>(OwningGrid.ColumnDropTargets.Split(new char[] { ',' }));
 
                     foreach (var elem in Utils.Visual.FindElementsInHostCoordinates<FrameworkElement>(TranslatePoint(e.Position, Utils.Visual.RootVisual(OwningGrid)), Utils.Visual.RootVisual(OwningGrid))) {
                         if (elem != null && !string.IsNullOrEmpty(elem.Name)

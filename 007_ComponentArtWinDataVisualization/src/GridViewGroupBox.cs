@@ -97,13 +97,11 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
 
         private void Close_Click(object sender, RoutedEventArgs e)
         {
-            Button b = (Button)sender;
             OwningColumn.OwningGrid.UnGroup(OwningColumn);
         }
 
         private void DirectionArrow_Click(object sender, RoutedEventArgs e)
         {
-            Button b = (Button)sender;
             // Only the first grouping rule on this column is flipped, and then the grid is told
             // that its groupings changed.
             foreach (GridViewGrouping grouping in OwningColumn.OwningGrid.Groupings)

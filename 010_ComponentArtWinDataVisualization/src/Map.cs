@@ -1034,8 +1034,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         /// </summary>
         private void ZoomSlider_ValueChanged(object sender, object e)
         {            
-            double val = Math.Exp(((Slider)sender).Value);
-            ZoomFromSlider(val);                       
+            ZoomFromSlider(Math.Exp(((Slider)sender).Value));                       
         }
          
         /// <summary>

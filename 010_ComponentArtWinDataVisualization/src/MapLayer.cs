@@ -723,7 +723,6 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         /// </summary>
         private void ClearDataFromItemsSource(object dataItem)
         {
-            bool hasCache = _itemsSourceCache.ContainsValue(dataItem);
             var itemToLoad = FindItem(dataItem);
             if (itemToLoad != null)
             {
@@ -1112,8 +1111,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
             for (int pt = 0; pt < count; pt++)
             {
                 int nextPoint = (pt == count - 1) ? 0 : pt + 1;
-                double t = (points[pt].X * points[nextPoint].Y - points[pt].Y * points[nextPoint].X);
-                area += t;
+                area += (points[pt].X * points[nextPoint].Y - points[pt].Y * points[nextPoint].X);
             }
             area = area / 2;
             return area >= 0 ? area : -area;
@@ -1385,10 +1383,6 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         internal FrameworkElement RenderPoint(Point point)
         {
             point = OwningMap.ConvertPointForMap(point);
-
-            PathFigure pathFigure = new PathFigure() { IsClosed = true };
-            PathFigureCollection polyFigures = new PathFigureCollection();
-            polyFigures.Add(pathFigure);
 
             // When templates do not scale, the template canvas has no zoom transform, so the
             // marker's geometry takes it to follow the map.
