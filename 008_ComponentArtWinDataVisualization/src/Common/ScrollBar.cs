@@ -635,7 +635,6 @@ namespace ComponentArt.Win.DataVisualization.Common
                 }
             }
 
-            // for issue 322
             if (!needThumbResize)
             {
                 // Only a track of exactly zero forces a result of 0. A negative track returns NaN,
@@ -644,7 +643,6 @@ namespace ComponentArt.Win.DataVisualization.Common
                 {
                     length = 0;
                 }
-                // for issue 322
 
                 // Hide the thumb.
                 if (this.horizontalThumb != null)
