@@ -324,7 +324,7 @@ namespace ComponentArt.Win.DataVisualization
                         {
                             // Above 12 colours, the twelve-colour table is repeated cyclically
                             // rather than blended.
-                            ColorTable tempCDP12 = ChartingDataPoints12 as ColorTable;
+                            ColorTable tempCDP12 = ChartingDataPoints12;
                             if (tempCDP12 != null && tempCDP12.Count > 0)
                                 CreateSimpleInterpolation(tempCDP12, colorsArr);
                         }
@@ -334,30 +334,30 @@ namespace ComponentArt.Win.DataVisualization
                         // Mapping, GridView, Chrome and Gauges each use one table and copy it only
                         // when its length equals numColors exactly. Any other length returns
                         // default colours.
-                        if (MappingStops != null && ((ColorTable)MappingStops).Count == numColors)
+                        if (MappingStops != null && MappingStops.Count == numColors)
                         {
-                            ((ColorTable)MappingStops).CopyTo(colorsArr, 0);
+                            MappingStops.CopyTo(colorsArr, 0);
                         }
                     }
                     else if (controlCategory == "GridView")
                     {
-                        if (GridViewAccent != null && ((ColorTable)GridViewAccent).Count == numColors)
+                        if (GridViewAccent != null && GridViewAccent.Count == numColors)
                         {
-                            ((ColorTable)GridViewAccent).CopyTo(colorsArr, 0);
+                            GridViewAccent.CopyTo(colorsArr, 0);
                         }
                     }
                     else if (controlCategory == "Chrome")
                     {
-                        if (ChromeAccent != null && ((ColorTable)ChromeAccent).Count == numColors)
+                        if (ChromeAccent != null && ChromeAccent.Count == numColors)
                         {
-                            ((ColorTable)ChromeAccent).CopyTo(colorsArr, 0);
+                            ChromeAccent.CopyTo(colorsArr, 0);
                         }
                     }
                     else if (controlCategory == "Gauges")
                     {
-                        if (GaugesStops != null && ((ColorTable)GaugesStops).Count == numColors)
+                        if (GaugesStops != null && GaugesStops.Count == numColors)
                         {
-                            ((ColorTable)GaugesStops).CopyTo(colorsArr, 0);
+                            GaugesStops.CopyTo(colorsArr, 0);
                         }
                     }
             }

@@ -60,7 +60,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
             // The constructor binds this property to the control's own DataContext, so its change
             // callback fires whenever DataContext changes and that triggers Refresh, whatever
             // AutoRefresh says.
-            get { return (object)GetValue(_DataContextProperty); }
+            get { return GetValue(_DataContextProperty); }
             set { SetValue(_DataContextProperty, value); }
         }
 
@@ -69,7 +69,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         /// </summary>
         public static readonly DependencyProperty _DataContextProperty =
             DependencyProperty.Register("_DataContext", typeof(object), typeof(CalcEngine),
-               new PropertyMetadata((object)null, On_DataContextChanged));
+               new PropertyMetadata(null, On_DataContextChanged));
 
         /// <summary>
         /// Refreshes when the data context is changed.
@@ -104,7 +104,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         /// </summary>
         public static readonly DependencyProperty InputsProperty =
             DependencyProperty.Register("Inputs", typeof(ObservableCollection<CalcEngineInput>), typeof(CalcEngine),
-               new PropertyMetadata((object)null, Inputs_PropertyChanged));
+               new PropertyMetadata(null, Inputs_PropertyChanged));
 
 
         #endregion
@@ -151,7 +151,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         /// </summary>
         public static readonly DependencyProperty OutputProperty =
             DependencyProperty.Register("Output", typeof(object), typeof(CalcEngine),
-               new PropertyMetadata((object)null, OnOutputPropertyChanged));
+               new PropertyMetadata(null, OnOutputPropertyChanged));
 
         #endregion
 
@@ -173,7 +173,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         /// </summary>
         public static readonly DependencyProperty ExpressionProperty =
             DependencyProperty.Register("Expression", typeof(string), typeof(CalcEngine),
-               new PropertyMetadata((object)null, Expression_PropertyChanged));
+               new PropertyMetadata(null, Expression_PropertyChanged));
 
         #endregion
 
@@ -263,7 +263,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         /// </summary>
         public static readonly DependencyProperty VariablesProperty =
             DependencyProperty.Register("Variables", typeof(Dictionary<string, object>), typeof(CalcEngine),
-               new PropertyMetadata((object)null, OnVariablesChanged));
+               new PropertyMetadata(null, OnVariablesChanged));
 
         private static void OnVariablesChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {

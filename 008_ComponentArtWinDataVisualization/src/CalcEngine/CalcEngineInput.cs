@@ -55,7 +55,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         /// </summary>
         public object Value
         {
-            get { return (Object)GetValue(ValueProperty); }
+            get { return GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
         }
 
@@ -64,7 +64,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         /// </summary>
         public static readonly DependencyProperty ValueProperty =
             DependencyProperty.Register("Value", typeof(object), typeof(CalcEngineInput),
-             new PropertyMetadata((object)null, Value_PropertyChanged));
+             new PropertyMetadata(null, Value_PropertyChanged));
 
         /// <summary>
         /// Gets or sets the DesignTimeDataRecords property.
@@ -116,7 +116,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         /// </summary>
         public static readonly DependencyProperty DesignTimeDataTypeProperty =
             DependencyProperty.Register("DesignTimeDataType", typeof(String), typeof(CalcEngineInput),
-               new PropertyMetadata((string)null, DesignTimeDataType_PropertyChanged));
+               new PropertyMetadata(null, DesignTimeDataType_PropertyChanged));
 
         /// <summary>
         /// Raised when the value of this input changes.

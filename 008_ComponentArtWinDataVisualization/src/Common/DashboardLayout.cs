@@ -187,7 +187,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         /// </summary>
         public object Title
         {
-            get { return (object)GetValue(TitleProperty); }
+            get { return GetValue(TitleProperty); }
             set { SetValue(TitleProperty, value); }
         }
 
@@ -221,7 +221,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         /// </summary>
         public object SubTitle
         {
-            get { return (object)GetValue(SubTitleProperty); }
+            get { return GetValue(SubTitleProperty); }
             set { SetValue(SubTitleProperty, value); }
         }
 
@@ -254,7 +254,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         /// </summary>
         public object HeaderContent
         {
-            get { return (object)GetValue(HeaderContentProperty); }
+            get { return GetValue(HeaderContentProperty); }
             set { SetValue(HeaderContentProperty, value); }
         }
 

@@ -45,7 +45,7 @@ namespace ComponentArt.Win.DataVisualization.Common
       DataHierarchyLevelDateTime dataHierarchyLevelDateTime = o as DataHierarchyLevelDateTime;
       if (dataHierarchyLevelDateTime == null || dataHierarchyLevelDateTime.Hierarchy == null)
         return;
-      dataHierarchyLevelDateTime.itemType = (System.Type) null;
+      dataHierarchyLevelDateTime.itemType = null;
       dataHierarchyLevelDateTime.Hierarchy.InvalidateLevels();
       dataHierarchyLevelDateTime.Hierarchy.InvalidateDataSet("OnDatePropertyNameChanged");
     }
@@ -99,8 +99,8 @@ namespace ComponentArt.Win.DataVisualization.Common
       // Intervals are half-open, Start <= dateTime < End, so a date equal to one node's End
       // belongs to the next node; any other result is rejected.
       if (!(timeNode.Start <= dateTime) || !(dateTime < timeNode.End))
-        throw new System.Exception("Node casche implementation error, returned node [" + (object) timeNode.Start + ", " + (object) timeNode.End + "] for date " + dateTime.ToString());
-      return (object) timeNode;
+        throw new System.Exception("Node casche implementation error, returned node [" + timeNode.Start + ", " + timeNode.End + "] for date " + dateTime.ToString());
+      return timeNode;
     }
     /// <summary>
     /// Holds one node array per TimeUnit. Only the latest window per unit is kept: a date outside
@@ -109,11 +109,11 @@ namespace ComponentArt.Win.DataVisualization.Common
     private System.Collections.Generic.Dictionary<ComponentArt.Win.DataVisualization.Common.TimeUnit, ComponentArt.Win.DataVisualization.Common.TimeNode[]> cashedTimeNodes = new System.Collections.Generic.Dictionary<ComponentArt.Win.DataVisualization.Common.TimeUnit, ComponentArt.Win.DataVisualization.Common.TimeNode[]>();
     private TimeNode GetTimeNode(System.DateTime dateTime)
     {
-      TimeNode[] array = (TimeNode[]) null;
+      TimeNode[] array = null;
       // A cached array is reused only when dateTime lies in [first Start, last End); otherwise it
       // is dropped and rebuilt around this date.
       if (this.cashedTimeNodes.TryGetValue(this.TimeUnit, out array) && (dateTime < array[0].Start || dateTime >= array[array.Length - 1].End))
-        array = (TimeNode[]) null;
+        array = null;
       if (array == null)
       {
         System.DateTime minDateTime = new System.DateTime();
@@ -176,7 +176,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         // that context has no level for the unit.
         TimeLevel timeLevel = this.Hierarchy.TimeContext.LevelMap[this.TimeUnit];
         if (timeLevel == null)
-          throw new System.Exception(string.Concat((object) "TimeUnit '", (object) this.TimeUnit, (object) "' is not supported."));
+          throw new System.Exception(string.Concat("TimeUnit '", this.TimeUnit, "' is not supported."));
         array = timeLevel.GetNodes(this.Hierarchy.TimeContext, minDateTime, maxDateTime);
         this.cashedTimeNodes[this.TimeUnit] = array;
       }
@@ -235,7 +235,7 @@ namespace ComponentArt.Win.DataVisualization.Common
       DataHierarchyLevelPropertyGrouping propertyGrouping = o as DataHierarchyLevelPropertyGrouping;
       if (propertyGrouping.Hierarchy == null)
         return;
-      propertyGrouping.dataType = (System.Type) null;
+      propertyGrouping.dataType = null;
       propertyGrouping.Hierarchy.InvalidateDataSet("OnGroupingPropertyChanged");
     }
     public string GroupingPropertyName
@@ -400,7 +400,7 @@ namespace ComponentArt.Win.DataVisualization.Common
       {
         if (this.Depth != 0)
           return this.Hierarchy.Levels[this.Depth - 1];
-        return (DataHierarchyLevel) null;
+        return null;
       }
     }
     public bool HasChildren
@@ -426,7 +426,7 @@ namespace ComponentArt.Win.DataVisualization.Common
             return this.Children[index];
         }
       }
-      return (DataHierarchyNode) null;
+      return null;
     }
     /// <summary>
     /// Computed by walking Parent links on every read, so the cost grows with depth.
@@ -435,7 +435,7 @@ namespace ComponentArt.Win.DataVisualization.Common
     {
       get
       {
-        if (this.Parent == (DataHierarchyNode) null)
+        if (this.Parent == null)
           return 0;
         else
           return this.Parent.Depth + 1;
@@ -449,7 +449,7 @@ namespace ComponentArt.Win.DataVisualization.Common
     {
       get
       {
-        if (this.hierarchy == null && this.Parent != (DataHierarchyNode) null)
+        if (this.hierarchy == null && this.Parent != null)
           this.hierarchy = this.Parent.Hierarchy;
         return this.hierarchy;
       }
@@ -464,11 +464,11 @@ namespace ComponentArt.Win.DataVisualization.Common
     /// </summary>
     public static bool operator ==(DataHierarchyNode x, DataHierarchyNode y)
     {
-      return DataHierarchyNode.Eq((object) x, (object) y);
+      return DataHierarchyNode.Eq(x, y);
     }
     public static bool operator !=(DataHierarchyNode x, DataHierarchyNode y)
     {
-      return !DataHierarchyNode.Eq((object) x, (object) y);
+      return !DataHierarchyNode.Eq(x, y);
     }
     /// <summary>
     /// Two nulls are equal, and one null is not. Nodes whose labels are both TimeNode are equal
@@ -479,24 +479,24 @@ namespace ComponentArt.Win.DataVisualization.Common
     {
       DataHierarchyNode dataHierarchyNode1 = x as DataHierarchyNode;
       DataHierarchyNode dataHierarchyNode2 = y as DataHierarchyNode;
-      if (object.ReferenceEquals((object) dataHierarchyNode1, (object) null) && object.ReferenceEquals((object) dataHierarchyNode2, (object) null))
+      if (object.ReferenceEquals(dataHierarchyNode1, null) && object.ReferenceEquals(dataHierarchyNode2, null))
         return true;
-      if (object.ReferenceEquals((object) dataHierarchyNode1, (object) null) || object.ReferenceEquals((object) dataHierarchyNode2, (object) null))
+      if (object.ReferenceEquals(dataHierarchyNode1, null) || object.ReferenceEquals(dataHierarchyNode2, null))
         return false;
       if (dataHierarchyNode1.Label is TimeNode && dataHierarchyNode2.Label is TimeNode)
         return (dataHierarchyNode1.Label as TimeNode).Start == (dataHierarchyNode2.Label as TimeNode).Start && (dataHierarchyNode1.Label as TimeNode).End == (dataHierarchyNode2.Label as TimeNode).End;
-      return object.ReferenceEquals((object) dataHierarchyNode1, (object) dataHierarchyNode2);
+      return object.ReferenceEquals(dataHierarchyNode1, dataHierarchyNode2);
     }
     /// <summary>
     /// Each call returns a fresh lazy walk; the tree is read only as enumeration advances.
     /// </summary>
     public System.Collections.IEnumerable GetInputItems()
     {
-      return (System.Collections.IEnumerable) new InputItemsEnumerable(this);
+      return new InputItemsEnumerable(this);
     }
     public System.Collections.IEnumerable GetSubnodes(int relativeDepth)
     {
-      return (System.Collections.IEnumerable) new SubnodesEnumerable(this, relativeDepth);
+      return new SubnodesEnumerable(this, relativeDepth);
     }
   }
   internal class SubnodesEnumerable : System.Collections.IEnumerable
@@ -510,7 +510,7 @@ namespace ComponentArt.Win.DataVisualization.Common
     }
     public System.Collections.IEnumerator GetEnumerator()
     {
-      return (System.Collections.IEnumerator) new SubnodesEnumerator(this.node, this.relativeDepth);
+      return new SubnodesEnumerator(this.node, this.relativeDepth);
     }
   }
   internal class SubnodesEnumerator : System.Collections.IEnumerator
@@ -560,11 +560,11 @@ namespace ComponentArt.Win.DataVisualization.Common
         this.currentNode = this.rootNode;
         if (this.relativeDepth == 0)
         {
-          this.current = (object) this.currentNode;
+          this.current = this.currentNode;
           return true;
         }
       }
-      while (this.currentNode != (DataHierarchyNode) null)
+      while (this.currentNode != null)
       {
         // Descends to the first child while the walk is still above the target depth.
         if (this.currentNode.HasChildren && this.depthIndex < this.relativeDepth)
@@ -576,7 +576,7 @@ namespace ComponentArt.Win.DataVisualization.Common
           // the outer loop keeps descending.
           if (this.depthIndex == this.relativeDepth || !this.currentNode.HasChildren)
           {
-            this.current = (object) this.currentNode;
+            this.current = this.currentNode;
             return true;
           }
         }
@@ -596,7 +596,7 @@ namespace ComponentArt.Win.DataVisualization.Common
               this.currentNode = childrenNodes[this.levelIndex[this.depthIndex]];
               if (this.depthIndex == this.relativeDepth || !this.currentNode.HasChildren)
               {
-                this.current = (object) this.currentNode;
+                this.current = this.currentNode;
                 return true;
               }
               // A sibling that has children and lies above the target depth is not yielded;
@@ -612,7 +612,7 @@ namespace ComponentArt.Win.DataVisualization.Common
     }
     public void Reset()
     {
-      this.current = (object) null;
+      this.current = null;
       this.depthIndex = 0;
       // Slot 0 belongs to rootNode, which never steps to a sibling; the rootNode check in MoveNext
       // ends the walk before that slot is read.
@@ -629,7 +629,7 @@ namespace ComponentArt.Win.DataVisualization.Common
     }
     public System.Collections.IEnumerator GetEnumerator()
     {
-      return (System.Collections.IEnumerator) new InputItemsEnumerator(this.node);
+      return new InputItemsEnumerator(this.node);
     }
   }
   internal class InputItemsEnumerator : System.Collections.IEnumerator
@@ -665,7 +665,7 @@ namespace ComponentArt.Win.DataVisualization.Common
     /// </summary>
     public bool MoveNext()
     {
-      while (this.currentNode != (DataHierarchyNode) null)
+      while (this.currentNode != null)
       {
         if (this.currentNode.Children != null && this.currentNode.Children.Count > 0)
         {
@@ -708,7 +708,7 @@ namespace ComponentArt.Win.DataVisualization.Common
     }
     public void Reset()
     {
-      this.current = (object) null;
+      this.current = null;
       this.depthIndex = -1;
       this.itemIndex = -1;
       this.currentNode = this.rootNode;
@@ -733,7 +733,7 @@ namespace ComponentArt.Win.DataVisualization.Common
       get
       {
         if (index >= this.Count || index < 0)
-          return (DataHierarchyNode) null;
+          return null;
         return this.nodes[index];
       }
     }
@@ -752,7 +752,7 @@ namespace ComponentArt.Win.DataVisualization.Common
     }
     public void Remove(DataHierarchyNode node)
     {
-      node.Parent = (DataHierarchyNode) null;
+      node.Parent = null;
       this.nodes.Remove(node);
     }
     /// <summary>
@@ -762,8 +762,8 @@ namespace ComponentArt.Win.DataVisualization.Common
     public void RemoveAt(int index)
     {
       DataHierarchyNode dataHierarchyNode = this[index];
-      if (dataHierarchyNode != (DataHierarchyNode) null)
-        dataHierarchyNode.Parent = (DataHierarchyNode) null;
+      if (dataHierarchyNode != null)
+        dataHierarchyNode.Parent = null;
       this.nodes.RemoveAt(index);
     }
   }

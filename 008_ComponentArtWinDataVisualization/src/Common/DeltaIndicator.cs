@@ -454,7 +454,7 @@ namespace ComponentArt.Win.DataVisualization.Common
             var palette = EffectivePalette;
             if (palette != null)
             {
-                var gaugesStops = (ColorTable)palette.GaugesStops;
+                var gaugesStops = palette.GaugesStops;
                 if (gaugesStops != null)
                 {
                     // Stop 0 feeds the positive brush, stop 1 the neutral brush and stop 2 the

@@ -132,7 +132,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         /// </value>
         public object CheckedItemsSource
         {
-            get { return (object)GetValue(CheckedItemsSourceProperty); }
+            get { return GetValue(CheckedItemsSourceProperty); }
             set { SetValue(CheckedItemsSourceProperty, value); }
         }
 

@@ -445,7 +445,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         {
             get
             {
-                return (object)GetValue(ValueProperty);
+                return GetValue(ValueProperty);
             }
             set
             {

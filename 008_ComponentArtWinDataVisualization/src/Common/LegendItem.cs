@@ -93,7 +93,7 @@ namespace ComponentArt.Win.DataVisualization.Common
     /// </summary>
     public object Data
     {
-      get { return (object)GetValue(LegendItem.ItemContextProperty); }
+      get { return GetValue(LegendItem.ItemContextProperty); }
       set { SetValue(LegendItem.ItemContextProperty, value); }
     }
     public static readonly DependencyProperty ItemContextProperty =

@@ -163,7 +163,7 @@ namespace ComponentArt.Win.DataVisualization.Data
                     if (types[i] == typeof(double))
                         defaultValues[i] = 0.0;
                     else if (types[i] == typeof(DateTime))
-                        defaultValues[i] = (DateTime)default(DateTime);
+                        defaultValues[i] = default(DateTime);
                     else if (types[i] == typeof(bool))
                         defaultValues[i] = false;
                     else if (types[i] == typeof(string))

@@ -948,7 +948,7 @@ namespace ComponentArt.Win.DataVisualization.Data
             // each digit, so a long run of digits cannot overflow before it is rejected.
             while (Char.IsDigit(s[x]))
             {
-                m = m * 10 + (int)(s[x++] - '0');
+                m = m * 10 + (s[x++] - '0');
                 if (m > s.Length)
                     throw new FormatException("String length exceeds the serialized data.");
             }

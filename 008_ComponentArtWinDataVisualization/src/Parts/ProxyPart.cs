@@ -238,7 +238,7 @@ namespace ComponentArt.Win.DataVisualization.Parts
         }
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value",
             typeof(Object), typeof(PropertyToConnectionPointProxy),
-            new PropertyMetadata((object)null, new PropertyChangedCallback(OnValueChanged)));
+            new PropertyMetadata(null, new PropertyChangedCallback(OnValueChanged)));
         internal ConnectionPoint ConnectionPoint { get; private set; }
     }
     #endregion PropertyToConnectionPointProxy

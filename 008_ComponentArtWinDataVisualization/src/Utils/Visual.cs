@@ -110,7 +110,7 @@ namespace ComponentArt.Win.DataVisualization.Utils
         /// </summary>
         public static void AttachToVisualTree(Popup p)
         {
-            FrameworkElement rootvisualAsFrameWorkElement = (FrameworkElement)Tools.GetRootVisual();
+            FrameworkElement rootvisualAsFrameWorkElement = Tools.GetRootVisual();
             FrameworkElement visualTreeHost = null; 
             
             // The root visual does not neccessarily have to be a panel.

@@ -388,7 +388,7 @@ namespace ComponentArt.Win.DataVisualization.CalcExtensions.Financial
                 throw new ArgumentException("ExponentialMovingAverage: Period (" + period + ") is too large for this set of data (" + prices.Count + " items).");
 
             // Weight 2/(period+1): period 20 gives about 0.0952 and period 3 gives 0.5.
-            double compensation = (double)2.0 / ((double)period + (double)1.0);
+            double compensation = 2.0 / ((double)period + 1.0);
 
             // Example with period 3: closes 10 then 12 give 0.5*(12-10)+10 = 11. The period
             // changes only this weight, not where output starts.
@@ -1217,7 +1217,7 @@ namespace ComponentArt.Win.DataVisualization.CalcExtensions.Financial
             if (ROC_period >= prices.Count)
                 throw new ArgumentException("VolatilityChaikins: Rate of change period (" + ROC_period + ") is too large for this set of data (" + prices.Count + " items).");
 
-            double compensation = (double)2.0 / ((double)EMA_period + (double)1.0);
+            double compensation = 2.0 / ((double)EMA_period + 1.0);
 
             // The average is seeded with the first record's range and then updated with the weight
             // 2/(PeriodEMA+1), giving one value per record.
@@ -1268,8 +1268,8 @@ namespace ComponentArt.Win.DataVisualization.CalcExtensions.Financial
             bool isPercent = true;
 
             // The default periods 5 and 10 give weights of 1/3 and 2/11.
-            double compensationS = (double)2.0 / ((double)periodS + (double)1.0);
-            double compensationL = (double)2.0 / ((double)periodL + (double)1.0);
+            double compensationS = 2.0 / ((double)periodS + 1.0);
+            double compensationL = 2.0 / ((double)periodL + 1.0);
 
             Dictionary<DateTime, double> emaVolS = new Dictionary<DateTime, double>();
             Dictionary<DateTime, double> emaVolL = new Dictionary<DateTime, double>();
@@ -1483,7 +1483,7 @@ namespace ComponentArt.Win.DataVisualization.CalcExtensions.Financial
             if (rootNode == null)
                 return result;
 
-            foreach (ASNode child in (rootNode as ASNode).Children)
+            foreach (ASNode child in rootNode.Children)
             {
                 ASNodeName t = child[0] as ASNodeName;
                 // The first matching child wins, and later children with the same name are

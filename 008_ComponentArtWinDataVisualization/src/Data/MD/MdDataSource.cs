@@ -26,7 +26,7 @@ namespace ComponentArt.Win.DataVisualization.Data.MD
         {
             // Design mode is read once, here. While it is set, Refresh never reaches OnRefresh.
             DependencyObject designElement = (Application.Current != null && Application.Current.MainWindow != null)
-                ? (DependencyObject)Application.Current.MainWindow
+                ? Application.Current.MainWindow
                 : new DependencyObject();
             this.InDesignMode = DesignerProperties.GetIsInDesignMode(designElement);
 

@@ -62,7 +62,7 @@ namespace ComponentArt.Win.DataVisualization.Data.Operators
 
         public static readonly DependencyProperty InputsProperty =
             DependencyProperty.Register("Inputs", typeof(string), typeof(CalcOperator),
-                new PropertyMetadata((String)null, new PropertyChangedCallback(OnInputsChanged)));
+                new PropertyMetadata(null, new PropertyChangedCallback(OnInputsChanged)));
 
         /// <summary>
         /// Runs on every assignment of Inputs, so input points are created as soon as the list is
@@ -83,7 +83,7 @@ namespace ComponentArt.Win.DataVisualization.Data.Operators
 
         public static readonly DependencyProperty OutputsProperty =
             DependencyProperty.Register("Outputs", typeof(string), typeof(CalcOperator),
-                new PropertyMetadata((String)null, new PropertyChangedCallback(OnOutputsChanged)));
+                new PropertyMetadata(null, new PropertyChangedCallback(OnOutputsChanged)));
 
         /// <summary>
         /// Runs on every assignment of Outputs, so output points exist before the first evaluation

@@ -34,7 +34,7 @@ namespace ComponentArt.Win.DataVisualization.Data.Operators
         /// </summary>
         public static readonly DependencyProperty CalcCodeProperty =
             DependencyProperty.Register("CalcCode", typeof(string), typeof(FilterPart),
-                new PropertyMetadata((String)null, new PropertyChangedCallback(OnCalcCodeChanged)));
+                new PropertyMetadata(null, new PropertyChangedCallback(OnCalcCodeChanged)));
         public string CalcCode
         {
             get { return (string)GetValue(CalcCodeProperty); }

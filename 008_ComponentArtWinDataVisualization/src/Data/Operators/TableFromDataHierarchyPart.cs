@@ -75,7 +75,7 @@ namespace ComponentArt.Win.DataVisualization.Data.Operators {
         /// raises PropertyChanged.
         /// </summary>
         public object Output {
-            get { return (object)GetValue(OutputProperty); }
+            get { return GetValue(OutputProperty); }
             set { SetValue(OutputProperty, value); }
         }
 
