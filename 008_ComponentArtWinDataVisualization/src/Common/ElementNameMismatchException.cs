@@ -19,13 +19,13 @@ namespace ComponentArt.Win.DataVisualization.Common
         /// <summary>
         /// First line used by the one-argument constructor.
         /// </summary>
-        private const string Message1 = "Element name mismatch.";
+        private const string DefaultMessage = "Element name mismatch.";
 
         /// <summary>
         /// Example: the one-argument constructor with "Series" gives "Element name mismatch."
         /// followed on the next line by "Expected element name: Series".
         /// </summary>
-        private const string Message2 = "Expected element name: {0}";
+        private const string ExpectedNameLineFormat = "Expected element name: {0}";
 
         #region Constructors
 
@@ -43,7 +43,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         public ElementNameMismatchException(string elementName)
             : this(
                 elementName,
-                Message1)
+                DefaultMessage)
         {
         }
 
@@ -58,7 +58,7 @@ namespace ComponentArt.Win.DataVisualization.Common
                     CompositeFormat,
                     message,
                     string.Format(
-                        Message2,
+                        ExpectedNameLineFormat,
                         elementName)))
         {
         }

@@ -22,11 +22,11 @@ namespace ComponentArt.Win.DataVisualization.Common
         /// Joins the message and the element line with a newline.
         /// </summary>
         private const string CompositeFormat = "{0}\n{1}";
-        private const string Message1 = "Unexpected element was encountered.";
+        private const string DefaultMessage = "Unexpected element was encountered.";
         /// <summary>
         /// The element name goes into this line; a null name formats as an empty string.
         /// </summary>
-        private const string Message2 = "Element name: {0}";
+        private const string ElementNameLineFormat = "Element name: {0}";
 
         /// <summary>
         /// Initializes a new instance of <see cref="UnexpectedElementException"/>
@@ -40,7 +40,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         /// </summary>
         /// <param name="elementName">The element name</param>
         public UnexpectedElementException(string elementName)
-            : this(elementName, Message1)
+            : this(elementName, DefaultMessage)
         {
         }
 
@@ -50,7 +50,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         /// <param name="elementName">The element name</param>
         /// <param name="message">The message</param>
         public UnexpectedElementException(string elementName, string message)
-            : base(string.Format(CompositeFormat, message, string.Format(Message2, elementName)))
+            : base(string.Format(CompositeFormat, message, string.Format(ElementNameLineFormat, elementName)))
         {
         }
 
