@@ -81,7 +81,7 @@ namespace ComponentArt.Win.DataVisualization.Input
         /// Same positions as lastPoints keyed by pointer id; it is replaced on each call but not
         /// read anywhere in this class.
         /// </summary>
-        private Dictionary<Int32, Point> lastPoints2;
+        private Dictionary<Int32, Point> lastPointsById;
         /// <summary>
         /// Touch points seen in the current touch sequence by device id, used by Touch_Move to tell
         /// new, moved and lifted fingers apart; null between sequences.
@@ -821,8 +821,8 @@ namespace ComponentArt.Win.DataVisualization.Input
             lastPosition = initialPoint.Position;
             lastTranslation = new Point(0, 0);
             lastPoints = new List<Point> { initialPoint.Position };
-            lastPoints2 = new Dictionary<Int32, Point>();
-            lastPoints2.Add(initialPoint.Id, initialPoint.Position);
+            lastPointsById = new Dictionary<Int32, Point>();
+            lastPointsById.Add(initialPoint.Id, initialPoint.Position);
             // A zero-size box gives a zero diagonal, so the first scale step is 0 until the touch
             // count changes and resizes the box.
             touchRect = new Rect(initialPoint.Position, new Size(0, 0));
@@ -889,7 +889,7 @@ namespace ComponentArt.Win.DataVisualization.Input
 
             List<Point> lp = new List<Point>();
 
-            Dictionary<Int32, Point> lp2 = new Dictionary<Int32, Point>();
+            Dictionary<Int32, Point> lpById = new Dictionary<Int32, Point>();
 
             foreach (ManipulationPoint mp in mps)
             {
@@ -901,7 +901,7 @@ namespace ComponentArt.Win.DataVisualization.Input
                 minY = Math.Min(minY, position.Y);
                 maxY = Math.Max(maxY, position.Y);
                 lp.Add(position);
-                lp2.Add(mp.Id, position);
+                lpById.Add(mp.Id, position);
             }
 
             // The centroid is the average of the points, mapped from root-visual space into the
@@ -949,7 +949,7 @@ namespace ComponentArt.Win.DataVisualization.Input
                     : current;
 
                 lastPoints = lp;
-                lastPoints2 = lp2;
+                lastPointsById = lpById;
                 return;
             }
             else
@@ -1028,7 +1028,7 @@ namespace ComponentArt.Win.DataVisualization.Input
             }
 
             lastPoints = lp;
-            lastPoints2 = lp2;
+            lastPointsById = lpById;
 
             // ManipulationStarted is raised on the first call that gets this far, with the totals
             // so far; a handler can set IsCompleted to end the gesture at once.
