@@ -311,8 +311,8 @@ namespace ComponentArt.Win.DataVisualization.Common
 
         private static void OnAccentBrushChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            NavigationTilesBase ag = (NavigationTilesBase)o;
-            ag.OnAccentBrushChanged((Brush)e.OldValue, (Brush)e.NewValue);
+            NavigationTilesBase tiles = (NavigationTilesBase)o;
+            tiles.OnAccentBrushChanged((Brush)e.OldValue, (Brush)e.NewValue);
         }
 
         private void OnAccentBrushChanged(Brush oldValue, Brush newValue)
@@ -344,8 +344,8 @@ namespace ComponentArt.Win.DataVisualization.Common
 
         private static void OnEffectiveThemeChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            NavigationTilesBase ag = (NavigationTilesBase)o;
-            ag.OnEffectiveThemeChanged((string)e.OldValue, (string)e.NewValue);
+            NavigationTilesBase tiles = (NavigationTilesBase)o;
+            tiles.OnEffectiveThemeChanged((string)e.OldValue, (string)e.NewValue);
         }
         private void OnEffectiveThemeChanged(string oldValue, string newValue)
         {
@@ -372,8 +372,8 @@ namespace ComponentArt.Win.DataVisualization.Common
 
         private static void OnEffectiveThemeVariantChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            NavigationTilesBase ag = (NavigationTilesBase)o;
-            ag.OnEffectiveThemeVariantChanged((ThemeVariant)e.OldValue, (ThemeVariant)e.NewValue);
+            NavigationTilesBase tiles = (NavigationTilesBase)o;
+            tiles.OnEffectiveThemeVariantChanged((ThemeVariant)e.OldValue, (ThemeVariant)e.NewValue);
         }
 
         private void OnEffectiveThemeVariantChanged(ThemeVariant oldValue, ThemeVariant newValue)
