@@ -593,13 +593,13 @@ namespace ComponentArt.Win.DataVisualization.Data
             foreach (var row in Rows)
             {
                 var category = p1.GetValue(row).ToString();
-                Collection<object> a;
-                if (!kpidict.TryGetValue(category, out a))
+                Collection<object> categoryRows;
+                if (!kpidict.TryGetValue(category, out categoryRows))
                 {
-                    a = new Collection<object>();
-                    kpidict.Add(category, a);
+                    categoryRows = new Collection<object>();
+                    kpidict.Add(category, categoryRows);
                 }
-                a.Add(row);
+                categoryRows.Add(row);
             }
             KPIData data = new KPIData();
             foreach (var kvp in kpidict)
