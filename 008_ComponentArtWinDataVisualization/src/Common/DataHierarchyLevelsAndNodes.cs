@@ -329,7 +329,7 @@ namespace ComponentArt.Win.DataVisualization.Common
         if (this.width.HasValue)
           return this.width.Value;
         if (this.Children.Count == 0)
-          return 1.0;
+          return defaultLeafWidth;
         double total = 0.0;
         for (int index = 0; index < this.Children.Count; ++index)
           total += this.Children[index].Width;
