@@ -59,8 +59,7 @@ namespace ComponentArt.Silverlight.UI
             if (MergedDictionaries.ContainsKey(iResourceHash))
             {
                 // The indexer returns null for a key that is not in the dictionary.
-                object o = MergedDictionaries[iResourceHash][sResourceKey];
-                return o;
+                return MergedDictionaries[iResourceHash][sResourceKey];
             }
             else
             {
@@ -113,9 +112,7 @@ namespace ComponentArt.Silverlight.UI
             sourceXamlString = emptyRD.Replace(sourceXamlString, extraRDs);
 
             object firstXaml = System.Windows.Markup.XamlReader.Load(sourceXamlString);
-            ResourceDictionary firstRS = firstXaml as ResourceDictionary;
-
-            return firstRS;
+            return firstXaml as ResourceDictionary;
         }
     }
 }

@@ -441,14 +441,13 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
                 if (layer.AllowSelection)
                 {
-                    // The local named shift actually tests the Control key. For an item that is
-                    // already selected, Control removes it. Without Control, a selection of
-                    // several items is reduced to this item alone, and a sole selection is left
-                    // unchanged.
-                    bool shift = (Keyboard.Modifiers & ModifierKeys.Control) > 0;
+                    // For an item that is already selected, Control removes it. Without Control,
+                    // a selection of several items is reduced to this item alone, and a sole
+                    // selection is left unchanged.
+                    bool control = (Keyboard.Modifiers & ModifierKeys.Control) > 0;
                     if (layer.SelectedItems.Contains(item))
                     {
-                        if (shift)
+                        if (control)
                         {
                             layer.SelectedItems.Remove(item);
                             layer.InvokeItemSelectionChanged();
@@ -470,7 +469,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                         // allows multiple selection and Control is held; otherwise it replaces the
                         // whole selection. Every branch that changes the selection raises the
                         // layer's selection-changed event once, after the edit.
-                        bool ok = layer.AllowMultipleSelection && shift;
+                        bool ok = layer.AllowMultipleSelection && control;
                         if (!ok)
                         {
                             layer.SelectedItems.Clear();
@@ -1035,8 +1034,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         /// </summary>
         private void ZoomSlider_ValueChanged(object sender, object e)
         {            
-            double val = Math.Exp(((Slider)sender).Value);
-            ZoomFromSlider(val);                       
+            ZoomFromSlider(Math.Exp(((Slider)sender).Value));                       
         }
          
         /// <summary>
@@ -2245,14 +2243,14 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
             sb.Append(", \"features\": [");
 
-            // Each first flag starts false and turns true after the first entry, so a separator
-            // goes before every entry except the first.
-            bool first1 = false;
+            // Each ...Written flag starts false and turns true after the first entry, so a
+            // separator goes before every entry except the first.
+            bool featureWritten = false;
             foreach (MapLayer l in Layers)
             {
                 foreach (MapItem i in l.Items)
                 {
-                    if (first1)
+                    if (featureWritten)
                         sb.Append(", ");
                     sb.Append("{ \"type\": \"Feature\", \"geometry\": {");
                     
@@ -2263,50 +2261,50 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                     {
                         sb.Append("\"type\": \"MultiPolygon\", \"coordinates\": [");
 
-                        bool first2 = false;
+                        bool polygonWritten = false;
                         foreach (var p in i.Points)
                         {
-                            if (first2)
+                            if (polygonWritten)
                                 sb.Append(", ");
 
                             sb.Append("[[");
 
-                            bool first3 = false;
+                            bool pointWritten = false;
                             foreach (System.Windows.Point p2 in p)
                             {
                                 // Points are translated and projected but not fitted to the
                                 // screen, so the output is in projected source units.
                                 var geoPoint = ConvertPointForMap(p2, false);
 
-                                if (first3)
+                                if (pointWritten)
                                     sb.Append(",");
 
                                 sb.Append("[" + geoPoint.X + "," + geoPoint.Y + "]");
 
-                                first3 = true;
+                                pointWritten = true;
                             }
 
                             sb.Append("]]");
-                            first2 = true;
+                            polygonWritten = true;
                         }
                         sb.Append("]");
                     }
 
                     sb.Append("}, \"properties\": {");
-                    bool first4 = false;
+                    bool propertyWritten = false;
                     // Every metadata value is written as a quoted string of its ToString text.
                     foreach (KeyValuePair<string, object> kvp in i.MetaData)
                     {
-                        if (first4)
+                        if (propertyWritten)
                             sb.Append(", ");
  
                         sb.Append("\"" + kvp.Key + "\": \"" + kvp.Value + "\"");                     
 
-                        first4 = true;
+                        propertyWritten = true;
                     }
                     sb.Append("} }");
 
-                    first1 = true;
+                    featureWritten = true;
                 }
             }
 

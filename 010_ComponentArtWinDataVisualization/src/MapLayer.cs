@@ -370,7 +370,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 else
                 {
                     System.Diagnostics.Debug.Assert(item.Point != null);
-                    p = (Point)item.Point;
+                    p = item.Point;
                 }
             }
             else if (ItemCenterPosition == MapItemCenterPosition.WeightedAverageOfCentroids)
@@ -399,7 +399,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 else
                 {
                     System.Diagnostics.Debug.Assert(item.Point != null);
-                    p = (Point)item.Point;
+                    p = item.Point;
                 }
             }
             else if (ItemCenterPosition == MapItemCenterPosition.CenterOfBoundingBox)
@@ -420,7 +420,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 else
                 {
                     System.Diagnostics.Debug.Assert(item.Point != null);
-                    p = (Point)item.Point;
+                    p = item.Point;
                 }
             }
             else if (ItemCenterPosition == MapItemCenterPosition.AverageOfVerticesOfLargestPolygon)
@@ -439,7 +439,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 else
                 {
                     System.Diagnostics.Debug.Assert(item.Point != null);
-                    p = (Point)item.Point;
+                    p = item.Point;
                 }
             }
             else if (ItemCenterPosition == MapItemCenterPosition.AverageOfVertices)
@@ -465,7 +465,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 else
                 {
                     System.Diagnostics.Debug.Assert(item.Point != null);
-                    p = (Point)item.Point;
+                    p = item.Point;
                 }
             }
 
@@ -723,7 +723,6 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         /// </summary>
         private void ClearDataFromItemsSource(object dataItem)
         {
-            bool hasCache = _itemsSourceCache.ContainsValue(dataItem);
             var itemToLoad = FindItem(dataItem);
             if (itemToLoad != null)
             {
@@ -1112,8 +1111,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
             for (int pt = 0; pt < count; pt++)
             {
                 int nextPoint = (pt == count - 1) ? 0 : pt + 1;
-                double t = (points[pt].X * points[nextPoint].Y - points[pt].Y * points[nextPoint].X);
-                area += t;
+                area += (points[pt].X * points[nextPoint].Y - points[pt].Y * points[nextPoint].X);
             }
             area = area / 2;
             return area >= 0 ? area : -area;
@@ -1346,13 +1344,13 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 for (int i = 0; i < numParts; i++)
                 {
                     PointCollection points = new PointCollection();
-                    int con = Math.Max(0, indices[i]);
+                    int pointIndex = Math.Max(0, indices[i]);
                     // A part runs from its start index up to the next part's start, or to
                     // numPoints for the last part. Starts 0 and 5 with 8 points give parts of 5
                     // and 3 points.
-                    while (con < numPoints && (i + 1 >= numParts || con < indices[i + 1]))
+                    while (pointIndex < numPoints && (i + 1 >= numParts || pointIndex < indices[i + 1]))
                     {
-                        int pointDefStart = pointsOffset + (con * pointSize);
+                        int pointDefStart = pointsOffset + (pointIndex * pointSize);
                         if (pointDefStart >= 0 && pointDefStart + pointSize <= record.Length)
                         {
                             Point p = new Point(BitConverter.ToDouble(record, pointDefStart), BitConverter.ToDouble(record, pointDefStart + (pointSize / 2)));
@@ -1365,7 +1363,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                             points.Add(p);
                         }
 
-                        con++;
+                        pointIndex++;
                     }
 
                     if (points.Count >= 2)  // Degenerate lines are one point; they're useless to us
@@ -1386,13 +1384,9 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         {
             point = OwningMap.ConvertPointForMap(point);
 
-            PathFigure pathFigure = new PathFigure() { IsClosed = true };
-            PathFigureCollection polyFigures = new PathFigureCollection();
-            polyFigures.Add(pathFigure);
-
             // When templates do not scale, the template canvas has no zoom transform, so the
             // marker's geometry takes it to follow the map.
-            EllipseGeometry ellipse = new EllipseGeometry() { Center = (Point)point, RadiusX = 3, RadiusY = 3, Transform = OwningMap.ScaleTemplates ? null : OwningMap.ZoomTransform };
+            EllipseGeometry ellipse = new EllipseGeometry() { Center = point, RadiusX = 3, RadiusY = 3, Transform = OwningMap.ScaleTemplates ? null : OwningMap.ZoomTransform };
             Path path = new Path() { Data = ellipse, Stroke = new SolidColorBrush(Colors.Black), Fill = new SolidColorBrush(Colors.White) };
             path.Visibility = this.Visibility;
             OwningMap.TemplateCanvas.Children.Add(path);
@@ -1609,7 +1603,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 return;
             }
 
-            ColorTable pm = (palette.MappingStops as ColorTable);
+            ColorTable pm = palette.MappingStops;
             if (rule.Colors.Count <= pm.Count && pm.Count == 3)
             {
                 Color pm1 = rule.ValueOrientation == ValueOrientation.Horizontal ? pm[0] : pm[2];
@@ -1676,10 +1670,10 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                     return BubbleFillRule.GetColorForValue(this, 0);
                 }
             }
-            else if (OwningMap.EffectivePalette != null && (OwningMap.EffectivePalette.MappingStops as ColorTable).Count > 0)
+            else if (OwningMap.EffectivePalette != null && OwningMap.EffectivePalette.MappingStops.Count > 0)
             {
                 // Use a single color from the map palette
-                return (OwningMap.EffectivePalette.MappingStops as ColorTable)[0];
+                return OwningMap.EffectivePalette.MappingStops[0];
             }
             else
             {
@@ -1952,20 +1946,20 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         /// </summary>
         static void OnItemsSourcePropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            var tv = o as MapLayer;
-            if (tv == null) return;
+            var layer = o as MapLayer;
+            if (layer == null) return;
 
-            if (tv._itemsSourceINotifyCollectionChanged != null)
+            if (layer._itemsSourceINotifyCollectionChanged != null)
             {
-                tv._itemsSourceINotifyCollectionChanged.CollectionChanged -= tv._itemsSourceINotifyCollectionChanged_CollectionChanged;
+                layer._itemsSourceINotifyCollectionChanged.CollectionChanged -= layer._itemsSourceINotifyCollectionChanged_CollectionChanged;
             }
 
-            tv.LoadDataFromItemsSource();
+            layer.LoadDataFromItemsSource();
 
-            tv._itemsSourceINotifyCollectionChanged = e.NewValue as System.Collections.Specialized.INotifyCollectionChanged;
-            if (tv._itemsSourceINotifyCollectionChanged != null)
+            layer._itemsSourceINotifyCollectionChanged = e.NewValue as System.Collections.Specialized.INotifyCollectionChanged;
+            if (layer._itemsSourceINotifyCollectionChanged != null)
             {
-                tv._itemsSourceINotifyCollectionChanged.CollectionChanged += tv._itemsSourceINotifyCollectionChanged_CollectionChanged;
+                layer._itemsSourceINotifyCollectionChanged.CollectionChanged += layer._itemsSourceINotifyCollectionChanged_CollectionChanged;
             }
         }
 

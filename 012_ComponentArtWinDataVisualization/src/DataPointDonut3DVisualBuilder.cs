@@ -1,480 +1,379 @@
-/*
- * Builds the faces of one slice of a three-dimensional doughnut from a shared list of sample
- * angles. CreatePolygons fills four parallel point lists, one entry per sample angle inside the
- * slice: the inner and outer arcs at the top and at the base. It also rebuilds the cached hit-test
- * outline from those lists. The Render methods then draw the top, the radial end walls, the curved
- * inner and outer walls and a shadow onto canvases the caller passes in, so CreatePolygons must
- * run before any of them. The farPart flag selects faces for a far or a near pass, so the two sets
- * can be drawn separately.
- */
-using System;
-using System.Linq;
-using System.Windows.Controls;
-using System.Windows.Media;
-using System.Windows.Shapes;
-using System.Windows;
-using System.Collections.ObjectModel;
-using ComponentArt.Win.DataVisualization.Common;
+namespace ComponentArt.Win.DataVisualization.Charting {
+	using System;
+	using System.Windows;
+	using System.Windows.Controls;
+	using System.Windows.Media;
+	using System.Windows.Shapes;
+	using System.Collections.ObjectModel;
 
-namespace ComponentArt.Win.DataVisualization.Charting
-{
-    class DataPointDonut3DVisualBuilder : DataPointVisualBuilder
-    {
-        /// <summary>
-        /// Top-face outline, built by CreatePolygons or on the first HitTestPolygon call.
-        /// </summary>
-        MultiPolygon hitTestPolygon;
 
-        double e = 4.00;
+	/// <summary>
+	/// Data point visual creator for 3d donut chart.
+	/// </summary>
+	internal class DataPointDonut3DVisualBuilder : DataPointVisualBuilder {
 
-        /// <summary>
-        /// Index i of all four lists belongs to the same sample angle. topPolygon1 is the inner
-        /// radius at full thickness and topPolygon2 the outer radius at full thickness. botPolygon1
-        /// and botPolygon2 are the inner and outer radii at height zero.
-        /// </summary>
-        Collection<Point> topPolygon1 = new Collection<Point>();
-        Collection<Point> topPolygon2 = new Collection<Point>();
-        Collection<Point> botPolygon1 = new Collection<Point>();
-        Collection<Point> botPolygon2 = new Collection<Point>();
+		private MultiPolygon hitTestPolygon;
+		private MultiPolygon bottomPolygon;
+		/// <summary>
+		/// Inset used by ComputeCrossSectionPoints. The four top-corner points sit this far in from
+		/// the slice's radial edges and from its top face.
+		/// </summary>
+		private double e = 4;
 
-        internal DataPointDonut3DVisualBuilder(DataPoint dataPoint)
-            :base(dataPoint)
-        {
-        }
+		private Collection<Point> topPolygon1 = new Collection<Point>();
+		private Collection<Point> topPolygon2 = new Collection<Point>();
+		private Collection<Point> botPolygon1 = new Collection<Point>();
+		private Collection<Point> botPolygon2 = new Collection<Point>();
 
-        internal override void PrepareForBuilding()
-        {
-            base.PrepareForBuilding();
+		/// <summary>
+		/// Initializes the creator.
+		/// </summary>
+		/// <param name="dataPoint">Data point for which this creator creates visual.</param>
+		internal DataPointDonut3DVisualBuilder(DataPoint dataPoint)
+			: base(dataPoint) {
+		}
 
-        }
+		internal override void PrepareForBuilding() {
+			base.PrepareForBuilding();
+		}
 
-        internal override void BuildMainVisual()
-        {
-        }
 
-        /// <summary>
-        /// If CreatePolygons has not run yet, the lists are empty and the cached outline has no
-        /// points. Only CreatePolygons refreshes it after that.
-        /// </summary>
-        internal override MultiPolygon HitTestPolygon()
-        {
-            if (hitTestPolygon == null)
-                CreateHitTestPolygon();
-            return hitTestPolygon;
-        }
+		/// <summary>
+		/// Creates main visual
+		/// </summary>
+		internal override void BuildMainVisual() {
+		}
 
-        /// <summary>
-        /// Returns the device x of the points at angles 180 and 0 on the outer or inner circle, at
-        /// base height and with this slice's shift. Used as an absolute gradient span, so the
-        /// shading is laid across the full width of that circle rather than across the slice.
-        /// </summary>
-        internal void GetGradientRange(bool outerSide, out double x0, out double x1)
-        {
-            var mapping = Series.CoordinatesMapping;
 
-            var r0 = DataPoint.R0;
-            var r1 = DataPoint.R1;
-            var a = 0.5 * (DataPoint.ActualAngle0 + DataPoint.ActualAngle1);
-            var p0 = mapping.PieDevicePoint(outerSide ? r1 : r0, 180, 0, a, DataPoint.Shift);
-            var p1 = mapping.PieDevicePoint(outerSide ? r1 : r0,   0, 0, a, DataPoint.Shift);
-            x0 = p0.X;
-            x1 = p1.X;
-        }
- 
-        /// <summary>
-        /// Only sample angles inside [ActualAngle0, ActualAngle1], ends included, become points,
-        /// and they keep their list order; the rendering code treats consecutive entries as
-        /// neighbours along the arc. If a slice boundary is not in the list, the faces start or end
-        /// at the nearest sample inside the slice. With samples every 10 degrees and a slice from
-        /// 30 to 75, the points sit at 30, 40, 50, 60 and 70.
-        /// </summary>
-        internal void CreatePolygons(Collection<double> angles)
-        {
-            // ----- Retrieve boundaries
-            double angle0 = this.DataPoint.ActualAngle0;
-            double angle1 = this.DataPoint.ActualAngle1;
+		/// <summary>
+		/// Returns the polygon used for hit testing.
+		/// </summary>
+		/// <returns>Polygon for hit test</returns>
+		internal override MultiPolygon HitTestPolygon() {
+			// The hit-test polygon is built lazily here, but the far pass of RenderTop rebuilds
+			// it. If this is called before that pass, the outline lists are empty and the polygon
+			// has no points.
+			if (hitTestPolygon == null) {
+				CreateHitTestPolygon();
+			}
+			return hitTestPolygon;
+		}
 
-            // ----- Erase collections
-            this.topPolygon1.Clear();
-            this.topPolygon2.Clear();
-            this.botPolygon1.Clear();
-            this.botPolygon2.Clear();
 
-            // ----- Get access to the coordinate mapping
-            var mapping = this.Series.CoordinatesMapping;
 
-            // ----- Retrieve radii
-            var r0 = this.DataPoint.R0;  // inner
-            var r1 = this.DataPoint.R1;  // outer
+		internal void RenderTop(BitmapBuilder bmbBack, bool farPart, Collection<double> angles) {
 
-            // The pie thickness espressed in device units
-            var pieThickness = mapping.ActualPieThickness;
 
-            // ----- Compute middle angle
-            double a = 0.5 * (DataPoint.ActualAngle0 + DataPoint.ActualAngle1);
-            // Every point is moved by the shift along the middle angle a, so the whole slice moves
-            // out as one piece.
-            double shift = DataPoint.Shift;
+			DataPoint dataPoint = this.DataPoint;
 
-            for (int i = 0; i < angles.Count; i++)
-            {
-                double angle = angles[i];
+			Color color = dataPoint.ActualColor;
 
-                // Skip this one if not in bounds
-                if (angle < angle0 || angle > angle1)
-                    continue;
+			double angle0 = dataPoint.ActualAngle0;
+			double angle1 = dataPoint.ActualAngle1;
 
-                // Compute points
-                var p0 = mapping.PieDevicePoint(r0, angles[i],           0, a, shift);
-                // Height 0 is the base and pieThickness the top, so p0..p3 are inner-base,
-                // inner-top, outer-top and outer-base.
-                var p1 = mapping.PieDevicePoint(r0, angles[i], pieThickness, a, shift);
-                var p2 = mapping.PieDevicePoint(r1, angles[i], pieThickness, a, shift);
-                var p3 = mapping.PieDevicePoint(r1, angles[i],           0, a, shift);
+			Point[] prevPoints = new Point[6];
+			SizeF[] prevStripeHeights = new SizeF[6];
+			Point[] points = new Point[6];
+			SizeF[] stripeHeights = new SizeF[6];
 
-                // Add polygon
-                this.topPolygon1.Add(p1);
-                this.topPolygon2.Add(p2);
-                this.botPolygon1.Add(p0);
-                this.botPolygon2.Add(p3);
-            }
+			// Only the far pass resets and collects the outline points, and the near pass reuses
+			// them. The far pass must therefore run first for each build. The shadow, hit-test and
+			// bottom polygons all read these lists.
+			if (farPart) {
+				topPolygon1.Clear();
+				topPolygon2.Clear();
+				botPolygon1.Clear();
+				botPolygon2.Clear();
+			}
 
-            // ----- Create also the hit-test polygon based upon these data
-            this.CreateHitTestPolygon();
-        }
+			// A strip joins each angle to the previous list entry. Only consecutive entries that
+			// both lie inside [angle0, angle1] produce a strip.
+			for (int i = 0; i < angles.Count; i++) {
+				double alpha = angles[i];
+				if (angle0 <= alpha && alpha <= angle1) {
 
-        /// <summary>
-        /// The top face outline runs along the inner arc forward, then along the outer arc
-        /// backward, forming a closed ring segment. The 1-unit stroke in the fill colour paints
-        /// slightly beyond that outline.
-        /// </summary>
-        internal void RenderPointTop(Canvas canvas)
-        {
-            // Render top
-            PointCollection points = new PointCollection();
-            for (int i = 0; i <= topPolygon1.Count - 1; i++)
-                points.Add(topPolygon1[i]);
-            for (int i = 0; i <= topPolygon1.Count - 1; i++)
-                points.Add(topPolygon2[(topPolygon1.Count - 1) - i]);
+					int n = ComputeCrossSectionPoints(points, stripeHeights, angles[i]);
+					if (farPart) {
+						topPolygon1.Add(points[2]);
+						topPolygon2.Add(points[3]);
+						botPolygon1.Add(points[0]);
+						botPolygon2.Add(points[5]);
+					}
 
-            // Create brush for the top
-            Color c = this.DataPoint.ActualColor;
+					// The strip is drawn only when the previous angle was also inside the slice,
+					// so that prevPoints hold that angle's cross-section.
+					if (i > 0 && angle0 <= angles[i - 1] && angles[i - 1] <= angle1) {
 
-            // Draw the top polygon
-            Brush brush =
-                new SolidColorBrush(c);
-            canvas.Children.Add(new Polygon
-            {
-                Points = points,
-                Fill = brush,
-                Stroke = brush,
-                StrokeThickness=1
-            });
+						// The far pass draws every strip. The near pass draws only strips where
+						// point 4 has a larger X than at the previous angle.
+						if (farPart || points[4].X > prevPoints[4].X) {
+							for (int k = 0; k < n - 1; k++) {
+								bmbBack.DrawQuadrilateral(
+									prevPoints[k],
+									prevPoints[k + 1],
+									points[k + 1],
+									points[k],
+									prevStripeHeights[k],
+									prevStripeHeights[k + 1],
+									stripeHeights[k + 1],
+									stripeHeights[k],
+									color);
+							}
+						}
+					}
 
-        }
+					// now copy current arrays into previous ones
+					for (int j = 0; j < prevPoints.Length; j++) {
+						prevPoints[j].X = points[j].X;
+						prevPoints[j].Y = points[j].Y;
+						prevStripeHeights[j].Width = stripeHeights[j].Width;
+						prevStripeHeights[j].Height = stripeHeights[j].Height;
+					}
 
-        /// <summary>
-        /// Draws the flat radial walls at the slice's first and last sample angles. At least two
-        /// samples are needed, because the direction the outer top edge moves between neighbouring
-        /// samples decides which pass draws a wall. The X of the inner and outer top corners at
-        /// that end is a second test. Each wall is the quad top-inner, top-outer, bottom-outer,
-        /// bottom-inner.
-        /// </summary>
-        internal void RenderPointSide(Canvas canvas, bool farPart)
-        {
-            // ----- Bail out if there are no sides to render
-            if (this.topPolygon2.Count < 2)
-                return;
+				}
+			}
 
-            // ----- Compute index of the last entry
-            int lastPolygon = this.topPolygon1.Count - 1;
+			// The outlines are complete only after the far pass, so the hit-test and bottom
+			// polygons are rebuilt only then.
+			if (farPart) {
+				CreateHitTestPolygon();
+				CreateBottomPolygon();
+			}
+		}
 
-            // ----- Render the side before the wall?
-            if (farPart)
-            {
-                // ----- Render first side?
-                if (this.topPolygon2[0].X > this.topPolygon2[1].X)
-                    if (this.topPolygon2[0].X > this.topPolygon1[0].X)
-                        this.RenderDataPointSide(
-                            canvas,
-                            this.topPolygon1[0], this.topPolygon2[0],
-                            this.botPolygon2[0], this.botPolygon1[0]);
 
-                // ----- Render last side?
-                if (this.topPolygon2[lastPolygon - 1].X > this.topPolygon2[lastPolygon].X)
-                    if (this.topPolygon1[lastPolygon].X > this.topPolygon2[lastPolygon].X)
-                        this.RenderDataPointSide(
-                            canvas,
-                            this.topPolygon1[lastPolygon], this.topPolygon2[lastPolygon],
-                            this.botPolygon2[lastPolygon], this.botPolygon1[lastPolygon]);
-            }
-            else
-            {
-                // ----- Render first side?
-                if (this.topPolygon2[0].X < this.topPolygon2[1].X)
-                    if (this.topPolygon1[0].X < this.topPolygon2[0].X)
-                        this.RenderDataPointSide(
-                            canvas,
-                            this.topPolygon1[0], this.topPolygon2[0],
-                            this.botPolygon2[0], this.botPolygon1[0]);
 
-                // ----- Render last side?
-                if (this.topPolygon2[lastPolygon - 1].X < this.topPolygon2[lastPolygon].X)
-                    if (this.topPolygon1[lastPolygon].X > this.topPolygon2[lastPolygon].X)
-                        this.RenderDataPointSide(
-                            canvas,
-                            this.topPolygon1[lastPolygon], this.topPolygon2[lastPolygon],
-                            this.botPolygon2[lastPolygon], this.botPolygon1[lastPolygon]);
-            }
-        }
 
-        /// <summary>
-        /// The near pass draws the outer wall and the far pass the inner wall. A run of samples is
-        /// drawn when the outer top edge moves strictly rightward (near pass) or strictly leftward
-        /// (far pass). Each run becomes one polygon of its top points followed by base points in
-        /// reverse. Example, near pass with outer X 10, 20, 30: one run covers all three, giving
-        /// top 0, 1, 2 then base 2, 1, 0. With X 30, 20 the first step breaks at once, nothing is
-        /// drawn, and i0 moves on.
-        /// </summary>
-        internal void RenderPointFront(Canvas canvas, bool farPart)
-        {
-            // ----- Bail out if there are no sides to render
-            if (this.topPolygon2.Count < 2)
-                return;
 
-            // ----- Compute index of the last entry
-            int lastPolygon = this.topPolygon2.Count - 1;
+		internal void RenderShadow(Canvas shadowCanvas) {
+			if (shadowCanvas != null && botPolygon1.Count > 0) {
+				// The shadow is offset from the bottom outline by 2 to the right and 1 up, in
+				// device units.
+				double x = 2, y = -1;
+				Polygon polygon = new Polygon() {Fill = new SolidColorBrush(Colors.Gray)};
 
-            // Choose the section of the outer surface that is visible
-            var pathPoints = farPart ? this.topPolygon1 : this.topPolygon2;
-            var botPoints = farPart ? this.botPolygon1 : this.botPolygon2;
+				// The inner bottom edge goes forward, then the outer bottom edge in reverse, so
+				// the points form one closed ring. Both lists must have been filled by the far
+				// pass of RenderTop.
+				for (int i = 0; i < botPolygon1.Count; i++) {
+					Point p = botPolygon1[i];
+					polygon.Points.Add(new Point(p.X + x, p.Y + y));
+				}
+				Point p2 = botPolygon2[botPolygon2.Count - 1];
+				for (int j = 0; j < botPolygon2.Count; j++) {
+					Point p1 = botPolygon2[botPolygon2.Count - j - 1];
+					polygon.Points.Add(new Point(p1.X + x, p1.Y + y));
+				}
+				p2 = botPolygon1[0];
 
-            // ----- Loop over the surface, adding together fragments that happen to be visible
-            var points = new Collection<Point>();
-            // i0 only ever advances to i1, which is at least i0 + 1, so the loop always ends.
-            for (int i0 = 0; i0 < lastPolygon; )
-            {
-                // Find a group of visible pie sections
-                int i1 = i0 + 1;
-                for (; i1 <= lastPolygon; i1++)
-                {
-                    if (farPart ? this.topPolygon2[i1].X >= this.topPolygon2[i1 - 1].X
-                                : this.topPolygon2[i1].X <= this.topPolygon2[i1 - 1].X)
-                        break;
-                    // A run's first point is added only once the run has at least one qualifying
-                    // step.
-                    if (points.Count == 0)
-                        points.Add(pathPoints[i1 - 1]);
-                    points.Add(pathPoints[i1]);
-                    if (i1 == lastPolygon)
-                        break;
-                }
+				shadowCanvas.Children.Add(polygon);
+			}
 
-                // ----- Did we successfuly collected a front or back polygon?
-                if (points.Count > 0)
-                {
-                    // Add vertices from bottom polygons
-                    for (int i2 = i0 + points.Count - 1; i2 >= i0; i2--)
-                        points.Add(botPoints[i2]);
-                    this.RenderDataPointFront(canvas, points, farPart);
-                    // Cleared so the next run starts a new polygon.
-                    points.Clear();
-                }
-                i0 = i1;
-            }
-        }
+		}
 
-        /// <summary>
-        /// Fills the wall with a solid colour darkened by a ColorShift with a brightness shift of
-        /// -0.20, so end walls look shaded against the top.
-        /// </summary>
-        internal void RenderDataPointSide(Canvas canvas,
-            Point P0, Point P1, Point P2, Point P3)
-        {
-            Color c = this.DataPoint.ActualColor;
+		internal void RenderSides(BitmapBuilder bmb, bool farPart) {
 
-            // Create polygon corners collection
-            var points = new PointCollection();
-            points.Add(P0);
-            points.Add(P1);
-            points.Add(P2);
-            points.Add(P3);
+            DataPoint dataPoint = this.DataPoint;
 
-            // Darken that in order to decorate side fragments with it
-            var shift = new ColorShift() { BrightnessShift = -0.20 };
+            double shift = dataPoint.Shift;
 
-            var gradientBrush =
-                new SolidColorBrush(shift.ApplyOn(c));
+            double angle0 = dataPoint.ActualAngle0;
+			double angle1 = dataPoint.ActualAngle1;
 
-            // Create and render the polygon
-            var polygon = new Polygon
-            {
-                Points = points,
-                Fill = gradientBrush
-            };
-            canvas.Children.Add(polygon);
-        }
 
-        /// <summary>
-        /// Builds a horizontal gradient by applying a ColorShiftStopCollection specification to the
-        /// slice colour; the front and back specifications differ in one token. Start and end are
-        /// swapped in the far pass, so the gradient is mirrored on the inner wall.
-        /// </summary>
-        private Brush GetDataPointGradient(bool frontSide, bool farPart)
-        {
-            // ----- Retrieve color value and setup gradient direction
-            Color c = this.DataPoint.ActualColor;
 
-            // ----- Create gradient stop brush for both sides
-            ColorShiftStopCollection shifts;
-            if (frontSide)
-                shifts = new ColorShiftStopCollection(
-                        "12 B-20 27 B60 S50 45 75 B-30 S25 100 B-30 S-40");
-            else
-                shifts = new ColorShiftStopCollection(
-                        "12 B-20 27 B100 S50 45 75 B-30 S25 100 B-30 S-40");
+			// The sign of the mean angle's sine decides which pass draws the end faces. With a
+			// sine of exactly 0, both passes run and each draws the end faces on its own side.
+			double meanAngle = 0.5 * (angle0 + angle1);
 
-            // ----- Create connections between colors
-            GradientStopCollection stops = shifts.GradientStopCollection(c);
+			double sinM = Math.Sin(meanAngle * Math.PI / 180d);
 
-            // ----- Create the brush
-            double x0, x1;
-            // The near pass spans the outer circle and the far pass the inner one, matching the
-            // wall each pass draws.
-            this.GetGradientRange(!farPart, out x0, out x1);
-            // Absolute mapping puts StartPoint and EndPoint in device units, so every slice's wall
-            // on the same circle shares one continuous gradient.
-            var gradient = new LinearGradientBrush
-            {
-                GradientStops = stops,
-                StartPoint = new Point(farPart ? x1 : x0, 0),
-                EndPoint = new Point(farPart ? x0 : x1, 0),
-                MappingMode = BrushMappingMode.Absolute
-            };
-            return gradient;
-        }
+			Color color = dataPoint.ActualColor;
 
-        /// <summary>
-        /// Copies the contour into a PointCollection for the Polygon. Bevel joins stop the 1-unit
-        /// stroke from forming long miter spikes at the sharp corners of thin wall strips.
-        /// </summary>
-        private void RenderDataPointFront(Canvas canvas,
-            Collection<Point> contour, bool farPart)
-        {
-            // Create collection for points
-            var points = new PointCollection();
-            for (int i = 0; i < contour.Count; i++)
-                points.Add(contour[i]);
+			if (farPart && sinM >= 0 || !farPart && sinM <= 0) {
 
-            var brush =
-                this.GetDataPointGradient(true, farPart);
-            // Create a polygon out of it
-            var polygon = new Polygon
-            {
-                Points = points,
-                Fill = brush,
-                Stroke = brush,
-                StrokeThickness = 1,
-                StrokeLineJoin = PenLineJoin.Bevel
-            };
-            canvas.Children.Add(polygon);
-        }
+				Point[] points = new Point[6];
+				SizeF[] stripeHeights = new SizeF[6];
 
-        /// <summary>
-        /// Draws a gray copy of the base outline, inner arc forward and outer arc backward, offset
-        /// 2 units right and 1 unit up on screen. A null canvas draws nothing.
-        /// </summary>
-        internal void RenderShadow(Canvas shadowCanvas)
-        {
-            if (shadowCanvas == null || botPolygon1.Count == 0)
-                return;
+				// Normalizes inputs down to -360 into [0, 360). For example, -30 becomes 330 and
+				// 400 becomes 40.
+				angle0 = (angle0 + 360d) % 360d;
+				angle1 = (angle1 + 360d) % 360d;
 
-            double xShift = 2;
-            double yShift = -1;
+				double angleDeg;
 
-            // Create polygon
-            Polygon polygon = new Polygon
-            {
-                Fill = new SolidColorBrush(Colors.Gray),
-            };
+				angleDeg = 0;
 
-            for (int i = 0; i < botPolygon1.Count; i++)
-            {
-                var pt = botPolygon1[i];
-                polygon.Points.Add(new Point(pt.X + xShift, pt.Y + yShift));
-            }
+				// Each end face is drawn in the far pass when its angle lies in [0, 180], and in
+				// the near pass when it lies in (180, 360).
+				if (farPart && 0 <= angle0 && angle0 <= 180 ||
+					!farPart && 180 < angle0 && angle0 < 360) {
+					// angleDeg holds radians here. The angle0 face normal points at angle0 - 90
+					// and the angle1 face normal at angle1 + 90, so both point away from the
+					// slice. The angle0 points are passed in reverse order.
+					angleDeg = Math.PI / 180d * (angle0 - 90);
+					ComputeCrossSectionPoints(points, stripeHeights, angle0);
 
-            var v = botPolygon2[botPolygon2.Count - 1];
-            for (int i = 0; i < botPolygon2.Count; i++)
-            {
-                var pt = botPolygon2[botPolygon2.Count - i - 1];
-                polygon.Points.Add(new Point(pt.X + xShift, pt.Y + yShift));
-            }
+					bmb.DrawConvexPolygon(
+						new Point[] { points[5], points[4], points[3], points[2], points[1], points[0] },
+						new SizeF(Math.Cos(angleDeg), Math.Sin(angleDeg)), // normal
+						color);
+				}
 
-            var p = botPolygon1[0];
+				if (farPart && 0 <= angle1 && angle1 <= 180 ||
+					!farPart && 180 < angle1 && angle1 < 360) {
 
-            // Render the shadow
-            shadowCanvas.Children.Add(polygon);
-        }
+					angleDeg = Math.PI / 180d * (angle1 + 90);
+					ComputeCrossSectionPoints(points, stripeHeights, angle1);
 
-        /// <summary>
-        /// Reads the series value; CreatePolygons and Relative2Device use the mapping's
-        /// ActualPieThickness instead.
-        /// </summary>
-        internal double PieThickness
-        {
-            get { return this.Series.ActualPieThickness; }
-        }
+					bmb.DrawConvexPolygon(
+						points,
+						new SizeF(Math.Cos(angleDeg), Math.Sin(angleDeg)), // normal
+						color);
+				}
+			}
+		}
 
-        /// <summary>
-        /// Uses the same top-face outline as RenderPointTop, so only the top surface responds to
-        /// hit tests, not the walls below it.
-        /// </summary>
-        private void CreateHitTestPolygon()
-        {
-            // ----- Create multipolygon collection
-            var polygon = new SinglePolygon();
+		/// <summary>
+		/// Returns the pie center moved outward by Shift along the mean angle. Example: center
+		/// (200, 150), Shift 10 and angles 0 and 180 give a mean of 90 and the point (200, 160).
+		/// </summary>
+		private Point SliceCenter() {
+			double shift = this.DataPoint.Shift;
+			double angle0 = this.DataPoint.ActualAngle0;
+			double angle1 = this.DataPoint.ActualAngle1;
+			double meanAngle = 0.5 * (angle0 + angle1);
+			Point center = this.DataPoint.Series.CoordinatesMapping.PieCenter;
 
-            // ----- Loop over point collection in forward direction
-            for (int i0 = 0; i0 < this.topPolygon1.Count; i0++)
-            {
-                var p = this.topPolygon1[i0];
-                polygon.Add(new Point(p.X, p.Y));
-            }
+			double cosM = Math.Cos(meanAngle * Math.PI / 180d);
+			double sinM = Math.Sin(meanAngle * Math.PI / 180d);
 
-            // ----- Loop over point collection in backward direction
-            for (int i0 = 0; i0 < this.topPolygon2.Count; i0++)
-            {
-                var p = this.topPolygon2[this.topPolygon2.Count - i0 - 1];
-                polygon.Add(new Point(p.X, p.Y));
-            }
+			double cx = center.X + shift * cosM;
+			double cy = center.Y + shift * sinM;
 
-            // ----- Yield resulting multi polygon
-            this.hitTestPolygon = new MultiPolygon(polygon);
-        }
+			return new Point(cx, cy);
+		}
 
-        /// <summary>
-        /// Uses the same blending as the flat builder: xRelative moves from R0 to R1 and yRelative
-        /// from the start angle to the end angle. z is passed straight through as the height above
-        /// the base. PieDevicePoint already yields device coordinates, so no y flip follows.
-        /// </summary>
-        internal override Point Relative2Device(
-            double xRelative, double yRelative, double z)
-        {
-            // Prepare variables
-            var m = this.Series.CoordinatesMapping;
-            var r0 = this.DataPoint.R0;
-            var r1 = this.DataPoint.R1;
-            var h = m.ActualPieThickness;
+		internal double PieThickness {
+			get {
+				return this.Series.ActualPieThickness;
+			}
+		}
 
-            // Compute angle
-            double a = (this.DataPoint.ActualAngle0 + this.DataPoint.ActualAngle1) * 0.5;
-            double shift = this.DataPoint.Shift;
+		/// <summary>
+		/// Computes cross-section of the top with a vertical plane that isdefined by angel in the chart XY-plane
+		/// </summary>
+		/// <param name="p">Produced cross-section. Must be at least of size [6].</param>
+		/// <param name="v">Normal to the ruler given by the series at the point of the ruler. Must be at least of size [6].</param>
+		/// <param name="angleDeg">Angle defining the cross-section</param>
+		/// <returns>Produced number of points.</returns>
+		private int ComputeCrossSectionPoints(Point[] p, SizeF[] v, double angleDeg) {
 
-            double r = xRelative * r1 + (1 - xRelative) * r0;
-            double angle = yRelative * this.DataPoint.ActualAngle1 + (1 - yRelative) * this.DataPoint.ActualAngle0;
-            return m.PieDevicePoint(r, angle, z, a, shift);
-        }
+            ChartCoordinatesMapping mapping = Series.CoordinatesMapping;
 
-    }
+            double r0 = this.DataPoint.R0;
+			double r1 = this.DataPoint.R1;
+
+			double thickness = mapping.ActualPieThickness;
+
+			double angleM = 0.5 * (this.DataPoint.ActualAngle0 + this.DataPoint.ActualAngle1);
+			double backshift = this.DataPoint.Shift;
+
+			// Point order is inner bottom, inner top, inner top edge, outer top edge, outer top,
+			// outer bottom. Callers index these positions directly. Example with r0 50, r1 100,
+			// thickness 20 and e 4: points 1 to 4 sit at (50, 16), (54, 20), (96, 20) and (100,
+			// 16) as (radius, height).
+			p[0] = mapping.PieDevicePoint(r0, angleDeg, 0.0, angleM, backshift);
+			// When there is no hole, points 1 and 2 coincide at the center top, so there is no
+			// inner corner.
+			if (r0 == 0) {
+				p[1] = mapping.PieDevicePoint(r0, angleDeg, thickness, angleM, backshift);
+				p[2] = p[1];
+			}
+			else {
+				p[1] = mapping.PieDevicePoint(r0, angleDeg, thickness - e, angleM, backshift);
+				p[2] = mapping.PieDevicePoint(r0 + e, angleDeg, thickness, angleM, backshift);
+			}
+			// The top face between points 2 and 3 has positive width only while r1 - r0 exceeds 2e
+			// (8). When r0 is 0, the condition is that r1 exceeds 4.
+			p[3] = mapping.PieDevicePoint (r1-e, angleDeg, thickness, angleM, backshift);
+			p[4] = mapping.PieDevicePoint (r1, angleDeg, thickness - e, angleM, backshift);
+			p[5] = mapping.PieDevicePoint (r1, angleDeg, 0.0, angleM, backshift);
+
+			double cosAngle = Math.Cos((angleDeg - 90d) * Math.PI / 180d);
+			double sinAngle = Math.Sin((angleDeg - 90d) * Math.PI / 180d);
+
+			// The vectors have length 0.8 at the four side points and 0 at the two top points. The
+			// inner points get the opposite direction from the outer ones.
+			float discontX = 0, discontY = 0.8f;
+
+			v[0] = new SizeF(-cosAngle * discontY, -sinAngle * discontY);
+			v[1] = new SizeF(-cosAngle * discontY, -sinAngle * discontY);
+			v[2] = new SizeF(-cosAngle * discontX, -sinAngle * discontX);
+			v[3] = new SizeF(cosAngle * discontX, sinAngle * discontX);
+			v[4] = new SizeF(cosAngle * discontY, sinAngle * discontY);
+			v[5] = new SizeF(cosAngle * discontY, sinAngle * discontY);
+
+			return 6;
+		}
+
+		private void CreateHitTestPolygon() {
+			SinglePolygon polygon = new SinglePolygon();
+			// The inner top edge goes forward, then the outer top edge in reverse, closing the
+			// outline of the top face.
+			for (int i = 0; i < topPolygon1.Count; i++) {
+				Point p = topPolygon1[i];
+				polygon.Add(new Point(p.X, p.Y));
+			}
+			for (int i = 0; i < topPolygon2.Count; i++) {
+				Point p = topPolygon2[topPolygon2.Count - i - 1];
+				polygon.Add(new Point(p.X, p.Y));
+			}
+			hitTestPolygon = new MultiPolygon(polygon);
+		}
+
+		private void CreateBottomPolygon() {
+			SinglePolygon polygon = new SinglePolygon();
+			for (int i = 0; i < botPolygon1.Count; i++) {
+				Point p = botPolygon1[i];
+				polygon.Add(new Point(p.X, p.Y));
+			}
+			for (int i = 0; i < botPolygon2.Count; i++) {
+				Point p = botPolygon2[botPolygon2.Count - i - 1];
+				polygon.Add(new Point(p.X, p.Y));
+			}
+			bottomPolygon = new MultiPolygon(polygon);
+		}
+
+		/// <summary>
+		/// Converts Plot Area relative coordinates into device coordinates.
+		/// </summary>
+		/// <remarks>
+		/// Used mainly for placing Labels.
+		/// </remarks>
+		/// <param name="xRelative">X-coordinate relative to the Plot Area. xRelative == 0: left border: xRelative == 1: right border</param>
+		/// <param name="yRelative">Y-coordinate relative to the Plot Area. yRelative == 0: top border: yRelative == 1: bottom border</param>
+		/// <param name="z">Z-coordinate relative to the TurelLeftFront.</param>
+		/// <returns>Corresponding device point.</returns>
+		internal override Point Relative2Device(double xRelative, double yRelative, double z) {
+			ChartCoordinatesMapping mapping = this.Series.CoordinatesMapping;
+
+			double r0 = this.DataPoint.R0;
+			double r1 = this.DataPoint.R1;
+
+			double thickness = mapping.ActualPieThickness;
+
+			double angleM = 0.5 * (this.DataPoint.ActualAngle0 + this.DataPoint.ActualAngle1);
+			double backshift = this.DataPoint.Shift;
+
+			// Interpolates within the slice: xRelative 0 maps to r0 and 1 maps to r1, while
+			// yRelative 0 maps to ActualAngle0 and 1 maps to ActualAngle1. Example: r0 50, r1 100
+			// and xRelative 0.5 give a radius of 75.
+			double r = xRelative * r1 + (1 - xRelative) * r0;
+			double angleDeg = yRelative * this.DataPoint.ActualAngle1 + (1 - yRelative) * this.DataPoint.ActualAngle0;
+
+			return mapping.PieDevicePoint(r, angleDeg, z, angleM, backshift);
+		}
+	}
+
 }

@@ -593,13 +593,13 @@ namespace ComponentArt.Win.DataVisualization.Data
             foreach (var row in Rows)
             {
                 var category = p1.GetValue(row).ToString();
-                Collection<object> a;
-                if (!kpidict.TryGetValue(category, out a))
+                Collection<object> categoryRows;
+                if (!kpidict.TryGetValue(category, out categoryRows))
                 {
-                    a = new Collection<object>();
-                    kpidict.Add(category, a);
+                    categoryRows = new Collection<object>();
+                    kpidict.Add(category, categoryRows);
                 }
-                a.Add(row);
+                categoryRows.Add(row);
             }
             KPIData data = new KPIData();
             foreach (var kvp in kpidict)
@@ -948,7 +948,7 @@ namespace ComponentArt.Win.DataVisualization.Data
             // each digit, so a long run of digits cannot overflow before it is rejected.
             while (Char.IsDigit(s[x]))
             {
-                m = m * 10 + (int)(s[x++] - '0');
+                m = m * 10 + (s[x++] - '0');
                 if (m > s.Length)
                     throw new FormatException("String length exceeds the serialized data.");
             }

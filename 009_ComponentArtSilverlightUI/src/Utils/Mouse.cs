@@ -228,7 +228,7 @@ namespace ComponentArt.Silverlight.UI.Utils
         {
             if (el != null)
             {
-                el.MouseLeftButtonUp -= new MouseButtonEventHandler(Mouse.mouseDownListener);
+                el.MouseLeftButtonUp -= new MouseButtonEventHandler(Mouse.mouseUpListener);
             }
         }
 
@@ -237,19 +237,19 @@ namespace ComponentArt.Silverlight.UI.Utils
             if (el != null)
             {
                 // Removing first keeps at most one handler attached, however often this is called.
-                el.MouseLeftButtonUp -= new MouseButtonEventHandler(Mouse.mouseDownListener);
-                el.MouseLeftButtonUp += new MouseButtonEventHandler(Mouse.mouseDownListener);
+                el.MouseLeftButtonUp -= new MouseButtonEventHandler(Mouse.mouseUpListener);
+                el.MouseLeftButtonUp += new MouseButtonEventHandler(Mouse.mouseUpListener);
             }
         }
 
-        private static void mouseDownListener(object sender, MouseButtonEventArgs e)
+        private static void mouseUpListener(object sender, MouseButtonEventArgs e)
         {
             if (sender != null)
             {
                 // The listener is attached to MouseLeftButtonUp. Positions are taken relative to
                 // the root visual, so clicks on different elements are compared in one coordinate
                 // space.
-                Mouse.RegisterClick(sender as UIElement, ((MouseEventArgs)e).GetPosition(Tools.GetRootVisual()));
+                Mouse.RegisterClick(sender as UIElement, e.GetPosition(Tools.GetRootVisual()));
             }
         }
         #endregion

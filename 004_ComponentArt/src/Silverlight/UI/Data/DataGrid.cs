@@ -310,8 +310,8 @@ namespace ComponentArt.Silverlight.UI.Data
             // response.
             RecordCount -= 1;
 
-            if (this.an != null)
-                this.an(this, oArgs);
+            if (this._rowDeleted != null)
+                this._rowDeleted(this, oArgs);
 
             // Selection is kept in step with the removal. The deleted index is dropped and later
             // indices move down by one. For example, deleting index 3 with selection {1, 3, 5}
@@ -586,7 +586,7 @@ namespace ComponentArt.Silverlight.UI.Data
         private void DataGridToolTip_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             try {
-            (((((sender as FrameworkElement).Parent as Popup)).Tag as DataGridCell).OwningRow as DataGridRow).RaiseMouseLeftButtonDown(e);
+            ((((sender as FrameworkElement).Parent as Popup)).Tag as DataGridCell).OwningRow.RaiseMouseLeftButtonDown(e);
             }catch{}
 
         }
@@ -595,7 +595,7 @@ namespace ComponentArt.Silverlight.UI.Data
         {
             try
             {
-                (((((sender as FrameworkElement).Parent as Popup)).Tag as DataGridCell).OwningRow as DataGridRow).RaiseMouseLeftButtonUp(e);
+                ((((sender as FrameworkElement).Parent as Popup)).Tag as DataGridCell).OwningRow.RaiseMouseLeftButtonUp(e);
             }
             catch { }
         }

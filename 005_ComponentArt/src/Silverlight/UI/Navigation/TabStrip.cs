@@ -410,8 +410,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 // an icon of "left.png" give "Images/left.png". Both sources must be BitmapImage,
                 // or the cast throws InvalidCastException. With no base, the icon is returned
                 // unchanged.
-                ImageSource newImageSource = new BitmapImage(new Uri(((BitmapImage)baseImageSource).UriSource.ToString() + ((BitmapImage)imageSource).UriSource.ToString(), UriKind.RelativeOrAbsolute));
-                return newImageSource;
+                return new BitmapImage(new Uri(((BitmapImage)baseImageSource).UriSource.ToString() + ((BitmapImage)imageSource).UriSource.ToString(), UriKind.RelativeOrAbsolute));
             }
 
             return imageSource;
@@ -781,7 +780,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             if (DragTemplate != null)
             {
                 // Data Template wants an object with the properties it want, but all we have is a dictionary
-                DataTemplate dTemp = DragTemplate as DataTemplate;
+                DataTemplate dTemp = DragTemplate;
                 if (dTemp != null)
                 {
                     // The DataTemplate binds to properties, so the tab's Attributes dictionary is

@@ -1,5 +1,5 @@
-// Part 005: the right-click listener that ContextMenu subscribes to, written from its callers on
-// the pattern of part 009's MouseRootClick (only part 005 uses it).
+// Part 005: the right-click listener that ContextMenu subscribes to, on the pattern of part 009's
+// MouseRootClick (only part 005 uses it).
 namespace ComponentArt.Silverlight.UI.Utils
 {
     using System;
@@ -35,7 +35,7 @@ namespace ComponentArt.Silverlight.UI.Utils
         /// </summary>
         public void startListening()
         {
-            UIElement root = Tools.GetRootVisual() as UIElement;
+            UIElement root = Tools.GetRootVisual();
             if (root == null || root == _usingRootVisual)
             {
                 return;

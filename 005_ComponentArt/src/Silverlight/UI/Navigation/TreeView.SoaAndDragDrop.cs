@@ -109,7 +109,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 result.HeaderVisibility = (this.HeaderVisibility == Visibility.Visible);
 
                 result.SoaServiceUrl = this.SoaServiceUrl;
-                result.Tag = (object)this.Tag;
+                result.Tag = this.Tag;
 
                 return result;
             }
@@ -122,7 +122,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     throw new ArgumentNullException("SoaData", "Parameter cannot be set to NULL");
 
                 if (!string.IsNullOrEmpty(value.Id))
-                    this.SetValue(FrameworkElement.NameProperty, ((string)value.Id).ToString());
+                    this.SetValue(FrameworkElement.NameProperty, value.Id.ToString());
 
                 this.MultiSelect = (TreeViewMultiSelectModes)value.MultiSelect;
                 this.AllowDrag = value.AllowDrag;
@@ -158,7 +158,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
         #region SoaRequestTag
         public override object SoaRequestTag
         {
-            get { return (object)GetValue(SoaRequestTagProperty); }
+            get { return GetValue(SoaRequestTagProperty); }
             set { SetValue(SoaRequestTagProperty, value); }
         }
         public static readonly DependencyProperty SoaRequestTagProperty = DependencyProperty.Register("SoaRequestTag", typeof(object), typeof(TreeView), new PropertyMetadata((object)null));
@@ -167,7 +167,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
         #region SoaResponseTag
         public override object SoaResponseTag
         {
-            get { return (object)GetValue(SoaResponseTagProperty); }
+            get { return GetValue(SoaResponseTagProperty); }
             set { SetValue(SoaResponseTagProperty, value); }
         }
 
@@ -591,7 +591,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     affectedNodes.Add(newNode);
 
                 if (l_node.Items != null && l_node.Items.Count > 0)
-                    _deserializeNewSoaNodes(newNode, (ObservableCollection<ComponentArt.SOA.UI.SoaTreeViewNode>)(l_node.Items), affectedNodes);
+                    _deserializeNewSoaNodes(newNode, l_node.Items, affectedNodes);
             }
         }
 
@@ -722,11 +722,11 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 if (request is ComponentArt.SOA.UI.SoaTreeViewMoveRequest)
                     destinationRequest = "MoveNode";
 
-                string serverSideStackTrace = string.Format("Error invoking a SOA.UI web service {0}, method {1}", this.SoaServiceUrl, destinationRequest);
+                string errorMessage = string.Format("Error invoking a SOA.UI web service {0}, method {1}", this.SoaServiceUrl, destinationRequest);
                 if (parentNode != null && !(string.IsNullOrEmpty(parentNode.Text)))
-                    serverSideStackTrace = string.Format("{0} on the node {1}", serverSideStackTrace, parentNode.Text);
+                    errorMessage = string.Format("{0} on the node {1}", errorMessage, parentNode.Text);
 
-                throw new Exception(serverSideStackTrace, error);
+                throw new Exception(errorMessage, error);
             }
         }
         #region SoaServiceUrl
@@ -1197,7 +1197,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             }
         }
         #endregion TreeLineStrokeThickness
-        private DoubleCollection TreeLineStrokeDashArrayProperty;
+        private DoubleCollection _treeLineStrokeDashArray;
 
         /// <summary>
         /// Both accessors copy the collection, so callers never share the stored dash array.
@@ -1206,11 +1206,11 @@ namespace ComponentArt.Silverlight.UI.Navigation
         {
             get
             {
-                return this.TreeLineStrokeDashArrayProperty.duplicate(); ;
+                return this._treeLineStrokeDashArray.duplicate(); ;
             }
             set
             {
-                this.TreeLineStrokeDashArrayProperty = value.duplicate();
+                this._treeLineStrokeDashArray = value.duplicate();
             }
         }
 
@@ -1356,7 +1356,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     if (dd.Items.Count > 0)
                     {
                         dd.Show();
-                        DragEventArgs args = dd.EventArgsFactory(null) as DragEventArgs;
+                        DragEventArgs args = dd.EventArgsFactory(null);
                         OnDragStarted(args);
                         if (args.Cancel) { dd.CancelDrag(); }
                     }
@@ -1378,8 +1378,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             // Snapshots the rendered node so the drag visual looks like the node without moving
             // the node itself.
             var wb = new WriteableBitmap(tvn, tvn.RenderTransform);
-            Image result = new Image { Source = wb, Height = tvn.ActualHeight, Width = tvn.ActualWidth };
-            return result;
+            return new Image { Source = wb, Height = tvn.ActualHeight, Width = tvn.ActualWidth };
         }
         #region Dragging Support
         /// <summary>
@@ -1424,7 +1423,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
         {
             TreeViewNodePositions navigationOption = TreeViewNodePositions.OnTarget;
             TreeViewNode node = NodeAtPoint(p);
-            TreeViewNode anodenode = null;
+            TreeViewNode anchorNode = null;
             if (node != null) // the drop is directly OnTarget nodes collection
             {
                 Rect range = node.headerRect;
@@ -1434,23 +1433,23 @@ namespace ComponentArt.Silverlight.UI.Navigation
                     if (node.Index == 0) // first among the siblings
                     {
                         navigationOption = TreeViewNodePositions.BelowTarget;
-                        anodenode = node;
+                        anchorNode = node;
                     }
                     else
                     {
                         navigationOption = TreeViewNodePositions.AboveTarget;
-                        anodenode = NodeAbovePoint(p);
+                        anchorNode = NodeAbovePoint(p);
                     }
                 }
                 else if (((range.Top + range.Height) - p.Y) < DropCaretGutter / 2)
                 {
                     navigationOption = TreeViewNodePositions.AboveTarget;
-                    anodenode = node;
+                    anchorNode = node;
                 }
                 else
                 {
                     navigationOption = TreeViewNodePositions.OnTarget;
-                    anodenode = node;
+                    anchorNode = node;
                 }
             }
             else
@@ -1458,16 +1457,16 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 // Over empty space, the drop goes after the nearest node above it, or before the
                 // first root node when nothing is above.
                 navigationOption = TreeViewNodePositions.AboveTarget;
-                anodenode = NodeAbovePoint(p);
-                if (anodenode == null && this.Items.Count > 0)
+                anchorNode = NodeAbovePoint(p);
+                if (anchorNode == null && this.Items.Count > 0)
                 {
-                    anodenode = this.Items[0] as TreeViewNode;
+                    anchorNode = this.Items[0] as TreeViewNode;
                     navigationOption = TreeViewNodePositions.BelowTarget;
                 }
             }
-            if (anodenode == null)
+            if (anchorNode == null)
                 navigationOption = TreeViewNodePositions.OnTarget;
-            return new TreeViewNodePosition(anodenode, navigationOption);
+            return new TreeViewNodePosition(anchorNode, navigationOption);
         }
 
         /// <summary>
@@ -1623,13 +1622,13 @@ namespace ComponentArt.Silverlight.UI.Navigation
         private void OnNodeDropReal(object sender, TreeViewNodeDragEventArgs e)
         {
             // basic event
-            TreeViewNodeDropEventArgs node = this._getDropIndex(e);
+            TreeViewNodeDropEventArgs dropArgs = this._getDropIndex(e);
             if (NodeDrop != null)
-                NodeDrop(this, node);
+                NodeDrop(this, dropArgs);
             // drag event
-            e.Cancel = node.Cancel;
-            e.Handled = node.Handled;
-            e.ExpandParentOnDrop = node.ExpandParentOnDrop;
+            e.Cancel = dropArgs.Cancel;
+            e.Handled = dropArgs.Handled;
+            e.ExpandParentOnDrop = dropArgs.ExpandParentOnDrop;
         }
 
         /// <summary>
@@ -1638,13 +1637,13 @@ namespace ComponentArt.Silverlight.UI.Navigation
         private void OnNodeBeforeDropReal(object sender, TreeViewNodeDragEventArgs e)
         {
             // basic event
-            TreeViewNodeDropEventArgs node = this._getDropIndex(e);
+            TreeViewNodeDropEventArgs dropArgs = this._getDropIndex(e);
             if (BeforeNodeDrop != null)
-                BeforeNodeDrop(this, node);
+                BeforeNodeDrop(this, dropArgs);
             // drag event
-            e.Cancel = node.Cancel;
-            e.Handled = node.Handled;
-            e.ExpandParentOnDrop = node.ExpandParentOnDrop;
+            e.Cancel = dropArgs.Cancel;
+            e.Handled = dropArgs.Handled;
+            e.ExpandParentOnDrop = dropArgs.ExpandParentOnDrop;
         }
 
         /// <summary>
@@ -1965,42 +1964,42 @@ namespace ComponentArt.Silverlight.UI.Navigation
                 this.DropTargetNode = null;
                 return;
             }
-            TreeViewNodeDragEventArgs node = new TreeViewNodeDragEventArgs(e);
-            node.TargetNode = target.Node;
-            node.TargetNodePosition = target.NodePosition;
+            TreeViewNodeDragEventArgs nodeDragArgs = new TreeViewNodeDragEventArgs(e);
+            nodeDragArgs.TargetNode = target.Node;
+            nodeDragArgs.TargetNodePosition = target.NodePosition;
             if (this.DropTargetNode != null && this.DropTargetNode.Equals(target))
             {
-                TreeViewNode realNode = node.TargetNode;
-                node.TargetNode = this._getDropIndex(node).TargetParentNode;
+                TreeViewNode realNode = nodeDragArgs.TargetNode;
+                nodeDragArgs.TargetNode = this._getDropIndex(nodeDragArgs).TargetParentNode;
                 if (this.NodeDragOver != null) // by default allow drag
                 {
-                    NodeDragOver(this, node);
+                    NodeDragOver(this, nodeDragArgs);
                 }
-                node.TargetNode = realNode;
+                nodeDragArgs.TargetNode = realNode;
                 _lastDragTargetNode = this.DropTargetNode;
-                _lastDragEventArgs = node;
+                _lastDragEventArgs = nodeDragArgs;
             }
             else
             {
                 if (this.DropTargetNode != null)
                 {
-                    node.TargetNode = this.DropTargetNode.Node;
-                    node.TargetNodePosition = this.DropTargetNode.NodePosition;
-                    this.OnNodeDragLeave(node);
+                    nodeDragArgs.TargetNode = this.DropTargetNode.Node;
+                    nodeDragArgs.TargetNodePosition = this.DropTargetNode.NodePosition;
+                    this.OnNodeDragLeave(nodeDragArgs);
                 }
-                node.TargetNode = target.Node;
-                node.TargetNodePosition = target.NodePosition;
+                nodeDragArgs.TargetNode = target.Node;
+                nodeDragArgs.TargetNodePosition = target.NodePosition;
 
                 if (_hoverTimer != null)
                     _hoverTimer.Stop();
                 _lastDragTargetNode = null;
 
-                this.OnNodeDragEnter(node);
-                if (node.Handled)
+                this.OnNodeDragEnter(nodeDragArgs);
+                if (nodeDragArgs.Handled)
                 {
                     this.DropTargetNode = target;
                     _lastDragTargetNode = this.DropTargetNode;
-                    _lastDragEventArgs = node;
+                    _lastDragEventArgs = nodeDragArgs;
                     startHoverTimer((sender as DragDrop).HoverDelay);
                 }
                 else
@@ -2459,7 +2458,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
         {
             // protect against setting the BorderThickness to a value that is not supported yet
             TreeView tv = d as TreeView;
-            Thickness bt = (Thickness)(((Thickness)(e.NewValue)));
+            Thickness bt = ((Thickness)(e.NewValue));
             if (tv != null && tv._rootBorder != null)
             {
                 Thickness supported = new Thickness();
