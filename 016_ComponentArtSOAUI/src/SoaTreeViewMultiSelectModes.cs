@@ -2,9 +2,6 @@ using System.Runtime.Serialization;
 
 namespace ComponentArt.SOA.UI
 {
-    /// <summary>
-    /// Defined in SoaTreeViewDisplayMode.cs despite the type name.
-    /// </summary>
     [DataContractAttribute]
     public enum SoaTreeViewMultiSelectModes
     {
