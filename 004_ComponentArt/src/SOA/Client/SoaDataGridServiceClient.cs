@@ -1,4 +1,5 @@
-// Client for the DataGrid service (ISoaDataGridService), with the members the DataGrid calls.
+// Part 004: client for the DataGrid service (ISoaDataGridService), with the members the DataGrid
+// calls.
 using System;
 using System.ServiceModel;
 using ComponentArt.SOA.UI;

@@ -1,4 +1,5 @@
-// Completed-event arguments of the DataGrid service client's calls; Result is the call's response.
+// Part 004: completed-event arguments of the DataGrid service client's calls; Result is the
+// call's response.
 namespace ComponentArt.SOA.UI {
 
     public class SoaDataGridSelectCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {

@@ -1,4 +1,4 @@
-// The piece of DataGrid that holds its properties, dependency properties and fields.
+// Part 004: the piece of DataGrid that holds its properties, dependency properties and fields.
 using System;
 using System.Collections;
 using System.Collections.Generic;

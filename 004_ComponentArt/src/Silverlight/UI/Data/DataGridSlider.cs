@@ -1,5 +1,5 @@
-// The DataGrid's page slider ("PageSlider"): a Slider that reports the start and end of a thumb
-// drag, so the grid changes page only on release.
+// Part 004: the DataGrid's page slider ("PageSlider"): a Slider that reports the start and end of
+// a thumb drag, so the grid changes page only on release.
 using System;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
