@@ -179,7 +179,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 }
                 dt = ShiftDateForMultipleOfStep(dt, -1, this.level);
             }
-            return dt;
+            return LevelDateTime(dt, this.level);
         }
 
         DataDimensionDateTime dim;
