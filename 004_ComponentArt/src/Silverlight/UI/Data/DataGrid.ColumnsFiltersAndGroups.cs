@@ -859,13 +859,13 @@ namespace ComponentArt.Silverlight.UI.Data
           }
           else if (displayIndex < RecordOffset)
           {
-            // Moving above the window scrolls so the target ends up as the bottom row rather than
-            // the top.
-            ScrollTo(displayIndex - PageSize + 1);
+            ScrollTo(displayIndex);
           }
           else if (displayIndex >= RecordOffset + PageSize)
           {
-            ScrollTo(displayIndex);
+            // Moving below the window scrolls so the target ends up as the bottom row rather than
+            // the top.
+            ScrollTo(displayIndex - PageSize + 1);
           }
         }
         else
