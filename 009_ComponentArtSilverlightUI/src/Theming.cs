@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.IO;
+using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Resources;
 using System.Text.RegularExpressions;
@@ -52,9 +53,10 @@ namespace ComponentArt.Silverlight.UI
         {           
             // A theme with no base (only Source set) has nothing to load.
             if (oTheme.BaseSource == null) return null;
-            // The cache key is the string hash of BaseSource plus Source, so two themes whose
-            // combined strings hash alike share one cached dictionary.
-            int iResourceHash = (oTheme.BaseSource.ToString() + oTheme.Source.ToString()).GetHashCode();
+            // The cache key is the string hash of every resource Uri in order (the base, Source and
+            // any later ones, all merged below), so two themes whose combined strings hash alike
+            // share one cached dictionary.
+            int iResourceHash = string.Join("\n", oTheme.Resources.Select(r => r?.Uri)).GetHashCode();
 
             if (MergedDictionaries.ContainsKey(iResourceHash))
             {
