@@ -74,7 +74,7 @@ namespace Tests.P009
         }
 
         [Fact]
-        public void DoubleCollectionTypeConverter_reads_points_where_the_culture_uses_commas()
+        public void DoubleCollectionTypeConverter_reads_and_writes_points_where_the_culture_uses_commas()
         {
             CultureInfo saved = CultureInfo.CurrentCulture;
             try
@@ -83,6 +83,11 @@ namespace Tests.P009
                 var doubles = (ObservableCollection<double>)new DoubleCollectionTypeConverter().ConvertFrom(null, CultureInfo.InvariantCulture, "0.5 1.5");
 
                 Assert.Equal(new[] { 0.5, 1.5 }, doubles.ToArray());
+
+                // What ConvertTo writes there reads back as the same doubles.
+                var converter = new DoubleCollectionTypeConverter();
+                object text = converter.ConvertTo(null, CultureInfo.InvariantCulture, new ObservableCollection<double> { 1.5, -2.25 }, typeof(string));
+                Assert.Equal(new[] { 1.5, -2.25 }, ((ObservableCollection<double>)converter.ConvertFrom(null, CultureInfo.InvariantCulture, text)).ToArray());
             }
             finally
             {

@@ -108,9 +108,9 @@ namespace ComponentArt.Silverlight.UI.Utils
 
         protected virtual string ValueToStringConvertor(T value)
         {
-            // Override this when ToString output contains spaces or commas, because ConvertFrom
-            // would split on them.
-            return value.ToString();
+            // Writes the invariant form, so a double keeps its point in any culture. Override this
+            // when that text contains spaces or commas, because ConvertFrom would split on them.
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         protected readonly static Regex memberRegex = new Regex(@"[^\s,]+", RegexOptions.Singleline);
