@@ -112,6 +112,13 @@ namespace Tests.P008
         }
 
         [Fact]
+        public void SkipWhileDropsTheLeadingMatchesAndKeepsTheRest()
+        {
+            var rest = ((IEnumerable)Run("[1, 2, 5, 1].SkipWhile(self < 3)")).Cast<object>();
+            Assert.Equal(new object[] { 5.0, 1.0 }, rest.ToArray());
+        }
+
+        [Fact]
         public void GroupComputeRejectsAnUnknownAggregate()
         {
             var context = new ExpressionEvaluationContext(null);

@@ -824,7 +824,7 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         }
 
         /// <summary>
-        /// Returns elements from the start of an input series as long as a specified condition is true.
+        /// Bypasses elements at the start of an input series as long as a specified condition is true and then returns the remaining elements.
         /// </summary>
         /// <param name="evaluator">Calling evaluator.</param>
         /// <param name="set1">The series to operate on.</param>
@@ -832,8 +832,8 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
         /// <returns>The resulting series.</returns>
         public static GenericArray SkipWhile(ExpressionEvaluator evaluator, IEnumerable set1, object scriptObj)
         {
-            // Eagerly collects the leading elements while the condition holds and returns those
-            // elements. For 1, 2, 5, 1 with a condition true below 3, the result is 1, 2.
+            // Eagerly skips the leading elements while the condition holds and returns the rest.
+            // For 1, 2, 5, 1 with a condition true below 3, the result is 5, 1.
             ASNode Expr = ((ASNode)scriptObj)[0];
 
             if (Expr == null)
@@ -843,20 +843,23 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 
             GenericArray result = new GenericArray();
 
+            bool res = true;
             IEnumerator enu = set1.GetEnumerator();
             while(enu.MoveNext())
             {
-                evaluator.Context.Self = enu.Current;
-                
-                evaluator.Evaluate(Expr);
+                // The first false ends the skipping, so that element and all later ones are
+                // returned without evaluating the condition again, even if they would satisfy it.
+                if (res)
+                {
+                    evaluator.Context.Self = enu.Current;
 
-                bool res = (bool)Expr.RValue;
-                // The first false ends the scan, so later elements are neither evaluated nor
-                // returned, even if they would satisfy the condition.
+                    evaluator.Evaluate(Expr);
+
+                    res = (bool)Expr.RValue;
+                }
+
                 if (!res)
-                    break;
-
-                result.Add(enu.Current);
+                    result.Add(enu.Current);
             }
 
             evaluator.ExitScope();
