@@ -152,11 +152,15 @@ namespace ComponentArt.Win.DataVisualization.Common
         private static void OnLegendItemsChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             Legend t = (Legend)o;
+            if (e.OldValue != null)
+                ((LegendItemCollection)e.OldValue).CollectionChanged -= t.LegendItems_CollectionChanged;
+            if (e.NewValue != null)
+                ((LegendItemCollection)e.NewValue).CollectionChanged += t.LegendItems_CollectionChanged;
             t.Render();
         }
         /// <summary>
-        /// The constructor creates and subscribes the initial collection; assigning another one
-        /// re-renders through this callback.
+        /// The constructor creates the initial collection; this callback moves the subscription
+        /// from the old collection to each one assigned, and re-renders.
         /// </summary>
         public static readonly DependencyProperty LegendItemsProperty =
             DependencyProperty.Register("LegendItems", typeof(LegendItemCollection), typeof(Legend), new PropertyMetadata(null, OnLegendItemsChanged));
@@ -315,10 +319,9 @@ namespace ComponentArt.Win.DataVisualization.Common
         {
             this.DefaultStyleKey = typeof(Legend);
 
-            // Assigning here fires OnLegendItemsChanged, but Render returns at once because no
-            // template has been applied yet.
+            // Assigning here fires OnLegendItemsChanged, which subscribes the collection, but
+            // Render returns at once because no template has been applied yet.
             this.LegendItems = new LegendItemCollection();
-            this.LegendItems.CollectionChanged += new NotifyCollectionChangedEventHandler(LegendItems_CollectionChanged);
 
             // Keeps the control invisible until a render path finds a template, a grid and at
             // least one item and sets Opacity to 1. An empty legend therefore stays hidden.
