@@ -292,7 +292,8 @@ namespace ComponentArt.Win.DataVisualization.DataGrids
                 }
                 else if (DataContext as MeasureDimension != null || DataContext as MeasureGroup != null || DataContext as Measure != null)
                 {
-                    bool isNormalMeasure = DataContext as Measure != null && String.IsNullOrEmpty((DataContext as Measure).Expression);
+                    // Only a measure with an expression is calculated; the measure dimension and its groups take the plain icon.
+                    bool isNormalMeasure = DataContext as Measure == null || String.IsNullOrEmpty((DataContext as Measure).Expression);
                     if (isNormalMeasure)
                     {
                         _iconElement.Source = new ImageSourceConverter().ConvertFrom(packItemSource + "measure.png")
