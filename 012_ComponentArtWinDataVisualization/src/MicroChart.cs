@@ -22,8 +22,8 @@ using System.Windows.Shapes;
 namespace ComponentArt.Win.DataVisualization.Charting
 {
     /// <summary>
-    /// Line sparkline. The fields polygon and markersCanvas hold what the last view render added to
-    /// SeriesCanvas, so the next Render can remove them before adding fresh ones.
+    /// Line sparkline. The fields polygon, markersCanvas and segmentLines hold what the last view
+    /// render added to SeriesCanvas, so the next Render can remove them before adding fresh ones.
     /// </summary>
     public class MicroLineSeries : MicroSeries
     {
@@ -67,6 +67,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         Polyline polygon;    // visual element that draws lines
         Canvas markersCanvas; // visual element that contains markers on each node
+        List<Line> segmentLines = new List<Line>(); // segment lines drawn between markers
 
         /// <summary>
         /// Built from ActualLineColor in each view Render and reused by RenderPointMarkers for the
@@ -120,9 +121,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         /// <summary>
         /// In metadata mode, builds the MetaData dictionary and returns without touching any
-        /// visuals. In view mode, first removes the previous polyline and marker canvas from
-        /// SeriesCanvas, then rebuilds them. MicroAreaSeries calls this after adding its fill and
-        /// then overrides some of the MetaData entries.
+        /// visuals. In view mode, first removes the previous polyline, segment lines and marker
+        /// canvas from SeriesCanvas, then rebuilds them. MicroAreaSeries calls this after adding its
+        /// fill and then overrides some of the MetaData entries.
         /// </summary>
         internal override void Render()
         {
@@ -159,17 +160,21 @@ namespace ComponentArt.Win.DataVisualization.Charting
             if (markersCanvas !=null)
             {
                 SeriesCanvas.Children.Remove(markersCanvas);
+                markersCanvas = null;
             }
+            foreach (Line segment in segmentLines)
+            {
+                SeriesCanvas.Children.Remove(segment);
+            }
+            segmentLines.Clear();
             polygon = GetPolygon();
             stroke = new SolidColorBrush(ActualLineColor);
 
             // construct visual elements
             if (ActualAreMarkersVisible)
             {
-                // Only an exact MicroLineSeries clears the whole canvas here. This also removes
-                // the loose segment lines of the previous render, which no field keeps track of.
-                // Subclasses skip the clear, so the area fill they added just before base.Render
-                // survives.
+                // Only an exact MicroLineSeries clears the whole canvas here. Subclasses skip the
+                // clear, so the area fill they added just before base.Render survives.
                 if (this.GetType() == typeof(MicroLineSeries))
                 {
                     SeriesCanvas.Children.Clear();
@@ -213,6 +218,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
                         StrokeEndLineCap = PenLineCap.Round
                     };
                     SeriesCanvas.Children.Add(line);
+                    segmentLines.Add(line);
                 }
                 RenderPointMarkers();
             }
