@@ -261,9 +261,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
             if (status == AnimationStatus.Started)
             {
-                // Setup and the base call happen only while nLines is 0. Once shapes are loaded, a
-                // later Started on the same instance does nothing.
-                if (nLines == 0)
+                // Setup and the base call happen on every Started, so a new target panel gets its
+                // own lines; later starts on the same panel reuse the lines cached in its Tag.
                 {
                     Panel panel = TargetObject as Panel;
                     if (panel != null && panel.Children.Count > 0)

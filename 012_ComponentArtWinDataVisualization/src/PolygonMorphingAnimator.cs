@@ -25,9 +25,9 @@ using ComponentArt.Win.DataVisualization.Utils;
         LineWorkingData[] lineData;
         
         public override void SetStatus(AnimationStatus status) {
-            // Setup runs only on the first start of this instance; later starts reuse the lines
-            // found earlier.
-            if (status == AnimationStatus.Begin && nLines == 0) {
+            // Setup runs on every start, so a new target panel gets its own lines; later starts
+            // on the same panel reuse the lines cached in its Tag.
+            if (status == AnimationStatus.Begin) {
             	Panel polylinesPanel = TargetObject as Panel;
                 if (polylinesPanel != null) {
                     if (polylinesPanel.Children.Count > 0) {
