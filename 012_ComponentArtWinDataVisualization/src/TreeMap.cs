@@ -760,13 +760,13 @@ using ComponentArt.Win.DataVisualization.Utils;
 
         internal void BuildVisual()
         {
+            // The flag is cleared before drawing, so an invalidation raised during this rebuild
+            // queues a further pass.
+            isVisualUpdateQueued = false;
             if (RootMapNode == null)
             {
                 return;
             }
-            // The flag is cleared before drawing, so an invalidation raised during this rebuild
-            // queues a further pass.
-            isVisualUpdateQueued = false;
             PrepareColors();
             // Drawing needs a tree, a border to host the canvas, and a measured size. Until all
             // three exist, only the colours are prepared.
