@@ -173,7 +173,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
 					annotation = axis.GetDefaultAxisAnnotation();
 				else
 				if (annotation.ActualLabelCoordinates != null)
+				{
+					// Unsubscribing first keeps each rebuild from adding one more handler.
+					annotation.ActualLabelCoordinates.PropertyChanged -= LabelCoordinates_PropertyChanged;
 					annotation.ActualLabelCoordinates.PropertyChanged += LabelCoordinates_PropertyChanged;
+				}
 				if (annotation == null)
 					return false;
 
