@@ -1598,10 +1598,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// <summary>
         /// Each pass starts a new canvas and MetaData. A composite series renders its children and
         /// gathers their MetaData only when rendering metadata. A leaf renders each point, then
-        /// removes the held canvas from its children and adds the current TargetCanvas.
+        /// removes the previous pass's canvas from its children and adds the current TargetCanvas.
         /// </summary>
         internal virtual void Render()
         {
+            Canvas clone = TargetCanvas;
             TargetCanvas = new Canvas();
             MetaData = new Dictionary<string, object>();
 
@@ -1623,7 +1624,6 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 return;
 
 
-            Canvas clone = TargetCanvas;
             foreach (MicroDataPoint dp in DataPoints)
             {
                 dp.Render();
