@@ -1,10 +1,16 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Xml.Linq;
+using ComponentArt.Win.DataVisualization.Data;
 using ComponentArt.Win.DataVisualization.Data.Soap;
 using Xunit;
 
 namespace Tests.P008
 {
-    // Part 008's SOAP reply parsing: a simple return value arrives as its text.
+    // Part 008's SOAP reply parsing: a simple return value arrives as its text. The service data
+    // provider listens for each reply once.
     public class SoapTests
     {
         [Fact]
@@ -13,6 +19,34 @@ namespace Tests.P008
             var response = new SoapMethodResponse(XElement.Parse("<GetDataResponse xmlns='urn:p008'><GetDataResult>1 &lt; 2 &amp; 3</GetDataResult></GetDataResponse>"));
             Assert.Equal("GetData", response.MethodName);
             Assert.Equal("1 < 2 & 3", response.ReturnValue);
+        }
+
+        public class FakeClient
+        {
+            public event EventHandler<EventArgs> GetDataCompleted;
+            public void GetDataAsync(int userState) { }
+            public int Listeners { get { return GetDataCompleted.GetInvocationList().Length; } }
+        }
+
+        [Fact]
+        public void ServiceProviderListensOnceForRepliesOfSeveralQueries()
+        {
+            // The provider's base constructor needs WPF, which Mono lacks: it is left unconstructed
+            // and given only the fields its query reads.
+            var provider = (WcfServiceDataProvider)FormatterServices.GetUninitializedObject(typeof(WcfServiceDataProvider));
+            foreach (var field in new[] { "instanceLock", "methodParams" })
+                typeof(ObjectDataProvider).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(provider, field == "instanceLock" ? new object() : new ObservableCollection<object>());
+            var client = new FakeClient();
+            provider.ObjectInstance = client;
+            provider.MethodName = "GetData";
+            provider.IsAsynchronous = true;
+            MethodInfo beginQuery = typeof(WcfServiceDataProvider).GetMethod("BeginQuery", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            beginQuery.Invoke(provider, null);
+            beginQuery.Invoke(provider, null);
+
+            Assert.Equal(1, client.Listeners);
         }
     }
 }

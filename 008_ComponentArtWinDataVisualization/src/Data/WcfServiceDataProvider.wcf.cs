@@ -25,6 +25,11 @@ namespace ComponentArt.Win.DataVisualization.Data
         /// value counts as current. After int.MaxValue it wraps to int.MinValue.
         /// </summary>
         private int requestId = 0;
+        /// <summary>
+        /// Takes the Completed handler of the latest Async query off its client, so that the next
+        /// query's handler replaces it and each reply is delivered once.
+        /// </summary>
+        private Action removeCompletedHandler;
         private string endPointConfigurationName;
         private string remoteAddress;
         public WcfServiceDataProvider()
@@ -130,7 +135,10 @@ namespace ComponentArt.Win.DataVisualization.Data
                     // Binding this as the first argument leaves a delegate shaped like (sender,
                     // e), which the Completed event accepts.
                     Delegate handler = dynamicMethod.CreateDelegate(serviceCompletedEventHandlerType, this);
-                    serviceCompletedEvent.AddEventHandler(ObjectInstance, handler);
+                    object instance = ObjectInstance;
+                    if (removeCompletedHandler != null) removeCompletedHandler();
+                    serviceCompletedEvent.AddEventHandler(instance, handler);
+                    removeCompletedHandler = () => serviceCompletedEvent.RemoveEventHandler(instance, handler);
 
                     ObjectType.InvokeMember(MethodName + "Async", BindingFlags.InvokeMethod, null, ObjectInstance, parameters, CultureInfo.InvariantCulture);
                 }
