@@ -236,8 +236,7 @@ namespace ComponentArt.Win.DataVisualization
             if (theme.Contains("/"))
             {
                 // Setting Source loads the dictionary at once, and any failure is swallowed,
-                // leaving the current resources as they were. This branch never reaches the
-                // ApplyTemplate and OnThemeUpdated step below.
+                // leaving the current resources as they were.
                 try
                 {
                     themeDict = new BCL.ResourceDictionary();
@@ -293,22 +292,22 @@ namespace ComponentArt.Win.DataVisualization
                 {
                     dictUpdated = LoadDictionary(fe, themeDict);
                 }
-
-                // Let the control define any special behavior it needs to do when a theme is applied.
-                // One example of this is the ButtonTreeNode setting the button height/width on themes which
-                // include button visuals in the theme file, but not normal tree nodes
-				if (dictUpdated)
-				{
-					if (control is Control)
-					{
-						(control as Control).ApplyTemplate();
-					}
-					if (control is IThemeUpdatable)
-					{
-						(control as IThemeUpdatable).OnThemeUpdated();
-					}
-				}
             }
+
+            // Let the control define any special behavior it needs to do when a theme is applied.
+            // One example of this is the ButtonTreeNode setting the button height/width on themes which
+            // include button visuals in the theme file, but not normal tree nodes
+			if (dictUpdated)
+			{
+				if (control is Control)
+				{
+					(control as Control).ApplyTemplate();
+				}
+				if (control is IThemeUpdatable)
+				{
+					(control as IThemeUpdatable).OnThemeUpdated();
+				}
+			}
         }
 
         private static IThemable GetThemableParent(IThemable control)
