@@ -4,6 +4,9 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using ComponentArt.Silverlight.Data;
 using ComponentArt.Silverlight.UI.Utils;
 using Xunit;
 
@@ -101,6 +104,33 @@ namespace Tests.P009
             var error = Assert.Throws<Exception>(() => new DoubleCollectionTypeConverter().ConvertFrom(null, CultureInfo.InvariantCulture, "1 x"));
             Assert.Contains("'x'", error.Message);
             Assert.IsType<FormatException>(error.InnerException);
+        }
+
+        public class FakeProxy
+        {
+            public event EventHandler<EventArgs> GetDataCompleted;
+            public void GetDataAsync() { }
+            public int Listeners { get { return GetDataCompleted.GetInvocationList().Length; } }
+        }
+
+        [Fact]
+        public void WcfServiceDataProvider_listens_once_for_the_replies_of_several_queries()
+        {
+            // The provider's base constructor needs WPF, which Mono lacks: it is left unconstructed
+            // and given only the fields its query reads.
+            var provider = (WcfServiceDataProvider)FormatterServices.GetUninitializedObject(typeof(WcfServiceDataProvider));
+            foreach (var field in new[] { "instanceLock", "methodParams" })
+                typeof(ObjectDataProvider).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(provider, field == "instanceLock" ? new object() : new ObservableCollection<object>());
+            var proxy = new FakeProxy();
+            provider.ObjectInstance = proxy;
+            provider.MethodName = "GetData";
+            MethodInfo beginQuery = typeof(WcfServiceDataProvider).GetMethod("BeginQuery", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            beginQuery.Invoke(provider, null);
+            beginQuery.Invoke(provider, null);
+
+            Assert.Equal(1, proxy.Listeners);
         }
     }
 }

@@ -10,6 +10,11 @@ namespace ComponentArt.Silverlight.Data
     /// </summary>
     public class WcfServiceDataProvider : ObjectDataProvider, IDisposable
     {
+        /// <summary>
+        /// Takes the Completed handler of the latest query off its proxy, so that the next query's
+        /// handler replaces it and each reply is delivered once.
+        /// </summary>
+        private Action removeCompletedHandler;
         private string endPointConfigurationName;
         private string remoteAddress;
 
@@ -109,7 +114,10 @@ namespace ComponentArt.Silverlight.Data
 
                 Delegate dynamicDelegate = dynamicMethod.CreateDelegate(eventHandlerType, this);
 
-                e.AddEventHandler(this.ObjectInstance, dynamicDelegate);
+                object instance = this.ObjectInstance;
+                if (this.removeCompletedHandler != null) this.removeCompletedHandler();
+                e.AddEventHandler(instance, dynamicDelegate);
+                this.removeCompletedHandler = () => e.RemoveEventHandler(instance, dynamicDelegate);
                 this.ObjectType.InvokeMember(String.Format("{0}Async", this.MethodName), BindingFlags.InvokeMethod, null, this.ObjectInstance, parameters);
             }
             catch (Exception ex2)
