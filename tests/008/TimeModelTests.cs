@@ -177,6 +177,7 @@ namespace Tests.P008
             Assert.Equal(new DateTime(2019, 12, 1), closest(new DateTime(2020, 1, 20)));
             Assert.Equal(new DateTime(2020, 2, 3), closest(new DateTime(2020, 3, 2, 9, 0, 0)));
             Assert.Equal(new DateTime(2020, 3, 2, 12, 0, 0), closest(new DateTime(2020, 3, 5, 9, 0, 0)));
+            Assert.Equal(new DateTime(2020, 3, 2, 12, 0, 0), closest(new DateTime(2020, 3, 4)));
         }
     }
 }
