@@ -59,6 +59,20 @@ namespace Tests.P008
                 .ConvertFrom(null, System.Globalization.CultureInfo.InvariantCulture, "1.5 -2");
 
             Assert.Equal(new[] { 1.5, -2 }, values.ToArray());
+
+            // Where the culture writes a decimal comma, what ConvertTo writes still reads back.
+            var saved = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var converter = new DoubleCollectionTypeConverter();
+                object text = converter.ConvertTo(null, null, values, typeof(string));
+                Assert.Equal(new[] { 1.5, -2 }, ((System.Collections.ObjectModel.ObservableCollection<double>)converter.ConvertFrom(null, null, text)).ToArray());
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = saved;
+            }
         }
     }
 }

@@ -193,8 +193,8 @@ namespace ComponentArt.Win.DataVisualization.Utils
         /// <returns>A String.</returns>
         protected virtual string ValueToStringConvertor(T value)
         {
-            // Uses the item's own ToString, which for double follows the current culture.
-            return value.ToString();
+            // Writes the invariant form, which ConvertFrom reads back in any culture.
+            return Convert.ToString(value, CultureInfo.InvariantCulture);
         }
     }
 
