@@ -119,9 +119,8 @@ namespace Tests.P009
             // The provider's base constructor needs WPF, which Mono lacks: it is left unconstructed
             // and given only the fields its query reads.
             var provider = (WcfServiceDataProvider)FormatterServices.GetUninitializedObject(typeof(WcfServiceDataProvider));
-            foreach (var field in new[] { "instanceLock", "methodParams" })
-                typeof(ObjectDataProvider).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)
-                    .SetValue(provider, field == "instanceLock" ? new object() : new ObservableCollection<object>());
+            typeof(ObjectDataProvider).GetField("instanceLock", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(provider, new object());
+            typeof(ObjectDataProvider).GetField("methodParams", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(provider, new ObservableCollection<object>());
             var proxy = new FakeProxy();
             provider.ObjectInstance = proxy;
             provider.MethodName = "GetData";
