@@ -851,7 +851,9 @@ namespace ComponentArt.Silverlight.UI.Data {
                 }
 
                 // Items get the cancel handler back, so deleting one afterwards removes it from
-                // the list.
+                // the list. Removing it first keeps it attached once on items still queued, which
+                // kept theirs.
+                _items[i].UploadItemCancel -= new UploadItem.UploadItemCancelEventHandler(ui_UploadItemCancel);
                 _items[i].UploadItemCancel += new UploadItem.UploadItemCancelEventHandler(ui_UploadItemCancel);
                 _items[i].SetStatusState(UploadStates.Inactive);
             }
