@@ -850,6 +850,10 @@ namespace ComponentArt.Silverlight.UI.Data {
                     _queue.Enqueue(_items[i]); //re-add to queue
                 }
 
+                // Finished items keep their remove handler and their state, so deleting one
+                // removes it once and a later queue rebuild does not send it again.
+                if (_items[i].UploadState == UploadStates.Succeeded) continue;
+
                 // Items get the cancel handler back, so deleting one afterwards removes it from
                 // the list. Removing it first keeps it attached once on items still queued, which
                 // kept theirs.
