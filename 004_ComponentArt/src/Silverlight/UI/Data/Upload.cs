@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -652,8 +653,9 @@ namespace ComponentArt.Silverlight.UI.Data {
             //recopy local parameters
             UpdateUrlParameters(uce.updatedUrlParameters);
 
-            // An empty queue is treated as the end of the group.
-            if (_queue.Count <= 0) {
+            // An empty queue is treated as the end of the group once no other item is still
+            // uploading.
+            if (_queue.Count <= 0 && !_items.Any(u => u.UploadState == UploadStates.InProgress)) {
                 //end of queue success
                 _groupCancelButton.IsEnabled = false;
                 OnUploadGroupProgressChanged(100);
@@ -829,8 +831,11 @@ namespace ComponentArt.Silverlight.UI.Data {
                                             + ") reached.");
                     }
                 } else {
-                    OnUploadGroupSuccess();
+                    // Raised once, and only when no item is still uploading; with more slots than
+                    // queued items the items just started are still running.
+                    if (!_items.Any(u => u.UploadState == UploadStates.InProgress)) OnUploadGroupSuccess();
                     //Group success
+                    break;
                 }
             }
         }
