@@ -502,8 +502,8 @@ namespace ComponentArt.Silverlight.UI.Data
         return;
       IEnumerator oEnumerator = rows.GetEnumerator();
       // Reset is called so columns come from the first item; an enumerator that does not support
-      // Reset throws here.
-      oEnumerator.Reset();
+      // Reset, such as an iterator's or a query's, is new and so already at the first item.
+      try { oEnumerator.Reset(); } catch (NotSupportedException) { }
       if (oEnumerator.MoveNext())
       {
         object oItem = oEnumerator.Current;
