@@ -31,11 +31,13 @@ namespace ComponentArt.Silverlight.UI.Data
                 SetValue(TextProperty, value);
                 object oNewValue = value;
                 // The text is parsed back to a DateTime only when the current Value is already a
-                // DateTime. The text must match FormatString exactly, or ParseExact throws. The
-                // null provider means the current culture is used.
+                // DateTime. Text that does not match FormatString exactly keeps the current date,
+                // except an empty string, which gives the default DateTime that Value shows as
+                // "". The null provider means the current culture is used.
                 if (OwningColumn.FormatString != null && this.Value is System.DateTime)
                 {
-                    oNewValue = DateTime.ParseExact(value, OwningColumn.FormatString, null);
+                    DateTime dtNewValue;
+                    oNewValue = DateTime.TryParseExact(value, OwningColumn.FormatString, null, System.Globalization.DateTimeStyles.None, out dtNewValue) || value == "" ? dtNewValue : this.Value;
                 }
                 // Setting Value runs OnValuePropertyChanged, which rewrites Text and Content. The
                 // next line then sets Content back to the text as typed.
