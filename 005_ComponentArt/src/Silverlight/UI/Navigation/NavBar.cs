@@ -867,7 +867,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             {
                 parentGroup = GetItemFromSoaData((e.UserState as SoaNavBarGetItemsRequest).ParentGroup);
             }
-            if (e.Cancelled && e.Result != null && e.UserState is SoaNavBarGetItemsRequest)
+            if (e.Cancelled && e.UserState is SoaNavBarGetItemsRequest)
             {
                 OnLoadOnDemandCancelled(new NavBarItemEventArgs(parentGroup));
             }

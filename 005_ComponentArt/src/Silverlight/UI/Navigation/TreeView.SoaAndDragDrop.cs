@@ -558,15 +558,15 @@ namespace ComponentArt.Silverlight.UI.Navigation
             }
 
             // The result is processed only when present, not cancelled and free of errors. A
-            // cancelled request raises LoadOnDemandCancelled only if it still carried a result,
-            // and an error goes to OnSoaRequestFailed.
+            // cancelled request raises LoadOnDemandCancelled, and an error goes to
+            // OnSoaRequestFailed.
             if (!(e.Cancelled) && e.Error == null && e.Result != null)
             {
                 ProcessSoaResponse(e.Result, (e.UserState as SoaRequestUserState).Request);
             }
             else
             {
-                if (e.Cancelled && e.Result != null)
+                if (e.Cancelled)
                     OnLoadOnDemandCancelled(new TreeViewNodeEventArgs((e.UserState as SoaRequestUserState).ParentNode));
                 if (e.Error != null)
                     this.OnSoaRequestFailed((e.UserState as SoaRequestUserState).Request, e.Error, (e.UserState as SoaRequestUserState).ParentNode);
