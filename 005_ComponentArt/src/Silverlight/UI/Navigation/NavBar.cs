@@ -1342,10 +1342,10 @@ namespace ComponentArt.Silverlight.UI.Navigation
                         NavBarItem group = selectedGroups[i];
 
                         // When start is below end the range is [start, end). Otherwise it wraps,
-                        // taking indexes below end or above start.
+                        // taking indexes below end or from start on.
                         if (deltaOffsetRoundedError > 0 && ((_lastResizedGroupWithAdjustment < _lastGroupWithAdjustment) ?
                             (i >= _lastResizedGroupWithAdjustment && i < _lastGroupWithAdjustment) :
-                            (i < _lastGroupWithAdjustment || i > _lastResizedGroupWithAdjustment)))
+                            (i < _lastGroupWithAdjustment || i >= _lastResizedGroupWithAdjustment)))
                         {
                             group.manualResize(-roundedAdjacentDelta - littleChangeIncrement);
                             deltaOffsetRoundedError--;
