@@ -1307,13 +1307,13 @@ namespace ComponentArt.Silverlight.UI.Navigation
 
                 if (totalSelectedGroups > 0 && FullExpand)
                 {
-                    // Math.Floor rounds toward negative infinity, so each group's share never
-                    // exceeds delta / count for a positive delta. The leftover pixels are then
-                    // handed out one at a time.
-                    double roundedAdjacentDelta = Math.Floor(delta / totalSelectedGroups);
+                    // Math.Truncate rounds toward zero, so each group's share never exceeds
+                    // delta / count in size, for a positive or a negative delta. The leftover
+                    // pixels are then handed out one at a time.
+                    double roundedAdjacentDelta = Math.Truncate(delta / totalSelectedGroups);
                     // Number of groups that must take one extra pixel so that the shares add up to
                     // the whole delta.
-                    int deltaOffsetRoundedError = ((int)delta) % totalSelectedGroups;
+                    int deltaOffsetRoundedError = Math.Abs(((int)delta) % totalSelectedGroups);
                     int littleChangeIncrement = delta > 0 ? 1 : -1;
 
                     // The extra pixel goes round-robin. It starts at the group after the one that
