@@ -715,7 +715,7 @@ namespace ComponentArt.Silverlight.UI.Input
                 // Before the template is applied the value is only stored. OnApplyTemplate then
                 // calls TransformForText with an empty string, not with this stored value.
                 if (ctrl._filterTextBox != null)
-                    ctrl.TransformForText(change.NewValue.ToString());
+                    ctrl.TransformForText(change.NewValue == null ? "" : change.NewValue.ToString());
 
                 ctrl.OnPropertyChanged("Text");
             }
