@@ -579,9 +579,9 @@ namespace ComponentArt.Silverlight.UI.Input
             }
 
             InsertEmptyText();
-            // Runs the empty string through the transform so the inner box and Text start in the
-            // formatted empty form, with Restrict and MaxLength already applied.
-            TransformForText("");
+            // Runs the Text stored so far (or the empty string) through the transform so the inner
+            // box and Text start in the formatted form, with Restrict and MaxLength already applied.
+            TransformForText(Text ?? "");
 
             // Initialized is raised before _initialized is set. Handlers that change TextMode
             // therefore do not trigger a visual state change from OnTextModePropertyChanged.
@@ -713,7 +713,7 @@ namespace ComponentArt.Silverlight.UI.Input
             if (ctrl != null)
             {
                 // Before the template is applied the value is only stored. OnApplyTemplate then
-                // calls TransformForText with an empty string, not with this stored value.
+                // calls TransformForText with this stored value.
                 if (ctrl._filterTextBox != null)
                     ctrl.TransformForText(change.NewValue == null ? "" : change.NewValue.ToString());
 
