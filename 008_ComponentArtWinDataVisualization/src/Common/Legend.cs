@@ -743,6 +743,13 @@ namespace ComponentArt.Win.DataVisualization.Common
             // validate preconditions
             if (!_templateApplied || LegendItems == null || LegendItems.Count == 0)
             {
+                // A legend emptied after it was drawn drops its old entries and hides again, as
+                // before its first render.
+                if (rootGrid != null)
+                {
+                    rootGrid.Children.Clear();
+                    Opacity = 0.0;
+                }
                 return;
             }
             // Fetched on every call rather than cached from OnApplyTemplate, so a template applied
