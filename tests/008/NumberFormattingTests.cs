@@ -74,5 +74,23 @@ namespace Tests.P008
                 System.Globalization.CultureInfo.CurrentCulture = saved;
             }
         }
+
+        [Fact]
+        public void ColorShiftReadsFractionalPercentagesInAnyCulture()
+        {
+            var saved = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var shift = (ComponentArt.Win.DataVisualization.Common.ColorShift)new ComponentArt.Win.DataVisualization.Common.ColorShiftConverter()
+                    .ConvertFrom(null, null, "B-12.5 H2.5");
+                Assert.Equal(-0.125, shift.BrightnessShift, 10);
+                Assert.Equal(0.025, shift.HueShift, 10);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = saved;
+            }
+        }
     }
 }

@@ -143,9 +143,9 @@ namespace ComponentArt.Win.DataVisualization.Common
         /// Reads whitespace-separated tokens, each a letter followed by a percentage, so "B20 S-10"
         /// sets BrightnessShift 0.2 and SaturationShift -0.1. Letters are case-insensitive and
         /// unknown letters are ignored. A repeated letter keeps its last value. The empty catch
-        /// skips a token whose number fails to parse under the current culture. Properties that are
-        /// not named keep their earlier values. str must not be null, because Split runs outside
-        /// the try.
+        /// skips a token whose number fails to parse under the invariant culture, which reads the
+        /// same markup on every machine. Properties that are not named keep their earlier values.
+        /// str must not be null, because Split runs outside the try.
         /// </summary>
         internal void FromString(string str)
         {
@@ -158,19 +158,19 @@ namespace ComponentArt.Win.DataVisualization.Common
                     if (part == "") continue;
                     if (part.StartsWith("B"))
                     {
-                        BrightnessShift = double.Parse(part.Substring(1)) * 0.01;
+                        BrightnessShift = double.Parse(part.Substring(1), System.Globalization.CultureInfo.InvariantCulture) * 0.01;
                     }
                     else if (part.StartsWith("S"))
                     {
-                        SaturationShift = double.Parse(part.Substring(1)) * 0.01;
+                        SaturationShift = double.Parse(part.Substring(1), System.Globalization.CultureInfo.InvariantCulture) * 0.01;
                     }
                     else if (part.StartsWith("H"))
                     {
-                        HueShift = double.Parse(part.Substring(1)) * 0.01;
+                        HueShift = double.Parse(part.Substring(1), System.Globalization.CultureInfo.InvariantCulture) * 0.01;
                     } 
                     else if (part.StartsWith("A"))
                     {
-                        AlphaShift = double.Parse(part.Substring(1)) * 0.01;
+                        AlphaShift = double.Parse(part.Substring(1), System.Globalization.CultureInfo.InvariantCulture) * 0.01;
                     }
                 }
                 catch
