@@ -135,7 +135,7 @@ namespace ComponentArt.Win.DataVisualization
         /// count is the record index and drives booleans and dates, while adjustedcount is the
         /// generated value and drives strings and numbers. Primitive targets are returned directly.
         /// Any other type is instantiated and its writable properties are filled, recursing into
-        /// nested property types.
+        /// nested property types other than those already being filled.
         /// </summary>
         internal static object TypeToObject(Type objType, double count, double adjustedcount, int total)
         {
@@ -161,6 +161,11 @@ namespace ComponentArt.Win.DataVisualization
             // fallback if one is missing.
             object obj = Activator.CreateInstance(objType);
             System.Reflection.PropertyInfo[] properties = objType.GetProperties();
+            // The type stays in typesBeingFilled while its properties are filled, so a property of
+            // the same type, or one that leads back to it, is left at its default instead of
+            // recursing without end.
+            if (typesBeingFilled == null) typesBeingFilled = new List<Type>();
+            typesBeingFilled.Add(objType);
             for (int j = 0; j < properties.Length; j++)
             {
                 if (!properties[j].CanWrite) continue; //to avoid non-writeable properties and null value exceptions
@@ -177,14 +182,21 @@ namespace ComponentArt.Win.DataVisualization
                     else if (objType == typeof(decimal)) properties[j].SetValue(obj, Convert.ToDecimal(Math.Ceiling(adjustedcount)), null);
                     else if (objType == typeof(bool)) properties[j].SetValue(obj, Convert.ToBoolean(count % 2), null);
                     else if (objType == typeof(DateTime)) { int jump = 80 / total; DateTime now = DateTime.Now; properties[j].SetValue(obj, now.AddMonths((Convert.ToInt16(count * jump) - 60)), null); }
-                    else properties[j].SetValue(obj, TypeToObject(objType, count, adjustedcount, total), null);
+                    else if (!typesBeingFilled.Contains(objType)) properties[j].SetValue(obj, TypeToObject(objType, count, adjustedcount, total), null);
                 }
                 catch
                 {
                 }
             }
+            typesBeingFilled.RemoveAt(typesBeingFilled.Count - 1);
             return obj;
         }
+
+        /// <summary>
+        /// The types TypeToObject is filling on this thread, outermost first.
+        /// </summary>
+        [ThreadStatic]
+        private static List<Type> typesBeingFilled;
 
         /// <summary>
         /// Adds the base wave at four times the frequency and half the amplitude for each remaining
