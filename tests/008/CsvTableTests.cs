@@ -83,5 +83,27 @@ namespace Tests.P008
 
             Assert.Equal(0.0, Value(table, table.Rows.Cast<object>().ElementAt(1), "A"));
         }
+
+        public class CountedItem
+        {
+            public int Count { get; set; }
+            public string Name { get; set; }
+            public double Amount { get; set; }
+        }
+
+        [Fact]
+        public void SerializedTableWithAnIntegerColumnReadsBack()
+        {
+            var table = new GenericTableFromIEnumerable(new[] { new CountedItem { Count = 7, Name = "a", Amount = 2.5 } });
+            table.Id = "t";
+
+            GenericTable back = GenericTable.Deserialize(GenericTable.Serialize(new[] { table })).Single();
+
+            // The integer column is not written, so the other two come back with their values.
+            Assert.Equal(new[] { "Name", "Amount" }, back.Columns.Select(c => c.Name).ToArray());
+            object row = back.Rows.Cast<object>().Single();
+            Assert.Equal("a", Value(back, row, "Name"));
+            Assert.Equal(2.5, Value(back, row, "Amount"));
+        }
     }
 }

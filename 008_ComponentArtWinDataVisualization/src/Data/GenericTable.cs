@@ -720,7 +720,7 @@ namespace ComponentArt.Win.DataVisualization.Data
         /// Serializes the tables into a string
         /// </summary>
         /// <remarks>
-        /// Each table is written as its id, its column count, a type letter ("N" number, "S" string,
+        /// Each table is written as its id, the count of columns it writes, a type letter ("N" number, "S" string,
         /// "B" boolean, "T" date) followed by the name for each column, then the cell values of all rows,
         /// and a closing ";".
         /// 
@@ -735,10 +735,11 @@ namespace ComponentArt.Win.DataVisualization.Data
             foreach (var table in tables)
             {
                 SerializeString(table.Id, sb);
-                SerializeNumber(table.Columns.Count, sb);
+                int countAt = sb.Length;
                 // types[i] keeps the type code 0 for columns that are not double, string, bool or
-                // DateTime. Such a column gets no header entry, and since the switch below has no
-                // case for 0, none of its cells are written.
+                // DateTime. Such a column gets no header entry and is left out of the column count
+                // inserted at countAt, and since the switch below has no case for 0, none of its
+                // cells are written.
                 int[] types = new int[table.Columns.Count];
                 string[] typenames = {"", "N", "S", "B", "T" };
                 for (int i = 0; i < table.Columns.Count; i++)
@@ -760,6 +761,9 @@ namespace ComponentArt.Win.DataVisualization.Data
                     SerializeString(table.Columns[i].Name, sb);
 
                 }
+                StringBuilder count = new StringBuilder();
+                SerializeNumber(types.Count(t => t != 0), count);
+                sb.Insert(countAt, count.ToString());
                 // Numeric, boolean and date cells are unboxed directly, so they must hold non-null
                 // values of exactly double, bool or DateTime. For example, a table "t" with one
                 // number column "v" and rows 0 and 2.5 is written as 1:tUN1:vZ3:2.5;.
