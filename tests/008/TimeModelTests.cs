@@ -151,6 +151,14 @@ namespace Tests.P008
         }
 
         [Fact]
+        public void RangeEndingAtTheLastDateFormats()
+        {
+            var range = new TimeRange(new DateTime(2020, 1, 1), DateTime.MaxValue);
+
+            Assert.Equal("Jan 1, 2020 - Dec 31, 9999", range.ToString(false, CultureInfo.InvariantCulture, Context("en-US")));
+        }
+
+        [Fact]
         public void CompositeTakesAVariableAddedAfterItWasRead()
         {
             var table = new GenericTableFromCSV();

@@ -171,9 +171,10 @@ namespace ComponentArt.Win.DataVisualization.Data
                 end = end.AddTicks(-1);
             }
 
-            // If end is a Maxvalue with ticks associated with it, then ToString of the calendar throws an exception
-            // when the Gregorian calendar attempts to convert ticks to DateTime.
-            if (end == DateTime.MaxValue)
+            // If End is a Maxvalue with ticks associated with it, then ToString of the calendar throws an exception
+            // when the Gregorian calendar attempts to convert ticks to DateTime, and the two ticks added below
+            // would pass DateTime.MaxValue.
+            if (this.End == DateTime.MaxValue)
             {
                 end = end.AddTicks(-2);
             }
