@@ -996,7 +996,8 @@ namespace ComponentArt.Silverlight.UI
           _scrollSender = sender;
           _scrollMouseEventArgs = e;
 
-          // first pause
+          // first pause; a pause still running for the previous viewer is stopped
+          if (_scrollFirstPauseTimer != null) _scrollFirstPauseTimer.Stop();
           _scrollFirstPauseTimer = new DispatcherTimer();
           _scrollFirstPauseTimer.Interval = new TimeSpan(0, 0, 0, 0, 350);
           _scrollFirstPauseTimer.Tick -= new EventHandler(scrollFirstPauseTimer_Tick);
@@ -1035,7 +1036,8 @@ namespace ComponentArt.Silverlight.UI
           _scrollSender = sender;
           _scrollMouseEventArgs = e;
 
-          // continue
+          // continue; the previous replay timer is stopped so only one chain runs
+          if (_scrollTimer != null) _scrollTimer.Stop();
           _scrollTimer = new DispatcherTimer();
           _scrollTimer.Interval = new TimeSpan(0, 0, 0, 0, autoScrollInterval);
           _scrollTimer.Tick -= new EventHandler(scrollTImer_Tick);
