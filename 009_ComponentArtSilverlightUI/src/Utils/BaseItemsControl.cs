@@ -408,7 +408,18 @@ namespace ComponentArt.Silverlight.UI.Utils
                         {
                             if (!containerIsIgnored(item))
                             {
-                                Object wrap = MapContainerItem[item];
+                                Object wrap;
+                                // A container removed before it was prepared is not mapped yet:
+                                // its pending entry is dropped and its item is taken from Items.
+                                if (!MapContainerItem.TryGetValue(item, out wrap))
+                                {
+                                    ContainerInWorks map = preparedContainers.GetByContainer(item);
+                                    if (map != null)
+                                    {
+                                        preparedContainers.Remove(map);
+                                        wrap = map.Item;
+                                    }
+                                }
 
                                 // Unmapped before Items.Remove. When ClearContainerForItemOverride
                                 // runs for that item, it finds no mapping and leaves
