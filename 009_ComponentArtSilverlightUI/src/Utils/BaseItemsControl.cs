@@ -292,7 +292,7 @@ namespace ComponentArt.Silverlight.UI.Utils
                                 // we did not have any idea of what the index should be,
                                 // but it turned out that we are not in an "Add" operation,
                                 // but most probably a "Change" operation.
-                                if (map.Index == ContainerInWorks.UninitializedIndex && ItemContainers.Count > realIndex && MapContainerItem[ItemContainers[realIndex]] == item)
+                                if (map.Index == ContainerInWorks.UninitializedIndex && ItemContainers.Count > realIndex && MapContainerItem.ContainsKey(ItemContainers[realIndex]) && MapContainerItem[ItemContainers[realIndex]] == item)
                                 {
                                     // search for the first occurrence of the item whose container is not in place yet
                                     for (int i = realIndex + 1; i < Items.Count; i++)
@@ -300,9 +300,9 @@ namespace ComponentArt.Silverlight.UI.Utils
                                         if (Items[i] == item)
                                         {
                                             // The first later position holding the same item whose
-                                            // container slot is missing or maps to something else
-                                            // becomes the target.
-                                            if (ItemContainers.Count <= i || MapContainerItem[ItemContainers[i]] != item)
+                                            // container slot is missing, not yet mapped or maps to
+                                            // something else becomes the target.
+                                            if (ItemContainers.Count <= i || !MapContainerItem.ContainsKey(ItemContainers[i]) || MapContainerItem[ItemContainers[i]] != item)
                                             {
                                                 realIndex = i;
                                                 break;
