@@ -842,7 +842,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         /// <summary>
         /// Treats _bubbleSize as an area and draws a circle with that area. Example: 314.16 gives
         /// radius 10, so the ellipse is 20x20 with margin -10,-10, which centres it on its canvas
-        /// point. An unchanged diameter skips all work.
+        /// point. An unchanged diameter only restores the visibility.
         /// </summary>
         internal void UpdateBubbleSize()
         {
@@ -856,14 +856,14 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 if (_bubbleSize > 0)
                 {
                     double dimension = Math.Sqrt(_bubbleSize / Math.PI);
+                    // A hidden item's bubble stays collapsed; set even for an unchanged diameter,
+                    // so a bubble collapsed for a zero or missing value shows again.
+                    bubble.Visibility = this.Visibility;
                     if (bubble.Height != dimension * 2)
                     {
                         bubble.Height = dimension * 2;
                         bubble.Width = bubble.Height;
                         bubble.Margin = new Thickness(-dimension, -dimension, 0, 0);
-
-                        // A hidden item's bubble stays collapsed.
-                        bubble.Visibility = this.Visibility;
 
                         // When a duration is set, the bubble is scaled from zero about its centre
                         // to full size with an ease-out, starting after the rule's staggered
