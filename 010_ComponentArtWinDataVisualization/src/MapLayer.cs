@@ -550,7 +550,15 @@ namespace ComponentArt.Win.DataVisualization.Mapping
 
             if (shpResource != null && shpResource.Stream != null)
             {
-                StreamResourceInfo dbfResource = Application.GetResourceStream(dbfUri);
+                // A missing .dbf resource throws here as well; the shapes then load without a table.
+                StreamResourceInfo dbfResource = null;
+                try
+                {
+                    dbfResource = Application.GetResourceStream(dbfUri);
+                }
+                catch
+                {
+                }
                 Load(shpResource.Stream, dbfResource == null ? null : dbfResource.Stream);
                 shpResource.Stream.Close();
                 _shpLoaded = true;
@@ -613,13 +621,16 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         /// <summary>
         /// Reads the shapes first so that LoadDbf can assign record i to Items[itemOffset + i],
         /// leaving items loaded earlier untouched. With 10 items present and 5 new shapes, records
-        /// 0 to 4 fill Items[10] to Items[14].
+        /// 0 to 4 fill Items[10] to Items[14]. A null .dbf stream loads the shapes alone.
         /// </summary>
         public void Load(Stream shpStream, Stream dbfSteam)
         {
             int itemOffset = Items.Count;  // Offset for where we start adding items, based on previous layers
             LoadShp(shpStream);
-            LoadDbf(dbfSteam, itemOffset);
+            if (dbfSteam != null)
+            {
+                LoadDbf(dbfSteam, itemOffset);
+            }
         }
         #endregion
 
