@@ -528,12 +528,14 @@ namespace ComponentArt.Win.DataVisualization.Charting
 #endregion
 
         /// <summary>
-        /// Attaches a child in code and schedules a data refresh. PopulateSubSeries rebuilds
-        /// SubSeries from Children on the next refresh.
+        /// Attaches a child in code and schedules a data refresh. The child is added to Children
+        /// too, since PopulateSubSeries rebuilds SubSeries from Children on the next refresh.
         /// </summary>
         public void AddSubSeries(MicroSeries s)
         {
             SubSeries.Add(s);
+            if (!Children.Contains(s))
+                Children.Add(s);
             s.ParentSeries = this;
             Invalidate(RefreshLevel.DataRefreshLevel);
         }
