@@ -444,9 +444,10 @@ using ComponentArt.Win.DataVisualization.Utils;
             base.OnMouseEnter(e);
             if (MouseEnterTreeMapNode != null)
             {
-                // The enter event may carry a null node when the pointer enters over no rectangle.
+                // The enter event may carry a null node when the pointer enters over no rectangle,
+                // or before a data source has built the tree.
                 // The highlight handler checks for this.
-                TreeMapNode leafNodeAt = RootMapNode.GetLeafNodeAt(e.GetPosition(this));
+                TreeMapNode leafNodeAt = RootMapNode == null ? null : RootMapNode.GetLeafNodeAt(e.GetPosition(this));
                 MouseEnterTreeMapNode(this, new TreeMapNodeEventArgs(leafNodeAt, e));
             }
             if (EnablePopup)
@@ -472,7 +473,7 @@ using ComponentArt.Win.DataVisualization.Utils;
             base.OnMouseMove(e);
             if (MouseMoveOverTreeMapNode != null)
             {
-                TreeMapNode leafNodeAt = RootMapNode.GetLeafNodeAt(e.GetPosition(this));
+                TreeMapNode leafNodeAt = RootMapNode == null ? null : RootMapNode.GetLeafNodeAt(e.GetPosition(this));
                 if (leafNodeAt != null)
                 {
                     MouseMoveOverTreeMapNode(this, new TreeMapNodeEventArgs(leafNodeAt, e));
@@ -489,7 +490,7 @@ using ComponentArt.Win.DataVisualization.Utils;
             base.OnMouseLeftButtonDown(e);
             if (MouseLeftButtonDownAtTreeMapNode != null)
             {
-                TreeMapNode leafNodeAt = RootMapNode.GetLeafNodeAt(e.GetPosition(this));
+                TreeMapNode leafNodeAt = RootMapNode == null ? null : RootMapNode.GetLeafNodeAt(e.GetPosition(this));
                 if (leafNodeAt != null)
                 {
                     MouseLeftButtonDownAtTreeMapNode(this, new TreeMapNodeEventArgs(leafNodeAt, e));
@@ -502,7 +503,7 @@ using ComponentArt.Win.DataVisualization.Utils;
             base.OnMouseLeftButtonUp(e);
             if (MouseLeftButtonUpAtTreeMapNode != null)
             {
-                TreeMapNode leafNodeAt = RootMapNode.GetLeafNodeAt(e.GetPosition(this));
+                TreeMapNode leafNodeAt = RootMapNode == null ? null : RootMapNode.GetLeafNodeAt(e.GetPosition(this));
                 if (leafNodeAt != null)
                 {
                     MouseLeftButtonUpAtTreeMapNode(this, new TreeMapNodeEventArgs(leafNodeAt, e));
@@ -515,7 +516,7 @@ using ComponentArt.Win.DataVisualization.Utils;
             base.OnMouseRightButtonDown(e);
             if (MouseRightButtonDownAtTreeMapNode != null)
             {
-                TreeMapNode leafNodeAt = RootMapNode.GetLeafNodeAt(e.GetPosition(this));
+                TreeMapNode leafNodeAt = RootMapNode == null ? null : RootMapNode.GetLeafNodeAt(e.GetPosition(this));
                 if (leafNodeAt != null)
                 {
                     MouseRightButtonDownAtTreeMapNode(this, new TreeMapNodeEventArgs(leafNodeAt, e));
@@ -528,7 +529,7 @@ using ComponentArt.Win.DataVisualization.Utils;
             base.OnMouseRightButtonUp(e);
             if (MouseRightButtonUpAtTreeMapNode != null)
             {
-                TreeMapNode leafNodeAt = RootMapNode.GetLeafNodeAt(e.GetPosition(this));
+                TreeMapNode leafNodeAt = RootMapNode == null ? null : RootMapNode.GetLeafNodeAt(e.GetPosition(this));
                 if (leafNodeAt != null)
                 {
                     MouseRightButtonUpAtTreeMapNode(this, new TreeMapNodeEventArgs(leafNodeAt, e));
@@ -538,7 +539,7 @@ using ComponentArt.Win.DataVisualization.Utils;
 
         private void HandlePopupAt(Point point, MouseEventArgs e)
         {
-            TreeMapNode node = RootMapNode.GetLeafNodeAt(point);
+            TreeMapNode node = RootMapNode == null ? null : RootMapNode.GetLeafNodeAt(point);
             // Popup.Tag holds the node currently under the pointer, or null for none. Enter and
             // leave events are raised only when that node changes, so moving within one rectangle
             // produces no repeated enter/leave pairs.
