@@ -86,7 +86,7 @@ namespace ComponentArt.Silverlight.Visualization.Gauges
         }
 
         /// <summary>
-        /// Reuses the needle's scale and rotation, then offsets the shadow by 4 units down and
+        /// Copies the needle's scale and rotation, then offsets the shadow by 4 units down and
         /// right. The shadow is placed below the needle in Z-order.
         /// </summary>
         internal void DrawShadow(Point centerPoint, ScaleTransform st, RotateTransform rt)
@@ -99,8 +99,8 @@ namespace ComponentArt.Silverlight.Visualization.Gauges
             translateTransform.Y = 4;
 
             TransformGroup transformGroup = new TransformGroup();
-            transformGroup.Children.Add(st);
-            transformGroup.Children.Add(rt);
+            transformGroup.Children.Add(new ScaleTransform { ScaleX = st.ScaleX, ScaleY = st.ScaleY });
+            transformGroup.Children.Add(new RotateTransform { Angle = rt.Angle });
             transformGroup.Children.Add(translateTransform);
 
             canvasShadow.RenderTransform = transformGroup;
