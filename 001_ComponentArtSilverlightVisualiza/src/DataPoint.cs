@@ -726,7 +726,7 @@ namespace ComponentArt.Silverlight.Visualization.Charting
                     if (this.ActualScalingType == ScalingType.ScaleByArea) 
                         return Math.Sqrt(this.Z * this.ActualBubbleSizingFactor);
 
-                    else if (this.ActualScalingType == ScalingType.equalBubbleSize)
+                    else if (this.ActualScalingType == ScalingType.ScaleByWidth)
                         return this.Z * this.ActualBubbleSizingFactor;
 
                     else   // Height
