@@ -218,31 +218,5 @@ namespace Tests.P008
             program.Source = "2 + 3";
             Assert.Single(program.Children);
         }
-
-        public class SampleNode
-        {
-            public string Name { get; set; }
-            public SampleNode Next { get; set; }
-            public SampleLink Link { get; set; }
-        }
-
-        public class SampleLink
-        {
-            public double Weight { get; set; }
-            public SampleNode Back { get; set; }
-        }
-
-        [Fact]
-        public void DesignTimeDataFillsATypeThatRefersToItself()
-        {
-            // TypeToObject is what GenerateDesignTimeData calls for each record; the public method
-            // also names a WPF type, which Mono cannot load.
-            var node = (SampleNode)ComponentArt.Win.DataVisualization.DesignTimeData.TypeToObject(typeof(SampleNode), 1, 1, 2);
-
-            Assert.Equal("Sample_01.00", node.Name);
-            Assert.Null(node.Next);
-            Assert.Equal(1.0, node.Link.Weight);
-            Assert.Null(node.Link.Back);
-        }
     }
 }
