@@ -292,7 +292,7 @@ namespace ComponentArt.Silverlight.UI.Utils
                                 // we did not have any idea of what the index should be,
                                 // but it turned out that we are not in an "Add" operation,
                                 // but most probably a "Change" operation.
-                                if (map.Index == ContainerInWorks.UninitializedIndex && ItemContainers.Count > realIndex && MapContainerItem[ItemContainers[realIndex]] == item)
+                                if (map.Index == ContainerInWorks.UninitializedIndex && ItemContainers.Count > realIndex && MapContainerItem.ContainsKey(ItemContainers[realIndex]) && MapContainerItem[ItemContainers[realIndex]] == item)
                                 {
                                     // search for the first occurrence of the item whose container is not in place yet
                                     for (int i = realIndex + 1; i < Items.Count; i++)
@@ -300,9 +300,9 @@ namespace ComponentArt.Silverlight.UI.Utils
                                         if (Items[i] == item)
                                         {
                                             // The first later position holding the same item whose
-                                            // container slot is missing or maps to something else
-                                            // becomes the target.
-                                            if (ItemContainers.Count <= i || MapContainerItem[ItemContainers[i]] != item)
+                                            // container slot is missing, not yet mapped or maps to
+                                            // something else becomes the target.
+                                            if (ItemContainers.Count <= i || !MapContainerItem.ContainsKey(ItemContainers[i]) || MapContainerItem[ItemContainers[i]] != item)
                                             {
                                                 realIndex = i;
                                                 break;
@@ -408,7 +408,18 @@ namespace ComponentArt.Silverlight.UI.Utils
                         {
                             if (!containerIsIgnored(item))
                             {
-                                Object wrap = MapContainerItem[item];
+                                Object wrap;
+                                // A container removed before it was prepared is not mapped yet:
+                                // its pending entry is dropped and its item is taken from Items.
+                                if (!MapContainerItem.TryGetValue(item, out wrap))
+                                {
+                                    ContainerInWorks map = preparedContainers.GetByContainer(item);
+                                    if (map != null)
+                                    {
+                                        preparedContainers.Remove(map);
+                                        wrap = map.Item;
+                                    }
+                                }
 
                                 // Unmapped before Items.Remove. When ClearContainerForItemOverride
                                 // runs for that item, it finds no mapping and leaves

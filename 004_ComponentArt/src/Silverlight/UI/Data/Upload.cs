@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -652,8 +653,9 @@ namespace ComponentArt.Silverlight.UI.Data {
             //recopy local parameters
             UpdateUrlParameters(uce.updatedUrlParameters);
 
-            // An empty queue is treated as the end of the group.
-            if (_queue.Count <= 0) {
+            // An empty queue is treated as the end of the group once no other item is still
+            // uploading.
+            if (_queue.Count <= 0 && !_items.Any(u => u.UploadState == UploadStates.InProgress)) {
                 //end of queue success
                 _groupCancelButton.IsEnabled = false;
                 OnUploadGroupProgressChanged(100);
@@ -829,8 +831,11 @@ namespace ComponentArt.Silverlight.UI.Data {
                                             + ") reached.");
                     }
                 } else {
-                    OnUploadGroupSuccess();
+                    // Raised once, and only when no item is still uploading; with more slots than
+                    // queued items the items just started are still running.
+                    if (!_items.Any(u => u.UploadState == UploadStates.InProgress)) OnUploadGroupSuccess();
                     //Group success
+                    break;
                 }
             }
         }
@@ -850,8 +855,14 @@ namespace ComponentArt.Silverlight.UI.Data {
                     _queue.Enqueue(_items[i]); //re-add to queue
                 }
 
+                // Finished items keep their remove handler and their state, so deleting one
+                // removes it once and a later queue rebuild does not send it again.
+                if (_items[i].UploadState == UploadStates.Succeeded) continue;
+
                 // Items get the cancel handler back, so deleting one afterwards removes it from
-                // the list.
+                // the list. Removing it first keeps it attached once on items still queued, which
+                // kept theirs.
+                _items[i].UploadItemCancel -= new UploadItem.UploadItemCancelEventHandler(ui_UploadItemCancel);
                 _items[i].UploadItemCancel += new UploadItem.UploadItemCancelEventHandler(ui_UploadItemCancel);
                 _items[i].SetStatusState(UploadStates.Inactive);
             }

@@ -867,7 +867,7 @@ namespace ComponentArt.Silverlight.UI.Navigation
             {
                 parentGroup = GetItemFromSoaData((e.UserState as SoaNavBarGetItemsRequest).ParentGroup);
             }
-            if (e.Cancelled && e.Result != null && e.UserState is SoaNavBarGetItemsRequest)
+            if (e.Cancelled && e.UserState is SoaNavBarGetItemsRequest)
             {
                 OnLoadOnDemandCancelled(new NavBarItemEventArgs(parentGroup));
             }
@@ -1307,13 +1307,13 @@ namespace ComponentArt.Silverlight.UI.Navigation
 
                 if (totalSelectedGroups > 0 && FullExpand)
                 {
-                    // Math.Floor rounds toward negative infinity, so each group's share never
-                    // exceeds delta / count for a positive delta. The leftover pixels are then
-                    // handed out one at a time.
-                    double roundedAdjacentDelta = Math.Floor(delta / totalSelectedGroups);
+                    // Math.Truncate rounds toward zero, so each group's share never exceeds
+                    // delta / count in size, for a positive or a negative delta. The leftover
+                    // pixels are then handed out one at a time.
+                    double roundedAdjacentDelta = Math.Truncate(delta / totalSelectedGroups);
                     // Number of groups that must take one extra pixel so that the shares add up to
                     // the whole delta.
-                    int deltaOffsetRoundedError = ((int)delta) % totalSelectedGroups;
+                    int deltaOffsetRoundedError = Math.Abs(((int)delta) % totalSelectedGroups);
                     int littleChangeIncrement = delta > 0 ? 1 : -1;
 
                     // The extra pixel goes round-robin. It starts at the group after the one that
@@ -1342,10 +1342,10 @@ namespace ComponentArt.Silverlight.UI.Navigation
                         NavBarItem group = selectedGroups[i];
 
                         // When start is below end the range is [start, end). Otherwise it wraps,
-                        // taking indexes below end or above start.
+                        // taking indexes below end or from start on.
                         if (deltaOffsetRoundedError > 0 && ((_lastResizedGroupWithAdjustment < _lastGroupWithAdjustment) ?
                             (i >= _lastResizedGroupWithAdjustment && i < _lastGroupWithAdjustment) :
-                            (i < _lastGroupWithAdjustment || i > _lastResizedGroupWithAdjustment)))
+                            (i < _lastGroupWithAdjustment || i >= _lastResizedGroupWithAdjustment)))
                         {
                             group.manualResize(-roundedAdjacentDelta - littleChangeIncrement);
                             deltaOffsetRoundedError--;
