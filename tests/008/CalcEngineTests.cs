@@ -60,6 +60,15 @@ namespace Tests.P008
         }
 
         [Fact]
+        public void ALibraryFunctionItDoesNotHoldIsAnError()
+        {
+            var context = new ExpressionEvaluationContext(null);
+            context["lib"] = new CalcLibrary { Source = "function twice(x) { 2 * x }" };
+            var ex = Assert.Throws<ExpressionEvaluatorException>(() => Run("lib.thrice(5)", context));
+            Assert.Contains("Cannot find method 'thrice'", ex.Message);
+        }
+
+        [Fact]
         public void StatementsBranchAndLoop()
         {
             string script =

@@ -435,6 +435,8 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 					node.Value = EvaluateCalcFunctionCall(calcFunctionNode, functionArgumentsNode);
 					return;
 				}
+
+				throw new ExpressionEvaluatorException("Cannot find method '" + functionName + "'", errorNode.Location, source);
 			}
 			else
 			{
