@@ -69,6 +69,14 @@ namespace Tests.P008
         }
 
         [Fact]
+        public void AStaticMemberTheTypeDoesNotHaveIsAnError()
+        {
+            Assert.Equal(Math.PI, Run("System.Math.PI"));
+            var ex = Assert.Throws<ExpressionEvaluatorException>(() => Run("System.Math.Tau"));
+            Assert.Contains("Invalid property 'Tau' for type 'Math'", ex.Message);
+        }
+
+        [Fact]
         public void StatementsBranchAndLoop()
         {
             string script =

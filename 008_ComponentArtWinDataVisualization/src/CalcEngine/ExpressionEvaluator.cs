@@ -335,6 +335,8 @@ namespace ComponentArt.Win.DataVisualization.CalcEngine
 					{
 						node.Value = property.GetValue(null, null);
 					}
+					else
+						throw new ExpressionEvaluatorException("Invalid property '" + memberName + "' for type '" + valueType.Name + "'.", node.Location, source);
 				}
 			}
 			else
