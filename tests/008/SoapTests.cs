@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Xml.Linq;
@@ -19,6 +20,15 @@ namespace Tests.P008
             var response = new SoapMethodResponse(XElement.Parse("<GetDataResponse xmlns='urn:p008'><GetDataResult>1 &lt; 2 &amp; 3</GetDataResult></GetDataResponse>"));
             Assert.Equal("GetData", response.MethodName);
             Assert.Equal("1 < 2 & 3", response.ReturnValue);
+        }
+
+        [Fact]
+        public void AParsedResponseWritesItsResultOnce()
+        {
+            var response = new SoapMethodResponse(XElement.Parse("<GetDataResponse xmlns='urn:p008'><GetDataResult>7</GetDataResult><rows>2</rows></GetDataResponse>"));
+            var method = XElement.Parse(response.ToString()).Descendants(XName.Get("GetData", "urn:p008")).Single();
+            Assert.Equal(new[] { "GetDataResult", "rows" }, method.Elements().Select(e => e.Name.LocalName).ToArray());
+            Assert.Equal("7", method.Elements().First().Value);
         }
 
         public class FakeClient

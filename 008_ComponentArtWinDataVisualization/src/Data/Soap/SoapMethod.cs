@@ -232,18 +232,18 @@ namespace ComponentArt.Win.DataVisualization.Data.Soap
         {
             string result = string.Empty;
            
-            // Replace parameters with result + parameters if ReturnValue is not null
+            // Replace the first parameter with the result if ReturnValue is not null
             SoapMethodParameterCollection backupParameters = this.MethodParameters;
-            // Snapshot taken before the insert. It is assigned back after serialising, so
-            // MethodParameters no longer holds the added element afterwards.
+            // Snapshot taken before the change. It is assigned back after serialising, so
+            // MethodParameters holds the original first element afterwards.
             SoapMethodParameterCollection parameters = new SoapMethodParameterCollection(backupParameters);
             
             if (this.ReturnValue != null)
             {
-                // When there is a return value, an element named after the method plus "Result" is
-                // put first in the live collection, so base.ToString writes it ahead of the other
-                // parameters.
-                backupParameters.Insert(0, new SoapMethodParameter { Name = string.Format("{0}Result", this.MethodName), Value = this.ReturnValue });
+                // When there is a return value, an element named after the method plus "Result"
+                // takes the place of the first parameter it was read from in the live collection,
+                // so base.ToString writes it once, ahead of the other parameters.
+                backupParameters[0] = new SoapMethodParameter { Name = string.Format("{0}Result", this.MethodName), Value = this.ReturnValue };
             }
 
             result = base.ToString();
