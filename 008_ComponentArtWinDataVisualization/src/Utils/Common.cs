@@ -635,7 +635,7 @@ namespace ComponentArt.Win.DataVisualization.Utils
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return ((SolidColorBrush)value).Color;
+            return value.ToString();
         }
     }
 
