@@ -656,9 +656,10 @@ namespace ComponentArt.Win.DataVisualization.Common
                 }
 
                 // These Grid.Column values fix each part's cell within the panel's two Auto
-                // columns.
-                symbol.SetValue(Grid.ColumnProperty, 0);
-                description.SetValue(Grid.ColumnProperty, 1);
+                // columns; with the symbol on the right, the description takes column 0.
+                bool symbolRight = LegendItemSymbolPosition == LegendItemSymbolPosition.Right;
+                symbol.SetValue(Grid.ColumnProperty, symbolRight ? 1 : 0);
+                description.SetValue(Grid.ColumnProperty, symbolRight ? 0 : 1);
 
                 // Entries are added in collection order, which is the index order ArrangeItems and
                 // SetCoordinates rely on.
