@@ -772,9 +772,11 @@ namespace ComponentArt.Win.DataVisualization.Common
                 return;
             }
 
-            // Only the children are cleared here; the row and column definitions added below are
-            // appended to whatever the grid already holds.
+            // The children and the definitions are cleared, so the definitions added below replace
+            // those of an earlier render of either layout.
             rootGrid.Children.Clear();
+            rootGrid.RowDefinitions.Clear();
+            rootGrid.ColumnDefinitions.Clear();
 
             if (Orientation == LegendItemOrientation.Vertical)
             {
