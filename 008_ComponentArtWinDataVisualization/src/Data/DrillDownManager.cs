@@ -4,7 +4,8 @@
  * loads, StartTopLevel resolves those controls and asks level 0 for data. DrillDown advances one
  * level and passes the clicked target to that level's fetch. DrillUp steps back a clamped number
  * of levels and either shows the level's cached data or fetches again. Levels report back through
- * DrillCompleted, which sets DataContext, or DrillFailed, which cancels the controls.
+ * DrillCompleted, which sets DataContext, or DrillFailed, which cancels the controls and returns
+ * to the level the failed step started from.
  */
 using System;
 using System.Collections.ObjectModel;
@@ -43,6 +44,7 @@ namespace ComponentArt.Win.DataVisualization.Data
             // stored Target.
             ResolveManagedControls();
             currentIndex = 0;
+            drillStartIndex = 0;
             currentLevel = Levels[0];
             currentLevel.RetrieveData();
         }
@@ -76,6 +78,11 @@ namespace ComponentArt.Win.DataVisualization.Data
         {
             get { return currentIndex; }
         }
+
+        /// <summary>
+        /// currentIndex before the latest step, which DrillFailed returns to.
+        /// </summary>
+        private int drillStartIndex;
 
 
 
@@ -125,6 +132,7 @@ namespace ComponentArt.Win.DataVisualization.Data
             currentLevel = currentLevel.NextLevel;
             // The index must move with the level, because DrillUp finds the level again as
             // Levels[currentIndex].
+            drillStartIndex = currentIndex;
             currentIndex++;
             foreach (IDrillable drillable in ManagedControlsCollection)
             {
@@ -162,7 +170,7 @@ namespace ComponentArt.Win.DataVisualization.Data
 
         /// <summary>
         /// Called when the provider returns null data, so every managed control abandons the drill
-        /// it began.
+        /// it began and the manager goes back to the level that drill started from.
         /// </summary>
         internal void DrillFailed(Exception e)
         {
@@ -170,6 +178,9 @@ namespace ComponentArt.Win.DataVisualization.Data
             {
                 drillable.CancelDrill();
             }
+            currentIndex = drillStartIndex;
+            currentLevel = Levels[currentIndex];
+            NotifyPropertyChanged("CurrentLevel");
         }
 
         public void DrillUp(int numLevels)
@@ -178,6 +189,7 @@ namespace ComponentArt.Win.DataVisualization.Data
             // becomes 2 and lands on index 0. A count of 0 still raises the event and reloads the
             // current level.
             numLevels = Math.Min(numLevels, currentIndex);
+            drillStartIndex = currentIndex;
             currentIndex -= numLevels;
             currentLevel = Levels[currentIndex];
             NotifyPropertyChanged("CurrentLevel");
