@@ -177,8 +177,16 @@ namespace ComponentArt.Win.DataVisualization.Input
 
                 // Touch.FrameReported is a static event that reports frames for all touch input in
                 // the application; Touch_FrameReported narrows it to frames with a primary point
-                // relative to this container.
-                Touch.FrameReported += Touch_FrameReported;
+                // relative to this container. A FrameworkElement container is subscribed only while
+                // loaded, so once removed the static event no longer holds it or this manager.
+                FrameworkElement element = container as FrameworkElement;
+                if (element == null || element.IsLoaded)
+                    Touch.FrameReported += Touch_FrameReported;
+                if (element != null)
+                {
+                    element.Loaded += (s, e) => { Touch.FrameReported -= Touch_FrameReported; Touch.FrameReported += Touch_FrameReported; };
+                    element.Unloaded += (s, e) => Touch.FrameReported -= Touch_FrameReported;
+                }
 
             
         }
@@ -724,6 +732,10 @@ namespace ComponentArt.Win.DataVisualization.Input
         /// </summary>
         private void Touch_Move(object sender, TouchFrameEventArgs e)
         {
+            // A sequence whose Down came before this manager listened has no points to compare.
+            if (lastTouchPoints == null)
+                return;
+
             // Starts as every known id; each id seen in the frame is removed, so what is left are
             // fingers that were lifted.
             HashSet<Int32> ids = new HashSet<Int32>(lastTouchPoints.Keys);
