@@ -2494,7 +2494,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         /// <summary>
         /// Converts a point with easting in X and northing in Y, in the given zone, into a point
         /// holding longitude in X and latitude in Y. The central meridian is six units per zone
-        /// from -180, plus three: zone 1 gives -177 and zone 33 gives 15.
+        /// from -180, plus three: zone 1 gives -177 and zone 33 or -33 gives 15.
         /// </summary>
         internal System.Windows.Point ConvertUtmToLongLat(System.Windows.Point p, int zoneNumber)
         {
@@ -2512,7 +2512,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
             if (zoneNumber < 0)
                 yadj -= 10000000; // remove 10,000,0000meter offset used for sourthern hemisphere
 
-            double centralLong = (zoneNumber - 1) * 6 - 180 + 3; // latitude/Longitude of central meridian must be in decimal degrees
+            double centralLong = (Math.Abs(zoneNumber) - 1) * 6 - 180 + 3; // latitude/Longitude of central meridian must be in decimal degrees
 
             double m = yadj / k0;
             double mu = m / 6367449.145945056;
