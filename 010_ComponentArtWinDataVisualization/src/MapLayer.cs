@@ -643,6 +643,12 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 OwningMap.HideProgressIndicator();
             }
 
+            // A failed or cancelled .shp download loads nothing, as a missing .shp resource does.
+            if (e.Error != null)
+            {
+                return;
+            }
+
             // If this is the first layer to be loaded, we need to load all of the subsequent layers and re-render all of the layers
             if (OwningMap.Layers.IndexOf(this) == 0)
             {
