@@ -756,13 +756,22 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         }
 
         /// <summary>
-        /// Rebuilds all bindings from scratch: it empties the cache, clears every item's data, then
-        /// processes each data item in order. A missing or non-enumerable source therefore leaves
-        /// every item unbound.
+        /// Rebuilds all bindings from scratch: it empties the cache, removes in point mode the points
+        /// made from data items, which carry no metadata, clears every item's data, then processes
+        /// each data item in order. A missing or non-enumerable source therefore leaves every item
+        /// unbound.
         /// </summary>
         private void LoadDataFromItemsSource()
         {
             _itemsSourceCache.Clear();
+
+            if ((this.ItemPointXPath != null) && (this.ItemPointYPath != null))
+            {
+                foreach (var item in Items.Where(i => i.ItemType == MapItemType.Point && i.DataContext != null && i.MetaData.Count == 0).ToList())
+                {
+                    Items.Remove(item);
+                }
+            }
 
             foreach (var item in Items)
             {
