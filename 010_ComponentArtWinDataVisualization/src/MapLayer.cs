@@ -735,15 +735,16 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         }
 
         /// <summary>
-        /// In point mode, where both point paths are set, the item made for this data item is
-        /// removed from the layer. Otherwise the shape stays, loses its data and renders again.
+        /// In point mode, where both point paths are set, the point made for this data item, which
+        /// carries no metadata, is removed from the layer. Every other item bound to it, such as a
+        /// shape, stays, loses its data and renders again.
         /// </summary>
         private void ClearDataFromItemsSource(object dataItem)
         {
-            var itemToLoad = FindItem(dataItem);
-            if (itemToLoad != null)
+            MapItem itemToLoad;
+            while ((itemToLoad = FindItem(dataItem)) != null)
             {
-                if ((this.ItemPointXPath != null) && (this.ItemPointYPath != null))
+                if ((this.ItemPointXPath != null) && (this.ItemPointYPath != null) && itemToLoad.ItemType == MapItemType.Point && itemToLoad.MetaData.Count == 0)
                 {
                     Items.Remove(itemToLoad);
                 }
