@@ -709,8 +709,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
         /// <summary>
         /// Builds the fill outline: the data vertices, then two points on the baseline at
         /// YPixel(ReferenceValue) that close the shape back to the first data point. There is no
-        /// marker margin here, so the range is exactly 0 to XAxisLength. At least one data point is
-        /// needed, because dataPoints[minIndex] is read after the loop.
+        /// marker margin here, so the range is exactly 0 to XAxisLength. With no data points the
+        /// polygon stays empty, because dataPoints[minIndex] is read after the loop.
         /// </summary>
         Polygon GetPolygon()
         {
@@ -725,6 +725,10 @@ namespace ComponentArt.Win.DataVisualization.Charting
             int count = dataPoints.Count;
             double actualX1 = XAxisLength;
             int i = 0;
+            if (count == 0)
+            {
+                return polygon;
+            }
 
             // clamp to prevent index == -1, if border markers are drawn outside of chart area
             int minIndex = Math.Max(0, this.FindFirstVisibleXIndex(dataPoints, 0) - 1);

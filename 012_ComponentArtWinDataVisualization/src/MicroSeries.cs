@@ -1215,6 +1215,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 YDataMaximum = Math.Max(YDataMaximum, dp.Y1);
             }
 
+            // A source without items leaves an empty point list, which the render and stacking
+            // passes expect, rather than none.
+            if (DataPoints == null && subSeries == null)
+                DataPoints = new Collection<MicroDataPoint>();
+
             // When every y is positive, the bars start 10% of the data span below the minimum, but
             // never below 0. For y from 50 to 100 the baseline is 50 - 5 = 45; for y from 5 to
             // 100, 5 - 9.5 is below 0, so the baseline is 0. Only this series' own points get the
