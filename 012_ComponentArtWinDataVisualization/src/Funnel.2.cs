@@ -992,7 +992,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
 			// A DataSourceProvider is replaced by its current Data, and its DataChanged event
 			// rebuilds the segments once data arrives. Note that dataSource itself is
-			// overwritten here, so the next call no longer sees the provider.
+			// overwritten here, so the next call no longer sees the provider. Changes to an
+			// observable Data collection are tracked as for a collection set as DataSource.
 			if (dataSource is DataSourceProvider)
 			{
 				var dsp = dataSource as DataSourceProvider;
@@ -1001,6 +1002,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
 				dsp.DataChanged += new EventHandler(DataSource_DataChanged);
 				if (dataSource == null)
 					return;
+				if (dataSource is INotifyCollectionChanged)
+				{
+					notifyCollectionChangedEventHandler = new NotifyCollectionChangedEventHandler(Funnel_CollectionChanged);
+					(dataSource as INotifyCollectionChanged).CollectionChanged += notifyCollectionChangedEventHandler;
+				}
 			}
 			// IListSource objects, such as a DataTable, are unwrapped to their list before
 			// enumeration.

@@ -904,7 +904,8 @@ namespace ComponentArt.Win.DataVisualization.Charting
             if (dataSource == null)
                 return;
             // A DataSourceProvider is unwrapped to its Data, and DataChanged is subscribed so that
-            // the funnel redraws when the provider's data arrives asynchronously.
+            // the funnel redraws when the provider's data arrives asynchronously. Changes to an
+            // observable Data collection are tracked as for a collection set as DataSource.
             if (dataSource is DataSourceProvider)
             {
                 // We subscribe to the Data Changed to know when the data asynchronously becomes ready
@@ -914,6 +915,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
                 p.DataChanged += new EventHandler(DataSource_DataChanged);
                 if (dataSource == null)
                     return;
+                if (dataSource is INotifyCollectionChanged)
+                {
+                    notifyCollectionChangedEventHandler = new NotifyCollectionChangedEventHandler(Funnel_CollectionChanged);
+                    (dataSource as INotifyCollectionChanged).CollectionChanged += notifyCollectionChangedEventHandler;
+                }
             }
             // An IListSource, such as a DataTable, is unwrapped to its list before it is
             // enumerated.
