@@ -556,6 +556,7 @@ using ComponentArt.Win.DataVisualization.Utils;
             }
             if (node == null)
             {
+                Popup.Tag = null;
                 Popup.Hide();
                 return;
             }
