@@ -450,10 +450,7 @@ using ComponentArt.Win.DataVisualization.Utils;
                 TreeMapNode leafNodeAt = RootMapNode == null ? null : RootMapNode.GetLeafNodeAt(e.GetPosition(this));
                 MouseEnterTreeMapNode(this, new TreeMapNodeEventArgs(leafNodeAt, e));
             }
-            if (EnablePopup)
-            {
-                HandlePopupAt(e.GetPosition(this), e);
-            }
+            HandlePopupAt(e.GetPosition(this), e);
         }
 
         protected override void OnMouseLeave(System.Windows.Input.MouseEventArgs e)
@@ -479,10 +476,7 @@ using ComponentArt.Win.DataVisualization.Utils;
                     MouseMoveOverTreeMapNode(this, new TreeMapNodeEventArgs(leafNodeAt, e));
                 }
             }
-            if (EnablePopup)
-            {
-                HandlePopupAt(e.GetPosition(this), e);
-            }
+            HandlePopupAt(e.GetPosition(this), e);
         }
 
         protected override void OnMouseLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
@@ -554,9 +548,10 @@ using ComponentArt.Win.DataVisualization.Utils;
                     MouseEnterTreeMapNode(this, new TreeMapNodeEventArgs(node, e));
                 }
             }
-            if (node == null)
+            // With EnablePopup off, the node is still recorded so that leave fires for it.
+            if (node == null || !EnablePopup)
             {
-                Popup.Tag = null;
+                Popup.Tag = node;
                 Popup.Hide();
                 return;
             }
