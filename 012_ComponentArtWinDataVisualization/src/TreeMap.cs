@@ -446,9 +446,12 @@ using ComponentArt.Win.DataVisualization.Utils;
             {
                 // The enter event may carry a null node when the pointer enters over no rectangle,
                 // or before a data source has built the tree.
-                // The highlight handler checks for this.
+                // The highlight handler checks for this. A node entered is raised by HandlePopupAt.
                 TreeMapNode leafNodeAt = RootMapNode == null ? null : RootMapNode.GetLeafNodeAt(e.GetPosition(this));
-                MouseEnterTreeMapNode(this, new TreeMapNodeEventArgs(leafNodeAt, e));
+                if (leafNodeAt == null)
+                {
+                    MouseEnterTreeMapNode(this, new TreeMapNodeEventArgs(leafNodeAt, e));
+                }
             }
             HandlePopupAt(e.GetPosition(this), e);
         }
