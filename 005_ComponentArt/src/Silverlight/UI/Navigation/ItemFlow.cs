@@ -371,11 +371,13 @@ namespace ComponentArt.Silverlight.UI.Navigation
         {
             switch (e.Action)
             {
-                // Reset clears all visuals and resets the selection to the first item before
-                // relayout.
+                // Reset clears all visuals, stops a running animation, whose target is gone, and
+                // resets the selection to the first item before relayout.
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Reset:
                     if (myCanvas != null)
                         myCanvas.Children.Clear();
+                    if (dt != null)
+                        dt.Stop();
                     SelectedIndex = 0;
                     Initialize();
                     break;
