@@ -41,7 +41,7 @@ namespace ComponentArt.Silverlight.UI.Input
     }
     void BaseRangeSlider()
     {
-      // Mouse.DoubleClick is static, so it holds a reference to this instance.
+      // Mouse.DoubleClick is static, so it holds a reference to this instance until Dispose.
       ComponentArt.Silverlight.UI.Utils.Mouse.DoubleClick += new EventHandler<ComponentArt.Silverlight.UI.Utils.Mouse.DoubleClickEventArgs>(Mouse_DoubleClick);
     }
     #endregion
@@ -250,6 +250,7 @@ namespace ComponentArt.Silverlight.UI.Input
     /// </summary>
     public void Dispose()
     {
+      ComponentArt.Silverlight.UI.Utils.Mouse.DoubleClick -= new EventHandler<ComponentArt.Silverlight.UI.Utils.Mouse.DoubleClickEventArgs>(Mouse_DoubleClick);
       // Detaches from and disposes the axis. Clearing Axis runs OnAxisPropertyChanged with a null
       // new value.
       if (Axis != null)
