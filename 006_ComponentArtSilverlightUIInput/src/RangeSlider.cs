@@ -1828,7 +1828,9 @@ namespace ComponentArt.Silverlight.UI.Input
     #region Event Handlers
     private void Mouse_DoubleClick(object sender, ComponentArt.Silverlight.UI.Utils.Mouse.DoubleClickEventArgs e)
     {
-      if (MouseDoubleClick != null)
+      // Mouse.DoubleClick is raised for every registered element; only this slider's own
+      // clicks are passed on.
+      if (sender == this && MouseDoubleClick != null)
         MouseDoubleClick(this, e);
     }
 
