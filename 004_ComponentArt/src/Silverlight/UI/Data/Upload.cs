@@ -684,8 +684,7 @@ namespace ComponentArt.Silverlight.UI.Data {
                     groupPercent = newPerc;
                     SetProgressAnimation(groupPercent, true);
                     _groupPercentText.Text = groupPercent.ToString();
-                    // Starts the next queued item, or several when MaximumSimultaneousUploads is
-                    // above 1.
+                    // Starts the next queued item in the slot this one freed.
                     doBeginUpload();
                 } else {
                     _groupCancelButton.IsEnabled = false;
@@ -797,15 +796,16 @@ namespace ComponentArt.Silverlight.UI.Data {
         }
 
         internal void doBeginUpload() {
-            // Starts up to MaximumSimultaneousUploads items per call. The success handler calls
-            // this again to keep the queue moving.
-            for (int i = 0; i < MaximumSimultaneousUploads; i++) {
+            // Starts items until MaximumSimultaneousUploads are uploading, counting those already
+            // running. The success handler calls this again to keep the queue moving.
+            for (int i = _items.Count(u => u.UploadState == UploadStates.InProgress); i < MaximumSimultaneousUploads; i++) {
                 if (_queue.Count > 0) {
                     // A MaximumFileCount of 0 blocks every upload. _totalUploads counts successful
                     // uploads across groups until ResetFileCounter.
                     if (_totalUploads < MaximumFileCount && MaximumFileCount != 0) {
                         UploadItem ui = _queue.Dequeue();
-                        //check for oversize file
+                        //check for oversize file; one is skipped and the inner call fills the
+                        // free slots, so this loop ends there.
                         if (ui.File.Length <= MaximumUploadSize * 1024 || MaximumUploadSize == 0) {
                             // While an item uploads, its own cancel event does not reach
                             // ui_UploadItemCancel; CancelUpload subscribes it again.
@@ -824,7 +824,7 @@ namespace ComponentArt.Silverlight.UI.Data {
                             ScrollToCurrentUpload(ui);
                             _uploadFilesButton.IsEnabled = false;
                             _groupCancelButton.IsEnabled = true;
-                        } else { doBeginUpload(); }
+                        } else { doBeginUpload(); break; }
                     } else {
                         ShowWarningPopup("Upload count limit ("
                                             + MaximumFileCount
