@@ -314,7 +314,11 @@ namespace ComponentArt.Silverlight.UI.Data
             else if (this.OwningGrid.RowBackground != null)
                 this.Background = this.OwningGrid.RowBackground;
             else
+            {
+                // A selected or hover brush set earlier gives way to the style's background.
+                this.ClearValue(BackgroundProperty);
                 this.GoToState("Normal");
+            }
 
             if (this.OwningGrid.RowDetailsVisibilityMode == DataGridRowDetailsVisibilityMode.VisibleWhenSelected)
                 DetailsVisibility = Visibility.Collapsed;
@@ -479,25 +483,19 @@ namespace ComponentArt.Silverlight.UI.Data
             base.OnMouseLeave(e);
             this._mouseDownPoint = null;
 
-            if (this.IsSelected)
-            {
-                if (this.OwningGrid.RowSelectedBackground != null)
-                    this.Background = this.OwningGrid.RowSelectedBackground;
-                else if (this.OwningGrid.RowBackground == null)
-                    this.GoToState("NormalSelected");
-            }
+            // The background goes back to what Render sets: the selected brush on a selected row,
+            // else the alternating brush on odd positions, then the row brush, then the style's
+            // background with the state, so a hover brush set on enter does not stay.
+            if (this.IsSelected && this.OwningGrid.RowSelectedBackground != null)
+                this.Background = this.OwningGrid.RowSelectedBackground;
+            else if (this.OwningGrid.AlternatingRowBackground != null && DisplayIndex % 2 == 1)
+                this.Background = this.OwningGrid.AlternatingRowBackground;
+            else if (this.OwningGrid.RowBackground != null)
+                this.Background = this.OwningGrid.RowBackground;
             else
             {
-                if (this.OwningGrid.RowBackground != null)
-                {
-                    // The alternating brush applies here only when a row brush is also set.
-                    if (this.OwningGrid.AlternatingRowBackground != null && DisplayIndex % 2 == 1)
-                        this.Background = this.OwningGrid.AlternatingRowBackground;
-                    else
-                        this.Background = this.OwningGrid.RowBackground;
-                }
-                else
-                    this.GoToState("Normal");
+                this.ClearValue(BackgroundProperty);
+                this.GoToState(this.IsSelected ? "NormalSelected" : "Normal");
             }
         }
         
@@ -660,6 +658,8 @@ namespace ComponentArt.Silverlight.UI.Data
                 this.Background = OwningGrid.RowBackground;
             else if (this.OwningGrid.RowBackground == null)
             {
+                // A reused row drops a brush set for its earlier record or pointer.
+                this.ClearValue(BackgroundProperty);
                 if (this.IsSelected)
                     GoToState("NormalSelected");
                 else
