@@ -643,6 +643,12 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                 OwningMap.HideProgressIndicator();
             }
 
+            // A failed or cancelled .shp download loads nothing, as a missing .shp resource does.
+            if (e.Error != null)
+            {
+                return;
+            }
+
             // If this is the first layer to be loaded, we need to load all of the subsequent layers and re-render all of the layers
             if (OwningMap.Layers.IndexOf(this) == 0)
             {
@@ -729,15 +735,16 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         }
 
         /// <summary>
-        /// In point mode, where both point paths are set, the item made for this data item is
-        /// removed from the layer. Otherwise the shape stays, loses its data and renders again.
+        /// In point mode, where both point paths are set, the point made for this data item, which
+        /// carries no metadata, is removed from the layer. Every other item bound to it, such as a
+        /// shape, stays, loses its data and renders again.
         /// </summary>
         private void ClearDataFromItemsSource(object dataItem)
         {
-            var itemToLoad = FindItem(dataItem);
-            if (itemToLoad != null)
+            MapItem itemToLoad;
+            while ((itemToLoad = FindItem(dataItem)) != null)
             {
-                if ((this.ItemPointXPath != null) && (this.ItemPointYPath != null))
+                if ((this.ItemPointXPath != null) && (this.ItemPointYPath != null) && itemToLoad.ItemType == MapItemType.Point && itemToLoad.MetaData.Count == 0)
                 {
                     Items.Remove(itemToLoad);
                 }
@@ -750,13 +757,22 @@ namespace ComponentArt.Win.DataVisualization.Mapping
         }
 
         /// <summary>
-        /// Rebuilds all bindings from scratch: it empties the cache, clears every item's data, then
-        /// processes each data item in order. A missing or non-enumerable source therefore leaves
-        /// every item unbound.
+        /// Rebuilds all bindings from scratch: it empties the cache, removes in point mode the points
+        /// made from data items, which carry no metadata, clears every item's data, then processes
+        /// each data item in order. A missing or non-enumerable source therefore leaves every item
+        /// unbound.
         /// </summary>
         private void LoadDataFromItemsSource()
         {
             _itemsSourceCache.Clear();
+
+            if ((this.ItemPointXPath != null) && (this.ItemPointYPath != null))
+            {
+                foreach (var item in Items.Where(i => i.ItemType == MapItemType.Point && i.DataContext != null && i.MetaData.Count == 0).ToList())
+                {
+                    Items.Remove(item);
+                }
+            }
 
             foreach (var item in Items)
             {

@@ -446,14 +446,14 @@ using ComponentArt.Win.DataVisualization.Utils;
             {
                 // The enter event may carry a null node when the pointer enters over no rectangle,
                 // or before a data source has built the tree.
-                // The highlight handler checks for this.
+                // The highlight handler checks for this. A node entered is raised by HandlePopupAt.
                 TreeMapNode leafNodeAt = RootMapNode == null ? null : RootMapNode.GetLeafNodeAt(e.GetPosition(this));
-                MouseEnterTreeMapNode(this, new TreeMapNodeEventArgs(leafNodeAt, e));
+                if (leafNodeAt == null)
+                {
+                    MouseEnterTreeMapNode(this, new TreeMapNodeEventArgs(leafNodeAt, e));
+                }
             }
-            if (EnablePopup)
-            {
-                HandlePopupAt(e.GetPosition(this), e);
-            }
+            HandlePopupAt(e.GetPosition(this), e);
         }
 
         protected override void OnMouseLeave(System.Windows.Input.MouseEventArgs e)
@@ -479,10 +479,7 @@ using ComponentArt.Win.DataVisualization.Utils;
                     MouseMoveOverTreeMapNode(this, new TreeMapNodeEventArgs(leafNodeAt, e));
                 }
             }
-            if (EnablePopup)
-            {
-                HandlePopupAt(e.GetPosition(this), e);
-            }
+            HandlePopupAt(e.GetPosition(this), e);
         }
 
         protected override void OnMouseLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
@@ -554,8 +551,10 @@ using ComponentArt.Win.DataVisualization.Utils;
                     MouseEnterTreeMapNode(this, new TreeMapNodeEventArgs(node, e));
                 }
             }
-            if (node == null)
+            // With EnablePopup off, the node is still recorded so that leave fires for it.
+            if (node == null || !EnablePopup)
             {
+                Popup.Tag = node;
                 Popup.Hide();
                 return;
             }

@@ -60,6 +60,23 @@ namespace Tests.P008
         }
 
         [Fact]
+        public void ALibraryFunctionItDoesNotHoldIsAnError()
+        {
+            var context = new ExpressionEvaluationContext(null);
+            context["lib"] = new CalcLibrary { Source = "function twice(x) { 2 * x }" };
+            var ex = Assert.Throws<ExpressionEvaluatorException>(() => Run("lib.thrice(5)", context));
+            Assert.Contains("Cannot find method 'thrice'", ex.Message);
+        }
+
+        [Fact]
+        public void AStaticMemberTheTypeDoesNotHaveIsAnError()
+        {
+            Assert.Equal(Math.PI, Run("System.Math.PI"));
+            var ex = Assert.Throws<ExpressionEvaluatorException>(() => Run("System.Math.Tau"));
+            Assert.Contains("Invalid property 'Tau' for type 'Math'", ex.Message);
+        }
+
+        [Fact]
         public void StatementsBranchAndLoop()
         {
             string script =
