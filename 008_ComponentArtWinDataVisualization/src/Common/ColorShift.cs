@@ -453,12 +453,17 @@ namespace ComponentArt.Win.DataVisualization.Common
         /// Scales the channels so their mean equals the target. Any channel above 1 is then set
         /// back to 1 and its excess split evenly over the other two, repeating until none exceeds
         /// 1, which keeps the mean. Example: (0.6, 0.3, 0.3) with target 0.8 scales by 2 to (1.2,
-        /// 0.6, 0.6), then becomes (1, 0.7, 0.7).
+        /// 0.6, 0.6), then becomes (1, 0.7, 0.7). Black has no channels to scale and becomes the gray
+        /// of the target.
         /// </summary>
         public ColorNorm ApplyLightness(double lightness)
         {
             lightness = Math.Min(1, Math.Max(0, lightness));
             var l = Lightness;
+            if (l == 0)
+            {
+                return new ColorNorm() { ANorm = ANorm, RNorm = lightness, GNorm = lightness, BNorm = lightness };
+            }
             var factor = lightness / l;
             var r = RNorm * factor;
             var g = GNorm * factor;
