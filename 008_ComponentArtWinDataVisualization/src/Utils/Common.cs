@@ -79,8 +79,8 @@ namespace ComponentArt.Win.DataVisualization.Utils
 
         /// <summary>
         /// Outcomes: a null icon gives null, a null base gives the icon itself, and a non-null base
-        /// with a non-empty icon URI string also gives the icon itself; a base with an empty icon
-        /// string gives null.
+        /// with a non-empty icon URI string or no icon URI at all also gives the icon itself; a base
+        /// with an empty icon string gives null.
         /// </summary>
         public static ImageSource GetEffectiveIconSource(this ImageSource iconSource, Uri baseIconSource)
         {
@@ -89,7 +89,10 @@ namespace ComponentArt.Win.DataVisualization.Utils
             ImageSource effectiveIconSource = null;
             if (baseIconSource != null) {
                 String baseIconSourceString = baseIconSource.OriginalString;
-                String iconSourceString = iconSource.UriSource().ToString();
+                Uri iconSourceUri = iconSource.UriSource();
+                if (iconSourceUri == null)
+                    return iconSource;
+                String iconSourceString = iconSourceUri.ToString();
                 if (iconSourceString.Length > 0) {
                     if ((baseIconSourceString[baseIconSourceString.Length - 1] != '/') && (iconSourceString[0] != '/'))
                         baseIconSourceString += '/';
