@@ -882,9 +882,8 @@ namespace ComponentArt.Win.DataVisualization.Mapping
             while (true)
             {
                 // Reads only the first byte, so the terminator can be recognised without consuming
-                // a whole descriptor.
-                stream.Read(fieldDescriptorBuffer, 0, 1);
-                if (fieldDescriptorBuffer[0] == 13)  // See DBF spec for reference-this is the terminator byte
+                // a whole descriptor. A stream that ends first ends the descriptors too.
+                if (stream.Read(fieldDescriptorBuffer, 0, 1) <= 0 || fieldDescriptorBuffer[0] == 13)  // See DBF spec for reference-this is the terminator byte
                 {
                     break;
                 }
@@ -951,7 +950,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                                 // text an int, and blank text null: "  42 " gives 42 and "3.50"
                                 // gives 3.5. Every field is stored, so fields of unhandled types
                                 // appear as null entries.
-                                value = s.Length > 0 ? s.Contains(".") ? (object)Convert.ToDouble(s) : (object)Convert.ToInt32(s) : null;
+                                value = s.Length > 0 ? s.Contains(".") ? (object)Convert.ToDouble(s, System.Globalization.CultureInfo.InvariantCulture) : (object)Convert.ToInt32(s) : null;
                                 break;
                         }
                         item.MetaData[field.Name] = value;
