@@ -2238,7 +2238,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
             if (CoordinateBoundingBox != new Rect())
             {
                 Rect bb = MapProjection.Convert(CoordinateBoundingBox);
-                sb.Append(", \"bbox\": [" + Math.Min(bb.Left, bb.Right) + "," + Math.Min(bb.Top, bb.Bottom) + "," + Math.Max(bb.Left, bb.Right) + "," + Math.Max(bb.Top, bb.Bottom) + "]");
+                sb.Append(String.Format(System.Globalization.CultureInfo.InvariantCulture, ", \"bbox\": [{0},{1},{2},{3}]", Math.Min(bb.Left, bb.Right), Math.Min(bb.Top, bb.Bottom), Math.Max(bb.Left, bb.Right), Math.Max(bb.Top, bb.Bottom)));
             }
 
             sb.Append(", \"features\": [");
@@ -2279,7 +2279,7 @@ namespace ComponentArt.Win.DataVisualization.Mapping
                                 if (pointWritten)
                                     sb.Append(",");
 
-                                sb.Append("[" + geoPoint.X + "," + geoPoint.Y + "]");
+                                sb.Append(String.Format(System.Globalization.CultureInfo.InvariantCulture, "[{0},{1}]", geoPoint.X, geoPoint.Y));
 
                                 pointWritten = true;
                             }
