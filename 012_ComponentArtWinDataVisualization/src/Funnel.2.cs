@@ -446,7 +446,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
 			set { SetValue(ShowRightLebelsProperty, value); }
 		}
 		public static readonly DependencyProperty ShowRightLebelsProperty =
-			DependencyProperty.Register("ShowRightLebels",
+			DependencyProperty.Register("ShowRightLabels",
 			typeof(bool),
 			typeof(Funnel),
 			new PropertyMetadata(
