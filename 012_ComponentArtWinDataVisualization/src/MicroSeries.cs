@@ -266,6 +266,12 @@ namespace ComponentArt.Win.DataVisualization.Charting
         private Collection<object> generatedDataSource;
 
         /// <summary>
+        /// Children that the last data pass generated from SeriesPath. The next data pass takes
+        /// them out of Children, so the series splits its data again instead of turning composite.
+        /// </summary>
+        private ICollection<MicroSeries> generatedSubSeries;
+
+        /// <summary>
         /// True while a refresh is queued for this series or its parent; it stops HandleRefresh
         /// from being queued twice.
         /// </summary>
@@ -758,8 +764,9 @@ namespace ComponentArt.Win.DataVisualization.Charting
 
         /// <summary>
         /// The flag and level are reset before the work runs, so the Invalidate call at the end of
-        /// RefreshDataSource queues a new coordinate pass. OnRefreshCompleted fires only after a
-        /// coordinate pass, never straight after a data pass.
+        /// RefreshDataSource queues a new coordinate pass. The children's flags are cleared too, as
+        /// the work walks into them, so their own later changes queue a refresh again.
+        /// OnRefreshCompleted fires only after a coordinate pass, never straight after a data pass.
         /// </summary>
         private void HandleRefresh()
         {
@@ -767,6 +774,11 @@ namespace ComponentArt.Win.DataVisualization.Charting
             if (isRefreshScheduled)
             {
                 isRefreshScheduled = false;
+                if (SubSeries != null)
+                {
+                    foreach (MicroSeries s in SubSeries)
+                        s.isRefreshScheduled = false;
+                }
                 RefreshLevel prevRefreshLevel = this.refreshLevel;
                 this.refreshLevel = RefreshLevel.NoRefresh;
 
@@ -847,12 +859,18 @@ namespace ComponentArt.Win.DataVisualization.Charting
         }
 
         /// <summary>
-        /// SubSeries is rebuilt from the visual Children, which also contain child series that an
-        /// earlier data pass generated from SeriesPath and attached.
+        /// SubSeries is rebuilt from the visual Children, after the child series that an earlier
+        /// data pass generated from SeriesPath and attached are taken out of them.
         /// </summary>
         protected virtual void PopulateSubSeries()
         {
             SubSeries.Clear();
+            if (generatedSubSeries != null)
+            {
+                foreach (MicroSeries s in generatedSubSeries)
+                    Children.Remove(s);
+                generatedSubSeries = null;
+            }
             foreach (UIElement e in Children)
             {
                 MicroSeries s = e as MicroSeries;
@@ -1244,6 +1262,7 @@ namespace ComponentArt.Win.DataVisualization.Charting
             // a shared data source, because they already hold their points.
             if (subSeries != null)
             {
+                generatedSubSeries = subSeries.Values;
                 SubSeries.Clear();
                 foreach (MicroSeries s in subSeries.Values)
                 {
